@@ -1,0 +1,10 @@
+namespace I2.Loc
+{
+    /// <summary>
+    /// Looks up a localization parameter by name.
+    /// </summary>
+    public interface ILocalizationParamsManager
+    {
+        string GetParameterValue(string Param);
+    }
+}

@@ -1,0 +1,11 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// The side an attack comes from.
+    /// </summary>
+    public enum SideAttack
+    {
+        Left,
+        Right,
+    }
+}

@@ -1,0 +1,7 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// A parameterless callback with no return value.
+    /// </summary>
+    public delegate void CallbackFun();
+}

@@ -1,0 +1,12 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// Which transform part a config targets.
+    /// </summary>
+    public enum TypeConfig
+    {
+        Position,
+        Scale,
+        Rotation
+    }
+}

@@ -1,0 +1,13 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// Main screen buttons. Start is 0.
+    /// </summary>
+    public enum UIMainScreenButtonType
+    {
+        Start,
+        Continue,
+        Options,
+        Exit
+    }
+}
