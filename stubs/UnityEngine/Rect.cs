@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.Rect (the engine's 2D rectangle: position and size), members that src/ calls.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect
+    {
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        public float x { get; }
+        public float y { get; }
+        public float width { get; }
+        public float height { get; }
+    }
+}
