@@ -1,3 +1,4 @@
+using NORDEVEX;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using DG.Tweening;

@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TextMeshProUGUI (TextMeshPro): a UI text.
+// Stand-in for TMPro.TextMeshProUGUI (TextMeshPro): a text on a canvas.
 namespace TMPro
 {
     public class TextMeshProUGUI : TMP_Text

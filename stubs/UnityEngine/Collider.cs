@@ -3,5 +3,14 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        [SerializeField] private bool _enabled = true;
+
+        public bool enabled
+        {
+            get => _enabled;
+            set => _enabled = value;
+        }
+
+        [field: SerializeField] public bool isTrigger { get; set; }
     }
 }

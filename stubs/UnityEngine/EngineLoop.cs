@@ -54,7 +54,7 @@ namespace UnityEngine
             {
                 return;
             }
-            var pending = _pending.ToArray();
+            var pending = _pending.OrderBy(mb => mb._executionOrder).ToArray();
             _pending.Clear();
             foreach (var mb in pending)
             {

@@ -20,5 +20,17 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
+
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation)
+        {
+        }
+
+        public static void DrawMesh(Mesh mesh, int submeshIndex, Vector3 position, Quaternion rotation, Vector3 scale)
+        {
+        }
+
+        public static void DrawWireMesh(Mesh mesh, int submeshIndex, Vector3 position, Quaternion rotation, Vector3 scale)
+        {
+        }
     }
 }

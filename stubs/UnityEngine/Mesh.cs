@@ -3,5 +3,12 @@ namespace UnityEngine
 {
     public class Mesh : Object
     {
+        [SerializeField] private Bounds _bounds;
+
+        public Bounds bounds
+        {
+            get => _bounds;
+            set => _bounds = value;
+        }
     }
 }

@@ -18,5 +18,7 @@ namespace UnityEngine
         public float y { get; }
         public float width { get; }
         public float height { get; }
+
+        public Vector2 size => new Vector2(width, height);
     }
 }

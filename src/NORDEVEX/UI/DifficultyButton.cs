@@ -1,5 +1,4 @@
 using DamageNumbersPro;
-using DamageNumbersPro.Demo;
 using DG.Tweening;
 using MoreMountains.Feedbacks;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections;
 using DuloGames.UI;
-using DuloGameUI;
 using DG.Tweening;
 using UnityEngine;
 

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.CanvasRenderer: the renderer of a UI element; draws nothing.
+namespace UnityEngine
+{
+    public class CanvasRenderer : Component
+    {
+    }
+}
