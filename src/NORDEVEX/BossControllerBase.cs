@@ -1,6 +1,4 @@
 using NORDEVEX.FSM;
-using NORDEVEX.UI.HUD;
-using NORDEVEX.UI.Panels;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using TMPro;

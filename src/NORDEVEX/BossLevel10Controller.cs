@@ -1,6 +1,5 @@
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
-using NORDEVEX.UI.Navigator;
 using MoreMountains.Tools;
 using Sirenix.OdinInspector;
 using Unity.Entities;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
-using NORDEVEX.System;
 using NORDEVEX.UI;
 using BackendService;
 using DG.Tweening;

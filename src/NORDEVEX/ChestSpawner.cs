@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using NORDEVEX.FSM;
-using NORDEVEX.NPC;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NORDEVEX.FSM.States;
-using NORDEVEX.UI.Panels;
 using Unity.Entities;
 using UnityEngine;
 using UnityEngine.SceneManagement;

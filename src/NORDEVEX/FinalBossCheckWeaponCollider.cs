@@ -1,5 +1,3 @@
-using NORDEVEX.UI.Panels;
-using NORDEVEX.VFX;
 using DG.Tweening;
 using Hellmade.Sound;
 using MoreMountains.Feedbacks;

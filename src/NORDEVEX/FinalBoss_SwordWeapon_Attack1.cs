@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using NORDEVEX.RandomUtil;
 using Dreamteck.Splines;
 using NodeCanvas.Framework;
 using ParadoxNotion;

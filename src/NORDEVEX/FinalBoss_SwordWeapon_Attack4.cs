@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using NORDEVEX.CustomCurve;
 using DG.Tweening;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;

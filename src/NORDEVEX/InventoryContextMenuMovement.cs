@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using NORDEVEX.Shared;
 using NORDEVEX.UI;
 using DG.Tweening;
 using MoreMountains.Tools;

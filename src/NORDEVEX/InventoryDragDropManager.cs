@@ -2,7 +2,6 @@ using NORDEVEX.UI;
 using DG.Tweening;
 using UnityEngine;
 using System.Collections.Generic;
-using NORDEVEX.Shared;
 using VContainer;
 
 namespace NORDEVEX {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using NORDEVEX.Shared;
 using DG.Tweening;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,7 +1,4 @@
-using NORDEVEX.Common;
-using NORDEVEX.CustomCurve;
 using NORDEVEX.FSM;
-using NORDEVEX.WeaponSystem;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine;

@@ -4,7 +4,6 @@ using NORDEVEX.UI;
 using MoreMountains.Tools;
 using Unity.Mathematics;
 using UnityEngine;
-using V2.TransitionSystem;
 using VContainer;
 
 namespace NORDEVEX

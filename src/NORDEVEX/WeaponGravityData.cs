@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionFunctions;
 using System;
 
 namespace NORDEVEX

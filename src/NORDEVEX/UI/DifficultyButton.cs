@@ -3,7 +3,6 @@ using DG.Tweening;
 using MoreMountains.Feedbacks;
 using UnityEngine;
 using UnityEngine.UI;
-using Reviser;
 using System;
 
 namespace NORDEVEX.UI

@@ -1,5 +1,4 @@
 using System;
-using NORDEVEX.Event;
 using DG.Tweening;
 using UnityEngine;
 using VContainer;

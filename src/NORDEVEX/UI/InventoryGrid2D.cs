@@ -1,4 +1,3 @@
-using NORDEVEX.Event;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using I2.Loc;
 using UnityEngine;
-using NORDEVEX.ScriptableObjects;
 
 namespace NORDEVEX.UI
 {

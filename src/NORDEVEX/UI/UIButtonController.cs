@@ -2,7 +2,6 @@ using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using NORDEVEX.ScriptableObjects;
 
 namespace NORDEVEX.UI
 {

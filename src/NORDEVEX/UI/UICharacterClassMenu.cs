@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using DG.Tweening;
 using VContainer;
-using NORDEVEX.Extension;
 using MoreMountains.Feedbacks;
 using UnityEngine.UI;
 using TMPro;
