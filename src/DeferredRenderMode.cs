@@ -1,4 +1,5 @@
 using System;
+using NORDEVEX;
 using UnityEngine;
 
 /// <summary>

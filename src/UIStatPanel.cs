@@ -1,5 +1,6 @@
 using System;
 using NORDEVEX;
+using Collector = NORDEVEX.Collector;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using DG.Tweening;

@@ -1,4 +1,5 @@
 using NORDEVEX;
+using NORDEVEX.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

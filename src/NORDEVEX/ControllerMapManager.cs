@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NORDEVEX.UI;
 using Rewired;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NORDEVEX___SHARED;
 using DG.Tweening;
 using Unity.Entities;
 using Unity.Mathematics;

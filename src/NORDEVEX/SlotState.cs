@@ -11,6 +11,8 @@ namespace NORDEVEX
         Used,
         Locked,
         TemporaryHighlight,
-        ArmoryItemUnlocked
+        ArmoryItemUnlocked,
+        Occupied = Used,
+        Equipped = ArmoryItemUnlocked
     }
 }

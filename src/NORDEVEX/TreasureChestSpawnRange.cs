@@ -249,7 +249,8 @@ namespace NORDEVEX
     public enum FinalBossSkillState
     {
         None,
-        InSkill
+        InSkill,
+        Launch
     }
     [System.Serializable]
     public struct FinalBossSwordAttack1Data
@@ -431,7 +432,8 @@ namespace NORDEVEX
         Low,
         Normal,
         High,
-        Ultra
+        Ultra,
+        Medium = Normal
     }
 
     [System.Serializable]

@@ -192,6 +192,9 @@ namespace UnityEngine
 
         public void Translate(Vector3 translation) => position += TransformDirection(translation);
 
+        /// <summary>Moves by translation, given in world axes (Space.World) or in the local axes (Space.Self).</summary>
+        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
+
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
 
         public void LookAt(Vector3 worldPosition)

@@ -743,6 +743,14 @@ namespace NORDEVEX.Collector
         }
 
         /// <summary>
+        /// The unlockable as its concrete type; null when it is of another type.
+        /// </summary>
+        public T GetDataUnlockItem<T>(UnlockableScriptableObject item) where T : class
+        {
+            return item as T;
+        }
+
+        /// <summary>
         /// Query if the item is unlocked.
         /// </summary>
         /// <param name="item"></param>

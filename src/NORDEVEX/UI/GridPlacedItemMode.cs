@@ -6,6 +6,7 @@ namespace NORDEVEX.UI
     public enum GridPlacedItemMode
     {
         Canvas,
-        ThreeD
+        ThreeD,
+        TwoD = Canvas
     }
 }

@@ -7,6 +7,8 @@ namespace NORDEVEX.UI
     {
         None,
         Positive,
-        Negative
+        Negative,
+        BUFF = Positive,
+        DEBUFF = Negative
     }
 }

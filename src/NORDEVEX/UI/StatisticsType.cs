@@ -16,5 +16,6 @@ namespace NORDEVEX.UI
         TotalDamage,
         Difficulty,
         Runtime,
+        Stage,
     }
 }

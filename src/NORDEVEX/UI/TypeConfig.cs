@@ -7,6 +7,7 @@ namespace NORDEVEX.UI
     {
         Position,
         Scale,
-        Rotation
+        Rotation,
+        Postion = Position
     }
 }

@@ -8,6 +8,7 @@ namespace NORDEVEX.UI
         Start,
         Continue,
         Options,
-        Exit
+        Exit,
+        NewGame = Start
     }
 }

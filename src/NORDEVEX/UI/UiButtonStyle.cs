@@ -14,6 +14,7 @@ namespace NORDEVEX.UI
         MoveToTemporary,
         MoveBackToInventory,
         Use,
-        Upgrade
+        Upgrade,
+        Search
     }
 }

@@ -28,6 +28,8 @@ namespace Unity.Entities
             return _items.Count - 1;
         }
 
+        public void RemoveAt(int index) => _items.RemoveAt(index);
+
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -20,6 +20,9 @@ namespace Unity.Entities
 
         public bool Exists(Entity entity) => Store.Exists(entity);
 
+        /// <summary>A new entity with no components.</summary>
+        public Entity CreateEntity() => Store.Create(false);
+
         /// <summary>A new entity with a copy of every component and buffer of <paramref name="srcEntity"/>.</summary>
         public Entity Instantiate(Entity srcEntity) => Store.Instantiate(srcEntity);
 

@@ -50,6 +50,9 @@ namespace Unity.Entities
 
         public bool IsCreated { get; private set; } = true;
 
+        /// <summary>The world's systems, in creation order.</summary>
+        public IReadOnlyList<SystemBase> Systems => _systems;
+
         /// <summary>The world's system of type <typeparamref name="T"/>, or null when it has none.</summary>
         public T GetExistingSystem<T>() where T : SystemBase => (T)_systems.FirstOrDefault(s => s.GetType() == typeof(T));
 

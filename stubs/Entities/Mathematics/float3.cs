@@ -24,6 +24,19 @@ namespace Unity.Mathematics
 
         public static float3 zero => new float3(0f, 0f, 0f);
 
+        /// <summary>Component 0, 1 or 2 (x, y, z).</summary>
+        public float this[int index]
+        {
+            get => index == 0 ? x : index == 1 ? y : index == 2 ? z : throw new ArgumentOutOfRangeException(nameof(index));
+            set
+            {
+                if (index == 0) x = value;
+                else if (index == 1) y = value;
+                else if (index == 2) z = value;
+                else throw new ArgumentOutOfRangeException(nameof(index));
+            }
+        }
+
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);

@@ -1,0 +1,36 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// A hit the hero's side deals to enemies, cast by the CastingSystem onto every enemy within
+    /// radius of the entity. It hits each enemy once unless multihit (then once a second); it is
+    /// spent (hits no more) after passthroughCount enemies unless alwayPassthrough.
+    /// </summary>
+    public struct AttackComponent : IComponentData
+    {
+        public ItemID weapon;
+        public int itemInstanceID;
+        public ImpactType impactType;
+        public float damage;
+        public float force;
+        /// <summary>Point enemies are pushed away from.</summary>
+        public float3 forceOrigin;
+        /// <summary>Hit radius; 0 reads as 1, the stand-in conversion carrying no collider size.</summary>
+        public float radius;
+        public bool alwayPassthrough;
+        public int passthroughCount;
+        /// <summary>Set when the attack was spawned by code rather than by a weapon.</summary>
+        public bool manually;
+        /// <summary>When set, a hit for 0 damage is not a hit.</summary>
+        public bool noDamageNoHit;
+        public ProcData procData;
+        public float duration;
+        public bool multihit;
+
+        public int hitCount;
+        public float hitTimer;
+        public bool spent;
+    }
+}

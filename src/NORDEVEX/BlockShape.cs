@@ -1,0 +1,11 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// The footprint of a piece that enemies avoid.
+    /// </summary>
+    public enum BlockShape
+    {
+        Square,
+        Circle,
+    }
+}

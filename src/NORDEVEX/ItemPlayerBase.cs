@@ -1,0 +1,113 @@
+using UnityEngine;
+using VContainer;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// The component that plays an equipped item (a weapon or a shield) in the level: it holds the
+    /// item it plays and the anchors it may use, can be activated when its cooldown (the weapon's
+    /// attack speed, in seconds) has run out, and is shut down when the weapons are reloaded.
+    /// </summary>
+    public class ItemPlayerBase : MonoBehaviour
+    {
+        protected InstancedItem _instancedItem;
+        protected IAnchorProvider _anchorProvider;
+        protected ISoundPlayer _soundPlayer;
+        protected bool _isShutdown;
+
+        private IWeaponStatProvider _weaponStats;
+        private float _lastActivationTime = float.NegativeInfinity;
+
+        public InstancedItem InstancedItem => _instancedItem;
+        public bool IsShutdown => _isShutdown;
+
+        /// <summary>
+        /// True while the player is running and its cooldown since the last activation is over.
+        /// </summary>
+        public virtual bool IsReady => !_isShutdown && _instancedItem != null && Time.time - _lastActivationTime >= GetCooldown();
+
+        public virtual void SetData(InstancedItem data)
+        {
+            _instancedItem = data;
+        }
+
+        public void SetAnchorProvider(IAnchorProvider anchorProvider)
+        {
+            _anchorProvider = anchorProvider;
+        }
+
+        /// <summary>
+        /// Uses the item when it is ready and starts its cooldown; false when it is not ready.
+        /// </summary>
+        public virtual bool Activate()
+        {
+            if (!IsReady)
+            {
+                return false;
+            }
+
+            _lastActivationTime = Time.time;
+            return true;
+        }
+
+        /// <summary>
+        /// Stops the player; it is no longer ready and is skipped when the weapons are cleared.
+        /// </summary>
+        public virtual void Shutdown()
+        {
+            _isShutdown = true;
+        }
+
+        /// <summary>
+        /// Called for a hit of this item that reported a proc back. Nothing by default.
+        /// </summary>
+        public virtual void HandleProc(ProcPoint procPoint)
+        {
+        }
+
+        public void DestroySelf()
+        {
+            Destroy(gameObject);
+        }
+
+        /// <summary>
+        /// Chance (0 to 1) that a kill by this item drops extra gold: the item's IncreasedGold
+        /// stat plus its IncreasedGold power-ups.
+        /// </summary>
+        public virtual float ChanceDropMoreGoldWhenKill()
+        {
+            if (_instancedItem == null)
+            {
+                return 0f;
+            }
+
+            _instancedItem.GetIntrinsicStat(ItemStatID.IncreasedGold, out var chance);
+            if (_instancedItem.PowerUps != null)
+            {
+                foreach (var powerUp in _instancedItem.PowerUps)
+                {
+                    if (powerUp.itemStatID == ItemStatID.IncreasedGold)
+                    {
+                        chance += powerUp.value;
+                    }
+                }
+            }
+
+            return chance;
+        }
+
+        /// <summary>
+        /// Seconds between activations: the weapon's live attack speed, 0 for other items.
+        /// </summary>
+        protected virtual float GetCooldown()
+        {
+            if (!(_instancedItem.ItemData is InventoryWeaponData weaponData))
+            {
+                return 0f;
+            }
+
+            _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
+            return _weaponStats.GetWeaponAttackSpeed(weaponData, _instancedItem.Rarity, _instancedItem);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NORDEVEX
+{
+    public enum LightEffectID
+    {
+        Default,
+    }
+}

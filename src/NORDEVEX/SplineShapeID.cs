@@ -1,0 +1,10 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Key of a spline shape in the WeaponSplineShapeManifest.
+    /// </summary>
+    public enum SplineShapeID
+    {
+        None
+    }
+}

@@ -1,0 +1,45 @@
+/// <summary>
+/// The character stats that power-ups, perks and resolvers add to. None and its aliases mark "no
+/// stat" (an unset scale, a stat row not tied to a power-up).
+/// </summary>
+public enum PowerUpStatID
+{
+    None = 0,
+    NONE = None,
+    Undefined = None,
+    Empty = None,
+    HealHP,
+    Recovery,
+    LifeSteal,
+    Armor,
+    Dodge,
+    MoveSpeed,
+    Attackspeed,
+    Damage,
+    FlatDamage,
+    BasicDamagePower,
+    IncreaseBasicDamagePower,
+    IncreaseDamagePowerBonus,
+    MeleePower,
+    ProjectilePower,
+    MagicPower,
+    StrengthScale,
+    DexterityScale,
+    MagicScale,
+    Curse,
+    Revival,
+    ShieldCapacity,
+    MaxShieldValue,
+    PierceDamageReduction,
+    HeroScaleBonus,
+    EnemyAmount,
+    EliteCount,
+    EliteSpawnChance,
+    goldPercentBonus,
+    MoreMoneyFromEverything,
+    Piece,
+    StartMagnet,
+    StartDefense,
+    StartPower,
+    DynamicValue
+}
