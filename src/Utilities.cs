@@ -13,7 +13,7 @@ public static class Utilities
     /// <summary>
     /// An empty list gives "". Otherwise the translated terms are joined with ", ".
     /// </summary>
-    public static string TagString(List<string> tagkeys)
+    public static string TagString(this List<string> tagkeys)
     {
         string tagsString = "";
         if (tagkeys.Count > 0)

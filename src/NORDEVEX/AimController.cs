@@ -94,7 +94,7 @@ namespace NORDEVEX
             {
                 _inputMode.InputMode = GameControlState.MouseKeyboard;
 
-                cursor.HideCursor();
+                cursor.HideCursor(true);
             }
 
             if (!cursor.gameObject.activeSelf) return;

@@ -622,12 +622,12 @@ namespace NORDEVEX
             };
             // Without an indicator, this holds a default Entity, which UpdateIndicators skips
             // because Exists is false for it.
-            Indicator ind = new Indicator(new Entity(), config, spawnDelay, spawnPos, isBoss, canMarkEnemy : canMarkEnemy, hasNotIndicator : !hasIndicator);
+            Indicator ind = new Indicator(new Entity(), config, spawnDelay, spawnPos, isBoss, canMarkEnemy : canMarkEnemy, isSummonEntity : !hasIndicator);
             if (hasIndicator) {
                 var instantiatedIndicator = entityManager.Instantiate(indicatorEntity);
                 entityManager.SetComponentData(instantiatedIndicator, new Translation()
                     {Value = spawnPos + new Vector3(0, indicatorHeight, 0)});
-                ind = new Indicator(instantiatedIndicator, config, spawnDelay, spawnPos, isBoss, canMarkEnemy : canMarkEnemy, hasNotIndicator : hasIndicator);
+                ind = new Indicator(instantiatedIndicator, config, spawnDelay, spawnPos, isBoss, canMarkEnemy : canMarkEnemy, isSummonEntity : !hasIndicator);
             }
             
             indicators.Add(ind);

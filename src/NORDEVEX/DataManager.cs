@@ -172,7 +172,7 @@ namespace NORDEVEX
         /// <summary>
         /// Add materials but negative value need to calculate to make it to positive if needed.
         /// </summary>
-        public void AddMaterial(int m1, int m2)
+        public void AddMaterial(int m1, int m2 = 0)
         {
             _globalGameData.material1 += m1;
             _globalGameData.material2 += m2;

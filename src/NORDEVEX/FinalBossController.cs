@@ -286,11 +286,9 @@ namespace NORDEVEX
             }
             else if (finalBossData.Count > 1)
             {
-                // UnityEngine.Random.Range with int bounds excludes the upper bound, so with three
-                // entries this picks index 0 or 1 and the last entry is never chosen. With exactly
-                // one entry the count-1 branch above sets index 0; with an empty list the index
-                // stays -1 and the next line throws.
-                _indexBossData = UnityEngine.Random.Range(0, finalBossData.Count - 1);
+                // UnityEngine.Random.Range with int bounds excludes the upper bound, so every entry
+                // can be picked. With an empty list the index stays -1 and the next line throws.
+                _indexBossData = UnityEngine.Random.Range(0, finalBossData.Count);
             }
             
             // Only the SetFirst attack set loads a sword skill config; for other sets

@@ -48,9 +48,17 @@ namespace NORDEVEX
         /// <summary>
         /// Name of an item tag, e.g. "Item_Tag_Sword"; the negated form ("not a sword") adds "_Not".
         /// </summary>
-        public static string GetItemTag(string tagID, bool notContain = false)
+        public static string GetItemTag(this string tagID, bool notContain = false)
         {
             return "Item_Tag_" + tagID + (notContain ? NotSuffix : "");
+        }
+
+        /// <summary>
+        /// Requirement text of an unlock condition, e.g. "COND_Requirement_NumberItemTag".
+        /// </summary>
+        public static string GetRequirementDes(this ConditionUnlock conditionUnlock)
+        {
+            return "COND_Requirement_" + conditionUnlock;
         }
 
         /// <summary>

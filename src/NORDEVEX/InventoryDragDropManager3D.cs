@@ -164,7 +164,7 @@ namespace NORDEVEX
             {
                 if (CheckTargetInventoryGrid(sourceInventoryGrid,placedItem,_controllerCurrentGridOrigin,revert))
                 {
-                    sourceInventoryGrid.PlaceItem(heldInstancedItem, _controllerCurrentGridOrigin, _direction);
+                    sourceInventoryGrid.PlaceItem(heldInstancedItem, _controllerCurrentGridOrigin, _direction, false);
                     placed = true;
 
                     _inventoryMovement.SetCurrentRegionInventory(_controllerCurrentGridOrigin);
@@ -184,7 +184,7 @@ namespace NORDEVEX
 
                 if (isTempItem && CheckTargetInventoryGrid(targetInventoryGrid, placedItem, revert, out realGridPosition)) // isTemp
                 {
-                    targetInventoryGrid.PlaceItem(heldInstancedItem, realGridPosition, _direction);
+                    targetInventoryGrid.PlaceItem(heldInstancedItem, realGridPosition, _direction, false);
                     
                     purchased = true;
                     
@@ -195,7 +195,7 @@ namespace NORDEVEX
                 else if (!isTempItem && CheckTargetInventoryGrid(targetInventoryGrid, placedItem, revert, out realGridPosition) && 
                          _inventoryManager.CheckCanPurchaseItem(placedItem.InstancedItem, true)) // is Grid
                 {
-                    targetInventoryGrid.PlaceItem(heldInstancedItem, realGridPosition, _direction);
+                    targetInventoryGrid.PlaceItem(heldInstancedItem, realGridPosition, _direction, false);
                     
                     purchased = true;
                     
@@ -206,7 +206,7 @@ namespace NORDEVEX
             }
             else if (CheckTargetInventoryGrid(targetInventoryGrid, placedItem, revert, out realGridPosition))
             {
-                targetInventoryGrid.PlaceItem(heldInstancedItem, realGridPosition, _direction);
+                targetInventoryGrid.PlaceItem(heldInstancedItem, realGridPosition, _direction, false);
                 
                 placed = true;
             }
@@ -250,7 +250,7 @@ namespace NORDEVEX
                 {     
                     if (!isTempItem) // is not tempItem
                     {
-                        sourceInventoryGrid.PlaceItem(heldInstancedItem, placedItem.GridOrigin, placedItem.Direction);
+                        sourceInventoryGrid.PlaceItem(heldInstancedItem, placedItem.GridOrigin, placedItem.Direction, false);
                     }
                     else if (!_inventoryMovement.IsMouseStartDrag) 
                     {

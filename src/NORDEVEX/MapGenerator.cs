@@ -1184,7 +1184,7 @@ namespace NORDEVEX
             {
                 PieceData elevatorPieceData = mapPiecesData.GetPieceDataByID(PieceID.Elevator);
 
-                List<PiecePrefabData> piecesPrefabData        = elevatorPieceData.GetPiecePrefabDataSet(dataSetID).piecesPrefabData;
+                List<PiecePrefabData> elevatorPiecesPrefabData        = elevatorPieceData.GetPiecePrefabDataSet(dataSetID).piecesPrefabData;
                 // The elevator row is 2 on rooms at least 8 long and 1 otherwise.
                 int         yIndex                  = lenght >= 8 ? 2 : 1;
                 int         xThird                  = Mathf.FloorToInt(width / 3f);
@@ -1203,7 +1203,7 @@ namespace NORDEVEX
 
                 // Each elevator prefab entry writes the same anchor cell, so the last entry in the
                 // list is the one kept.
-                foreach (PiecePrefabData pieceData in piecesPrefabData)
+                foreach (PiecePrefabData pieceData in elevatorPiecesPrefabData)
                 {
                     Vector3 pickPosition = new Vector3(xIndex, yIndex, 0);
 
@@ -2098,7 +2098,7 @@ namespace NORDEVEX
                 {
                     for (int k = 0; k < height; k++)
                     {
-                        Vector3 key = new Vector3(i, j, k);
+                        Vector3 positionKey = new Vector3(i, j, k);
 
                         if ((i == 0     && numberHeightWallUp    > 0 && k < numberHeightWallUp)         ||
                             (i == width && numberHeightWallDown  > 0 && k < numberHeightWallDown)       ||
@@ -2131,12 +2131,12 @@ namespace NORDEVEX
 
                             if (haveKey)
                             {
-                                positionEdgePick.Add(key, side);
+                                positionEdgePick.Add(positionKey, side);
                             }
                         }
                         else if (k == 0)
                         {
-                            positionMiddle.Add(key);
+                            positionMiddle.Add(positionKey);
 
                             // Each middle cell also adds a 4 by 4 block of points from its corner
                             // to pathPositionCenter. Neighbouring blocks overlap, so the list
@@ -2146,7 +2146,7 @@ namespace NORDEVEX
                             {
                                 for (int y = 0; y < 4; y++)
                                 {
-                                    Vector3 tempKey = new Vector3(key.x + x, key.y + y);
+                                    Vector3 tempKey = new Vector3(positionKey.x + x, positionKey.y + y);
                                     pathPositionCenter.Add(tempKey);
                                 }
                             }

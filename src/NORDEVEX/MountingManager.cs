@@ -96,7 +96,7 @@ namespace NORDEVEX {
 			}
 		}
 
-		public void ConfigureCapacity(int capacity, bool clear) {
+		public void ConfigureCapacity(int capacity, bool clear = true) {
 			if(clear) {
 				ClearSlots();
 			}

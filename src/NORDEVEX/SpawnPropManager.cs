@@ -236,7 +236,7 @@ namespace NORDEVEX
                                 spawnObject.transform.name = propData.name + " " + worldPosition;
                                 if (propData.modColor && _handler != null)
                                 {
-                                    _handler.ProcessProp(spawnObject, ref propData);
+                                    _handler.ProcessProp(spawnObject, in propData);
                                 }
                             }
 

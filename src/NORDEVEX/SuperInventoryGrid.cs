@@ -234,7 +234,7 @@ namespace NORDEVEX
             {
                 if (colorScheme != null)
                 {
-                    _grid[gridPositionList[i]].UpdateTierStyle(colorScheme.cellSchemes, item.Rarity);
+                    _grid[gridPositionList[i]].UpdateTierStyle(colorScheme.cellSchemes, item.Rarity, false);
                 }
                 _grid[gridPositionList[i]].PlacedItem = placedItem;
             }

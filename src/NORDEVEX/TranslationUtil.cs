@@ -135,7 +135,7 @@ public class TranslationUtil {
         return behaviorRoutine.Description();
     }
 
-    public static string GetTermDescription(InventoryItemData itemData, InstancedItem instancedItem, UITooltipStyleManifest manifest = null, IWeaponStatProvider statProvider = null, bool realValue = true) {
+    public static string GetTermDescription(InventoryItemData itemData, InstancedItem instancedItem = null, UITooltipStyleManifest manifest = null, IWeaponStatProvider statProvider = null, bool realValue = true) {
         string text = GetTermTranslationSafe(I2TermsUtility.GetItemDescription(itemData.ItemID));
         // A failed lookup comes back from GetTermTranslationSafe wrapped in "[...]". The item's
         // own description is used instead, but only when it has one. Otherwise the bracketed key

@@ -85,7 +85,8 @@ namespace NORDEVEX
     [System.Serializable]
     public enum AttackSet
     {
-        SwordWeapon
+        SwordWeapon,
+        SetFirst = SwordWeapon
     }
     [System.Serializable]
     public struct AttackSetData

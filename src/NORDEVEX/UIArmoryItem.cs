@@ -266,7 +266,7 @@ namespace NORDEVEX
                 builder.AddSpacer();
 
                 // Every stat is taken at the tier for this instance's rarity.
-                var damage = data.damage.GetTieredDamage(_instancedItem.Rarity);
+                var damage = InventoryItemData.GetTieredDamage(data.damage, _instancedItem.Rarity);
                 // All bonus values here are zero, so each line shows the tiered base value with no
                 // bonus.
                 float damageBonus = 0f;
@@ -274,7 +274,7 @@ namespace NORDEVEX
                 builder.AddLine($"{powerAttackText}: {(int)damage.baseDamage}", UILineStyle.Default);
 
                 // attack speed
-                float finalAtkSpeed = data.attackSpeed.GetTieredValue(_instancedItem.Rarity);
+                float finalAtkSpeed = InventoryItemData.GetTieredValue(data.attackSpeed, _instancedItem.Rarity);
 
                 float atkSpeedBonus = 0f;
 
@@ -290,20 +290,20 @@ namespace NORDEVEX
                 builder.AddStatLine(attackSpeedText, (finalAtkSpeed + atkSpeedBonus), atkSpeedBonus, "s");
 
                 // crit chance
-                float finalCritChance = data.critChance.GetTieredValue(_instancedItem.Rarity);
+                float finalCritChance = InventoryItemData.GetTieredValue(data.critChance, _instancedItem.Rarity);
                 float critChanceBonus = 0f;
 
                 // The fraction is shown as a truncated percent: 0.155 shows 15.
                 builder.AddStatLine(critChanceText, (int)((finalCritChance + critChanceBonus) * 100), critChanceBonus * 100, "%");
 
                 // BONUS CRIT MODIFIER
-                float finalBonusCritModifier = data.critModifier.GetTieredValue(_instancedItem.Rarity);
+                float finalBonusCritModifier = InventoryItemData.GetTieredValue(data.critModifier, _instancedItem.Rarity);
                 float bonusCritModifierBonus = 0f;
 
                 builder.AddStatLine(bonusCritModifierText, (int)((finalBonusCritModifier + bonusCritModifierBonus) * 100), bonusCritModifierBonus * 100, "%");
 
                 //range
-                float finalRange = data.range.GetTieredValue(_instancedItem.Rarity);
+                float finalRange = InventoryItemData.GetTieredValue(data.range, _instancedItem.Rarity);
                 float rangeBonus = 0f;
 
                 // Range is shown at one tenth: 45 shows 4.5.
@@ -313,8 +313,8 @@ namespace NORDEVEX
                 
                 var powerupList = new List<ItemPowerUp>();
 
-                builder.AppendStatLine(_instancedItem, powerupList, ItemStatID.RequireGemSlot);
-                builder.AppendStatLine(_instancedItem, powerupList, ItemStatID.ManaRegen);
+                TooltipBuilder.AppendStatLine(builder, _instancedItem, powerupList, ItemStatID.RequireGemSlot);
+                TooltipBuilder.AppendStatLine(builder, _instancedItem, powerupList, ItemStatID.ManaRegen);
                 #endregion
             }
             else

@@ -100,7 +100,7 @@ namespace NORDEVEX
                     }
                     else
                     {
-                        _armoryRoomTooltipManager.GetTooltip().Hide(instanced: false);
+                        _armoryRoomTooltipManager.GetTooltip().Hide(disable: false);
                         _armoryRoomTooltipManager.CurrentItemData = null;
                     }
                     _armoryRoomManagementScreen.ArmoryShopGrid.ArmoryShopHighlighter.UnPin();

@@ -31,7 +31,7 @@ namespace NORDEVEX
         [SerializeField] private Transform promptContainer;
         [SerializeField] private InventoryLevelUpController uiLevelupController;
         [SerializeField] private NORDEVEX.UI.InventoryCombiner inventoryCombiner;
-        [SerializeField] private NORDEVEX.UI.UIStatPanel uiStatPanel;
+        [SerializeField] private UIStatPanel uiStatPanel;
         [SerializeField] private InventoryMovement inventoryMovement;
         [SerializeField] private NORDEVEX.UI.UITransitionController transitionController;
         private IShopItem3DProvider _shopItem3DProvider;
@@ -142,13 +142,13 @@ namespace NORDEVEX
                 additionalPricingModifier += purchaseCount * item.ItemData.inflationRate;
                 // This is rounded to whole gold before any HP conversion, so the conversion always
                 // starts from an integer price.
-                float consumableFinalPrice = Mathf.RoundToInt(basePrice * additionalPricingModifier * consumablePriceConsumableModifier);
+                int consumableFinalPrice = Mathf.RoundToInt(basePrice * additionalPricingModifier * consumablePriceConsumableModifier);
                 
                 return Mathf.RoundToInt(_characterStatProvider.CanPayHpToBuyItem ? _characterStatProvider.GetNumberHpConvertFromPrice(consumableFinalPrice) : consumableFinalPrice);
             }
             else
             {
-                float priceNonConsumable = Mathf.RoundToInt(basePrice * additionalPricingModifier);
+                int priceNonConsumable = Mathf.RoundToInt(basePrice * additionalPricingModifier);
                 return Mathf.RoundToInt(_characterStatProvider.CanPayHpToBuyItem ? _characterStatProvider.GetNumberHpConvertFromPrice(priceNonConsumable) : priceNonConsumable);
             }
         }

@@ -1050,7 +1050,7 @@ namespace NORDEVEX.UI
                     if (!dynamicItemPowerUpInjector.addItemPowerUp)
                     {
                         var powerUp =
-                            dynamicItemPowerUpInjector.GetInjectValue(instancedItem);
+                            dynamicItemPowerUpInjector.GetInjectValue(instancedItem, instancedItem);
                         localPowerUps.Add(new Powerup
                         {
                             powerupStatID = dynamicItemPowerUpInjector.powerupStatID,

@@ -49,7 +49,7 @@ namespace NORDEVEX.UI
                 UIGridSlotBackground slot = GameObject.Instantiate<UIGridSlotBackground>(cellPrefab, backgroundContainerTransform);
                 slot.gameObject.name = $"Slot_{x}_{y}";
                 bool isAvailable =
-                    inventoryType == InventoryTypes.Backpack
+                    inventoryType == InventoryGridType.PlayerInventory
                     && IsAvailable(x, y, mask);
 
                 return new GridSlot(grid, x, y, new GridSlotViewCanvas(slot), isAvailable, cellSize);

@@ -102,38 +102,38 @@ namespace NORDEVEX.UI
         /// is above 1. For example, 3 projectiles against 2 gives "x3" and "x2", and a count of 1
         /// leaves an empty marker.
         /// </summary>
-        public void AddStatLine(string statName, float value, float bonus, string prefix, float originalValue = 0, bool isInInventory = false, WeaponStatType type = WeaponStatType.None, float realWpProjectiles = 0, float originalWpProjectiles = 0)
+        public void AddStatLine(string itemName, float value, float addition, string suffix = "", float baseValue = 0, bool isBaseDamage = false, WeaponStatType weaponStatType = WeaponStatType.None, float projectile = 0, float intrinsicValue = 0)
         {
-            WeaponStatFormat weaponStatFormat = (type == WeaponStatType.None)
-                ? new WeaponStatFormat(type, "")
-                : _weaponStatFormatManifest.GetWeaponStatFormat(type);
-            var statLine = new FormatLineStat(value, originalValue, prefix, weaponStatFormat);
+            WeaponStatFormat weaponStatFormat = (weaponStatType == WeaponStatType.None)
+                ? new WeaponStatFormat(weaponStatType, "")
+                : _weaponStatFormatManifest.GetWeaponStatFormat(weaponStatType);
+            var statLine = new FormatLineStat(value, baseValue, suffix, weaponStatFormat);
             Color color = GetColorStat(statLine.reviewBonusStat);
             bool tempIsBonus = statLine.isBonus;
 
             // Gaining projectiles makes an inventory stat read as a positive bonus, even when the
             // value itself did not change.
-            if ((realWpProjectiles > originalWpProjectiles)&& isInInventory && !tempIsBonus)
+            if ((projectile > intrinsicValue)&& isBaseDamage && !tempIsBonus)
             {
                 color = GetColorStat(ReviewBonusStat.Positive);
                 tempIsBonus = true;
             }
             string valueString = tempIsBonus
-                ? statLine.ToString(color, _styleManifest.colorPanelTextStatColor, originalWpProjectiles >= 1)
-                : statLine.ToString(_styleManifest.colorTextStatValue,originalWpProjectiles>=1);
+                ? statLine.ToString(color, _styleManifest.colorPanelTextStatColor, intrinsicValue >= 1)
+                : statLine.ToString(_styleManifest.colorTextStatValue,intrinsicValue>=1);
             // Outside the inventory, any bonus formatting is thrown away. The plain value is shown
             // in the stat's number format, and only the {1} marker is kept.
-            if (!isInInventory) 
+            if (!isBaseDamage) 
             {
-                string strType = (type == WeaponStatType.None) ? "" : this.WeaponStatFormatManifest.GetWeaponStatFormat(type).typeFormat;
-                valueString = "<color=#" + RGUtility.ColorToHex(this._styleManifest.colorTextStatValue) + ">" + value.ToString(strType) + "{1}" + prefix;
+                string strType = (weaponStatType == WeaponStatType.None) ? "" : this.WeaponStatFormatManifest.GetWeaponStatFormat(weaponStatType).typeFormat;
+                valueString = "<color=#" + RGUtility.ColorToHex(this._styleManifest.colorTextStatValue) + ">" + value.ToString(strType) + "{1}" + suffix;
             }
             // Replace happens here rather than through string.Format, because the text can contain
             // other braces from colour tags and the stat format.
-            valueString = (originalWpProjectiles > 1) ? valueString.Replace("{1}", string.Format("x{0}", originalWpProjectiles)) : valueString.Replace("{1}", "");
-            valueString = (realWpProjectiles > 1) ? valueString.Replace("{0}", string.Format("x{0}", realWpProjectiles)) : valueString.Replace("{0}", "");
+            valueString = (intrinsicValue > 1) ? valueString.Replace("{1}", string.Format("x{0}", intrinsicValue)) : valueString.Replace("{1}", "");
+            valueString = (projectile > 1) ? valueString.Replace("{0}", string.Format("x{0}", projectile)) : valueString.Replace("{0}", "");
             string text = "<color=#"
-                          + RGUtility.ColorToHex(this._styleManifest.colorTextStatLabel) + ">" + statName + ": "
+                          + RGUtility.ColorToHex(this._styleManifest.colorTextStatLabel) + ">" + itemName + ": "
                           + valueString;
             AddLine(text, UILineStyle.Default);
         }
@@ -157,7 +157,7 @@ namespace NORDEVEX.UI
             }
         }
 
-        public void AddLine(string text, UILineStyle lineStyle)
+        public void AddLine(string text, UILineStyle lineStyle = UILineStyle.Default)
         {
             // Only Description lines get a colour prefix. Any other style keeps the caller's
             // markup untouched.
@@ -202,7 +202,7 @@ namespace NORDEVEX.UI
         /// The "+" sign is added after formatting, so -5 shows as "-5" and 5 as "+5". Zero gets no
         /// sign.
         /// </summary>
-        public void AddFormattedStatLine(string text, Powerup powerup, StatDisplayMode displayMode, UILineStyle lineStyle)
+        public void AddFormattedStatLine(string text, Powerup powerup, StatDisplayMode displayMode, UILineStyle lineStyle = UILineStyle.Default)
         {
             string statText = "";
             switch (displayMode)
@@ -299,7 +299,7 @@ namespace NORDEVEX.UI
             AddLine("<color=#" + RGUtility.ColorToHex(color) + ">" + statText + "</color>" + " " + text, lineStyle);
         }
 
-        public void AddSpacer(int spacerHeight)
+        public void AddSpacer(int spacerHeight = 16)
         {
             _lines.Add(new UILine()
                 {

@@ -82,13 +82,13 @@ namespace NORDEVEX.UI
                     string suffix = DifficultyCustomData.GetSuffix(modifierEnum);
                     // Values are stored as fractions; 0.25 shows as "+25%" and -0.1 as "-10%",
                     // since the minus sign comes from the number itself.
-                    AddPerkLine(key: describeTranslated,
+                    AddPerkLine(text: describeTranslated,
                         value: formatNumber + Mathf.RoundToInt(modifierValue * 100).ToString() + suffix,
-                        isPositive: isPositive,
-                        isTextCustom: false,
-                        isCostColorSecondary: false,
-                        isImageCustomColorSecondary: true,
-                        panelTransform: panelTransform);
+                        isPositivePerk: isPositive,
+                        formatNumber: false,
+                        isUnlockCondition: false,
+                        isModifier: true,
+                        newTransform: panelTransform);
                 }
             }
             else

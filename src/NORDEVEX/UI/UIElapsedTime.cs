@@ -111,7 +111,7 @@ namespace NORDEVEX.UI
             if (_levelSpawner.IsTimeLimitLevel)
             {
                 // Clamped at zero so an overrun shows 0:00 rather than negative time.
-                double secondsRemaining = Mathf.Max((float) (_levelSpawner.GetTimeLimit - totalSeconds), 0.0F);
+                float secondsRemaining = Mathf.Max((float) (_levelSpawner.GetTimeLimit - totalSeconds), 0.0F);
                 ticks = TimeSpan.TicksPerSecond * secondsRemaining;
 
                 if (secondsRemaining < playAudioAtSeconds && _stateMachine.CurrentState == AudioState.NotPlay && _levelSpawner.IsLevelStarted && _isAudioStartable)

@@ -705,7 +705,7 @@ namespace NORDEVEX.UI
                 }
 
                 _toolTip3D = childObject.AddComponent<UIItemToolTip3D>();
-                _toolTip3D.Setup(_instancedItem, this);
+                _toolTip3D.Setup(_instancedItem, this, _isTempItem);
                 AddEvent();
 
                 var boxcollider = childObject.AddComponent<BoxCollider>();

@@ -558,9 +558,9 @@ namespace NORDEVEX.UI
                         
                         //effect Speed buffs to weapon
                         var localList = new List<ItemPowerUp>();
-                        builder.AppendStatLine(_instancedItem, localList, ItemStatID.Buffduration);
-                        builder.AppendStatLine(_instancedItem, localList, ItemStatID.Buffinterval);
-                        builder.AppendStatLine(_instancedItem, localList, ItemStatID.BuffDurationPerInterval);
+                        TooltipBuilder.AppendStatLine(builder, _instancedItem, localList, ItemStatID.Buffduration);
+                        TooltipBuilder.AppendStatLine(builder, _instancedItem, localList, ItemStatID.Buffinterval);
+                        TooltipBuilder.AppendStatLine(builder, _instancedItem, localList, ItemStatID.BuffDurationPerInterval);
                         
                     }
                     else //blockItem

@@ -577,7 +577,7 @@ namespace NORDEVEX.UI
 			{
 				if (currentType != StartingButtonType.Difficulty)
 				{
-					_uiStartingItemPanel.ShowTooltip(false);
+					_uiStartingItemPanel.ShowTooltip(false, false);
 					HideAllPanel();
 					if (isPress)
 					{
