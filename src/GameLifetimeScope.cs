@@ -107,19 +107,20 @@ public class GameLifetimeScope : CoreLifetimeScope
         builder.RegisterInstance(autoSpawnManager).AsImplementedInterfaces();
         builder.RegisterInstance(soundManager).AsImplementedInterfaces();
         builder.RegisterInstance(impactManager).AsImplementedInterfaces();
-        builder.RegisterInstance(inventoryDragDropManager).AsImplementedInterfaces();
+        builder.RegisterInstance(inventoryDragDropManager).AsImplementedInterfaces().AsSelf();
         builder.RegisterInstance(mapGenerator).AsImplementedInterfaces();
         builder.RegisterInstance(lightEffectManager).AsImplementedInterfaces();
         builder.RegisterInstance(breakableDropRuleProcessor).AsImplementedInterfaces();
-        // These explicit As<> registrations expose only the named interface. Any other interface
-        // on these components cannot be resolved from this scope.
+        // These explicit As<> registrations expose only the named interface (and the class itself
+        // where callers resolve it by class). Any other interface on these components cannot be
+        // resolved from this scope.
         builder.RegisterInstance(playerDamageNumber).As<IDamageNumberProvider>();
         builder.RegisterInstance(breakablePropManager).As<IBreakablePropManager>();
-        builder.RegisterInstance(chestSpawner).As<IChestSpawner>();
+        builder.RegisterInstance(chestSpawner).As<IChestSpawner>().AsSelf();
         builder.RegisterInstance(spawnPropManager).As<ISpawnPropManager>();
         builder.RegisterInstance(inventoryMovement).As<IInventoryMovement>();
         builder.RegisterInstance(inventoryHighlighter).As<IInventoryHighlighter>();
-        builder.RegisterInstance(cursorManager).As<ICursorManager>();
+        builder.RegisterInstance(cursorManager).As<ICursorManager>().AsSelf();
         builder.RegisterInstance(trapManager).As<ITrapManager>();
         builder.RegisterInstance(dotweenECSCleaner).As<IDOTweenECSCleaner>();
         builder.RegisterInstance(shopPosition).As<IShopItem3DProvider>();
