@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Unity.Entities;
 using UnityEngine;
 
@@ -11,10 +10,6 @@ namespace NORDEVEX
     {
         void Initialize();
         Entity ConvertEntity(GameObject entityPrefab);
-        Entity ConvertManagedEntity(GameObject entityPrefab);
-        void ClearManagedEntities();
         Entity GetConvertedEntityProp(EntityPropID entityPropID);
-        List<ConvertedStatusIndicator> GetConvertedStatusIndicators();
-        void SpawnEntityProp(EntityPropID prop, float radius, float y = 3f);
     }
 }

@@ -1,13 +1,11 @@
-using Unity.Mathematics;
 
 namespace NORDEVEX
 {
     /// <summary>
-    /// Trap counts per level and the damage entities a trap casts.
+    /// Trap counts per level.
     /// </summary>
     public interface ITrapManager
     {
         int GetTrapCount(int level);
-        void SpawnSpikesCasting(TrapID trapID, float3 position, quaternion rot);
     }
 }
