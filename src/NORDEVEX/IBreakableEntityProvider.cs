@@ -1,12 +1,10 @@
 namespace NORDEVEX
 {
     /// <summary>
-    /// Rolls what a broken prop drops and gives the settings of each drop type.
+    /// The settings of each type of drop that a broken prop leaves.
     /// </summary>
     public interface IBreakableEntityProvider
     {
-        BreakableEntityType GetRandomType();
-        float GetAttractDistance(BreakableEntityType breakableEntityType);
         BreakablePropID GetBreakableEntityTypeData(BreakableEntityType breakableEntityType);
     }
 }

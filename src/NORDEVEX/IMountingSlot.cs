@@ -9,7 +9,6 @@ namespace NORDEVEX
     {
         bool IsFree { get; }
         Transform Transform { get; }
-        Transform MountedItemTransform { get; }
         Transform ItemTransform { get; }
         InstancedItem InstancedItem { get; }
     }

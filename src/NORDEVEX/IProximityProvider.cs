@@ -1,6 +1,5 @@
 using Unity.Collections;
 using Unity.Mathematics;
-using UnityEngine;
 
 namespace NORDEVEX
 {
@@ -14,9 +13,5 @@ namespace NORDEVEX
 
         NativeList<CachedTarget> NearestPriorityCachedTargets(int priority, float minDistance, float maxDistance,
             int maxResults = 0, Allocator allocatorType = Allocator.TempJob);
-
-        void AddProximitySpot(Vector3 position, float radius, int priority, float maxCooldown);
-
-        NativeList<Target> NearestTargetsAroundLocation(float3 location, float minRadius, float radius, int targetCount);
     }
 }

@@ -1,6 +1,3 @@
-using Unity.Collections;
-using Unity.Mathematics;
-
 namespace NORDEVEX
 {
     /// <summary>
@@ -8,14 +5,5 @@ namespace NORDEVEX
     /// </summary>
     public interface ISharedLinkManager
     {
-        /// <summary>
-        /// Applies the frame's hits on linked units to their shared pools.
-        /// </summary>
-        void ProcessHealthLinkHits(NativeList<HealthLinkHit> hits);
-
-        /// <summary>
-        /// Creates a link with the total health, returning its ID.
-        /// </summary>
-        int CreateHealthLink(float totalHealth, float3 position, BuffDomainType buffDomainType, float buffDomainRadius);
     }
 }

@@ -1,4 +1,3 @@
-
 namespace NORDEVEX
 {
     /// <summary>

@@ -1,12 +1,10 @@
 namespace NORDEVEX
 {
     /// <summary>
-    /// The players of the hero's equipped weapons: rebuilding them from the inventory and removing
-    /// them.
+    /// The players of the hero's equipped weapons: rebuilt from the inventory.
     /// </summary>
     public interface IWeaponPlayerManager
     {
         void SynchronizeWeapons();
-        void ClearWeaponPlayers();
     }
 }

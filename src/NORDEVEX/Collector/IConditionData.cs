@@ -5,7 +5,6 @@ namespace NORDEVEX.Collector
     /// </summary>
     public interface IConditionData
     {
-        bool Unlocked { get; }
         Condition Condition { get; }
         UnlockableScriptableObject UnlockItem { get; }
     }
