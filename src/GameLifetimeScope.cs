@@ -107,7 +107,7 @@ public class GameLifetimeScope : CoreLifetimeScope
         builder.RegisterInstance(autoSpawnManager).AsImplementedInterfaces();
         builder.RegisterInstance(soundManager).AsImplementedInterfaces();
         builder.RegisterInstance(impactManager).AsImplementedInterfaces();
-        builder.RegisterInstance(inventoryDragDropManager).AsImplementedInterfaces().AsSelf();
+        builder.RegisterInstance(inventoryDragDropManager).AsImplementedInterfaces().As<InventoryDragDropManager>();
         builder.RegisterInstance(mapGenerator).AsImplementedInterfaces();
         builder.RegisterInstance(lightEffectManager).AsImplementedInterfaces();
         builder.RegisterInstance(breakableDropRuleProcessor).AsImplementedInterfaces();
