@@ -19,6 +19,7 @@ namespace Game.Tests
         private InventoryDragDropManager3D _dragDrop;
         private InventoryLevelUpController _levelUp;
         private InventoryMovement _movement;
+        private UIInventoryManagementScreen _screen;
         private Camera _camera;
 
         /// <summary>
@@ -132,6 +133,7 @@ namespace Game.Tests
                 var inventoryScreen = screen.AddComponent<UIInventoryManagementScreen>();
                 Set(inventoryScreen, "characterInventoryGrid", _grid);
                 inventoryScreen.enabled = false;
+                _screen = inventoryScreen;
                 _movement = screen.AddComponent<InventoryMovement>();
                 _movement.enabled = false;
                 Set(_movement, "uIInventoryManagementScreen", inventoryScreen);
@@ -242,6 +244,78 @@ namespace Game.Tests
             Assert.False(_grid.PlaceItem(refused, new Vector2Int(4, 3), Dir.Down, true));
             Assert.True(_grid.PlaceItem(refused, new Vector2Int(1, 2), Dir.Down, true));
             Assert.Equal(3, _grid.PlacedItems.Count);
+        }
+
+        [Fact]
+        public void ShapedItemCoversOnlyTheCellsOfItsMask()
+        {
+            LoadScene(Mask(3, 2));
+            // An L of three cells in a 2 x 2 box: the top right cell is left out.
+            var shape = ScriptableObject.CreateInstance<ScriptableMask>();
+            shape.mask = new bool[2, 2];
+            shape.mask[0, 0] = shape.mask[0, 1] = shape.mask[1, 1] = true;
+            var hook = Weapon("Hook", 2, 2);
+            hook.hasMask = true;
+            hook.mask = shape;
+            var dagger = Place(Weapon("Dagger", 1, 1), 2, 2);
+
+            var placed = Place(hook, 1, 1);
+
+            Assert.Same(placed.InstancedItem, At(1, 1));
+            Assert.Same(placed.InstancedItem, At(2, 1));
+            Assert.Same(placed.InstancedItem, At(1, 2));
+            Assert.Same(dagger.InstancedItem, At(2, 2));
+        }
+
+        [Fact]
+        public void BoughtItemIsInsertedWhereItFitsInSomeDirectionAndNowhereWhenFull()
+        {
+            LoadScene(Mask(3, 2));
+            var dagger = Weapon("Dagger", 1, 1);
+            var sword = Weapon("Sword", 2, 1);
+            foreach (var cell in new[] { (1, 1), (2, 1), (1, 2), (2, 2) })
+            {
+                Place(dagger, cell.Item1, cell.Item2);
+            }
+
+            // Only the column x = 3 is left, so the sword must stand upright there.
+            var insert = _screen.FindInsertPosition(sword);
+
+            Assert.Equal(new Vector2Int(3, 1), insert.position);
+            Assert.Equal(Dir.Right, insert.dir);
+
+            Place(dagger, 3, 1);
+            Assert.Null(_screen.FindInsertPosition(sword));
+        }
+
+        [Fact]
+        public void StartingItemsArePackedIntoTheOpenCellsAllOrNone()
+        {
+            LoadScene(Mask(3, 2));
+            var bow = Weapon("Bow", 3, 1);
+            Set(bow, "itemID", ItemID.Test);
+            var ring = Weapon("Ring", 1, 1);
+            Set(ring, "itemID", ItemID.ItemNil);
+            var manifest = ScriptableObject.CreateInstance<InventoryItemManifest>();
+            manifest.items.AddRange(new InventoryItemData[] { bow, ring });
+            InventoryGridHelper helper = null;
+            EngineLoop.Load(() =>
+            {
+                helper = _grid.gameObject.AddComponent<InventoryGridHelper>();
+                Set(helper, "inventoryGrid", _grid);
+                Set(helper, "inventoryItemManifest", manifest);
+            });
+
+            // Two bows and a ring need seven of the six open cells: nothing is placed.
+            Assert.False(helper.InsertItemsSmart(new List<(ItemID, ItemRarity)> { (ItemID.Test, ItemRarity.Common), (ItemID.Test, ItemRarity.Common), (ItemID.ItemNil, ItemRarity.Common) }));
+            Assert.Empty(_grid.PlacedItems);
+
+            Assert.True(helper.InsertItemsSmart(new List<(ItemID, ItemRarity)> { (ItemID.ItemNil, ItemRarity.Rare), (ItemID.Test, ItemRarity.Common) }));
+
+            Assert.Equal(2, _grid.PlacedItems.Count);
+            Assert.Equal(4, _grid.Grid.AllCellsWhere(c => c.HasPlacedItem).Count());
+            Assert.All(_grid.Grid.AllCellsWhere(c => c.HasPlacedItem), cell => Assert.False(_grid.Grid[cell].IsLocked));
+            Assert.Equal(ItemRarity.Rare, _grid.PlacedItems.Single(p => p.ItemData == ring).InstancedItem.Rarity);
         }
 
         [Fact]
