@@ -257,14 +257,17 @@ namespace Game.Tests
             var hook = Weapon("Hook", 2, 2);
             hook.hasMask = true;
             hook.mask = shape;
-            var dagger = Place(Weapon("Dagger", 1, 1), 2, 2);
+            var dagger = Place(Weapon("Dagger", 1, 1), 2, 1);
 
-            var placed = Place(hook, 1, 1);
+            // Unturned the gap is the top right cell, so the hook would cover the dagger; turned a
+            // quarter the gap is the bottom right cell, where the dagger lies.
+            Assert.False(_grid.IsItemPlaceable(hook, new Vector2Int(1, 1), Dir.Down));
+            var placed = Place(hook, 1, 1, Dir.Left);
 
             Assert.Same(placed.InstancedItem, At(1, 1));
-            Assert.Same(placed.InstancedItem, At(2, 1));
             Assert.Same(placed.InstancedItem, At(1, 2));
-            Assert.Same(dagger.InstancedItem, At(2, 2));
+            Assert.Same(placed.InstancedItem, At(2, 2));
+            Assert.Same(dagger.InstancedItem, At(2, 1));
         }
 
         [Fact]
@@ -316,6 +319,41 @@ namespace Game.Tests
             Assert.Equal(4, _grid.Grid.AllCellsWhere(c => c.HasPlacedItem).Count());
             Assert.All(_grid.Grid.AllCellsWhere(c => c.HasPlacedItem), cell => Assert.False(_grid.Grid[cell].IsLocked));
             Assert.Equal(ItemRarity.Rare, _grid.PlacedItems.Single(p => p.ItemData == ring).InstancedItem.Rarity);
+        }
+
+        [Fact]
+        public void SavedInventoryIsReadBackIntoAFreshGridWithItsOpenCellsAndItems()
+        {
+            var sword = Weapon("Sword", 2, 1);
+            Set(sword, "itemID", ItemID.Test);
+            var dagger = Weapon("Dagger", 1, 1);
+            Set(dagger, "itemID", ItemID.ItemNil);
+            var manifest = ScriptableObject.CreateInstance<InventoryItemManifest>();
+            manifest.items.AddRange(new InventoryItemData[] { sword, dagger });
+            LoadScene(Mask(3, 2));
+            _grid.UnlockCell(new Vector2Int(0, 1));
+            Place(sword, 3, 1, Dir.Left, ItemRarity.Rare);
+            Place(dagger, 0, 1);
+            var json = JsonUtility.ToJson(_grid.Serialize());
+
+            EngineLoop.Reset();
+            LoadScene(Mask(1, 1));
+            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", manifest);
+            _grid.Deserialize(JsonUtility.FromJson<SerializableInventoryData>(json));
+
+            Assert.Equal(new Vector2Int(5, 4), _grid.GetSizeInventory());
+            var open = new List<Vector2Int> { new Vector2Int(0, 1) };
+            for (int x = 1; x <= 3; x++)
+            {
+                open.Add(new Vector2Int(x, 1));
+                open.Add(new Vector2Int(x, 2));
+            }
+            Assert.Equal(open.OrderBy(p => p.x).ThenBy(p => p.y), _grid.Grid.AllCellsWhere(c => !c.IsLocked).OrderBy(p => p.x).ThenBy(p => p.y));
+            Assert.Equal(2, _grid.PlacedItems.Count);
+            Assert.Same(sword, At(3, 1)?.ItemData);
+            Assert.Same(At(3, 1), At(3, 2));
+            Assert.Equal(ItemRarity.Rare, At(3, 1).Rarity);
+            Assert.Same(dagger, At(0, 1)?.ItemData);
         }
 
         [Fact]
