@@ -18,7 +18,6 @@ namespace Game.Tests
         private InventoryCombiner _combiner;
         private InventoryDragDropManager3D _dragDrop;
         private InventoryLevelUpController _levelUp;
-        private InventoryMovement _movement;
         private UIInventoryManagementScreen _screen;
         private Camera _camera;
 
@@ -134,10 +133,10 @@ namespace Game.Tests
                 Set(inventoryScreen, "characterInventoryGrid", _grid);
                 inventoryScreen.enabled = false;
                 _screen = inventoryScreen;
-                _movement = screen.AddComponent<InventoryMovement>();
-                _movement.enabled = false;
-                Set(_movement, "uIInventoryManagementScreen", inventoryScreen);
-                Set(_movement, "inventoryGrid", _grid);
+                var movement = screen.AddComponent<InventoryMovement>();
+                movement.enabled = false;
+                Set(movement, "uIInventoryManagementScreen", inventoryScreen);
+                Set(movement, "inventoryGrid", _grid);
                 _dragDrop = screen.AddComponent<InventoryDragDropManager3D>();
                 Set(_dragDrop, "managedInventoryGrids", new List<InventoryGrid> { _grid });
                 _combiner = screen.AddComponent<InventoryCombiner>();

@@ -3,6 +3,13 @@ namespace UnityEngine
 {
     public static class QualitySettings
     {
+        /// <summary>A fresh engine starts with the default settings again.</summary>
+        static QualitySettings() => EngineLoop.Resetting += () =>
+        {
+            vSyncCount = 1;
+            qualityLevel = 0;
+        };
+
         public static int vSyncCount { get; set; } = 1;
 
         public static int qualityLevel { get; private set; }
