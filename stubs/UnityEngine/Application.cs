@@ -34,7 +34,12 @@ namespace UnityEngine
         {
         }
 
-        public static void Quit() => QuitRequested = true;
+        /// <summary>As the engine does on quitting, the preferences set so far are written to their file.</summary>
+        public static void Quit()
+        {
+            QuitRequested = true;
+            PlayerPrefs.SaveLoaded();
+        }
 
         internal static void Reset()
         {

@@ -66,6 +66,15 @@ namespace UnityEngine
 
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
 
+        /// <summary>Writes the preferences if any were read or set: the engine's save on quitting.</summary>
+        internal static void SaveLoaded()
+        {
+            if (_store != null)
+            {
+                Save();
+            }
+        }
+
         private static void Remove(string key)
         {
             Data.ints.Remove(key);
