@@ -1315,8 +1315,8 @@ namespace NORDEVEX
 
         public void SetVfxQuality(GraphicQuality quality)
         {
-            // Any quality below Medium uses low VFX; Medium and above use high.
-            _currentVfxQuality = (quality < GraphicQuality.Medium) ? VfxQuality.Low : VfxQuality.High;
+            // Any quality below Normal (the medium level) uses low VFX; Normal and above use high.
+            _currentVfxQuality = (quality < GraphicQuality.Normal) ? VfxQuality.Low : VfxQuality.High;
         }
 
         public bool IsVfxHighQuality()

@@ -433,8 +433,7 @@ namespace NORDEVEX
         Low,
         Normal,
         High,
-        Ultra,
-        Medium = Normal
+        Ultra
     }
 
     [System.Serializable]
