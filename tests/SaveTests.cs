@@ -1,0 +1,288 @@
+using System.Collections.Generic;
+using System.IO;
+using I2.Loc;
+using NORDEVEX;
+using NORDEVEX.FSM;
+using NORDEVEX.UI;
+using TMPro;
+using UnityAtoms.BaseAtoms;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SaveTests : EngineTest
+    {
+        private Transform _menu;
+
+        private static T UI<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A start of the game: its data assets, then the scene's scope, data manager, sound, music and
+        /// language managers, and the settings menu (closed) with the rows that <paramref name="rows"/>
+        /// adds to it. The first frame runs.
+        /// </summary>
+        private DataManager Start(System.Action<Transform> rows = null)
+        {
+            var source = new LanguageSourceData();
+            source.languages.AddRange(new[] { "English", "Japanese" });
+            LocalizationManager.AddSource(source);
+            var locked = ScriptableObject.CreateInstance<ArmoryRoomItemManifest>();
+            locked.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.WarriDumb });
+            locked.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.UniqueWarriDumb });
+            var config = ScriptableObject.CreateInstance<GameConfig>();
+            config.useLanguageControl = true;
+            Set(config, "armoryManifestMain", locked);
+            var tier = ScriptableObject.CreateInstance<PassiveData>();
+            tier.passiveID = PassiveID.ItemTier;
+            tier.maxLevel = 3;
+            tier.levels = new List<PassiveData.PassiveLevel>
+            {
+                new PassiveData.PassiveLevel { price = 10 }, new PassiveData.PassiveLevel { price = 20 }, new PassiveData.PassiveLevel { price = 40 },
+            };
+            var passives = ScriptableObject.CreateInstance<PassiveDataManifest>();
+            passives.list.Add(tier);
+            EngineLoop.RegisterAsset("GameConfig", config);
+            EngineLoop.RegisterAsset("Manifests/PassiveDataManifest", passives);
+            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
+            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
+            sounds.sounds = new List<GameSoundElement>();
+            sounds.soundVariants = new List<GameSoundVariantElements>();
+
+            EngineLoop.Load(() =>
+            {
+                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform>());
+                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
+                new GameObject("GameStateMachine").AddComponent<GameStateMachine>();
+                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
+                Set(new GameObject("MusicManager").AddComponent<MusicManager>(), "musics", new List<AudioClip>());
+                Set(new GameObject("LanguageManager").AddComponent<LanguageManager>(), "_language", ScriptableObject.CreateInstance<StringVariable>());
+                _menu = new GameObject("Settings", typeof(RectTransform)).transform;
+                _menu.gameObject.SetActive(false);
+                rows?.Invoke(_menu);
+            });
+            Step();
+            return DataManager.Instance;
+        }
+
+        /// <summary>The player quits; the engine's state starts over, as in a new process.</summary>
+        private static void Quit()
+        {
+            Application.Quit();
+            EngineLoop.Reset();
+        }
+
+        private static void OpenMenu(Transform menu)
+        {
+            menu.gameObject.SetActive(true);
+            Step();
+        }
+
+        private static T Row<T>(string name, Transform menu) where T : MonoBehaviour
+        {
+            var row = UI<T>(name, menu);
+            var dropdown = UI<TMP_Dropdown>("Dropdown", row.transform);
+            var caption = UI<TextMeshProUGUI>("Caption", dropdown.transform);
+            caption.gameObject.AddComponent<Localize>();
+            Set(dropdown, "m_CaptionText", caption);
+            Set(row, "dropdown", dropdown);
+            Set(row, "left", UI<Button>("Left", row.transform));
+            Set(row, "right", UI<Button>("Right", row.transform));
+            return row;
+        }
+
+        private static T ToggleRow<T>(string name, Transform menu) where T : MonoBehaviour
+        {
+            var row = UI<T>(name, menu);
+            Set(row, "toglle", UI<Toggle>("Toggle", row.transform));
+            return row;
+        }
+
+        private static T SliderRow<T>(string name, Transform menu) where T : MonoBehaviour
+        {
+            var row = UI<T>(name, menu);
+            var slider = UI<Slider>("Slider", row.transform);
+            Set(slider, "m_MaxValue", 100f);
+            Set(row, "slider", slider);
+            Set(row, "percentage", UI<TextMeshProUGUI>("Percentage", row.transform));
+            return row;
+        }
+
+        [Fact]
+        public void MetaProgressIsReadBackByTheNextStart()
+        {
+            var data = Start();
+            data.AddMaterial(120, 7);
+            data.UpgradePassive(PassiveID.ItemTier);
+            data.UpgradePassive(PassiveID.ItemTier);
+            data.UnlockItem(ItemID.WarriDumb);
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = DifficultyID.GrandMaster });
+            data.SaveStarterSelectionData(new StarterSelectionData { characterID = CharacterID.Yurij, weaponID = ItemID.WarriDumb, itemID = ItemID.ItemNil });
+            data.ActivateMonolith();
+            data.KeyGuideCount = 3;
+            data.SaveKeyTotalNumberRun(1);
+            data.SaveKeyTotalNumberRun(1);
+            Quit();
+
+            var fresh = Start();
+
+            Assert.NotSame(data, fresh);
+            Assert.Equal(90, fresh.GlobalGameData.material1);
+            Assert.Equal(7, fresh.GlobalGameData.material2);
+            Assert.Equal(2, fresh.GetCurrentUpgradeLevel(PassiveID.ItemTier));
+            Assert.Equal(40, fresh.GetUpgradePrice(PassiveID.ItemTier));
+            Assert.True(fresh.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.False(fresh.IsItemUnlocked(ItemID.UniqueWarriDumb));
+            Assert.True(fresh.TryGetDifficultyCharacterData(CharacterID.Yurij, out var difficulty));
+            Assert.Equal(DifficultyID.GrandMaster, difficulty.maxDifficulty);
+            Assert.True(fresh.TryGetStarterSelectionData(CharacterID.Yurij, out var starter));
+            Assert.Equal(ItemID.WarriDumb, starter.weaponID);
+            Assert.Equal(ItemID.ItemNil, starter.itemID);
+            Assert.True(fresh.IsMonolithActivated);
+            Assert.Equal(3, fresh.KeyGuideCount);
+            Assert.Equal(2, fresh.GetTotalNumberRun());
+        }
+
+        [Fact]
+        public void RefundedAndResetProgressStaysClearedAtTheNextStart()
+        {
+            var data = Start();
+            data.AddMaterial(30, 0);
+            data.UpgradePassive(PassiveID.ItemTier);
+            data.UnlockItem(ItemID.WarriDumb);
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = DifficultyID.GrandMaster });
+            data.SaveStarterSelectionData(new StarterSelectionData { characterID = CharacterID.Yurij, weaponID = ItemID.WarriDumb });
+            data.RefundUpgradePassive();
+            data.ResetUnlockedItem();
+            data.ResetSaveDifficulty();
+            Quit();
+
+            var fresh = Start();
+
+            Assert.Equal(30, fresh.GlobalGameData.material1);
+            Assert.Equal(0, fresh.GetCurrentUpgradeLevel(PassiveID.ItemTier));
+            Assert.False(fresh.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.False(fresh.TryGetDifficultyCharacterData(CharacterID.Yurij, out _));
+            Assert.False(fresh.TryGetStarterSelectionData(CharacterID.Yurij, out _));
+        }
+
+        [Theory]
+        [InlineData(true, 50)]
+        [InlineData(false, 0)]
+        public void ACorruptSaveIsReplacedByTheBackupOrElseStartsOver(bool backedUp, int material1AtNextStart)
+        {
+            var data = Start();
+            data.AddMaterial(50, 0);
+            if (backedUp)
+            {
+                data.CreateBackupSave();
+            }
+            data.AddMaterial(25, 0);
+            Quit();
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "SaveFile.es3"), "{ \"gameData\": ");
+
+            var fresh = Start();
+
+            Assert.Equal(material1AtNextStart, fresh.GlobalGameData.material1);
+            fresh.AddMaterial(1, 0);
+            Quit();
+            Assert.Equal(material1AtNextStart + 1, Start().GlobalGameData.material1);
+        }
+
+        [Fact]
+        public void DisplaySettingsChosenInTheMenuAreAppliedAtTheNextStart()
+        {
+            UISettingsGraphics graphics = null;
+            UISettingsScreenMode screenMode = null;
+            UISettingsResolution resolution = null;
+            UISettingsVSync vSync = null;
+            UISettingsShowDamageNumber damageNumbers = null;
+            void Rows(Transform menu)
+            {
+                graphics = Row<UISettingsGraphics>("Graphics", menu);
+                screenMode = Row<UISettingsScreenMode>("ScreenMode", menu);
+                resolution = Row<UISettingsResolution>("Resolution", menu);
+                vSync = ToggleRow<UISettingsVSync>("VSync", menu);
+                damageNumbers = ToggleRow<UISettingsShowDamageNumber>("DamageNumbers", menu);
+            }
+            Start(Rows);
+            Assert.Equal((int)GraphicQuality.High, QualitySettings.qualityLevel);
+            Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+            Assert.Equal(2560, Screen.width);
+            OpenMenu(_menu);
+            Assert.Equal(5, Get<TMP_Dropdown>(graphics, "dropdown").options.Count);
+            Assert.Equal(3, Get<TMP_Dropdown>(graphics, "dropdown").value);
+
+            graphics.Next();
+            screenMode.Next();
+            resolution.Previous();
+            vSync.Previous();
+            damageNumbers.Previous();
+            Quit();
+            QualitySettings.SetQualityLevel(0);
+            Screen.SetResolution(1280, 720, true);
+            QualitySettings.vSyncCount = 1;
+            CastingSystem.showDamageNumber = true;
+
+            Start(Rows);
+
+            Assert.Equal((int)GraphicQuality.Ultra, QualitySettings.qualityLevel);
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+            Assert.Equal(1920, Screen.width);
+            Assert.Equal(1080, Screen.height);
+            Assert.Equal(0, QualitySettings.vSyncCount);
+            Assert.False(CastingSystem.showDamageNumber);
+            OpenMenu(_menu);
+            Assert.Equal(4, Get<TMP_Dropdown>(graphics, "dropdown").value);
+            Assert.Equal(1, Get<TMP_Dropdown>(screenMode, "dropdown").value);
+            Assert.Equal(2, Get<TMP_Dropdown>(resolution, "dropdown").value);
+            Assert.False(Get<Toggle>(vSync, "toglle").isOn);
+            Assert.False(Get<Toggle>(damageNumbers, "toglle").isOn);
+        }
+
+        [Fact]
+        public void VolumesAndLanguageChosenInTheMenuAreAppliedAtTheNextStart()
+        {
+            // A new process: the rows' static language hooks start empty.
+            UISettingsGraphics.OnChangeLanguage = null;
+            UISettingsScreenMode.OnChangeLanguage = null;
+            UISettingsCameraAngle.OnChangeLanguage = null;
+            UISettingsSound sound = null;
+            UISettingsMusic music = null;
+            UISettingsLanguage language = null;
+            void Rows(Transform menu)
+            {
+                sound = SliderRow<UISettingsSound>("Sound", menu);
+                music = SliderRow<UISettingsMusic>("Music", menu);
+                language = Row<UISettingsLanguage>("Language", menu);
+                Set(language, "_language", ScriptableObject.CreateInstance<StringVariable>());
+                Set(language, "OnLanguageChange", ScriptableObject.CreateInstance<VoidEvent>());
+            }
+            Start(Rows);
+            OpenMenu(_menu);
+
+            Get<Slider>(sound, "slider").value = 40f;
+            Get<Slider>(music, "slider").value = 70f;
+            language.Next();
+            Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
+            Quit();
+
+            Start(Rows);
+
+            Assert.Equal(0.4f, SoundManager.Instance.Volume, 4);
+            Assert.Equal(0.7f, MusicManager.Instance.Volume, 4);
+            Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
+            OpenMenu(_menu);
+            Assert.Equal(40f, Get<Slider>(sound, "slider").value, 3);
+            Assert.Equal("40%", Get<TextMeshProUGUI>(sound, "percentage").text);
+            Assert.Equal("70%", Get<TextMeshProUGUI>(music, "percentage").text);
+            Assert.Equal(1, Get<TMP_Dropdown>(language, "dropdown").value);
+        }
+    }
+}
