@@ -302,16 +302,17 @@ namespace NORDEVEX
 
                                 extraSideMapObj.name = "Extra " + extraPiecesData.mapName + " " + environmentMapData.side + ", Size: (" + width + ", " + lenght + ")";
                                 
-                                position.z -= newRoomSizeLeftX;
+                                position.z -= newRoomSizeLeftX * environmentMapData.tileSize;
                             }
 
                             break;
 
                         case PlacePosition.Down:
 
-                            // The Down room starts at x = roomSize.x, after the main room.
+                            // The Down room starts at x = roomSize.x, after the main room, and is
+                            // centred on it along z.
                             position = mapConfig.offsetPosition
-                                       + new Vector3(mapConfig.roomSize.x, 0, mapConfig.roomSize.y / 2f);
+                                       + new Vector3(mapConfig.roomSize.x, 0, mapConfig.roomSize.y / 2f - (lenght * environmentMapData.tileSize) / 2f);
                             
                             if (environmentMapData.scaleSize)
                             {
