@@ -16,7 +16,7 @@ namespace Game.Tests
         [Fact]
         public void TheSameSeedBuildsTheSameFloorAndAnotherSeedAnother()
         {
-            var level = LoadGameScene(Manifest(Map(false)), Difficulty(), null, Scores(), Rooms());
+            var level = LoadGameScene(Manifest(Map(false)), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
 
             List<string> Build(int seed)
             {
@@ -38,7 +38,7 @@ namespace Game.Tests
         [InlineData(true)]
         public void SideRoomsLieAgainstTheMainRoomWhoseDoorsOpenOntoThemAndWhoseExitIsOnItsFloor(bool upDownSpanSides)
         {
-            var level = LoadGameScene(Manifest(Map(upDownSpanSides)), Difficulty(), null, Scores(), Rooms());
+            var level = LoadGameScene(Manifest(Map(upDownSpanSides)), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
             Random.InitState(7);
             level.LoadLevel(0);
 
@@ -200,13 +200,6 @@ namespace Game.Tests
             return manifest;
         }
 
-        private static DifficultyModifierData Difficulty()
-        {
-            var difficulty = ScriptableObject.CreateInstance<DifficultyModifierData>();
-            difficulty.stapleWaveTemplate = ScriptableObject.CreateInstance<StapleWaveTemplate>();
-            return difficulty;
-        }
-
         private static LevelScores Scores()
         {
             var scores = ScriptableObject.CreateInstance<LevelScores>();
@@ -234,8 +227,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The game scene as far as floors and waves need it: the managers made and set first, then
-        /// woken, the GameLifetimeScope registering them. Null waves: the game master builds no waves.
+        /// The game scene as far as floors and waves need it (WaveTests loads it too): the managers
+        /// made and set first, then woken, the GameLifetimeScope registering them. With no wave
+        /// profile the game master builds no waves. Returns the level manager, which loads floors.
         /// </summary>
         internal static LevelManager LoadGameScene(LevelDataManifest levels, DifficultyModifierData difficulty, WaveGenerationProfile waves, LevelScores scores, GameMasterConfiguration rooms)
         {
