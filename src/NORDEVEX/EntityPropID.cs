@@ -13,6 +13,9 @@ namespace NORDEVEX
         BreakablePaintBandit,
         BreakablePaintRobot,
         ItemPropBombBarrel,
-        PoisonCloud01
+        PoisonCloud01,
+        // The gold pickups, one per currency range of the EntityPropManifest.
+        Gold01,
+        Gold02
     }
 }

@@ -29,6 +29,13 @@ namespace UnityEngine
 
         internal static bool QuitRequested { get; private set; }
 
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        /// <summary>Raised with each message written to the log (Debug.Log and the others).</summary>
+        public static event LogCallback logMessageReceived;
+
+        internal static void Logged(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+
         /// <summary>There is no browser to open the address in.</summary>
         public static void OpenURL(string url)
         {
@@ -39,6 +46,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             QuitRequested = false;
+            logMessageReceived = null;
             targetFrameRate = -1;
         }
     }

@@ -1,0 +1,228 @@
+using System.Collections.Generic;
+using Cinemachine;
+using MoreMountains.Feedbacks;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using NORDEVEX.FSM;
+using NORDEVEX.UI;
+using SCPE;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using static GameStart.GameScenes;
+
+namespace GameStart
+{
+    /// <summary>
+    /// The "Game" scene: the container scope, the game flow and every manager it finds, the 3D
+    /// inventory and shop, the UI screens they drive, with their serialized references set. No
+    /// art: empty objects, blank meshes and materials.
+    /// </summary>
+    public static class GameScene
+    {
+        public static void Build(GameData data)
+        {
+            // Camera and post-processing.
+            var camera = Add<Camera>("Main Camera");
+            camera.tag = "MainCamera";
+            var trackingCamera = Add<CinemachineVirtualCamera>("Tracking Camera");
+            var globalVolume = Add<Volume>("Global Volume");
+            globalVolume.profile = GameData.Profile(typeof(Overlay));
+            var menuVolume = Add<Volume>("Main Menu Volume");
+            menuVolume.profile = GameData.Profile(typeof(Overlay));
+            var transitionVolume = Add<Volume>("Transition Volume");
+            transitionVolume.profile = GameData.Profile(typeof(Transition), typeof(Overlay));
+
+            // Managers registered by their [AutoContainerRegister] attribute, each on its own object.
+            var gameMaster = Add<AutoGameMaster>("AutoGameMaster");
+            AddTo<ThematicController>(gameMaster.gameObject)
+                .Set("thematicProfile", data.thematicProfile)
+                .Set("mapMaterial", GameData.Material());
+            var collector = Add<CollectorManager>("CollectorManager");
+            var viewMode = Add<ViewModeManager>("ViewModeManager").Set("mainCamera", camera);
+            var screenEffects = Add<ScreenEffectManager>("ScreenEffectManager")
+                .Set("_targetVolume", transitionVolume)
+                .Set("_secondTargetVolume", globalVolume)
+                .Set("effects", data.transitionEffects);
+            var menuRoot = new GameObject("Main Menu Root");
+            menuRoot.SetActive(false);
+            var mainMenu = Add<MainMenuManager>("MainMenuManager")
+                .Set("compositionPrefab", GameData.Prefab("Main Menu"))
+                .Set("globalVolume", globalVolume)
+                .Set("mainMenuVolume", menuVolume)
+                .Set("camera", camera)
+                .Set("_rootTransform", menuRoot.transform);
+            var cursorSetter = Add<CursorSetter>("CursorSetter");
+            Add<GameLifetimeScope>("GameLifetimeScope").Set("autoRegisterComponents", new List<Transform>
+            {
+                gameMaster.transform, collector.transform, viewMode.transform,
+                screenEffects.transform, mainMenu.transform, cursorSetter.transform
+            });
+
+            Add<DataManager>("DataManager").Set("enemyManifest", data.enemyManifest);
+            var stateMachine = Add<GameStateMachine>("GameStateMachine");
+            var levelManager = Add<LevelManager>("LevelManager");
+            var startArea = Add<StartAreaManager>("StartAreaManager");
+            Add<SoundManager>("SoundManager").gameObject.AddComponent<AudioSource>();
+            Add<ImpactManager>("ImpactManager");
+            Add<AutoSpawnManager>("AutoSpawnManager")
+                .Set("indiPrefabs", GameData.Prefab("Spawn Indicator"))
+                .Set("vfxEliteEnemyPrefab", GameData.Prefab("Elite VFX"));
+            Add<MapGenerator>("MapGenerator");
+            Add<LightEffectManager>("LightEffectManager");
+            Add<BreakableDropRuleProcessor>("BreakableDropRuleProcessor").Set("rules", data.dropRule);
+            Add<PlayerDamageNumber>("PlayerDamageNumber");
+            Add<BreakablePropManager>("BreakablePropManager")
+                .Set("chestDustPrefab", GameData.Prefab("Chest Dust"))
+                .Set("breakChestPieceDustPrefab", GameData.Prefab("Chest Piece Dust"));
+            Add<ChestSpawner>("ChestSpawner");
+            Add<SpawnPropManager>("SpawnPropManager");
+            Add<TrapManager>("TrapManager").Set("trapManifest", data.trapManifest);
+            Add<DOTweenECSCleaner>("DOTweenECSCleaner");
+            Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
+            Add<EntityPropProvider>("EntityPropProvider").Set("entityPropManifest", data.entityPropManifest);
+            Add<UIGetInputRewired>("UIGetInputRewired");
+            Add<CursorManager>("CursorManager");
+            Add<InventoryDragDropManager>("InventoryDragDropManager");
+            var itemRollService = Add<ItemRollService>("ItemRollService")
+                .Set("inventoryItemManifest", data.itemManifest)
+                .Set("tagManifest", data.tagManifest)
+                .Set("gameConfig", data.gameConfig);
+
+            // The 3D inventory: the chest, the character's grid, the shop and the waiting slots.
+            var chest = Add<DynamicChestController>("Chest");
+            chest.Set("boardLayerTransform", GameData.Mesh("Board", chest).transform)
+                .Set("chestTransform", GameData.Mesh("Chest Body", chest).transform)
+                .Set("lidTransform", GameData.Mesh("Lid", chest).transform);
+            var grid = Add<SuperInventoryGrid>("Character Inventory Grid")
+                .Set("growMode", InventoryGrowMode.GrowFromMask)
+                .Set("inventoryType", InventoryGridType.PlayerInventory);
+            var cell = Prefab<GridSlotView3D>("Cell");
+            cell.Set("backgroundTransform", GameData.Mesh("Background", cell).transform);
+            grid.Set("cell3dPrefab", cell.gameObject)
+                .Set("backgroundContainerTransform", new GameObject("Background").transform)
+                .Set("itemContainerTransform", new GameObject("Items").transform)
+                .Set("uiContainerTransform", new GameObject("UI").transform);
+            var highlighter = Add<InventoryHighlighter>("Inventory Highlighter")
+                .Set("targetInventory", grid)
+                .Set("highlightPrefab", GameData.Mesh("Highlight", null, true))
+                .Set("highlightCellPrefab", GameData.Mesh("Highlight Cell", null, true));
+            var ghosting = Add<PlacementGhosting>("Placement Ghosting")
+                .Set("targetInventory", grid)
+                .Set("ghostingPrefab", GameData.Prefab("Ghost"));
+            grid.Set("inventoryHighlighter", highlighter).Set("placementGhosting", ghosting);
+            var shop = Add<ShopItem3DPosition>("Shop Item 3D Position")
+                .Set("lightObject", Add<Light>("Spot Light").gameObject)
+                .Set("_dynamicChestController", chest);
+            Add<InventoryTemporaryPosition>("Inventory Temporary Position")
+                .Set("_dynamicChestController", chest)
+                .Set("_temporaryPositionPrefab", GameData.Prefab("Temporary Position"));
+            Add<InventoryTemporaryMovement>("Inventory Temporary Movement");
+
+            // The armory's 3D shop grid.
+            var armoryGrid = Add<ArmoryShopGrid>("Armory Shop Grid").Set("itemContainerTransform", new GameObject("Armory Items").transform);
+            var armoryHighlighter = Add<ArmoryShopHighlighter>("Armory Shop Highlighter")
+                .Set("targetInventory", armoryGrid)
+                .Set("highlightPrefab", GameData.Mesh("Armory Highlight", null, true))
+                .Set("highlightCellPrefab", GameData.Mesh("Armory Highlight Cell", null, true));
+            armoryGrid.Set("armoryShopHighlighter", armoryHighlighter);
+
+            // The UI: the inventory screen with its parts, the tooltip, the armory, victory and settings.
+            var canvas = Add<Canvas>("Canvas");
+            var inventoryScreen = Add<UIInventoryManagementScreen>("UI Inventory Management Screen", canvas);
+            AddTo<CanvasGroup>(inventoryScreen.gameObject);
+            var itemInfo = Add<UIItemInfo>("UI Item Info", canvas)
+                .Set("contentTransform", Add<RectTransform>("Content", canvas).transform)
+                .Set("rectInforBonusPanel", Add<RectTransform>("Bonus Panel", canvas));
+            var statPanel = Add<UIStatPanel>("Stat Panel", inventoryScreen);
+            var statDescription = AddTo<UIDescriptionStatManager>(statPanel.gameObject)
+                .Set("_descriptionStat", Add<UIDescriptionStat>("Stat Description", statPanel));
+            var movement = Add<InventoryMovement>("Inventory Movement")
+                .Set("uIInventoryManagementScreen", inventoryScreen)
+                .Set("inventoryGrid", grid)
+                .Set("_descriptionStatManager", statDescription);
+            inventoryScreen
+                .Set("itemRollService", itemRollService)
+                .Set("characterInventoryGrid", grid)
+                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen))
+                .Set("inventoryItemManifest", data.itemManifest)
+                .Set("btnNextLevel", AddTo<CustomHighlight>(Add<Button>("Next Level Button", inventoryScreen).gameObject).GetComponent<Button>())
+                .Set("btnRoll", UberButton("Roll Button", inventoryScreen))
+                .Set("btnExpandInventory", Add<Button>("Expand Inventory Button", inventoryScreen))
+                .Set("uiItemInfo", itemInfo)
+                .Set("txtGold", Add<TextMeshProUGUI>("Gold", inventoryScreen))
+                .Set("txtRollButton", Add<TextMeshProUGUI>("Roll Cost", inventoryScreen))
+                .Set("txtDiff", Add<TextMeshProUGUI>("Difficulty", inventoryScreen))
+                .Set("characterClassPreviewInfo", Add<UICharacterClassPreviewInfo>("Class Preview", inventoryScreen))
+                .Set("promptContainer", new GameObject("Prompts").transform)
+                .Set("uiLevelupController", Add<InventoryLevelUpController>("Level Up", inventoryScreen)
+                    .Set("btnReroll", UberButton("Reroll Button", inventoryScreen))
+                    .Set("feedbackBeginLevelUp", Add<MMF_Player>("Begin Level Up Feedback", inventoryScreen))
+                    .Set("feedbackFinishLevelUp", Add<MMF_Player>("Finish Level Up Feedback", inventoryScreen))
+                    .Set("EventLanguageChange", data.languageChanged))
+                .Set("inventoryCombiner", Add<InventoryCombiner>("Combiner", inventoryScreen))
+                .Set("uiStatPanel", statPanel)
+                .Set("inventoryMovement", movement)
+                .Set("transitionController", Add<UITransitionController>("Transition", inventoryScreen)
+                    .Set("targetGraphic", Add<Image>("Transition Image", inventoryScreen).Set("m_Material", GameData.Material())))
+                .Set("feedbackLevelUpActivate", Add<MMFeedbacks>("Level Up Activate Feedback", inventoryScreen))
+                .Set("feedbackLevelUpDeactivate", Add<MMFeedbacks>("Level Up Deactivate Feedback", inventoryScreen))
+                .Set("_resolutionData", data.resolutionData)
+                .Set("EventLanguageChange", data.languageChanged);
+            var armoryScreen = Add<UIArmoryRoomManagementScreen>("UI Armory Room Management Screen", canvas)
+                .Set("inventoryItemManifest", data.itemManifest)
+                .Set("armoryShopGrid", armoryGrid)
+                .Set("lockMaterial", GameData.Material())
+                .Set("showItemLockedButton", Add<Button>("Show Locked Button", canvas))
+                .Set("showItemUnlockedButton", Add<Button>("Show Unlocked Button", canvas))
+                .Set("buttonBack", Add<Button>("Back Button", canvas));
+            armoryScreen.Set("armoryItemRoundButton", Add<ArmoryItemRoundButton>("Unlock Button", armoryScreen)
+                .Set("button", Add<Button>("Button", armoryScreen)));
+            var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas)
+                .Set("tfVictory", new GameObject("Victory").transform);
+            var settings = Add<UISettings>("UI Settings", canvas).Set("btnBack", Add<Button>("Settings Back Button", canvas));
+            AddTo<UISettingsController>(settings.gameObject);
+            settings.gameObject.SetActive(false);
+
+            // The hero's stats, inventory and damage tracking.
+            var characterManager = Add<CharacterManager>("CharacterManager")
+                .Set("characterDataManifest", data.characterManifest)
+                .Set("inventoryItemManifest", data.itemManifest)
+                .Set("tagManifest", data.tagManifest)
+                .Set("passiveDataManifest", data.passiveManifest)
+                .Set("inventoryGrid", grid)
+                .Set("_aimingMode", data.aimingMode)
+                .Set("_cameraShake", data.cameraShake);
+            AddTo<DPSTracker>(characterManager.gameObject).Set("itemManifest", data.itemManifest);
+            AddTo<LifeStealTracker>(characterManager.gameObject);
+
+            Add<TAGameManager>("TAGameManager")
+                .Set("selectedDifficulty", data.difficulty)
+                .Set("defaultHeroData", data.character)
+                .Set("characterManager", characterManager)
+                .Set("levelManager", levelManager)
+                .Set("startAreaManager", startArea)
+                .Set("mainMenuManager", mainMenu)
+                .Set("uiInventoryManagement", inventoryScreen)
+                .Set("gameStateMachine", stateMachine)
+                .Set("uiLevelVictory", levelVictory)
+                .Set("_trackingCamera", trackingCamera)
+                .Set("uiSettings", settings)
+                .Set("autoInitializationList", new List<Transform> { itemRollService.transform })
+                .Set("_gameConfig", data.gameConfig)
+                .Set("sceneReadyVariable", data.sceneReady)
+                .Set("i2Loader", GameData.Prefab("I2 Loader"))
+                .Set("_damageNumberScale", data.damageNumberScale)
+                .Set("levelDataManifest", data.levelManifest)
+                .Set("enemyManifest", data.enemyManifest);
+        }
+
+        private static UberButton UberButton(string name, Component parent)
+        {
+            var button = Add<UberButton>(name, parent);
+            AddTo<CustomHighlight>(button.gameObject);
+            return button.Set("button", AddTo<Button>(button.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", button));
+        }
+    }
+}
