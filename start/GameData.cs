@@ -3,6 +3,7 @@ using NORDEVEX;
 using NORDEVEX.Collector;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.Rendering;
 
 namespace GameStart
@@ -22,6 +23,8 @@ namespace GameStart
         public EnemyManifest enemyManifest;
         public LevelDataManifest levelManifest;
         public TagManifest tagManifest;
+        public ExperienceTable experienceTable;
+        public CharacterStatScalingConfig statScaling;
         public TrapDataManifest trapManifest;
         public BreakableDropRule dropRule;
         public ThematicProfile thematicProfile;
@@ -44,6 +47,14 @@ namespace GameStart
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
             data.characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
             data.enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
+            var enemy = Named(New<EnemyData>(), "Succubus Melee");
+            enemy.enemyID = EnemyID.Succubus_Melee;
+            enemy.maxHealth = 10f;
+            enemy.damage = 1f;
+            enemy.speed = 2f;
+            data.enemyManifest.list.Add(enemy);
+            // The enemy prefabs are Addressables, keyed by the enemy id's name.
+            EngineLoop.RegisterAsset(enemy.enemyID.ToString(), Prefab(enemy.name));
             Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
 
             data.entityPropManifest = Asset<EntityPropManifest>("Manifests/EntityPropManifest");
@@ -67,13 +78,48 @@ namespace GameStart
                 data.transitionEffects.Add(new ScreenEffectManager.TransitionEffectConfiguration { effectID = effect, duration = 0.25f });
             }
             data.levelManifest = New<LevelDataManifest>();
+            var level = Named(New<LevelData>(), "Level 0");
+            level.mapData.mapData = New<MapData>();
+            level.mapData.mapData.mainMapData = New<MapPiecesData>();
+            level.mapData.mapData.mainMapData.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
+            level.mapData.mapData.mainMapData.mapPiecesData.Add(GameScenes.Deserialized(new PieceData
+            {
+                pieceID = PieceID.Floor,
+                prefabsDataSet = new List<PiecePrefabDataSet>
+                {
+                    GameScenes.Deserialized(new PiecePrefabDataSet
+                    {
+                        piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 }) }
+                    })
+                }
+            }));
+            level.mapData.roomSize = new Vector2Int(16, 16);
+            level.mapData.tileSize = 4;
+            level.levelDuration = 30f;
+            level.waves.Add(new WaveConfig
+            {
+                enemyConfigs = { GameScenes.Deserialized(new EnemyConfig { enemyID = enemy.enemyID, maxNumbers = 3, spawnDuration = 5f }) }
+            });
+            level.mapData.numbersHeight = 1;
+            level.mapData.numbersDeep = 1;
+            data.levelManifest.Set("levelDatas", new List<LevelData> { level });
             data.tagManifest = New<TagManifest>();
+            data.statScaling = GameScenes.Asset<CharacterStatScalingConfig>(config =>
+            {
+                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 0f });
+                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 10f, shieldValue = 0.5f });
+            });
+            data.experienceTable = New<ExperienceTable>();
+            data.experienceTable.expToLevelUpTable.Add(new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 });
             data.resolutionData = New<ResolutionData>();
             var resolution = new ResolutionDefinition();
             data.resolutionData.Set("definitions", new List<ResolutionDefinition> { resolution });
             data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
             data.character = Named(New<CharacterData>(), "Hero");
             data.character.characterName = "Hero";
+            data.character.characterPrefab = new AssetReference("Hero");
+            EngineLoop.RegisterAsset("Hero", HeroPrefab());
+            EngineLoop.RegisterAsset("Prefabs/RingController", GameScenes.Prefab<RingAnchorController>("RingController").gameObject);
             data.character.startingInventoryMask = New<ScriptableMask>();
             data.characterManifest.list.Add(data.character);
             data.sceneReady = New<BoolVariable>();
@@ -82,6 +128,25 @@ namespace GameStart
             data.cameraShake = New<IntVariable>();
             data.languageChanged = New<VoidEvent>();
             return data;
+        }
+
+        /// <summary>
+        /// The hero prefab: its movement, the item mounting points on its back and the weapon
+        /// anchors around it (one layer of anchors), no model.
+        /// </summary>
+        private static GameObject HeroPrefab()
+        {
+            var hero = GameScenes.Prefab<Hero>("Hero");
+            GameScenes.AddTo<HeroMovement>(hero.gameObject);
+            GameScenes.AddTo<PointContainer>(hero.gameObject);
+            GameScenes.AddTo<MountingManager>(hero.gameObject);
+            var anchorProfile = New<AnchorProfile>();
+            anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
+            GameScenes.AddTo<AnchoringManager>(hero.gameObject)
+                .Set("anchorProfile", anchorProfile)
+                .Set("containerTransform", GameScenes.Add<Transform>("Anchors", hero))
+                .Set("persistentContainerTransform", GameScenes.Add<Transform>("Persistent Anchors", hero));
+            return hero.gameObject;
         }
 
         /// <summary>
@@ -125,7 +190,7 @@ namespace GameStart
         /// <summary>
         /// A new data asset, with its serialized fields as an asset file gives them.
         /// </summary>
-        public static T New<T>() where T : ScriptableObject => GameScenes.Deserialized(ScriptableObject.CreateInstance<T>());
+        public static T New<T>() where T : ScriptableObject => GameScenes.Asset<T>();
 
         private static T Named<T>(T asset, string name) where T : Object
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cinemachine;
+using DG.Tweening;
 using MoreMountains.Feedbacks;
 using NORDEVEX;
 using NORDEVEX.Collector;
@@ -40,7 +41,15 @@ namespace GameStart
                 .Set("thematicProfile", data.thematicProfile)
                 .Set("mapMaterial", GameData.Material());
             var collector = Add<CollectorManager>("CollectorManager");
-            var viewMode = Add<ViewModeManager>("ViewModeManager").Set("mainCamera", camera);
+            var inventoryVolume = Add<Volume>("Inventory Volume");
+            inventoryVolume.profile = GameData.Profile();
+            var viewMode = Add<ViewModeManager>("ViewModeManager")
+                .Set("mainCamera", camera)
+                .Set("camDefaultMode", trackingCamera)
+                .Set("camInventoryMode", Add<CinemachineVirtualCamera>("Inventory Camera"))
+                .Set("camArmoryMode", Add<CinemachineVirtualCamera>("Armory Camera"))
+                .Set("mainVolume", globalVolume)
+                .Set("volumeInventoryMode", inventoryVolume);
             var screenEffects = Add<ScreenEffectManager>("ScreenEffectManager")
                 .Set("_targetVolume", transitionVolume)
                 .Set("_secondTargetVolume", globalVolume)
@@ -48,7 +57,7 @@ namespace GameStart
             var menuRoot = new GameObject("Main Menu Root");
             menuRoot.SetActive(false);
             var mainMenu = Add<MainMenuManager>("MainMenuManager")
-                .Set("compositionPrefab", GameData.Prefab("Main Menu"))
+                .Set("compositionPrefab", MainMenu())
                 .Set("globalVolume", globalVolume)
                 .Set("mainMenuVolume", menuVolume)
                 .Set("camera", camera)
@@ -63,21 +72,26 @@ namespace GameStart
             Add<DataManager>("DataManager").Set("enemyManifest", data.enemyManifest);
             var stateMachine = Add<GameStateMachine>("GameStateMachine");
             var levelManager = Add<LevelManager>("LevelManager");
-            var startArea = Add<StartAreaManager>("StartAreaManager");
-            Add<SoundManager>("SoundManager").gameObject.AddComponent<AudioSource>();
+            var startArea = Add<StartAreaManager>("StartAreaManager")
+                .Set("mapPrefab", GameData.Prefab("Start Area"))
+                .Set("armoryRoomPrefab", GameData.Prefab("Armory Room"));
+            Add<SoundManager>("SoundManager").Set("soundCollection", GameData.New<SoundCollection>()).gameObject.AddComponent<AudioSource>();
             Add<ImpactManager>("ImpactManager");
             Add<AutoSpawnManager>("AutoSpawnManager")
                 .Set("indiPrefabs", GameData.Prefab("Spawn Indicator"))
                 .Set("vfxEliteEnemyPrefab", GameData.Prefab("Elite VFX"));
             Add<MapGenerator>("MapGenerator");
-            Add<LightEffectManager>("LightEffectManager");
+            Add<LightEffectManager>("LightEffectManager").Set("_lightEffectConfigurations", new List<LightEffectManager.LightEffectConfiguration>
+            {
+                new LightEffectManager.LightEffectConfiguration { cycleDuration = 1f, intensityCurve = new AnimationCurve() }
+            });
             Add<BreakableDropRuleProcessor>("BreakableDropRuleProcessor").Set("rules", data.dropRule);
             Add<PlayerDamageNumber>("PlayerDamageNumber");
             Add<BreakablePropManager>("BreakablePropManager")
                 .Set("chestDustPrefab", GameData.Prefab("Chest Dust"))
                 .Set("breakChestPieceDustPrefab", GameData.Prefab("Chest Piece Dust"));
             Add<ChestSpawner>("ChestSpawner");
-            Add<SpawnPropManager>("SpawnPropManager");
+            Add<SpawnPropManager>("SpawnPropManager").Set("_data", GameData.New<SpawnPropData>());
             Add<TrapManager>("TrapManager").Set("trapManifest", data.trapManifest);
             Add<DOTweenECSCleaner>("DOTweenECSCleaner");
             Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
@@ -100,8 +114,9 @@ namespace GameStart
                 .Set("inventoryType", InventoryGridType.PlayerInventory);
             var cell = Prefab<GridSlotView3D>("Cell");
             cell.Set("backgroundTransform", GameData.Mesh("Background", cell).transform);
+            var gridBackground = new GameObject("Grid Background").transform;
             grid.Set("cell3dPrefab", cell.gameObject)
-                .Set("backgroundContainerTransform", new GameObject("Background").transform)
+                .Set("backgroundContainerTransform", gridBackground)
                 .Set("itemContainerTransform", new GameObject("Items").transform)
                 .Set("uiContainerTransform", new GameObject("UI").transform);
             var highlighter = Add<InventoryHighlighter>("Inventory Highlighter")
@@ -116,6 +131,7 @@ namespace GameStart
                 .Set("lightObject", Add<Light>("Spot Light").gameObject)
                 .Set("_dynamicChestController", chest);
             Add<InventoryTemporaryPosition>("Inventory Temporary Position")
+                .Set("backgroundContainerTransform", gridBackground)
                 .Set("_dynamicChestController", chest)
                 .Set("_temporaryPositionPrefab", GameData.Prefab("Temporary Position"));
             Add<InventoryTemporaryMovement>("Inventory Temporary Movement");
@@ -179,8 +195,9 @@ namespace GameStart
                 .Set("buttonBack", Add<Button>("Back Button", canvas));
             armoryScreen.Set("armoryItemRoundButton", Add<ArmoryItemRoundButton>("Unlock Button", armoryScreen)
                 .Set("button", Add<Button>("Button", armoryScreen)));
-            var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas)
-                .Set("tfVictory", new GameObject("Victory").transform);
+            var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas);
+            var victory = Add<DOTweenAnimation>("Victory", levelVictory);
+            levelVictory.Set("tfVictory", victory.transform).Set("tweenAppearAnimation", victory);
             var settings = Add<UISettings>("UI Settings", canvas).Set("btnBack", Add<Button>("Settings Back Button", canvas));
             AddTo<UISettingsController>(settings.gameObject);
             settings.gameObject.SetActive(false);
@@ -191,6 +208,8 @@ namespace GameStart
                 .Set("inventoryItemManifest", data.itemManifest)
                 .Set("tagManifest", data.tagManifest)
                 .Set("passiveDataManifest", data.passiveManifest)
+                .Set("statScalingConfig", data.statScaling)
+                .Set("experienceTable", data.experienceTable)
                 .Set("inventoryGrid", grid)
                 .Set("_aimingMode", data.aimingMode)
                 .Set("_cameraShake", data.cameraShake);
@@ -216,6 +235,42 @@ namespace GameStart
                 .Set("_damageNumberScale", data.damageNumberScale)
                 .Set("levelDataManifest", data.levelManifest)
                 .Set("enemyManifest", data.enemyManifest);
+        }
+
+        /// <summary>
+        /// The main menu's composition prefab: the menu screen with its Start and Exit buttons,
+        /// and the credits panel.
+        /// </summary>
+        private static GameObject MainMenu()
+        {
+            var menu = EngineLoop.Prefab("Main Menu");
+            var credits = Add<UICredits>("Credits", menu.transform);
+            var members = Add<RectTransform>("Members", credits);
+            credits.Set("_creditPanel", Add<RectTransform>("Credits Panel", credits).gameObject)
+                .Set("_canvasGroup", AddTo<CanvasGroup>(credits.gameObject))
+                .Set("_containerMemberCredits", members)
+                .Set("_canvasGroupMemberCredits", AddTo<CanvasGroup>(members.gameObject))
+                .Set("_manifest", GameData.New<CreditsManifest>());
+            var screen = Add<UIMainMenuScreen>("Main Menu Screen", menu.transform);
+            var buttons = new GameObject("Buttons").transform;
+            buttons.SetParent(screen.transform, false);
+            foreach (var type in new[] { UIMainScreenButtonType.Start, UIMainScreenButtonType.Exit })
+            {
+                var button = Add<UIMainScreenButton>(type.ToString(), buttons);
+                AddTo<Button>(button.gameObject);
+                var feedbacks = AddTo<MMFeedbacks>(button.gameObject);
+                feedbacks.Feedbacks.Add(Add<MMFeedbackScale>("Scale", button).Set("Label", "Scale"));
+                var arrow = new GameObject("Arrow");
+                arrow.transform.SetParent(button.transform, false);
+                Add<DOTweenAnimation>("Arrow Tween", arrow.transform);
+                button.Set("buttonType", type).Set("feedbacks", feedbacks)
+                    .Set("hover", Add<RectTransform>("Hover", button)).Set("arrow", arrow);
+            }
+            screen.Set("txtVersion", Add<TextMeshProUGUI>("Version", screen))
+                .Set("groupButton", buttons)
+                .Set("_uiCredits", credits);
+            AddTo<UIMainMenuScreenMovement>(screen.gameObject).Set("groupButton", buttons).Set("_uiCredits", credits);
+            return menu;
         }
 
         private static UberButton UberButton(string name, Component parent)

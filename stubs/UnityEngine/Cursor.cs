@@ -3,6 +3,13 @@ namespace UnityEngine
 {
     public static class Cursor
     {
+        static Cursor() => EngineLoop.Resetting += () =>
+        {
+            visible = true;
+            lockState = CursorLockMode.None;
+            Texture = null;
+        };
+
         public static bool visible { get; set; } = true;
 
         public static CursorLockMode lockState { get; set; }

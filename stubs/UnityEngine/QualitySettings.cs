@@ -3,6 +3,12 @@ namespace UnityEngine
 {
     public static class QualitySettings
     {
+        static QualitySettings() => EngineLoop.Resetting += () =>
+        {
+            vSyncCount = 1;
+            qualityLevel = 0;
+        };
+
         public static int vSyncCount { get; set; } = 1;
 
         public static int qualityLevel { get; private set; }

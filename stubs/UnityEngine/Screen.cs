@@ -13,6 +13,11 @@ namespace UnityEngine
             new Resolution { width = 2560, height = 1440, refreshRate = 60 },
         };
 
+        static Screen() => EngineLoop.Resetting += () =>
+        {
+            SetResolution(1920, 1080, true);
+        };
+
         public static int width { get; private set; } = 1920;
 
         public static int height { get; private set; } = 1080;

@@ -29,7 +29,11 @@ namespace NORDEVEX.FSM
 
         private bool _started;
 
-        [SerializeField] private StateID initialState = StateID.LOADING;
+        /// <summary>
+        /// The game opens on its title (main menu) state. Not LOADING: CharacterManager takes the
+        /// hero out of immunity when LOADING is left, so that state is only left with a hero.
+        /// </summary>
+        [SerializeField] private StateID initialState = StateID.MAINMENU;
 
         public readonly StateID stateNormal = StateID.NORMAL;
         public readonly StateID statePause = StateID.PAUSE;
