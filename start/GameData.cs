@@ -45,25 +45,11 @@ namespace GameStart
             data.gameConfig.Set("armoryManifestMain", Named(New<ArmoryRoomItemManifest>(), "ArmoryManifest"));
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
-            data.characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
-            data.enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
-            var enemy = Named(New<EnemyData>(), "Succubus Melee");
-            enemy.enemyID = EnemyID.Succubus_Melee;
-            enemy.maxHealth = 10f;
-            enemy.damage = 1f;
-            enemy.speed = 2f;
-            data.enemyManifest.list.Add(enemy);
-            // The enemy prefabs are Addressables, keyed by the enemy id's name.
-            EngineLoop.RegisterAsset(enemy.enemyID.ToString(), Prefab(enemy.name));
             Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
-
-            data.entityPropManifest = Asset<EntityPropManifest>("Manifests/EntityPropManifest");
-            foreach (var propID in new[] { EntityPropID.Chest, EntityPropID.PoisonCloud01, EntityPropID.Gold01, EntityPropID.Gold02 })
-            {
-                data.entityPropManifest.props.Add(new EntityPropManifest.PropEntry { propID = propID, prefab = Prefab(propID.ToString()) });
-            }
-            data.entityPropManifest.currenciesProps.Add(new EntityPropManifest.CurrencyProp { propID = EntityPropID.Gold01, min = 1 });
-            data.entityPropManifest.currenciesProps.Add(new EntityPropManifest.CurrencyProp { propID = EntityPropID.Gold02, min = 10 });
+            data.RegisterProps();
+            data.RegisterEnemy();
+            data.RegisterLevel();
+            data.RegisterCharacter();
 
             data.trapManifest = New<TrapDataManifest>();
             data.trapManifest.trapList.Add(new TrapDataManifest.TrapData { trapID = TrapID.Spikes, enemyAttackPrefab = Prefab("Spikes") });
@@ -72,62 +58,94 @@ namespace GameStart
             data.dropRule.defaultProfile.chances.Add(new BreakableDropChance { type = BreakableEntityType.ItemPickUp, dropChance = 1f });
             data.thematicProfile = New<ThematicProfile>();
             data.thematicProfile.colorData.Add(new ThematicColorData());
-
             foreach (var effect in new[] { TransitionEffect.FadeOut, TransitionEffect.Fade, TransitionEffect.Slash, TransitionEffect.CircleRipple, TransitionEffect.BlackImage })
             {
                 data.transitionEffects.Add(new ScreenEffectManager.TransitionEffectConfiguration { effectID = effect, duration = 0.25f });
             }
-            data.levelManifest = New<LevelDataManifest>();
-            var level = Named(New<LevelData>(), "Level 0");
-            level.mapData.mapData = New<MapData>();
-            level.mapData.mapData.mainMapData = New<MapPiecesData>();
-            level.mapData.mapData.mainMapData.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
-            level.mapData.mapData.mainMapData.mapPiecesData.Add(GameScenes.Deserialized(new PieceData
-            {
-                pieceID = PieceID.Floor,
-                prefabsDataSet = new List<PiecePrefabDataSet>
-                {
-                    GameScenes.Deserialized(new PiecePrefabDataSet
-                    {
-                        piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 }) }
-                    })
-                }
-            }));
-            level.mapData.roomSize = new Vector2Int(16, 16);
-            level.mapData.tileSize = 4;
-            level.levelDuration = 30f;
-            level.waves.Add(new WaveConfig
-            {
-                enemyConfigs = { GameScenes.Deserialized(new EnemyConfig { enemyID = enemy.enemyID, maxNumbers = 3, spawnDuration = 5f }) }
-            });
-            level.mapData.numbersHeight = 1;
-            level.mapData.numbersDeep = 1;
-            data.levelManifest.Set("levelDatas", new List<LevelData> { level });
             data.tagManifest = New<TagManifest>();
-            data.statScaling = GameScenes.Asset<CharacterStatScalingConfig>(config =>
-            {
-                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 0f });
-                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 10f, shieldValue = 0.5f });
-            });
-            data.experienceTable = New<ExperienceTable>();
-            data.experienceTable.expToLevelUpTable.Add(new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 });
-            data.resolutionData = New<ResolutionData>();
-            var resolution = new ResolutionDefinition();
-            data.resolutionData.Set("definitions", new List<ResolutionDefinition> { resolution });
+            data.resolutionData = New<ResolutionData>().Set("definitions", new List<ResolutionDefinition> { new ResolutionDefinition() });
             data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
-            data.character = Named(New<CharacterData>(), "Hero");
-            data.character.characterName = "Hero";
-            data.character.characterPrefab = new AssetReference("Hero");
-            EngineLoop.RegisterAsset("Hero", HeroPrefab());
-            EngineLoop.RegisterAsset("Prefabs/RingController", GameScenes.Prefab<RingAnchorController>("RingController").gameObject);
-            data.character.startingInventoryMask = New<ScriptableMask>();
-            data.characterManifest.list.Add(data.character);
             data.sceneReady = New<BoolVariable>();
             data.damageNumberScale = New<FloatVariable>();
             data.aimingMode = New<IntVariable>();
             data.cameraShake = New<IntVariable>();
             data.languageChanged = New<VoidEvent>();
             return data;
+        }
+
+        /// <summary>
+        /// The props spawned as entities: the chest, the poison cloud and two gold pickups (the
+        /// currency mapping needs two ranges).
+        /// </summary>
+        private void RegisterProps()
+        {
+            entityPropManifest = Asset<EntityPropManifest>("Manifests/EntityPropManifest");
+            foreach (var propID in new[] { EntityPropID.Chest, EntityPropID.PoisonCloud01, EntityPropID.Gold01, EntityPropID.Gold02 })
+            {
+                entityPropManifest.props.Add(new EntityPropManifest.PropEntry { propID = propID, prefab = Prefab(propID.ToString()) });
+            }
+            entityPropManifest.currenciesProps.Add(new EntityPropManifest.CurrencyProp { propID = EntityPropID.Gold01, min = 1 });
+            entityPropManifest.currenciesProps.Add(new EntityPropManifest.CurrencyProp { propID = EntityPropID.Gold02, min = 10 });
+        }
+
+        /// <summary>
+        /// One enemy; its prefab is an Addressable keyed by the enemy id's name.
+        /// </summary>
+        private void RegisterEnemy()
+        {
+            enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
+            var enemy = Named(New<EnemyData>(), "Succubus Melee");
+            enemy.enemyID = EnemyID.Succubus_Melee;
+            enemy.maxHealth = 10f;
+            enemy.damage = 1f;
+            enemy.speed = 2f;
+            enemyManifest.list.Add(enemy);
+            EngineLoop.RegisterAsset(enemy.enemyID.ToString(), Prefab(enemy.name));
+        }
+
+        /// <summary>
+        /// One level: a 16 by 16 room of floor tiles, one wave of three of the enemy, 30 seconds.
+        /// </summary>
+        private void RegisterLevel()
+        {
+            var pieces = New<MapPiecesData>();
+            pieces.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
+            var floor = new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 };
+            var floorSet = new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(floor) } };
+            pieces.mapPiecesData.Add(GameScenes.Deserialized(new PieceData { pieceID = PieceID.Floor, prefabsDataSet = new List<PiecePrefabDataSet> { floorSet } }));
+            var level = Named(New<LevelData>(), "Level 0");
+            level.mapData.mapData = New<MapData>();
+            level.mapData.mapData.mainMapData = pieces;
+            level.mapData.roomSize = new Vector2Int(16, 16);
+            level.mapData.tileSize = 4;
+            level.mapData.numbersHeight = 1;
+            level.mapData.numbersDeep = 1;
+            level.levelDuration = 30f;
+            var enemies = new EnemyConfig { enemyID = EnemyID.Succubus_Melee, maxNumbers = 3, spawnDuration = 5f };
+            level.waves.Add(new WaveConfig { enemyConfigs = { GameScenes.Deserialized(enemies) } });
+            levelManifest = New<LevelDataManifest>().Set("levelDatas", new List<LevelData> { level });
+        }
+
+        /// <summary>
+        /// One character, its hero prefab (an Addressable) and the stat tables its manager reads.
+        /// </summary>
+        private void RegisterCharacter()
+        {
+            character = Named(New<CharacterData>(), "Hero");
+            character.characterName = "Hero";
+            character.characterPrefab = new AssetReference("Hero");
+            character.startingInventoryMask = New<ScriptableMask>();
+            characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
+            characterManifest.list.Add(character);
+            EngineLoop.RegisterAsset("Hero", HeroPrefab());
+            EngineLoop.RegisterAsset("Prefabs/RingController", GameScenes.Prefab<RingAnchorController>("RingController").gameObject);
+            statScaling = GameScenes.Asset<CharacterStatScalingConfig>(config =>
+            {
+                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 0f });
+                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 10f, shieldValue = 0.5f });
+            });
+            experienceTable = New<ExperienceTable>();
+            experienceTable.expToLevelUpTable.Add(new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 });
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ namespace GameStart
                 .Set("targetInventory", grid)
                 .Set("ghostingPrefab", GameData.Prefab("Ghost"));
             grid.Set("inventoryHighlighter", highlighter).Set("placementGhosting", ghosting);
-            var shop = Add<ShopItem3DPosition>("Shop Item 3D Position")
+            Add<ShopItem3DPosition>("Shop Item 3D Position")
                 .Set("lightObject", Add<Light>("Spot Light").gameObject)
                 .Set("_dynamicChestController", chest);
             Add<InventoryTemporaryPosition>("Inventory Temporary Position")
@@ -171,7 +171,7 @@ namespace GameStart
                 .Set("txtRollButton", Add<TextMeshProUGUI>("Roll Cost", inventoryScreen))
                 .Set("txtDiff", Add<TextMeshProUGUI>("Difficulty", inventoryScreen))
                 .Set("characterClassPreviewInfo", Add<UICharacterClassPreviewInfo>("Class Preview", inventoryScreen))
-                .Set("promptContainer", new GameObject("Prompts").transform)
+                .Set("promptContainer", Add<RectTransform>("Prompts", inventoryScreen))
                 .Set("uiLevelupController", Add<InventoryLevelUpController>("Level Up", inventoryScreen)
                     .Set("btnReroll", UberButton("Reroll Button", inventoryScreen))
                     .Set("feedbackBeginLevelUp", Add<MMF_Player>("Begin Level Up Feedback", inventoryScreen))
