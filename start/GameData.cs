@@ -46,6 +46,10 @@ namespace GameStart
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
             Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
+            Asset<StatManifest>("Manifests/StatManifest");
+            data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
+            var difficulties = Asset<DifficultyManifest>("Manifests/DifficultyManifest");
+            difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = { data.difficulty } });
             data.RegisterProps();
             data.RegisterEnemy();
             data.RegisterLevel();
@@ -64,7 +68,6 @@ namespace GameStart
             }
             data.tagManifest = New<TagManifest>();
             data.resolutionData = New<ResolutionData>().Set("definitions", new List<ResolutionDefinition> { new ResolutionDefinition() });
-            data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
             data.sceneReady = New<BoolVariable>();
             data.damageNumberScale = New<FloatVariable>();
             data.aimingMode = New<IntVariable>();
@@ -137,6 +140,9 @@ namespace GameStart
             character.startingInventoryMask = New<ScriptableMask>();
             characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
             characterManifest.list.Add(character);
+            var archetype = New<CharacterArchetypeData>();
+            archetype.aspects.Add(character);
+            characterManifest.archetypes.Add(archetype);
             EngineLoop.RegisterAsset("Hero", HeroPrefab());
             EngineLoop.RegisterAsset("Prefabs/RingController", GameScenes.Prefab<RingAnchorController>("RingController").gameObject);
             statScaling = GameScenes.Asset<CharacterStatScalingConfig>(config =>

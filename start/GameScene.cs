@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Cinemachine;
 using DG.Tweening;
+using I2.Loc;
 using MoreMountains.Feedbacks;
 using NORDEVEX;
 using NORDEVEX.Collector;
@@ -148,10 +149,15 @@ namespace GameStart
             var canvas = Add<Canvas>("Canvas");
             var inventoryScreen = Add<UIInventoryManagementScreen>("UI Inventory Management Screen", canvas);
             AddTo<CanvasGroup>(inventoryScreen.gameObject);
-            var itemInfo = Add<UIItemInfo>("UI Item Info", canvas)
-                .Set("contentTransform", Add<RectTransform>("Content", canvas).transform)
-                .Set("rectInforBonusPanel", Add<RectTransform>("Bonus Panel", canvas));
+            var itemInfo = Add<UIItemInfo>("UI Item Info", Add<RectTransform>("Tooltip", canvas));
+            var bonusPanel = Add<UIInforBounsPanel>("Bonus Panel", itemInfo);
+            bonusPanel.Set("canvasGroup", AddTo<CanvasGroup>(bonusPanel.gameObject));
+            itemInfo.Set("contentTransform", Add<RectTransform>("Content", itemInfo))
+                .Set("rectInforBonusPanel", AddTo<RectTransform>(bonusPanel.gameObject))
+                .Set("canvasGroup", AddTo<CanvasGroup>(itemInfo.gameObject))
+                .Set("contextMenu", Add<UIContextMenu>("Context Menu", itemInfo));
             var statPanel = Add<UIStatPanel>("Stat Panel", inventoryScreen);
+            statPanel.Set("contentTransform", Add<RectTransform>("Stats", statPanel)).Set("statValuePrefab", Prefab<StatValue>("Stat Value"));
             var statDescription = AddTo<UIDescriptionStatManager>(statPanel.gameObject)
                 .Set("_descriptionStat", Add<UIDescriptionStat>("Stat Description", statPanel));
             var movement = Add<InventoryMovement>("Inventory Movement")
@@ -170,7 +176,7 @@ namespace GameStart
                 .Set("txtGold", Add<TextMeshProUGUI>("Gold", inventoryScreen))
                 .Set("txtRollButton", Add<TextMeshProUGUI>("Roll Cost", inventoryScreen))
                 .Set("txtDiff", Add<TextMeshProUGUI>("Difficulty", inventoryScreen))
-                .Set("characterClassPreviewInfo", Add<UICharacterClassPreviewInfo>("Class Preview", inventoryScreen))
+                .Set("characterClassPreviewInfo", ClassPreview(inventoryScreen))
                 .Set("promptContainer", Add<RectTransform>("Prompts", inventoryScreen))
                 .Set("uiLevelupController", Add<InventoryLevelUpController>("Level Up", inventoryScreen)
                     .Set("btnReroll", UberButton("Reroll Button", inventoryScreen))
@@ -271,6 +277,31 @@ namespace GameStart
                 .Set("_uiCredits", credits);
             AddTo<UIMainMenuScreenMovement>(screen.gameObject).Set("groupButton", buttons).Set("_uiCredits", credits);
             return menu;
+        }
+
+        /// <summary>
+        /// The inventory screen's class preview: the archetype and class names, the icon, and the
+        /// perk panel shown on hover.
+        /// </summary>
+        private static UICharacterClassPreviewInfo ClassPreview(Component parent)
+        {
+            var preview = Add<UICharacterClassPreviewInfo>("Class Preview", parent);
+            AddTo<HorizontalLayoutGroup>(preview.gameObject);
+            var className = Add<TextMeshProUGUI>("Class Name", preview);
+            AddTo<Localize>(className.gameObject);
+            AddTo<LayoutElement>(className.gameObject);
+            var archetypeName = Add<TextMeshProUGUI>("Archetype Name", preview);
+            AddTo<LayoutElement>(archetypeName.gameObject);
+            var perks = Add<UICharacterInfoPanel>("Perk Info", preview);
+            perks.Set("canvasGroup", AddTo<CanvasGroup>(perks.gameObject)).Set("contentTransform", Add<RectTransform>("Perks", perks));
+            var hover = Add<RectTransform>("Hover", preview);
+            return preview.Set("txtClassName", className)
+                .Set("txtArchetypeName", archetypeName)
+                .Set("icon", Add<Image>("Icon", preview))
+                .Set("_inforPerk", perks)
+                .Set("hover", AddTo<Image>(hover.gameObject))
+                .Set("_rectTransformPreviewInfo", AddTo<RectTransform>(preview.gameObject))
+                .Set("_pointer", AddTo<UIHandlePointer>(preview.gameObject));
         }
 
         private static UberButton UberButton(string name, Component parent)
