@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using UnityAtoms.BaseAtoms;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Rendering;
+
+namespace GameStart
+{
+    /// <summary>
+    /// The game's data assets in their plainest working form: the fewest entries the game needs,
+    /// blank art (empty prefabs). Register makes them and registers those the code loads by path
+    /// or key.
+    /// </summary>
+    public class GameData
+    {
+        public GameConfig gameConfig;
+        public InventoryItemManifest itemManifest;
+        public PassiveDataManifest passiveManifest;
+        public EntityPropManifest entityPropManifest;
+        public CharacterDataManifest characterManifest;
+        public EnemyManifest enemyManifest;
+        public LevelDataManifest levelManifest;
+        public TagManifest tagManifest;
+        public ExperienceTable experienceTable;
+        public CharacterStatScalingConfig statScaling;
+        public TrapDataManifest trapManifest;
+        public BreakableDropRule dropRule;
+        public ThematicProfile thematicProfile;
+        public ResolutionData resolutionData;
+        public List<ScreenEffectManager.TransitionEffectConfiguration> transitionEffects = new List<ScreenEffectManager.TransitionEffectConfiguration>();
+        public DifficultyModifierData difficulty;
+        public CharacterData character;
+        public BoolVariable sceneReady;
+        public FloatVariable damageNumberScale;
+        public IntVariable aimingMode;
+        public IntVariable cameraShake;
+        public VoidEvent languageChanged;
+
+        public static GameData Register()
+        {
+            var data = new GameData();
+            data.gameConfig = Asset<GameConfig>("GameConfig");
+            data.gameConfig.Set("armoryManifestMain", Named(New<ArmoryRoomItemManifest>(), "ArmoryManifest"));
+            data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
+            data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
+            Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
+            Asset<StatManifest>("Manifests/StatManifest");
+            data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
+            var difficulties = Asset<DifficultyManifest>("Manifests/DifficultyManifest");
+            difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = { data.difficulty } });
+            data.RegisterProps();
+            data.RegisterEnemy();
+            data.RegisterLevel();
+            data.RegisterCharacter();
+
+            data.trapManifest = New<TrapDataManifest>();
+            data.trapManifest.trapList.Add(new TrapDataManifest.TrapData { trapID = TrapID.Spikes, enemyAttackPrefab = Prefab("Spikes") });
+            data.dropRule = New<BreakableDropRule>();
+            data.dropRule.defaultProfile = New<BreakableDropProfile>();
+            data.dropRule.defaultProfile.chances.Add(new BreakableDropChance { type = BreakableEntityType.ItemPickUp, dropChance = 1f });
+            data.thematicProfile = New<ThematicProfile>();
+            data.thematicProfile.colorData.Add(new ThematicColorData());
+            foreach (var effect in new[] { TransitionEffect.FadeOut, TransitionEffect.Fade, TransitionEffect.Slash, TransitionEffect.CircleRipple, TransitionEffect.BlackImage })
+            {
+                data.transitionEffects.Add(new ScreenEffectManager.TransitionEffectConfiguration { effectID = effect, duration = 0.25f });
+            }
+            data.tagManifest = New<TagManifest>();
+            data.resolutionData = New<ResolutionData>().Set("definitions", new List<ResolutionDefinition> { new ResolutionDefinition() });
+            data.sceneReady = New<BoolVariable>();
+            data.damageNumberScale = New<FloatVariable>();
+            data.aimingMode = New<IntVariable>();
+            data.cameraShake = New<IntVariable>();
+            data.languageChanged = New<VoidEvent>();
+            return data;
+        }
+
+        /// <summary>
+        /// The props spawned as entities: the chest, the poison cloud and two gold pickups (the
+        /// currency mapping needs two ranges).
+        /// </summary>
+        private void RegisterProps()
+        {
+            entityPropManifest = Asset<EntityPropManifest>("Manifests/EntityPropManifest");
+            foreach (var propID in new[] { EntityPropID.Chest, EntityPropID.PoisonCloud01, EntityPropID.Gold01, EntityPropID.Gold02 })
+            {
+                entityPropManifest.props.Add(new EntityPropManifest.PropEntry { propID = propID, prefab = Prefab(propID.ToString()) });
+            }
+            entityPropManifest.currenciesProps.Add(new EntityPropManifest.CurrencyProp { propID = EntityPropID.Gold01, min = 1 });
+            entityPropManifest.currenciesProps.Add(new EntityPropManifest.CurrencyProp { propID = EntityPropID.Gold02, min = 10 });
+        }
+
+        /// <summary>
+        /// One enemy; its prefab is an Addressable keyed by the enemy id's name.
+        /// </summary>
+        private void RegisterEnemy()
+        {
+            enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
+            var enemy = Named(New<EnemyData>(), "Succubus Melee");
+            enemy.enemyID = EnemyID.Succubus_Melee;
+            enemy.maxHealth = 10f;
+            enemy.damage = 1f;
+            enemy.speed = 2f;
+            enemyManifest.list.Add(enemy);
+            EngineLoop.RegisterAsset(enemy.enemyID.ToString(), Prefab(enemy.name));
+        }
+
+        /// <summary>
+        /// One level: a 16 by 16 room of floor tiles, one wave of three of the enemy, 30 seconds.
+        /// </summary>
+        private void RegisterLevel()
+        {
+            var pieces = New<MapPiecesData>();
+            pieces.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
+            var floor = new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 };
+            var floorSet = new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(floor) } };
+            pieces.mapPiecesData.Add(GameScenes.Deserialized(new PieceData { pieceID = PieceID.Floor, prefabsDataSet = new List<PiecePrefabDataSet> { floorSet } }));
+            var level = Named(New<LevelData>(), "Level 0");
+            level.mapData.mapData = New<MapData>();
+            level.mapData.mapData.mainMapData = pieces;
+            level.mapData.roomSize = new Vector2Int(16, 16);
+            level.mapData.tileSize = 4;
+            level.mapData.numbersHeight = 1;
+            level.mapData.numbersDeep = 1;
+            level.levelDuration = 30f;
+            var enemies = new EnemyConfig { enemyID = EnemyID.Succubus_Melee, maxNumbers = 3, spawnDuration = 5f };
+            level.waves.Add(new WaveConfig { enemyConfigs = { GameScenes.Deserialized(enemies) } });
+            levelManifest = New<LevelDataManifest>().Set("levelDatas", new List<LevelData> { level });
+        }
+
+        /// <summary>
+        /// One character, its hero prefab (an Addressable) and the stat tables its manager reads.
+        /// </summary>
+        private void RegisterCharacter()
+        {
+            character = Named(New<CharacterData>(), "Hero");
+            character.characterName = "Hero";
+            character.characterPrefab = new AssetReference("Hero");
+            character.startingInventoryMask = New<ScriptableMask>();
+            characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
+            characterManifest.list.Add(character);
+            var archetype = New<CharacterArchetypeData>();
+            archetype.aspects.Add(character);
+            characterManifest.archetypes.Add(archetype);
+            EngineLoop.RegisterAsset("Hero", HeroPrefab());
+            EngineLoop.RegisterAsset("Prefabs/RingController", GameScenes.Prefab<RingAnchorController>("RingController").gameObject);
+            statScaling = GameScenes.Asset<CharacterStatScalingConfig>(config =>
+            {
+                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 0f });
+                config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 10f, shieldValue = 0.5f });
+            });
+            experienceTable = New<ExperienceTable>();
+            experienceTable.expToLevelUpTable.Add(new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 });
+        }
+
+        /// <summary>
+        /// The hero prefab: its movement, the item mounting points on its back and the weapon
+        /// anchors around it (one layer of anchors), no model.
+        /// </summary>
+        private static GameObject HeroPrefab()
+        {
+            var hero = GameScenes.Prefab<Hero>("Hero");
+            GameScenes.AddTo<HeroMovement>(hero.gameObject);
+            GameScenes.AddTo<PointContainer>(hero.gameObject);
+            GameScenes.AddTo<MountingManager>(hero.gameObject);
+            var anchorProfile = New<AnchorProfile>();
+            anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
+            GameScenes.AddTo<AnchoringManager>(hero.gameObject)
+                .Set("anchorProfile", anchorProfile)
+                .Set("containerTransform", GameScenes.Add<Transform>("Anchors", hero))
+                .Set("persistentContainerTransform", GameScenes.Add<Transform>("Persistent Anchors", hero));
+            return hero.gameObject;
+        }
+
+        /// <summary>
+        /// A blank prefab: an object with no art, outside the scene.
+        /// </summary>
+        public static GameObject Prefab(string name) => EngineLoop.Prefab(name);
+
+        /// <summary>
+        /// A blank material.
+        /// </summary>
+        public static Material Material() => new Material(Shader.Find("Standard"));
+
+        /// <summary>
+        /// An object with a blank mesh and material: in the scene under parent, or a prefab.
+        /// </summary>
+        public static GameObject Mesh(string name, Component parent, bool prefab = false)
+        {
+            var go = prefab ? EngineLoop.Prefab(name) : new GameObject(name);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent.transform, false);
+            }
+            GameScenes.AddTo<MeshFilter>(go).sharedMesh = new Mesh();
+            GameScenes.AddTo<MeshRenderer>(go).sharedMaterial = Material();
+            return go;
+        }
+
+        /// <summary>
+        /// A post-processing profile holding one effect of each given type.
+        /// </summary>
+        public static VolumeProfile Profile(params System.Type[] effects)
+        {
+            var profile = New<VolumeProfile>();
+            foreach (var type in effects)
+            {
+                profile.components.Add((VolumeComponent)ScriptableObject.CreateInstance(type));
+            }
+            return profile;
+        }
+
+        /// <summary>
+        /// A new data asset, with its serialized fields as an asset file gives them.
+        /// </summary>
+        public static T New<T>() where T : ScriptableObject => GameScenes.Asset<T>();
+
+        private static T Named<T>(T asset, string name) where T : Object
+        {
+            asset.name = name;
+            return asset;
+        }
+
+        /// <summary>
+        /// A new asset of type T, registered for Resources.Load under path.
+        /// </summary>
+        private static T Asset<T>(string path) where T : ScriptableObject
+        {
+            var asset = Named(New<T>(), path.Substring(path.LastIndexOf('/') + 1));
+            EngineLoop.RegisterAsset(path, asset);
+            return asset;
+        }
+    }
+}
