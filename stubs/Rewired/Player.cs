@@ -1,4 +1,4 @@
-// Stand-in for Rewired.Player: a player's actions; there is no device, so no button is pressed and every axis rests at 0.
+// Stand-in for Rewired.Player: a player's actions; there is no device, so a button is down only in a frame that the start or a test feeds it, and every axis rests at 0.
 using System.Collections.Generic;
 
 namespace Rewired
@@ -15,7 +15,14 @@ namespace Rewired
 
         public ControllerHelper controllers { get; }
 
-        public bool GetButtonDown(string actionName) => false;
+        private readonly HashSet<string> _buttonsDown = new HashSet<string>();
+
+        public bool GetButtonDown(string actionName) => _buttonsDown.Contains(actionName);
+
+        /// <summary>Stand-in only, the input fed for a frame: the action's button goes down in the next frame and is up again after it.</summary>
+        public void PressButton(string actionName) => _buttonsDown.Add(actionName);
+
+        internal void ReleaseButtons() => _buttonsDown.Clear();
 
         public bool GetAnyButton() => false;
 

@@ -11,6 +11,7 @@ namespace Rewired
         static ReInput()
         {
             EngineLoop.Resetting += _players.Clear;
+            EngineLoop.LateTick += _players.ReleaseButtons;
         }
 
         public static PlayerHelper players => _players;
@@ -31,6 +32,15 @@ namespace Rewired
             }
 
             internal void Clear() => _byId.Clear();
+
+            /// <summary>At the end of each frame every button pressed in it is up again.</summary>
+            internal void ReleaseButtons()
+            {
+                foreach (var player in _byId.Values)
+                {
+                    player.ReleaseButtons();
+                }
+            }
         }
     }
 }

@@ -29,7 +29,12 @@ namespace NORDEVEX.FSM
 
         private bool _started;
 
-        [SerializeField] private StateID initialState = StateID.LOADING;
+        /// <summary>
+        /// The game opens on its main menu. Not LOADING: leaving LOADING ends the loaded hero's
+        /// immunity (CharacterManager), and no hero exists yet when the menu, the start area or a
+        /// run first forces normal play.
+        /// </summary>
+        [SerializeField] private StateID initialState = StateID.MAINMENU;
 
         public readonly StateID stateNormal = StateID.NORMAL;
         public readonly StateID statePause = StateID.PAUSE;
