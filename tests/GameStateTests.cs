@@ -26,7 +26,6 @@ namespace Game.Tests
 
         private static GameStateMachine States => GameStateMachine.Instance;
 
-
         [Fact]
         public void GameOpensOnTheMainMenuWherePausingIsRefused()
         {
