@@ -30,8 +30,9 @@ namespace NORDEVEX.FSM
         private bool _started;
 
         /// <summary>
-        /// The game opens on its title (main menu) state. Not LOADING: CharacterManager takes the
-        /// hero out of immunity when LOADING is left, so that state is only left with a hero.
+        /// The game opens on its main menu. Not LOADING: leaving LOADING ends the loaded hero's
+        /// immunity (CharacterManager), and no hero exists yet when the menu, the start area or a
+        /// run first forces normal play.
         /// </summary>
         [SerializeField] private StateID initialState = StateID.MAINMENU;
 
