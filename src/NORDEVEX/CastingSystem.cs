@@ -407,11 +407,16 @@ namespace NORDEVEX
             entities.Dispose();
         }
 
+        /// <summary>
+        /// An enemy's hit on the hero, lessened by the hero's armor as the boss's weapon does it:
+        /// a DamageReduction of 0.25 turns 10 into 7.5.
+        /// </summary>
         private static void DamageHero(float damage)
         {
-            if (damage > 0f && CharacterManager.Instance != null && !CharacterManager.Instance.IsHeroDead)
+            var hero = CharacterManager.Instance;
+            if (damage > 0f && hero != null && !hero.IsHeroDead)
             {
-                CharacterManager.Instance.AddDamage(damage);
+                hero.AddDamage(damage * (1f - hero.DamageReduction));
             }
         }
 

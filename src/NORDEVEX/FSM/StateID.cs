@@ -10,7 +10,6 @@ namespace NORDEVEX.FSM
         /// <summary>Normal play, in a run or in the start area.</summary>
         NORMAL = 0,
         PAUSE = 1,
-        LEVELING = 2,
         /// <summary>The inventory management screen between floors.</summary>
         INVENTORY = 3,
         /// <summary>A floor is cleared.</summary>
@@ -36,6 +35,9 @@ namespace NORDEVEX.FSM
         HomeZone = NORMAL,
         Mainloop = NORMAL,
         STATE_ID_COMBAT = NORMAL,
+        /// <summary>Play in a level, as the character manager names it: its regeneration, dash
+        /// and post-hit grace run in it, and the game enters play as NORMAL.</summary>
+        LEVELING = NORMAL,
 
         Paused = PAUSE,
         RunGameStatePaused = PAUSE,

@@ -1,0 +1,215 @@
+using System.Collections.Generic;
+using NORDEVEX;
+using NORDEVEX.FSM;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Transforms;
+using UnityEngine;
+using VContainer;
+using Xunit;
+using static Game.Tests.CharacterStatTests;
+
+namespace Game.Tests
+{
+    public class DamageTests : EngineTest
+    {
+        private static GameConfig Config(float gracePeriod)
+        {
+            var config = ScriptableObject.CreateInstance<GameConfig>();
+            config.heroDamageInvulnerablePeriod = gracePeriod;
+            return config;
+        }
+
+        private static CharacterStatScalingConfig Scaling(float maxDodgeChance = 1f)
+        {
+            var scaling = ScriptableObject.CreateInstance<CharacterStatScalingConfig>();
+            scaling.maxDodgeChance = maxDodgeChance;
+            scaling.maxDodgeChanceFinal = 1f;
+            scaling.armorValueMapping = new VectorStream { stream = new[] { 0f, 0.1f, 0.2f, 0.25f } };
+            return scaling;
+        }
+
+        /// <summary>An enemy unit as the spawner makes it, standing at the position.</summary>
+        private static Entity Enemy(Vector3 position, float health, int experience)
+        {
+            var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
+            var enemy = entities.CreateEntity();
+            entities.AddComponentData(enemy, new Translation { Value = position });
+            entities.AddComponentData(enemy, new UnitMoveComponent());
+            entities.AddComponentData(enemy, new UnitStatComponent { health = health, maxHealth = health, experience = experience });
+            return enemy;
+        }
+
+        [Fact]
+        public void HitTakesHealthThenTheHeroIsSparedUntilTheGracePeriodEnds()
+        {
+            var character = LoadScene(Hero(null), Scaling(), Config(0.5f));
+            var reported = new List<int>();
+            character.eventCharacterHealthReduced += reported.Add;
+
+            character.AddDamage(7f);
+            character.AddDamage(7f);
+            Assert.Equal(13f, character.Health);
+
+            Step(40); // two thirds of a second of play
+            character.AddDamage(7f);
+
+            Assert.Equal(6f, character.Health);
+            Assert.Equal(new[] { 7, 7 }, reported);
+        }
+
+        [Fact]
+        public void ShieldTakesTheHitFirstAndHealthTakesWhatGoesPastIt()
+        {
+            var character = LoadScene(Hero(null), Scaling(), Config(0f));
+            Place(character, Item<InventoryItemData>(Up(PowerUpStatID.MaxShieldValue, 5f)), 0, 0);
+            Assert.Equal(5f, character.CurrentShieldValue);
+
+            character.AddDamage(3f);
+            Assert.Equal(2f, character.CurrentShieldValue);
+            Assert.Equal(20f, character.Health);
+
+            character.AddDamage(6f);
+            Assert.Equal(0f, character.CurrentShieldValue);
+            Assert.Equal(16f, character.Health);
+        }
+
+        [Theory]
+        [InlineData(0.05f, 1f, true)] // chance just above the roll: the hit misses
+        [InlineData(-0.05f, 1f, false)] // chance just below the roll: the hit lands
+        [InlineData(0.05f, -0.05f, false)] // capped below the roll: the hit lands
+        public void DodgeChanceFromTheStatMakesAHitMissUpToTheCap(float chanceOverRoll, float capOverRoll, bool dodged)
+        {
+            Random.InitState(11);
+            var roll = Random.Range(0f, 1f);
+            var scaling = Scaling(capOverRoll >= 1f ? 1f : roll + capOverRoll);
+            // The dodge stat gives 1% chance a point.
+            var character = LoadScene(Hero(stat => stat.dodgeChance = (roll + chanceOverRoll) * 100f), scaling, Config(0f));
+
+            Random.InitState(11);
+            character.AddDamage(4f);
+
+            Assert.Equal(dodged ? 20f : 16f, character.Health);
+            Assert.Equal(dodged ? 1 : 0, character.DodgeCountPerFloor);
+        }
+
+        [Fact]
+        public void ArmorReducesAnEnemyProjectilesHitOnTheHero()
+        {
+            var character = LoadScene(Hero(stat => stat.armor = 3f), Scaling(), Config(0f));
+            var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
+            var projectile = entities.CreateEntity();
+            entities.AddComponentData(projectile, new Translation { Value = character.HeroPosition });
+            entities.AddComponentData(projectile, new EnemyProjectileComponent { damage = 10f, radius = 1f });
+
+            Step();
+
+            // Armor 3 maps to a quarter less damage.
+            Assert.Equal(12.5f, character.Health);
+        }
+
+        [Fact]
+        public void ExplosionOnDodgeHurtsTheEnemyWithTheHerosPowerAndItsDeathGivesExperience()
+        {
+            var explosion = ScriptableObject.CreateInstance<DodgeExplosionRoutine>();
+            explosion.damageBase = 2f;
+            explosion.damageScale = 1f;
+            Set(explosion, "explosionVFX", EngineLoop.Prefab("ExplosionVfx"));
+            Set(explosion, "castingEntityPrefab", EngineLoop.Prefab("Explosion"));
+            var character = LoadScene(Hero(stat =>
+            {
+                stat.dodgeChance = 100f;
+                stat.meleePower = 5f;
+            }), Scaling(), Config(0f));
+            var charm = Item<InventoryItemData>();
+            charm.behaviourRoutines.Add(explosion);
+            Place(character, charm, 0, 0);
+            var enemy = Enemy(character.HeroPosition + new Vector3(0.5f, 0f, 0f), 10f, 30);
+            var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
+
+            character.AddDamage(1f);
+            Step(2);
+
+            // 2 + 5 melee power.
+            Assert.Equal(3f, entities.GetComponentData<UnitStatComponent>(enemy).health);
+            Assert.Equal(0d, character.Experience);
+
+            character.AddDamage(1f);
+            Step(2);
+
+            Assert.False(entities.Exists(enemy));
+            Assert.Equal(30d, character.Experience);
+            Assert.Equal(14f, character.DPSTracker.TotalDamageInARun);
+        }
+
+        [Fact]
+        public void WeaponDamageAndCriticalHitsGrowWithTheHerosStats()
+        {
+            var sword = Item<InventoryWeaponData>();
+            sword.damage.Add(new TieredDamage { tier = ItemRarity.Common, baseDamage = 10f, strengthScale = 0.5f });
+            sword.critChance.Add(new TieredValue { tier = ItemRarity.Common, value = 0.05f });
+            sword.critModifier.Add(new TieredValue { tier = ItemRarity.Common, value = 1.5f });
+            var critPerk = new CharacterPerk { perkType = CharacterPerk.PerkType.WeaponPowerUp, weaponStatID = ItemStatID.CriticalHitChance, value = 5f };
+            LoadScene(Hero(stat =>
+                {
+                    stat.meleePower = 8f;
+                    stat.damage = 10f;
+                    stat.critChance = 10f;
+                    stat.critModifier = 50f;
+                },
+                Perk(CharacterPerk.PerkType.GIVE_POWERUPS, PowerUpStatID.BasicDamagePower, 20f), critPerk), Scaling(), Config(0f));
+            var weapons = CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
+            var item = new InstancedItem(sword, ItemRarity.Common);
+
+            // (10 + 8 melee power * 0.5) * (1 + 20%), then the general damage stat's +10%.
+            var damage = weapons.GetWeaponDamage(sword, ItemRarity.Common, item);
+            Assert.Equal(16.8f, damage, 3);
+            Assert.Equal(18.48f, ((CharacterManager)weapons).GetAppliedDamage(damage), 3);
+            // 5% from the weapon + (10 + 5 from the perk) points at 1% each.
+            Assert.Equal(0.2f, weapons.GetWeaponCritChance(sword, ItemRarity.Common, item), 3);
+            // The weapon's x1.5 + 50 points at 1% each.
+            Assert.Equal(2f, weapons.GetWeaponCritModifier(sword, ItemRarity.Common, item), 3);
+        }
+
+        [Fact]
+        public void LifeStealHealsAPointAtMostEveryTenthOfASecondAndPaysGoldForLeechItems()
+        {
+            var character = LoadScene(Hero(null), Scaling(), Config(0f));
+            var leech = Item<InventoryItemData>();
+            leech.contextItemPowerups.Add(new ItemPowerUp { itemStatID = ItemStatID.LifeStealWithMoneyGain, value = 2f });
+            Place(character, leech, 0, 0);
+            character.AddDamage(10f);
+            var leeched = new List<int>();
+            character.eventCharacterLifeLeech += leeched.Add;
+            var hits = new NativeParallelHashSet<LifeStealData>(1, Allocator.Temp);
+            hits.Add(new LifeStealData { instanceID = 7 });
+            Step(10);
+
+            character.UpdateHitStatistic(1, hits);
+            character.UpdateHitStatistic(1, hits);
+            Assert.Equal(11f, character.Health);
+
+            Step(10);
+            character.UpdateHitStatistic(1, hits);
+
+            Assert.Equal(12f, character.Health);
+            Assert.Equal(new[] { 7, 7 }, leeched);
+            Assert.Equal(4, character.Gold);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void LethalHitEndsTheRunUnlessARevivalIsLeft(int revivals)
+        {
+            var character = LoadScene(Hero(stat => stat.revival = revivals), Scaling(), Config(0f));
+
+            character.AddDamage(25f);
+
+            Assert.Equal(0f, character.Health);
+            Assert.Equal(revivals == 0, character.IsHeroDead);
+            Assert.Equal(revivals == 1, character.IsHeroReviving);
+            Assert.Equal(revivals == 0 ? StateID.DEAD : StateID.NORMAL, GameStateMachine.Instance.CurrentStateID);
+        }
+    }
+}
