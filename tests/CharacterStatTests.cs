@@ -60,6 +60,7 @@ namespace Game.Tests
             {
                 var managers = new GameObject("Managers");
                 managers.AddComponent<CollectorManager>();
+                managers.AddComponent<CursorSetter>();
                 var transitions = managers.AddComponent<ScreenEffectManager>();
                 Set(transitions, "_targetVolume", Volume());
                 Set(transitions, "_secondTargetVolume", Volume());
@@ -161,6 +162,8 @@ namespace Game.Tests
         {
             var volume = new GameObject("Volume").AddComponent<Volume>();
             volume.profile = ScriptableObject.CreateInstance<VolumeProfile>();
+            volume.profile.components.Add(ScriptableObject.CreateInstance<SCPE.Transition>());
+            volume.profile.components.Add(ScriptableObject.CreateInstance<SCPE.Overlay>());
             return volume;
         }
 
@@ -300,6 +303,26 @@ namespace Game.Tests
             Assert.Equal(1f, Stats.Armor);
             Assert.Equal(21f, Stats.MaxHealth);
             Assert.Equal(21f, Stats.Health); // health above the new max is cut to it
+        }
+
+        [Fact]
+        public void TaggedItemsGiveTheSetBonusOfHowManyOfThemAreOwned()
+        {
+            var character = LoadScene(Hero(stat => stat.armor = 1f));
+            var blade = ScriptableObject.CreateInstance<ItemTag>();
+            blade.setBonuses.Add(new PowerUpTuple { powerup = Up(PowerUpStatID.Armor, 2f) });
+            blade.setBonuses.Add(new PowerUpTuple { powerup = Up(PowerUpStatID.Armor, 5f) });
+            var knife = Item<InventoryItemData>();
+            knife.tags.Add(blade);
+
+            var first = Place(character, knife, 0, 0);
+            Assert.Equal(1f, Stats.Armor);
+            Place(character, knife, 1, 0);
+            Assert.Equal(3f, Stats.Armor);
+            Place(character, knife, 2, 0);
+            Assert.Equal(6f, Stats.Armor); // the bonus for three replaces the one for two
+            character.InventoryGrid.GetComponent<InventoryGrid>().RemoveItem(first);
+            Assert.Equal(3f, Stats.Armor);
         }
 
         [Fact]

@@ -120,6 +120,7 @@ namespace Game.Tests
             {
                 stat.dodgeChance = 100f;
                 stat.meleePower = 5f;
+                stat.expGain = 50f;
             }), Scaling(), Config(0f));
             var charm = Item<InventoryItemData>();
             charm.behaviourRoutines.Add(explosion);
@@ -138,7 +139,7 @@ namespace Game.Tests
             Step(2);
 
             Assert.False(entities.Exists(enemy));
-            Assert.Equal(30d, character.Experience);
+            Assert.Equal(45d, character.Experience); // 30, half again for the experience-gain stat
             Assert.Equal(14f, character.DPSTracker.TotalDamageInARun);
         }
 
