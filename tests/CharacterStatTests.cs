@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Cinemachine;
-using MoreMountains.Feedbacks;
 using NORDEVEX;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
@@ -46,7 +44,6 @@ namespace Game.Tests
             anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
             Set(anchors, "anchorProfile", anchorProfile);
             Set(anchors, "containerTransform", heroPrefab.transform);
-            Set(anchors, "persistentContainerTransform", heroPrefab.transform);
             var ring = EngineLoop.Prefab("RingController");
             ring.AddComponent<RingAnchorController>();
             EngineLoop.RegisterAsset("Prefabs/RingController", ring);
@@ -283,7 +280,8 @@ namespace Game.Tests
         public void ItemsOnTheBoardAddTheirPowerUpsAndTakeThemBackWhenRemoved()
         {
             var character = LoadScene(Hero(stat => stat.armor = 1f));
-            var ring = Item<InventoryItemData>(Up(PowerUpStatID.HealHP, 4f), Up(PowerUpStatID.Armor, 1f), Up(PowerUpStatID.Armor, 2f));
+            var ring = Item<InventoryItemData>(Up(PowerUpStatID.HealHP, 4f), Up(PowerUpStatID.Armor, 1f), Up(PowerUpStatID.Armor, 2f),
+                Up(PowerUpStatID.MoveSpeed, 20f));
             var amulet = Item<InventoryItemData>(Up(PowerUpStatID.HealHP, 1f));
 
             var placedRing = Place(character, ring, 0, 0);
@@ -293,6 +291,7 @@ namespace Game.Tests
             Assert.Equal(4f, Stats.Armor);
             Assert.Equal(25f, Stats.MaxHealth);
             Assert.Equal(20f, Stats.Health); // more max health heals nothing
+            Assert.Equal(6f, character.MoveSpeed, 3); // +20% of the base speed 5
 
             character.RestoreHealthpoint(100f, false, false, HealthRestorationSource.ITEM_ACTIVE);
             Assert.Equal(25f, Stats.Health);
@@ -303,6 +302,7 @@ namespace Game.Tests
             Assert.Equal(1f, Stats.Armor);
             Assert.Equal(21f, Stats.MaxHealth);
             Assert.Equal(21f, Stats.Health); // health above the new max is cut to it
+            Assert.Equal(5f, character.MoveSpeed, 3);
         }
 
         [Fact]
