@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Cinemachine;
 using NORDEVEX;
 using NORDEVEX.Collector;
@@ -37,15 +38,15 @@ namespace Game.Tests
             var heroPrefab = EngineLoop.Prefab("Hero");
             heroPrefab.AddComponent<Hero>();
             heroPrefab.AddComponent<HeroMovement>();
-            heroPrefab.AddComponent<PointContainer>();
+            Curves(heroPrefab.AddComponent<PointContainer>());
             heroPrefab.AddComponent<MountingManager>();
-            var anchors = heroPrefab.AddComponent<AnchoringManager>();
+            var anchors = Curves(heroPrefab.AddComponent<AnchoringManager>());
             var anchorProfile = ScriptableObject.CreateInstance<AnchorProfile>();
             anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
             Set(anchors, "anchorProfile", anchorProfile);
             Set(anchors, "containerTransform", heroPrefab.transform);
             var ring = EngineLoop.Prefab("RingController");
-            ring.AddComponent<RingAnchorController>();
+            Curves(ring.AddComponent<RingAnchorController>());
             EngineLoop.RegisterAsset("Prefabs/RingController", ring);
             heroPrefab.AddComponent<Character>();
             heroPrefab.AddComponent<HeroFlash>();
@@ -138,6 +139,20 @@ namespace Game.Tests
             CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().ChangeState(MasterGameState.InGame);
             Step();
             return character;
+        }
+
+        /// <summary>The component's curves and settings groups as the inspector has them: never null.</summary>
+        private static T Curves<T>(T component) where T : Component
+        {
+            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                var type = field.FieldType;
+                if (field.GetValue(component) == null && (type == typeof(AnimationCurve) || type.IsSerializable && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null))
+                {
+                    field.SetValue(component, type == typeof(AnimationCurve) ? new AnimationCurve() : Activator.CreateInstance(type));
+                }
+            }
+            return component;
         }
 
         /// <summary>The chest around the board, whose front edge bounds the spare slots.</summary>

@@ -74,6 +74,37 @@ namespace Game.Tests
             Assert.Equal(16f, character.Health);
         }
 
+        [Fact]
+        public void ReadyShieldWeaponBlocksPartOfAHitThenRestsForItsAttackTime()
+        {
+            var shieldPlayer = EngineLoop.Prefab("ShieldPlayer");
+            shieldPlayer.AddComponent<StandardShieldPlayer>();
+            EngineLoop.RegisterAsset("ShieldPlayer", shieldPlayer);
+            var mounted = EngineLoop.Prefab("MountedShield");
+            var model = new GameObject("Model", typeof(MeshRenderer));
+            model.transform.SetParent(mounted.transform);
+            Set(mounted.AddComponent<MountedItem>(), "itemTransform", model.transform);
+            var shield = Item<InventoryWeaponData>();
+            shield.isShieldItem = true;
+            shield.playerPrefabRef = new UnityEngine.AddressableAssets.AssetReference("ShieldPlayer");
+            shield.mountedPrefab = mounted;
+            shield.blockValues.Add(new TieredBlockValue { tier = ItemRarity.Common, value = 4f, scaleID = PowerUpStatID.Armor, scale = 1f });
+            shield.attackSpeed.Add(new TieredValue { tier = ItemRarity.Common, value = 1f });
+            var character = LoadScene(Hero(stat => stat.armor = 2f), Scaling(), Config(0f));
+            Place(character, shield, 0, 0);
+            character.SynchronizeWeapons();
+
+            // The block is 4, and 1 more per armor point.
+            character.AddDamage(10f);
+            Assert.Equal(16f, character.Health);
+            character.AddDamage(3f);
+            Assert.Equal(13f, character.Health);
+
+            Step(70); // past the shield's one second
+            character.AddDamage(5f);
+            Assert.Equal(13f, character.Health);
+        }
+
         [Theory]
         [InlineData(0.05f, 1f, true)] // chance just above the roll: the hit misses
         [InlineData(-0.05f, 1f, false)] // chance just below the roll: the hit lands
