@@ -219,6 +219,8 @@ namespace GameStart
                 .Set("inventoryGrid", grid)
                 .Set("_aimingMode", data.aimingMode)
                 .Set("_cameraShake", data.cameraShake);
+            characterManager.Set("feedbackHitEnemy", Add<MMFeedbacks>("Hit Enemy Feedback", characterManager))
+                .Set("feedbackHeavyHitEnemy", Add<MMFeedbacks>("Heavy Hit Enemy Feedback", characterManager));
             AddTo<DPSTracker>(characterManager.gameObject).Set("itemManifest", data.itemManifest);
             AddTo<LifeStealTracker>(characterManager.gameObject);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Cinemachine;
+using MoreMountains.Feedbacks;
 using NORDEVEX;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
@@ -45,6 +46,7 @@ namespace Game.Tests
             anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
             Set(anchors, "anchorProfile", anchorProfile);
             Set(anchors, "containerTransform", heroPrefab.transform);
+            new GameObject("point_0").transform.SetParent(heroPrefab.transform); // a weapon's anchor point
             var ring = EngineLoop.Prefab("RingController");
             Curves(ring.AddComponent<RingAnchorController>());
             EngineLoop.RegisterAsset("Prefabs/RingController", ring);
@@ -129,6 +131,8 @@ namespace Game.Tests
                 Set(character, "characterActions", new List<CharacterActionDefinition>());
                 Set(character, "_aimingMode", ScriptableObject.CreateInstance<IntVariable>());
                 Set(character, "_cameraShake", ScriptableObject.CreateInstance<IntVariable>());
+                Set(character, "feedbackHitEnemy", new GameObject("HitFeedback").AddComponent<MMFeedbacks>());
+                Set(character, "feedbackHeavyHitEnemy", new GameObject("HeavyHitFeedback").AddComponent<MMFeedbacks>());
                 Set(character, "inventoryGrid", Grid());
             });
             Step();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MoreMountains.Feedbacks;
 using NORDEVEX;
 using NORDEVEX.FSM;
 using Unity.Collections;
@@ -38,6 +39,76 @@ namespace Game.Tests
             entities.AddComponentData(enemy, new UnitMoveComponent());
             entities.AddComponentData(enemy, new UnitStatComponent { health = health, maxHealth = health, experience = experience });
             return enemy;
+        }
+
+        /// <summary>The hero's attack driver is not in this build: Strike starts the sword's thrust as it would.</summary>
+        private class Sword : StandardMeleeWeapon
+        {
+            public void Strike(Vector3 target) => ThrustAttack(target);
+        }
+
+        /// <summary>
+        /// A sword of 10 damage (x1.5 on a critical hit) on the hero's board, loaded as the game
+        /// loads weapons, thrusting at an enemy of 100 health 2 units from the hero.
+        /// </summary>
+        private static Entity StrikeEnemy(CharacterManager character, float critChance, float lifeSteal)
+        {
+            var player = EngineLoop.Prefab("SwordPlayer");
+            var sword = player.AddComponent<Sword>();
+            Set(sword, "protoPrefab", EngineLoop.Prefab("SwordModel"));
+            Set(sword, "castingEntityPrefab", EngineLoop.Prefab("SwordCast"));
+            Set(sword, "timingProfile", new StandardMeleeWeapon.ThrustTiming { tween = new TimingProfile { appearSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f } });
+            EngineLoop.RegisterAsset("SwordPlayer", player);
+            var mounted = EngineLoop.Prefab("MountedSword");
+            var model = new GameObject("Model", typeof(MeshRenderer));
+            model.transform.SetParent(mounted.transform);
+            Set(mounted.AddComponent<MountedItem>(), "itemTransform", model.transform);
+            var data = Item<InventoryWeaponData>();
+            data.playerPrefabRef = new UnityEngine.AddressableAssets.AssetReference("SwordPlayer");
+            data.mountedPrefab = mounted;
+            data.damage.Add(new TieredDamage { tier = ItemRarity.Common, baseDamage = 10f });
+            data.critChance.Add(new TieredValue { tier = ItemRarity.Common, value = critChance });
+            data.critModifier.Add(new TieredValue { tier = ItemRarity.Common, value = 1.5f });
+            data.lifeSteal.Add(new TieredValue { tier = ItemRarity.Common, value = lifeSteal });
+            Place(character, data, 0, 0);
+            character.SynchronizeWeapons();
+            Step(10);
+
+            var target = character.HeroPosition + new Vector3(2f, 0f, 0f);
+            var enemy = Enemy(target, 100f, 0);
+            Object.FindObjectOfType<Sword>().Strike(target);
+            Step(20);
+            return enemy;
+        }
+
+        [Theory]
+        [InlineData(0f, 10f)]
+        [InlineData(1f, 15f)]
+        public void WeaponHitTakesTheWeaponsDamageAndACriticalHitTimesItsModifier(float critChance, float lost)
+        {
+            var character = LoadScene(Hero(null), Scaling(), Config(0f));
+            var played = new List<string>();
+            Get<MMFeedbacks>(character, "feedbackHitEnemy").Events.OnPlay.AddListener(() => played.Add("light"));
+            Get<MMFeedbacks>(character, "feedbackHeavyHitEnemy").Events.OnPlay.AddListener(() => played.Add("heavy"));
+
+            var enemy = StrikeEnemy(character, critChance, 0f);
+
+            var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
+            Assert.Equal(100f - lost, entities.GetComponentData<UnitStatComponent>(enemy).health);
+            Assert.Equal(lost, character.DPSTracker.TotalDamageInARun);
+            Assert.Equal(new[] { critChance > 0f ? "heavy" : "light" }, played);
+            Assert.Equal(20f, character.Health);
+        }
+
+        [Fact]
+        public void LifeStealingWeaponsHitHealsTheHeroAPoint()
+        {
+            var character = LoadScene(Hero(null), Scaling(), Config(0f));
+            character.AddDamage(5f);
+
+            StrikeEnemy(character, 0f, 1f);
+
+            Assert.Equal(16f, character.Health);
         }
 
         [Fact]

@@ -14,6 +14,11 @@ namespace NORDEVEX
         public int itemInstanceID;
         public ImpactType impactType;
         public float damage;
+        /// <summary>Chance (0 to 1) that a hit is critical, dealing damage times critModifier.</summary>
+        public float critChance;
+        public float critModifier;
+        /// <summary>Chance (0 to 1) that a hit steals life for the hero.</summary>
+        public float lifeStealChance;
         public float force;
         /// <summary>Point enemies are pushed away from.</summary>
         public float3 forceOrigin;

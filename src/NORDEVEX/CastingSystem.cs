@@ -11,7 +11,8 @@ namespace NORDEVEX
     /// Casts the fights between the entities: runs the enemies' abilities (AbilityComponent) and
     /// charges (ChargeComponent), flies enemy projectiles and deals their damage to the hero
     /// (EnemyProjectileComponent), and deals the hero's attacks to the enemies (AttackComponent),
-    /// showing damage numbers while showDamageNumber is on.
+    /// rolling critical hits, showing damage numbers while showDamageNumber is on, and reporting
+    /// each frame's hits to the hero (statistics, life steal, procs, shake).
     /// </summary>
     public class CastingSystem : SystemBase
     {
@@ -422,10 +423,14 @@ namespace NORDEVEX
 
         /// <summary>
         /// Deals each attack to the targetable enemies within its radius (horizontally): once per
-        /// enemy, or every MultiHitInterval seconds for multihit. Damage lowers health (a unit at 0
-        /// dies), a proc may add its status, an impact is played. A non-passthrough attack is spent
-        /// (hits no more; its owner or lifetime removes it) once it has hit more than
-        /// passthroughCount enemies. An attack without damage hits only to apply its proc.
+        /// enemy, or every MultiHitInterval seconds for multihit. A hit may be critical (damage
+        /// times critModifier, with critChance); damage lowers health (a unit at 0 dies), a proc
+        /// may add its status and report the hit back as a ProcPoint, life may be stolen
+        /// (lifeStealChance), an impact is played. A non-passthrough attack is spent (hits no
+        /// more; its owner or lifetime removes it) once it has hit more than passthroughCount
+        /// enemies. An attack without damage hits only to apply its proc. The frame's hits are
+        /// then reported to the hero once: damage by item, status inflictions, hit count and life
+        /// steals, procs, and the light (hit) or heavy (critical hit) shake.
         /// </summary>
         private void UpdateAttacks(float deltaTime)
         {
@@ -444,6 +449,13 @@ namespace NORDEVEX
                 return;
             }
 
+            var frame = new FrameHits
+            {
+                damageByItem = new NativeParallelHashMap<int, float>(4, Allocator.Temp),
+                lifeSteals = new NativeParallelHashSet<LifeStealData>(4, Allocator.Temp),
+                procPoints = new NativeList<ProcPoint>(Allocator.Temp),
+                shakeMask = new NativeArray<bool>(2, Allocator.Temp)
+            };
             var enemies = EntityManager.CreateEntityQuery(typeof(UnitMoveComponent), typeof(UnitStatComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
             foreach (var attackEntity in attacks)
             {
@@ -488,7 +500,7 @@ namespace NORDEVEX
                     }
 
                     hits[enemy] = UnityEngine.Time.time;
-                    HitEnemy(enemy, move, attack, position);
+                    HitEnemy(enemy, move, attack, position, ref frame);
                     attack.hitCount++;
                     if (!attack.alwayPassthrough && attack.hitCount > attack.passthroughCount)
                     {
@@ -500,18 +512,25 @@ namespace NORDEVEX
                 EntityManager.SetComponentData(attackEntity, attack);
             }
 
+            ReportHits(frame);
+            frame.damageByItem.Dispose();
+            frame.lifeSteals.Dispose();
+            frame.procPoints.Dispose();
+            frame.shakeMask.Dispose();
             enemies.Dispose();
             attacks.Dispose();
         }
 
-        private void HitEnemy(Entity enemy, UnitMoveComponent move, AttackComponent attack, Vector3 position)
+        private void HitEnemy(Entity enemy, UnitMoveComponent move, AttackComponent attack, Vector3 position, ref FrameHits frame)
         {
             var stat = EntityManager.GetComponentData<UnitStatComponent>(enemy);
             stat.lastHitInstanceID = attack.itemInstanceID;
             EntityManager.SetComponentData(enemy, stat);
             if (attack.damage > 0f)
             {
-                stat.health -= attack.damage;
+                bool critical = attack.critChance > 0f && UnityEngine.Random.Range(0f, 1f) <= attack.critChance;
+                float damage = critical ? attack.damage * attack.critModifier : attack.damage;
+                stat.health -= damage;
                 EntityManager.SetComponentData(enemy, stat);
                 if (stat.health <= 0f)
                 {
@@ -519,33 +538,93 @@ namespace NORDEVEX
                     EntityManager.SetComponentData(enemy, move);
                 }
 
-                if (CharacterManager.Instance != null)
+                int item = (int)attack.weapon;
+                frame.damageByItem[item] = (frame.damageByItem.ContainsKey(item) ? frame.damageByItem[item] : 0f) + damage;
+                frame.hitCount++;
+                frame.shakeMask[critical ? 1 : 0] = true;
+                if (attack.lifeStealChance > 0f && UnityEngine.Random.Range(0f, 1f) <= attack.lifeStealChance)
                 {
-                    CharacterManager.Instance.UpdateDamageStatistics(attack.damage);
+                    frame.lifeSteals.Add(new LifeStealData { instanceID = attack.itemInstanceID });
                 }
 
                 if (showDamageNumber && DamageNumberManager.Instance != null)
                 {
-                    DamageNumberManager.Instance.SpawnDamage(attack.damage, position);
+                    DamageNumberManager.Instance.SpawnDamage(damage, position);
                 }
             }
 
-            if (attack.procData.statusEffectID != StatusEffectID.None && attack.procData.chance > 0f &&
-                UnityEngine.Random.Range(0f, 1f) <= attack.procData.chance)
+            var proc = attack.procData;
+            if ((proc.statusEffectID != StatusEffectID.None || proc.useProcHandler) && proc.chance > 0f &&
+                UnityEngine.Random.Range(0f, 1f) <= proc.chance)
             {
-                EntityManager.GetBuffer<StatusEffectComponent>(enemy).Add(new StatusEffectComponent
+                if (proc.statusEffectID != StatusEffectID.None)
                 {
-                    statusID = attack.procData.statusEffectID,
-                    isEnemy = true,
-                    duration = attack.procData.duration,
-                    value = attack.procData.value
-                });
+                    EntityManager.GetBuffer<StatusEffectComponent>(enemy).Add(new StatusEffectComponent
+                    {
+                        statusID = proc.statusEffectID,
+                        isEnemy = true,
+                        duration = proc.duration,
+                        value = proc.value
+                    });
+                    frame.statusInflicted++;
+                }
+
+                if (proc.useProcHandler)
+                {
+                    frame.procPoints.Add(new ProcPoint { instanceID = attack.itemInstanceID, position = position });
+                }
             }
 
             if (ImpactManager.Instance != null)
             {
                 ImpactManager.Instance.SpawnImpacts(new ImpactPoint { impactType = attack.impactType, location = position });
             }
+        }
+
+        /// <summary>
+        /// Tells the hero of the frame's hits, once each.
+        /// </summary>
+        private static void ReportHits(FrameHits frame)
+        {
+            var hero = CharacterManager.Instance;
+            if (hero == null)
+            {
+                return;
+            }
+
+            if (frame.hitCount > 0)
+            {
+                hero.UpdateDamageStatistics(frame.damageByItem);
+                hero.UpdateHitStatistic(frame.hitCount, frame.lifeSteals);
+            }
+
+            if (frame.statusInflicted > 0)
+            {
+                hero.UpdateStatusEffectInflictStatistic(frame.statusInflicted);
+            }
+
+            if (frame.procPoints.Length > 0)
+            {
+                hero.DispatchProcEffects(frame.procPoints);
+            }
+
+            if (frame.hitCount > 0)
+            {
+                hero.Shake(frame.shakeMask);
+            }
+        }
+
+        /// <summary>
+        /// What the frame's hits gather for the hero.
+        /// </summary>
+        private struct FrameHits
+        {
+            public NativeParallelHashMap<int, float> damageByItem;
+            public NativeParallelHashSet<LifeStealData> lifeSteals;
+            public NativeList<ProcPoint> procPoints;
+            public NativeArray<bool> shakeMask;
+            public int hitCount;
+            public int statusInflicted;
         }
 
         #endregion

@@ -10,6 +10,8 @@ namespace NORDEVEX
         CharacterStat CharacterStat { get; }
 
         float GetWeaponDamage(InventoryWeaponData weaponData, ItemRarity rarity, InstancedItem instancedItem);
+        /// <summary>The damage with the hero's general damage stat applied.</summary>
+        float GetAppliedDamage(float damage);
         float GetWeaponSecondDamage(InventoryWeaponData weaponData, ItemRarity rarity, InstancedItem instancedItem);
         float GetWeaponAttackSpeed(InventoryWeaponData weaponData, ItemRarity rarity, InstancedItem instancedItem);
         float GetWeaponCritChance(InventoryWeaponData weaponData, ItemRarity rarity, InstancedItem instancedItem);

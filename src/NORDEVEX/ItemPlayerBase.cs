@@ -1,3 +1,4 @@
+using Unity.Entities;
 using UnityEngine;
 using VContainer;
 
@@ -63,6 +64,37 @@ namespace NORDEVEX
         /// </summary>
         public virtual void HandleProc(ProcPoint procPoint)
         {
+        }
+
+        /// <summary>
+        /// Puts this item's hit on the casting entity's attack (kept as the prefab authored it
+        /// otherwise): the item, and for a weapon its live damage with the hero's general damage
+        /// stat, its critical hit chance and modifier and its life steal chance.
+        /// </summary>
+        protected void SetWeaponHit(Entity castingEntity)
+        {
+            if (_instancedItem == null)
+            {
+                return;
+            }
+
+            var entityManager = World.DefaultGameObjectInjectionWorld.EntityManager;
+            var attack = entityManager.HasComponent<AttackComponent>(castingEntity)
+                ? entityManager.GetComponentData<AttackComponent>(castingEntity)
+                : default;
+            attack.weapon = _instancedItem.ItemData.ItemID;
+            attack.itemInstanceID = _instancedItem.InstanceID;
+            if (_instancedItem.ItemData is InventoryWeaponData weaponData)
+            {
+                _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
+                var rarity = _instancedItem.Rarity;
+                attack.damage = _weaponStats.GetAppliedDamage(_weaponStats.GetWeaponDamage(weaponData, rarity, _instancedItem));
+                attack.critChance = _weaponStats.GetWeaponCritChance(weaponData, rarity, _instancedItem);
+                attack.critModifier = _weaponStats.GetWeaponCritModifier(weaponData, rarity, _instancedItem);
+                attack.lifeStealChance = _weaponStats.GetWeaponLifeStealChance(weaponData, rarity, _instancedItem);
+            }
+
+            entityManager.AddComponentData(castingEntity, attack);
         }
 
         public void DestroySelf()

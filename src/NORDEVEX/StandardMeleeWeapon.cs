@@ -289,7 +289,8 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// Puts the casting entity, which deals the weapon's hits, on the instance.
+        /// Puts the casting entity, which deals the weapon's hits, on the instance, carrying the
+        /// weapon's damage.
         /// </summary>
         protected virtual void TurnOnCastingEntity()
         {
@@ -307,13 +308,7 @@ namespace NORDEVEX
             DestroyCastingEntity();
             _castingEntity = entityManager.Instantiate(_castingPrefabEntity);
 
-            if (entityManager.HasComponent<AttackComponent>(_castingEntity) && _instancedItem != null)
-            {
-                var attack = entityManager.GetComponentData<AttackComponent>(_castingEntity);
-                attack.itemInstanceID = _instancedItem.InstanceID;
-                entityManager.SetComponentData(_castingEntity, attack);
-            }
-
+            SetWeaponHit(_castingEntity);
             SyncCastingEntity();
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using Unity.Entities;
+using Unity.Transforms;
 using UnityEngine;
 using VContainer;
 
@@ -64,6 +65,8 @@ namespace NORDEVEX
 
         [Header("Projectile")]
         [SerializeField] private GameObject projectilePrefab;
+        /// <summary>The entity that flies with each projectile and deals the weapon's hit.</summary>
+        [SerializeField] private GameObject castingEntityPrefab;
         [SerializeField] private float projectileSpeed = 20f;
         [SerializeField] private float projectileLifetime = 2f;
         [SerializeField] private int shotsPerAttack = 1;
@@ -90,6 +93,7 @@ namespace NORDEVEX
         private bool _burstMode;
         private int _shotCount;
         private IImpactSpawner _impactSpawner;
+        private Entity _castingPrefabEntity = Entity.Null;
         private readonly List<Object> _destroyLater = new List<Object>();
         private readonly List<GameObject> _projectiles = new List<GameObject>();
         private readonly List<Tween> _projectileTweens = new List<Tween>();
@@ -472,7 +476,8 @@ namespace NORDEVEX
         /// <summary>
         /// Fires shot shotIndex of shotCount from spawnPosition toward targetPosition: the shots of
         /// a volley fan out spreadAngle apart, and in burst mode each volley leaves burstInterval
-        /// after the previous one. The projectile flies straight for its lifetime.
+        /// after the previous one. The projectile flies straight for its lifetime, its casting
+        /// entity with it.
         /// </summary>
         protected void SpawnProjectile(Entity targetEntity, Vector3 spawnPosition, Vector3 targetPosition, int shotIndex, int shotCount, bool playMuzzle)
         {
@@ -522,11 +527,14 @@ namespace NORDEVEX
                 });
             }
 
+            var castingEntity = Entity.Null;
+            flight.AppendCallback(() => castingEntity = SpawnCastingEntity(launchPosition));
             flight.Append(DOTween.To(() => 0f, time =>
             {
                 if (projectile != null)
                 {
                     projectile.transform.position = launchPosition + velocity * time;
+                    FollowProjectile(castingEntity, projectile);
                 }
             }, projectileLifetime, projectileLifetime).SetEase(Ease.Linear));
             flight.AppendCallback(() =>
@@ -539,6 +547,49 @@ namespace NORDEVEX
                 }
             });
             _projectileTweens.Add(flight);
+        }
+
+        /// <summary>
+        /// A casting entity at the position carrying the weapon's hit for the projectile's
+        /// lifetime; Entity.Null without a casting prefab.
+        /// </summary>
+        private Entity SpawnCastingEntity(Vector3 position)
+        {
+            if (castingEntityPrefab == null)
+            {
+                return Entity.Null;
+            }
+
+            var entityManager = World.DefaultGameObjectInjectionWorld.EntityManager;
+            if (_castingPrefabEntity == Entity.Null)
+            {
+                _castingPrefabEntity = CoreLifetimeScope.SharedContainer.Resolve<IEntityPropProvider>().ConvertEntity(castingEntityPrefab);
+            }
+
+            var entity = entityManager.Instantiate(_castingPrefabEntity);
+            SetWeaponHit(entity);
+            entityManager.SetComponentData(entity, new Translation { Value = position });
+            entityManager.AddComponentData(entity, new LifeTimeComponent { lifetime = projectileLifetime, totalLifetime = projectileLifetime });
+            return entity;
+        }
+
+        /// <summary>
+        /// Keeps the casting entity on its projectile; the projectile is hidden once its attack is
+        /// spent.
+        /// </summary>
+        private static void FollowProjectile(Entity castingEntity, GameObject projectile)
+        {
+            var entityManager = World.DefaultGameObjectInjectionWorld.EntityManager;
+            if (castingEntity == Entity.Null || !entityManager.Exists(castingEntity))
+            {
+                return;
+            }
+
+            entityManager.SetComponentData(castingEntity, new Translation { Value = projectile.transform.position });
+            if (entityManager.GetComponentData<AttackComponent>(castingEntity).spent)
+            {
+                projectile.SetActive(false);
+            }
         }
 
         /// <summary>
