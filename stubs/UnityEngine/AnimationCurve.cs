@@ -12,7 +12,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private readonly List<Keyframe> _keys = new List<Keyframe>();
+        [SerializeField] private List<Keyframe> _keys = new List<Keyframe>();
 
         public AnimationCurve(params Keyframe[] keys)
         {

@@ -13,6 +13,14 @@ namespace UnityEngine
             new Resolution { width = 2560, height = 1440, refreshRate = 60 },
         };
 
+        /// <summary>Each fresh start of the engine begins with the default window.</summary>
+        static Screen() => EngineLoop.Resetting += () =>
+        {
+            width = 1920;
+            height = 1080;
+            fullScreenMode = FullScreenMode.FullScreenWindow;
+        };
+
         public static int width { get; private set; } = 1920;
 
         public static int height { get; private set; } = 1080;
