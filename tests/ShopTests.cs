@@ -394,7 +394,6 @@ namespace Game.Tests
                 var cursor = Add<CursorManager>("CursorManager");
                 Add<UIGetInputRewired>("UIGetInputRewired");
                 Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
-                Add<PlayerDamageNumber>("PlayerDamageNumber");
                 Set(Add<SpawnPropManager>("SpawnPropManager"), "_data", ScriptableObject.CreateInstance<SpawnPropData>());
                 Add<ChestSpawner>("ChestSpawner");
                 var breakables = Add<BreakablePropManager>("BreakablePropManager");
