@@ -138,7 +138,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALockedOfferStaysThroughAReroll()
+        public void ALockedOfferStaysThroughARerollAndAnUnlockedOneGoes()
         {
             Data();
             OpenShop();
@@ -156,6 +156,12 @@ namespace Game.Tests
             Assert.Equal(5, Offers.Count);
             var others = Offers.Where(offer => offer != locked).ToList();
             Assert.All(others, offer => Assert.NotSame(item.ItemData, offer.InstancedItem.ItemData));
+
+            Get<ButtonBuy>(locked, "buyButton").MouseDown(1);
+            Reroll();
+
+            Assert.False(locked);
+            Assert.Equal(5, Offers.Count);
         }
 
         [Fact]
