@@ -41,8 +41,8 @@ namespace NORDEVEX
         private Dictionary<InventoryItemData, int> _purchaseCounter = new Dictionary<InventoryItemData, int>();
         
         /// <summary>
-        /// This list is never cleared in the shown code. Each call to BuildCatalog appends to it
-        /// again, so a second run start adds the same accessories once more.
+        /// BuildCatalog clears it with the catalog, so a second run start does not add the same
+        /// accessories once more.
         /// </summary>
         private List<InventoryItemData> _accessoryItems = new List<InventoryItemData>();
 
@@ -220,6 +220,7 @@ namespace NORDEVEX
             var characterData = _gameStateProvider.CurrentCharacterData;
             var filter = GetItemFilter();
             _catalog.Clear();
+            _accessoryItems.Clear();
             foreach (var item in inventoryItemManifest.items)
             {
                 var isWeapon = item is InventoryWeaponData;
