@@ -41,57 +41,59 @@ namespace Game.Tests
             return enemy;
         }
 
-        /// <summary>The hero's attack driver is not in this build: Strike starts the sword's thrust as it would.</summary>
-        private class Sword : StandardMeleeWeapon
+        /// <summary>A weapon model with the hidden part that shows it on the hero's board.</summary>
+        private static GameObject Mounted(string name)
         {
-            public void Strike(Vector3 target) => ThrustAttack(target);
-        }
-
-        /// <summary>
-        /// A sword of 10 damage (x1.5 on a critical hit) on the hero's board, loaded as the game
-        /// loads weapons, thrusting at an enemy of 100 health 2 units from the hero.
-        /// </summary>
-        private static Entity StrikeEnemy(CharacterManager character, float critChance, float lifeSteal)
-        {
-            var player = EngineLoop.Prefab("SwordPlayer");
-            var sword = player.AddComponent<Sword>();
-            Set(sword, "protoPrefab", EngineLoop.Prefab("SwordModel"));
-            Set(sword, "castingEntityPrefab", EngineLoop.Prefab("SwordCast"));
-            Set(sword, "timingProfile", new StandardMeleeWeapon.ThrustTiming { tween = new TimingProfile { appearSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f } });
-            EngineLoop.RegisterAsset("SwordPlayer", player);
-            var mounted = EngineLoop.Prefab("MountedSword");
+            var mounted = EngineLoop.Prefab(name);
             var model = new GameObject("Model", typeof(MeshRenderer));
             model.transform.SetParent(mounted.transform);
             Set(mounted.AddComponent<MountedItem>(), "itemTransform", model.transform);
+            return mounted;
+        }
+
+        /// <summary>
+        /// A sword of 10 damage (x1.5 on a critical hit) and 3 units of range on the hero's board,
+        /// loaded as the game loads weapons, with an enemy of 100 health 2 units from the hero: the
+        /// sword attacks it by itself, with its pattern.
+        /// </summary>
+        private static Entity StrikeEnemy(CharacterManager character, float critChance, float lifeSteal, AttackPattern pattern = AttackPattern.Thrust)
+        {
+            var player = EngineLoop.Prefab("SwordPlayer");
+            var sword = player.AddComponent<StandardMeleeWeapon>();
+            Set(sword, "protoPrefab", EngineLoop.Prefab("SwordModel"));
+            Set(sword, "castingEntityPrefab", EngineLoop.Prefab("SwordCast"));
+            Set(sword, "attackPattern", pattern);
+            var timing = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f };
+            Set(sword, "timingProfile", new StandardMeleeWeapon.ThrustTiming { tween = timing });
+            Set(sword, "slashTimingProfile", timing);
+            EngineLoop.RegisterAsset("SwordPlayer", player);
             var data = Item<InventoryWeaponData>();
             data.playerPrefabRef = new UnityEngine.AddressableAssets.AssetReference("SwordPlayer");
-            data.mountedPrefab = mounted;
+            data.mountedPrefab = Mounted("MountedSword");
             data.damage.Add(new TieredDamage { tier = ItemRarity.Common, baseDamage = 10f });
             data.critChance.Add(new TieredValue { tier = ItemRarity.Common, value = critChance });
             data.critModifier.Add(new TieredValue { tier = ItemRarity.Common, value = 1.5f });
             data.lifeSteal.Add(new TieredValue { tier = ItemRarity.Common, value = lifeSteal });
+            data.range.Add(new TieredValue { tier = ItemRarity.Common, value = 30f });
             Place(character, data, 0, 0);
             character.SynchronizeWeapons();
-            Step(10);
 
-            var target = character.HeroPosition + new Vector3(2f, 0f, 0f);
-            var enemy = Enemy(target, 100f, 0);
-            Object.FindObjectOfType<Sword>().Strike(target);
-            Step(20);
+            var enemy = Enemy(character.HeroPosition + new Vector3(2f, 0f, 0f), 100f, 0);
+            Step(30); // one thrust: the next waits for the sword's 1 second attack time
             return enemy;
         }
 
         [Theory]
-        [InlineData(0f, 10f)]
-        [InlineData(1f, 15f)]
-        public void WeaponHitTakesTheWeaponsDamageAndACriticalHitTimesItsModifier(float critChance, float lost)
+        [InlineData(AttackPattern.Thrust, 0f, 10f)]
+        [InlineData(AttackPattern.Slash, 1f, 15f)]
+        public void SwordAttacksTheEnemyInRangeForItsDamageAndACriticalHitTimesItsModifier(AttackPattern pattern, float critChance, float lost)
         {
             var character = LoadScene(Hero(null), Scaling(), Config(0f));
             var played = new List<string>();
             Get<MMFeedbacks>(character, "feedbackHitEnemy").Events.OnPlay.AddListener(() => played.Add("light"));
             Get<MMFeedbacks>(character, "feedbackHeavyHitEnemy").Events.OnPlay.AddListener(() => played.Add("heavy"));
 
-            var enemy = StrikeEnemy(character, critChance, 0f);
+            var enemy = StrikeEnemy(character, critChance, 0f, pattern);
 
             var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
             Assert.Equal(100f - lost, entities.GetComponentData<UnitStatComponent>(enemy).health);
@@ -109,6 +111,35 @@ namespace Game.Tests
             StrikeEnemy(character, 0f, 1f);
 
             Assert.Equal(16f, character.Health);
+        }
+
+        [Fact]
+        public void RangedWeaponShootsOnlyOnceAnEnemyComesWithinItsRange()
+        {
+            var player = EngineLoop.Prefab("BowPlayer");
+            var bow = player.AddComponent<StandardRangedWeapon>();
+            Set(bow, "protoPrefab", EngineLoop.Prefab("BowModel"));
+            Set(bow, "projectilePrefab", EngineLoop.Prefab("Arrow"));
+            Set(bow, "castingEntityPrefab", EngineLoop.Prefab("ArrowCast"));
+            Set(bow, "attachToPlayer", false); // held by the hero, on no anchor
+            EngineLoop.RegisterAsset("BowPlayer", player);
+            var data = Item<InventoryWeaponData>();
+            data.playerPrefabRef = new UnityEngine.AddressableAssets.AssetReference("BowPlayer");
+            data.mountedPrefab = Mounted("MountedBow");
+            data.damage.Add(new TieredDamage { tier = ItemRarity.Common, baseDamage = 10f });
+            var character = LoadScene(Hero(null), Scaling(), Config(0f));
+            Place(character, data, 0, 0);
+            character.SynchronizeWeapons();
+            var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
+            // Without a range entry a weapon reaches 2 units.
+            var enemy = Enemy(character.HeroPosition + new Vector3(0f, 0f, 3f), 100f, 0);
+
+            Step(30);
+            Assert.Equal(100f, entities.GetComponentData<UnitStatComponent>(enemy).health);
+
+            entities.SetComponentData(enemy, new Translation { Value = character.HeroPosition + new Vector3(0f, 0f, 1.5f) });
+            Step(30);
+            Assert.Equal(90f, entities.GetComponentData<UnitStatComponent>(enemy).health);
         }
 
         [Fact]
@@ -151,14 +182,10 @@ namespace Game.Tests
             var shieldPlayer = EngineLoop.Prefab("ShieldPlayer");
             shieldPlayer.AddComponent<StandardShieldPlayer>();
             EngineLoop.RegisterAsset("ShieldPlayer", shieldPlayer);
-            var mounted = EngineLoop.Prefab("MountedShield");
-            var model = new GameObject("Model", typeof(MeshRenderer));
-            model.transform.SetParent(mounted.transform);
-            Set(mounted.AddComponent<MountedItem>(), "itemTransform", model.transform);
             var shield = Item<InventoryWeaponData>();
             shield.isShieldItem = true;
             shield.playerPrefabRef = new UnityEngine.AddressableAssets.AssetReference("ShieldPlayer");
-            shield.mountedPrefab = mounted;
+            shield.mountedPrefab = Mounted("MountedShield");
             shield.blockValues.Add(new TieredBlockValue { tier = ItemRarity.Common, value = 4f, scaleID = PowerUpStatID.Armor, scale = 1f });
             shield.attackSpeed.Add(new TieredValue { tier = ItemRarity.Common, value = 1f });
             var character = LoadScene(Hero(stat => stat.armor = 2f), Scaling(), Config(0f));

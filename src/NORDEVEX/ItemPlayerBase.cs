@@ -1,3 +1,4 @@
+using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;
 using VContainer;
@@ -17,6 +18,7 @@ namespace NORDEVEX
         protected bool _isShutdown;
 
         private IWeaponStatProvider _weaponStats;
+        private IProximityProvider _proximity;
         private float _lastActivationTime = float.NegativeInfinity;
 
         public InstancedItem InstancedItem => _instancedItem;
@@ -49,6 +51,32 @@ namespace NORDEVEX
 
             _lastActivationTime = Time.time;
             return true;
+        }
+
+        /// <summary>
+        /// The weapon's per-frame drive: when it is ready and an enemy is within its range, it is
+        /// activated (its cooldown starts) and the nearest such enemy is given. False otherwise.
+        /// </summary>
+        protected bool TryActivateOnNearestTarget(out CachedTarget target)
+        {
+            target = default;
+            if (!IsReady || !(_instancedItem.ItemData is InventoryWeaponData weaponData))
+            {
+                return false;
+            }
+
+            _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
+            _proximity ??= CoreLifetimeScope.SharedContainer.Resolve<IProximityProvider>();
+            var range = _weaponStats.GetWeaponRange(weaponData, _instancedItem.Rarity, _instancedItem);
+            var targets = _proximity.NearestPriorityCachedTargets(0, 0f, range, 1, Allocator.Temp);
+            bool found = targets.Length > 0 && Activate();
+            if (found)
+            {
+                target = targets[0];
+            }
+
+            targets.Dispose();
+            return found;
         }
 
         /// <summary>

@@ -122,13 +122,26 @@ namespace NORDEVEX
 
         /// <summary>
         /// While an attack runs, the wielder's movement since the attack began is kept in
-        /// _followTranslation for attacks that follow it.
+        /// _followTranslation for attacks that follow it. Otherwise, once the cooldown is over, the
+        /// weapon slashes or thrusts (its attack pattern) at the nearest enemy in its range.
         /// </summary>
         protected virtual void Update()
         {
             if (_isInAction && _followHero)
             {
                 _followTranslation = Origin - _followOrigin;
+            }
+
+            if (!_isInAction && _attackTransform != null && TryActivateOnNearestTarget(out var target))
+            {
+                if (attackPattern == AttackPattern.Slash)
+                {
+                    SlashAttack(target.position, target.entity);
+                }
+                else
+                {
+                    ThrustAttack(target.position);
+                }
             }
         }
 

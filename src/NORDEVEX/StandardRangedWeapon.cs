@@ -138,6 +138,10 @@ namespace NORDEVEX
             UpdateFollow(true);
         }
 
+        /// <summary>
+        /// Winds down the kickback and keeps the weapon by its wielder while it attacks; otherwise,
+        /// once the cooldown is over, it fires (its attack pattern) at the nearest enemy in its range.
+        /// </summary>
         protected virtual void Update()
         {
             if (_kickbackTimer > 0f)
@@ -148,6 +152,21 @@ namespace NORDEVEX
             if (_isInAction)
             {
                 UpdateFollow(false);
+            }
+            else if (weaponTransform != null && TryActivateOnNearestTarget(out var target))
+            {
+                switch (attackPattern)
+                {
+                    case RangedAttackPattern.Shot:
+                        AttackShot(target.position, target.entity);
+                        break;
+                    case RangedAttackPattern.ShotBurst:
+                        AttackShotBurst(target.position, target.entity);
+                        break;
+                    case RangedAttackPattern.Thrown:
+                        AttackThrown(target.position);
+                        break;
+                }
             }
         }
 
