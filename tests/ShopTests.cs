@@ -211,6 +211,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASecondRunRollsEachAccessoryOnce()
+        {
+            Data();
+            OpenShop();
+            _gameManager.StartRun();
+
+            var accessories = UnityEngine.Object.FindObjectOfType<ItemRollService>()
+                .RollAccessories(new List<InstancedItem>(), 8, 0, new ItemRarityTable.LuckChance());
+
+            Assert.Equal(4, accessories.Count);
+            Assert.Equal(4, accessories.Select(item => item.ItemData).Distinct().Count());
+        }
+
+        [Fact]
         public void TheRerollCostStartsOverAtTheNextFloorsShop()
         {
             Data();
