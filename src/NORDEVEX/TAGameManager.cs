@@ -1297,7 +1297,7 @@ namespace NORDEVEX
         public void SetGraphicQuality(GraphicQuality quality, bool updatePlayerPref = true)
         {
             if(updatePlayerPref)
-                PlayerPrefs.SetInt("graphicQuality", (int)quality);
+                PlayerPrefs.SetInt("Graphics", (int)quality);
             // The enum value is used directly as the Unity quality level index, so the enum order
             // must match the project's quality levels.
             QualitySettings.SetQualityLevel ((int)quality);
