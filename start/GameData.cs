@@ -155,8 +155,8 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The hero prefab: its movement, the item mounting points on its back and the weapon
-        /// anchors around it (one layer of anchors), no model.
+        /// The hero prefab: its movement, the item mounting points on its back, the weapon
+        /// anchors around it (one layer of anchors) and its dash trail, no model.
         /// </summary>
         private static GameObject HeroPrefab()
         {
@@ -170,6 +170,9 @@ namespace GameStart
                 .Set("anchorProfile", anchorProfile)
                 .Set("containerTransform", GameScenes.Add<Transform>("Anchors", hero))
                 .Set("persistentContainerTransform", GameScenes.Add<Transform>("Persistent Anchors", hero));
+            var dashTrail = GameScenes.Add<TrailsFX.TrailEffect>("Dash Trail", hero);
+            dashTrail.target = hero.transform;
+            GameScenes.AddTo<DashProvider>(hero.gameObject).Set("trailsEffects", new List<TrailsFX.TrailEffect> { dashTrail });
             return hero.gameObject;
         }
 

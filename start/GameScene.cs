@@ -221,6 +221,12 @@ namespace GameStart
                 .Set("_cameraShake", data.cameraShake);
             characterManager.Set("feedbackHitEnemy", Add<MMFeedbacks>("Hit Enemy Feedback", characterManager))
                 .Set("feedbackHeavyHitEnemy", Add<MMFeedbacks>("Heavy Hit Enemy Feedback", characterManager));
+            // The Skill button's dash.
+            var dash = Add<DashAction>("Dash Action", characterManager).Set("cooldown", 1f);
+            characterManager.Set("characterActions", new List<CharacterActionDefinition>
+            {
+                new CharacterActionDefinition { actionID = CharacterActionID.DASH, action = dash }
+            });
             AddTo<DPSTracker>(characterManager.gameObject).Set("itemManifest", data.itemManifest);
             AddTo<LifeStealTracker>(characterManager.gameObject);
 

@@ -20,8 +20,9 @@ namespace Game.Tests
         /// <summary>
         /// The game scene as far as the hero's stats and hits need it: the managers a
         /// GameLifetimeScope finds and registers, the game manager with the hero's data and
-        /// prefab, the character manager on its inventory grid (a 3 x 2 open board). The run's
-        /// own frame loops (the game manager's start, the spawner, the level) are left off.
+        /// prefab (with its dash trail), the character manager on its inventory grid (a 3 x 2 open
+        /// board) with the dash as its Skill action. The run's own frame loops (the game manager's
+        /// start, the spawner, the level) are left off.
         /// </summary>
         internal static CharacterManager LoadScene(CharacterData hero, CharacterStatScalingConfig scaling = null, GameConfig gameConfig = null)
         {
@@ -52,6 +53,9 @@ namespace Game.Tests
             EngineLoop.RegisterAsset("Prefabs/RingController", ring);
             heroPrefab.AddComponent<Character>();
             heroPrefab.AddComponent<HeroFlash>();
+            var dashTrail = new GameObject("DashTrail").AddComponent<TrailsFX.TrailEffect>();
+            dashTrail.transform.SetParent(heroPrefab.transform);
+            Set(heroPrefab.AddComponent<DashProvider>(), "trailsEffects", new List<TrailsFX.TrailEffect> { dashTrail });
             EngineLoop.RegisterAsset("Hero", heroPrefab);
             hero.characterPrefab = new AssetReference("Hero");
 
@@ -128,7 +132,13 @@ namespace Game.Tests
                 Set(character, "statScalingConfig", scaling);
                 Set(character, "experienceTable", experience);
                 Set(character, "passiveDataManifest", ScriptableObject.CreateInstance<PassiveDataManifest>());
-                Set(character, "characterActions", new List<CharacterActionDefinition>());
+                // The Skill button's dash: 4 units in 0.2 seconds, once a second.
+                var dash = new GameObject("DashAction").AddComponent<DashAction>();
+                dash.transform.SetParent(characterObject.transform);
+                Set(dash, "dashDistance", 4f);
+                Set(dash, "dashDuration", 0.2f);
+                Set(dash, "cooldown", 1f);
+                Set(character, "characterActions", new List<CharacterActionDefinition> { new CharacterActionDefinition { actionID = CharacterActionID.DASH, action = dash } });
                 Set(character, "_aimingMode", ScriptableObject.CreateInstance<IntVariable>());
                 Set(character, "_cameraShake", ScriptableObject.CreateInstance<IntVariable>());
                 Set(character, "feedbackHitEnemy", new GameObject("HitFeedback").AddComponent<MMFeedbacks>());

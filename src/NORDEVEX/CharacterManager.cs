@@ -485,7 +485,7 @@ namespace NORDEVEX
       _heroMovement.OnMovement += OnCharacterMovement;
       foreach (var action in characterActions)
       {
-        if (action is IMovementUpdate movementUpdate)
+        if (action.action is IMovementUpdate movementUpdate)
         {
           movementUpdate.OnMovement += OnCharacterMovement;
         }

@@ -40,6 +40,11 @@ namespace NORDEVEX
         public bool IsStationary => _isStationary;
 
         /// <summary>
+        /// The unit direction of the last move under the player's control; zero while stationary.
+        /// </summary>
+        public Vector3 MoveDirection => _isStationary ? Vector3.zero : _lastMoveDirection;
+
+        /// <summary>
         /// Seconds the hero has been moving without turning.
         /// </summary>
         public float AccelerationTimer => _accelerationTimer;
