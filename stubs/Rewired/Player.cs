@@ -1,4 +1,4 @@
-// Stand-in for Rewired.Player: a player's actions; there is no device, so a button is down only in a frame that the start or a test feeds it, and every axis rests at 0.
+// Stand-in for Rewired.Player: a player's actions; there is no device, so a button is down and an axis off 0 only in a frame that the start or a test feeds it.
 using System.Collections.Generic;
 
 namespace Rewired
@@ -22,15 +22,24 @@ namespace Rewired
         /// <summary>Stand-in only, the input fed for a frame: the action's button goes down in the next frame and is up again after it.</summary>
         public void PressButton(string actionName) => _buttonsDown.Add(actionName);
 
-        internal void ReleaseButtons() => _buttonsDown.Clear();
+        private readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
+
+        /// <summary>Stand-in only, the input fed for a frame: the action's axis holds the value in the next frame and rests at 0 after it.</summary>
+        public void SetAxis(string actionName, float value) => _axes[actionName] = value;
+
+        internal void ReleaseButtons()
+        {
+            _buttonsDown.Clear();
+            _axes.Clear();
+        }
 
         public bool GetAnyButton() => false;
 
         public bool GetAnyNegativeButton() => false;
 
-        public float GetAxis(string actionName) => 0f;
+        public float GetAxis(string actionName) => _axes.TryGetValue(actionName, out var value) ? value : 0f;
 
-        public float GetAxisRaw(string actionName) => 0f;
+        public float GetAxisRaw(string actionName) => GetAxis(actionName);
 
         /// <summary>The player's controllers: none is attached, so none was last active and the joystick list is empty.</summary>
         public sealed class ControllerHelper
