@@ -22,9 +22,11 @@ namespace Game.Tests
         /// GameLifetimeScope finds and registers, the game manager with the hero's data and
         /// prefab (with its dash trail), the character manager on its inventory grid (a 3 x 2 open
         /// board) with the dash as its Skill action. The run's own frame loops (the game manager's
-        /// start, the spawner, the level) are left off.
+        /// start, the spawner, the level) are left off; with floors given, TAGameManager.StartRun
+        /// loads them, and the given enemies are converted for the spawner.
         /// </summary>
-        internal static CharacterManager LoadScene(CharacterData hero, CharacterStatScalingConfig scaling = null, GameConfig gameConfig = null)
+        internal static CharacterManager LoadScene(CharacterData hero, CharacterStatScalingConfig scaling = null, GameConfig gameConfig = null,
+            LevelDataManifest levels = null, EnemyManifest enemies = null)
         {
             scaling ??= ScriptableObject.CreateInstance<CharacterStatScalingConfig>();
             var experience = ScriptableObject.CreateInstance<ExperienceTable>();
@@ -35,7 +37,7 @@ namespace Game.Tests
             var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
             conditions.list = new List<UnlockableEntry>();
             EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
-            var enemies = ScriptableObject.CreateInstance<EnemyManifest>();
+            enemies ??= ScriptableObject.CreateInstance<EnemyManifest>();
 
             var heroPrefab = EngineLoop.Prefab("Hero");
             heroPrefab.AddComponent<Hero>();
@@ -90,6 +92,7 @@ namespace Game.Tests
                 Set(gameManager, "defaultHeroData", hero);
                 Set(gameManager, "_gameConfig", gameConfig);
                 Set(gameManager, "enemyManifest", enemies);
+                Set(gameManager, "levelDataManifest", levels);
                 Set(gameManager, "gameStateMachine", stateMachine);
                 Set(gameManager, "mainMenuManager", menu);
                 Set(gameManager, "autoInitializationList", new List<Transform>());
@@ -97,7 +100,9 @@ namespace Game.Tests
                 var level = new GameObject("LevelManager").AddComponent<LevelManager>();
                 Set(gameManager, "levelManager", level);
                 var map = new GameObject("MapGenerator").AddComponent<MapGenerator>();
-                new GameObject("SpawnPropManager").AddComponent<SpawnPropManager>();
+                Set(new GameObject("SpawnPropManager").AddComponent<SpawnPropManager>(), "_data", ScriptableObject.CreateInstance<SpawnPropData>());
+                Set(new GameObject("Lights").AddComponent<LightEffectManager>(), "_lightEffectConfigurations",
+                    new List<LightEffectManager.LightEffectConfiguration> { new LightEffectManager.LightEffectConfiguration() });
                 new GameObject("EntityPropProvider").AddComponent<EntityPropProvider>();
                 var spawner = new GameObject("AutoSpawnManager").AddComponent<AutoSpawnManager>();
                 Set(spawner, "indiPrefabs", EngineLoop.Prefab("Indicator"));

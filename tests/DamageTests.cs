@@ -31,7 +31,7 @@ namespace Game.Tests
         }
 
         /// <summary>An enemy unit as the spawner makes it, standing at the position.</summary>
-        private static Entity Enemy(Vector3 position, float health, int experience)
+        internal static Entity Enemy(Vector3 position, float health, int experience)
         {
             var entities = World.DefaultGameObjectInjectionWorld.EntityManager;
             var enemy = entities.CreateEntity();

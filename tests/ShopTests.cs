@@ -587,7 +587,7 @@ namespace Game.Tests
         /// <summary>
         /// One floor, used for every level: an empty 4 x 4 room.
         /// </summary>
-        private static LevelDataManifest Floors()
+        internal static LevelDataManifest Floors()
         {
             var map = ScriptableObject.CreateInstance<MapData>();
             map.mainMapData = ScriptableObject.CreateInstance<MapPiecesData>();

@@ -257,10 +257,16 @@ namespace NORDEVEX
 
                 if (EntityManager.HasComponent<StatusEffectComponent>(entity))
                 {
+                    // Each hit adds its own entry, so a status may be on the unit more than once;
+                    // the kill counts once for each status.
+                    var statuses = new HashSet<StatusEffectID>();
                     foreach (var effect in EntityManager.GetBuffer<StatusEffectComponent>(entity))
                     {
-                        killsWithStatus.Add((int)effect.statusID, killed);
-                        Increment(ref killCountWithStatus, (int)effect.statusID);
+                        if (statuses.Add(effect.statusID))
+                        {
+                            killsWithStatus.Add((int)effect.statusID, killed);
+                            Increment(ref killCountWithStatus, (int)effect.statusID);
+                        }
                     }
                 }
 
