@@ -43,12 +43,11 @@ namespace Game.Tests
         }
 
         /// <summary>A hit of the hero's on the spot, putting the status on what it hits with the chance.</summary>
-        private static Entity Attack(Vector3 position, float damage, ProcData proc, bool noDamageNoHit = false)
+        private static void Attack(Vector3 position, float damage, ProcData proc, bool noDamageNoHit = false)
         {
             var attack = Entities.CreateEntity();
             Entities.AddComponentData(attack, new Translation { Value = position });
             Entities.AddComponentData(attack, new AttackComponent { damage = damage, procData = proc, noDamageNoHit = noDamageNoHit, radius = 0.5f });
-            return attack;
         }
 
         private static ProcData Burn(float chance, float duration) => new ProcData { statusEffectID = StatusEffectID.Burn, chance = chance, duration = duration, value = 2f };
