@@ -116,7 +116,7 @@ namespace Game.Tests
         /// A walled main room with two doors and an elevator, and a side room on each side (Left
         /// and Right first, as the Up and Down rooms that span them read their sizes).
         /// </summary>
-        private static MapData Map(bool upDownSpanSides)
+        internal static MapData Map(bool upDownSpanSides)
         {
             var map = ScriptableObject.CreateInstance<MapData>();
             map.mainMapData = Pieces("Main",
@@ -189,7 +189,7 @@ namespace Game.Tests
             return elevator;
         }
 
-        private static LevelDataManifest Manifest(MapData map)
+        internal static LevelDataManifest Manifest(MapData map)
         {
             var level = ScriptableObject.CreateInstance<LevelData>();
             level.chestData = new ChestConfig { animationCurve = new AnimationCurve() };
@@ -200,14 +200,14 @@ namespace Game.Tests
             return manifest;
         }
 
-        private static LevelScores Scores()
+        internal static LevelScores Scores()
         {
             var scores = ScriptableObject.CreateInstance<LevelScores>();
             Set(scores, "scores", new List<LevelScores.Score> { new LevelScores.Score { score = 1f, duration = 60f, dropChanceMultiplier = 1f } });
             return scores;
         }
 
-        private static GameMasterConfiguration Rooms()
+        internal static GameMasterConfiguration Rooms()
         {
             var rooms = ScriptableObject.CreateInstance<GameMasterConfiguration>();
             Set(rooms, "roomSizeRules", new List<GameMasterConfiguration.RoomSizeRule>
@@ -229,9 +229,10 @@ namespace Game.Tests
         /// <summary>
         /// The game scene as far as floors and waves need it (WaveTests loads it too): the managers
         /// made and set first, then woken, the GameLifetimeScope registering them. With no wave
-        /// profile the game master builds no waves. Returns the level manager, which loads floors.
+        /// profile the game master builds no waves. <paramref name="scene"/>, when given, runs last
+        /// while the scene is made, to add or set more of it. Returns the level manager, which loads floors.
         /// </summary>
-        internal static LevelManager LoadGameScene(LevelDataManifest levels, DifficultyModifierData difficulty, WaveGenerationProfile waves, LevelScores scores, GameMasterConfiguration rooms)
+        internal static LevelManager LoadGameScene(LevelDataManifest levels, DifficultyModifierData difficulty, WaveGenerationProfile waves, LevelScores scores, GameMasterConfiguration rooms, Action scene = null)
         {
             var gameConfig = ScriptableObject.CreateInstance<GameConfig>();
             EngineLoop.RegisterAsset("GameConfig", gameConfig);
@@ -305,6 +306,7 @@ namespace Game.Tests
                 Set(game, "characterManager", character);
                 var scope = new GameObject("Scope").AddComponent<GameLifetimeScope>();
                 Set(scope, "autoRegisterComponents", new List<Transform> { services.transform, gameMasterObject.transform });
+                scene?.Invoke();
             });
             return level;
         }
