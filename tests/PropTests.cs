@@ -129,5 +129,121 @@ namespace Game.Tests
 
             Assert.Equal(expected, _chests.ChestData.Count);
         }
+            private static PieceData MainPiece(MapData map, PieceID id) => map.mainMapData.mapPiecesData.First(p => p.pieceID == id);
+
+        [Fact]
+        public void TheSameSeedScattersTheSamePropsNoneOnTheElevatorOrPastTheRoomsEdge()
+        {
+            var map = Floor.mapData.mapData;
+            // The elevator keeps its one-tile footprint free of props.
+            var elevator = MainPiece(map, PieceID.Elevator).prefabsDataSet[0];
+            elevator.piecesPrefabData[0] = elevator.piecesPrefabData[0] with { size = new Vector3Int(1, 1, 1) };
+            var rocks = new PropData
+            {
+                name = "Rocks", spawnPattern = SpawnPattern.Perlin,
+                noiseSetting = new NoiseSetting { tableSize = 8, scale = 0.37f, threshold = 0.5f },
+                propPrefabsData = new List<PropData.PropPrefabData> { new PropData.PropPrefabData { propPrefab = EngineLoop.Prefab("Rock"), chance = 1, radius = 1f } }
+            };
+            var data = ScriptableObject.CreateInstance<SpawnPropData>();
+            data.spawnData.Add(rocks);
+            Load(() => Set(Object.FindObjectOfType<SpawnPropManager>(), "_data", data));
+            var manager = Object.FindObjectOfType<SpawnPropManager>();
+            var mapGenerator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
+
+            List<Vector3> Build(int seed)
+            {
+                Random.InitState(seed);
+                _level.LoadLevel(0);
+                var props = manager.transform.Find("Rocks").Cast<Transform>().Select(t => t.position).ToList();
+                var layout = _level.MapLayout;
+                Assert.True(mapGenerator.GetElevatorKey(out var key));
+                var corner = mapGenerator.MainMapObject.transform.position + new Vector3(key.x * 4f, 0f, key.y * 4f);
+                foreach (var prop in props)
+                {
+                    Assert.InRange(prop.x, layout.x + 1f, layout.x + layout.z - 1f);
+                    Assert.InRange(prop.z, layout.y + 1f, layout.y + layout.w - 1f);
+                    Assert.False(prop.x > corner.x - 2f && prop.x < corner.x + 5f && prop.z > corner.z - 2f && prop.z < corner.z + 5f, $"{prop} on the elevator at {corner}");
+                    Assert.All(props.Where(other => other != prop), other => Assert.True(Vector3.Distance(prop, other) > 2f));
+                }
+                _level.ClearLevel();
+                Step();
+                return props;
+            }
+
+            var first = Build(3);
+            Assert.NotEmpty(first);
+            Assert.Equal(first, Build(3));
+            Assert.NotEqual(first, Build(4));
+        }
+
+        /// <summary>A floor lamp: the controller, its light (intensity 2) and its glowing model.</summary>
+        private static GameObject Lamp(LightImportance importance)
+        {
+            var lamp = new GameObject("Lamp " + importance);
+            var controller = lamp.AddComponent<LightFXController>();
+            var light = new GameObject("Light").AddComponent<Light>();
+            light.intensity = 2f;
+            light.transform.SetParent(lamp.transform);
+            var model = new GameObject("Model").AddComponent<MeshRenderer>();
+            model.sharedMaterial = new Material((Shader)null);
+            model.sharedMaterial.SetColor("_EmissionColor", Color.white);
+            model.transform.SetParent(lamp.transform);
+            Set(controller, "lightImportance", importance);
+            Set(controller, "light", light);
+            return lamp;
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FloorLightsStayOnByTheirImportancesChanceAndGlowByTheCurveInThePalettesColours(bool singleColour)
+        {
+            var map = Floor.mapData.mapData;
+            foreach (var prefab in MainPiece(map, PieceID.Floor).prefabsDataSet[0].piecesPrefabData)
+            {
+                Lamp(LightImportance.High).transform.SetParent(prefab.prefab.transform);
+                Lamp(LightImportance.Low).transform.SetParent(prefab.prefab.transform);
+            }
+            map.mainMapData.lightImportanceInfos.Add(new MapPiecesData.LightImportanceInfo { lightImportance = LightImportance.Low, chance = 0f });
+            var palette = new List<LightEffectManager.LightColor>
+            {
+                new LightEffectManager.LightColor { lightColor = Color.red, emissionColor = Color.red },
+                new LightEffectManager.LightColor { lightColor = Color.blue, emissionColor = Color.blue }
+            };
+            Load(() =>
+            {
+                var lights = Object.FindObjectOfType<LightEffectManager>();
+                Set(lights, "_lightEffectConfigurations", new List<LightEffectManager.LightEffectConfiguration>
+                {
+                    new LightEffectManager.LightEffectConfiguration { cycleDuration = 2f, intensityCurve = new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(1f, 0.5f)) }
+                });
+                Set(lights, "_lightColorPalette", palette);
+                Set(lights, "useRandomLightColors", true);
+                Set(lights, "useSingleColorPerFloor", singleColour);
+            });
+            Random.InitState(5);
+            _level.LoadLevel(0);
+            Step(3);
+
+            var lamps = Object.FindObjectsOfType<LightFXController>().Where(l => l.transform.root.name == "LevelManager").ToList();
+            var on = lamps.Where(l => l.LightImportance == LightImportance.High).ToList();
+            var off = lamps.Where(l => l.LightImportance == LightImportance.Low).ToList();
+            Assert.NotEmpty(on);
+            Assert.Equal(on.Count, off.Count);
+            Assert.All(on, lamp =>
+            {
+                Assert.True(lamp.HasLight && lamp.Light.gameObject.activeSelf);
+                Assert.Equal(1f, lamp.Light.intensity);
+            });
+            Assert.All(off, lamp =>
+            {
+                Assert.False(lamp.HasLight || lamp.Light.gameObject.activeSelf);
+                Assert.Equal(2f, lamp.Light.intensity);
+                Assert.Equal(Color.black, lamp.GetComponentInChildren<MeshRenderer>().sharedMaterial.GetColor("_EmissionColor"));
+            });
+            var colours = on.Select(lamp => lamp.Light.color).Distinct().ToList();
+            Assert.All(colours, colour => Assert.Contains(colour, new[] { Color.red, Color.blue }));
+            Assert.Equal(singleColour ? 1 : 2, colours.Count);
+        }
     }
 }
