@@ -245,5 +245,249 @@ namespace Game.Tests
             Assert.All(colours, colour => Assert.Contains(colour, new[] { Color.red, Color.blue }));
             Assert.Equal(singleColour ? 1 : 2, colours.Count);
         }
+            /// <summary>A hit of the hero's: an attack of this damage (radius 1) at the position.</summary>
+        private static void Strike(Vector3 position, float damage)
+        {
+            var attack = Entities.CreateEntity();
+            Entities.AddComponentData(attack, new Translation { Value = position });
+            Entities.AddComponentData(attack, new AttackComponent { damage = damage, radius = 1f, alwayPassthrough = true });
+            Entities.AddComponentData(attack, new LifeTimeComponent { lifetime = 0.1f, totalLifetime = 0.1f });
+        }
+
+        private static BreakPropManifest.BreakPropEntry Pieces(EntityPropID prop, int tile, params Vector3[] offsets)
+        {
+            return new BreakPropManifest.BreakPropEntry
+            {
+                propID = prop, tile = tile,
+                pieces = offsets.Select(offset => new BreakPieceData { piecePrefab = EngineLoop.Prefab("Piece"), offsetPosition = offset }).ToList()
+            };
+        }
+
+        /// <summary>Entities that are pieces of broken props (they sink away at the end of their lifetime).</summary>
+        private static List<Vector3> PiecesLeft() => With<LifeTimeComponent>().Where(e => Entities.GetComponentData<LifeTimeComponent>(e).useDifferentClean).Select(Position).ToList();
+
+        private static BreakableDropProfile Drops(BreakableEntityType type)
+        {
+            var profile = ScriptableObject.CreateInstance<BreakableDropProfile>();
+            profile.chances = new List<BreakableDropChance> { new BreakableDropChance { type = type, dropChance = 1f } };
+            return profile;
+        }
+
+        /// <summary>Drop rules: the danger pickup below half health, the plain one otherwise.</summary>
+        private BreakableDropRuleProcessor Rules()
+        {
+            var rules = ScriptableObject.CreateInstance<BreakableDropRule>();
+            rules.defaultProfile = Drops(BreakableEntityType.ItemPickUp);
+            rules.selectors = new List<BreakableDropRule.ProfileSelector>
+            {
+                new BreakableDropRule.ProfileSelector { selectorType = BreakableDropRule.SelectorType.HealthRatioBelow, value = 0.5f, profile = Drops(BreakableEntityType.ItemPickUpDanger) }
+            };
+            var processor = new GameObject("DropRules").AddComponent<BreakableDropRuleProcessor>();
+            Set(processor, "rules", rules);
+            return processor;
+        }
+
+        [Fact]
+        public void APropBrokenByHitsFallsIntoItsTilesPiecesAndDropsWhatTheRulesRollUntilTheMapIsCleared()
+        {
+            var gold = EngineLoop.Prefab("GoldPickup");
+            gold.transform.localScale = Vector3.one * 0.5f;
+            _props.props.Add(new EntityPropManifest.PropEntry { propID = EntityPropID.Gold01, prefab = gold });
+            _props.breakableEntityTypes.Add(new BreakablePropID { type = BreakableEntityType.ItemPickUp, propID = EntityPropID.Gold01 });
+            _pieces.breakProps.Add(Pieces(EntityPropID.BreakableBarrel, 0, Vector3.zero));
+            _pieces.breakProps.Add(Pieces(EntityPropID.BreakableBarrel, 1, new Vector3(0f, 0f, 1f), new Vector3(0f, 1f, 0f)));
+            Load(() =>
+            {
+                Rules();
+                Set(Object.FindObjectOfType<BreakablePropManager>(), "lootRayPrefab", EngineLoop.Prefab("LootRay"));
+            });
+            Random.InitState(1);
+            _level.LoadLevel(0);
+            GameStateMachine.Instance.ForceChangeState(StateID.GamePlay);
+            Assert.True(CharacterManager.Instance.MaxHealth > 0f);
+            CharacterManager.Instance.Health = CharacterManager.Instance.MaxHealth;
+            var barrel = Entities.CreateEntity();
+            Entities.AddComponentData(barrel, new Translation { Value = new Vector3(2f, 0f, 2f) });
+            Entities.AddComponentData(barrel, new Rotation { Value = Quaternion.Euler(0f, 90f, 0f) });
+            Entities.AddComponentData(barrel, new BreakablePropComponent { breakPropID = EntityPropID.BreakableBarrel, hp = 15f, parameters = new Unity.Mathematics.float4(1f, 0f, 0f, 0f), canSpawnDust = true });
+
+            Strike(new Vector3(2f, 0f, 1.5f), 10f);
+            Step();
+
+            // The first hit leaves 5 health and raises its dust, once.
+            Assert.Equal(5f, Entities.GetComponentData<BreakablePropComponent>(barrel).hp);
+            Assert.False(Entities.GetComponentData<BreakablePropComponent>(barrel).canSpawnDust);
+            Assert.Empty(PiecesLeft());
+
+            Strike(new Vector3(2f, 0f, 1.5f), 10f);
+            Step();
+
+            Assert.False(Entities.Exists(barrel));
+            // Tile 1's two pieces, their offsets turned with the barrel.
+            var pieces = PiecesLeft();
+            Assert.Equal(2, pieces.Count);
+            Assert.Contains(pieces, at => Vector3.Distance(at, new Vector3(3f, 0f, 2f)) < 1e-4f);
+            Assert.Contains(pieces, at => Vector3.Distance(at, new Vector3(2f, 1f, 2f)) < 1e-4f);
+            // The plain drop: the gold pickup on the barrel's spot, under its loot ray.
+            var drop = Assert.Single(With<NonUniformScale>().Where(e => Entities.GetComponentData<NonUniformScale>(e).Value.x == 0.5f));
+            Assert.Equal(new Vector3(2f, 0f, 2f), Position(drop));
+            var ray = Assert.Single(Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("LootRay")));
+            Assert.Equal(new Vector3(2f, 0f, 2f), ray.position);
+
+            _level.ClearLevel();
+            Assert.Empty(PiecesLeft());
+        }
+
+        [Fact]
+        public void DropRulesGiveTheFirstMatchingHealthProfilesDrops()
+        {
+            var character = CharacterStatTests.LoadScene(CharacterStatTests.Hero(stat => { }));
+            EngineLoop.RegisterAsset("Manifests/EntityPropManifest", _props);
+            BreakableDropRuleProcessor rules = null;
+            EngineLoop.Load(() => rules = Rules());
+
+            Assert.Equal(20f, character.MaxHealth);
+            Assert.Equal(BreakableEntityType.ItemPickUp, rules.GetRandomType());
+            character.Health = 10f;
+            Assert.Equal(BreakableEntityType.ItemPickUp, rules.GetRandomType());
+            character.Health = 9f;
+            Assert.Equal(BreakableEntityType.ItemPickUpDanger, rules.GetRandomType());
+        }
+
+        [Fact]
+        public void AChestBrokenByAHitGivesItsGoldAndClearingTheFloorTakesTheOtherChests()
+        {
+            _pieces.breakProps.Add(Pieces(EntityPropID.Chest, 0, Vector3.zero, Vector3.up, Vector3.right));
+            Load();
+            TAGameManager.Instance.GameConfig.chestHealthConfig = new Vector2(4f, 0f);
+            TAGameManager.Instance.GameConfig.numberGoldInChest = new Vector2Int(7, 8);
+            Random.InitState(1);
+            _level.LoadLevel(0);
+            _level.SpawnChest(new Vector3(2f, 0f, 2f));
+            _level.SpawnChest(new Vector3(-2f, 0f, -2f));
+            var chests = _chests.ChestData.ToDictionary(c => Position(c.Key).x, c => c);
+            Assert.Equal(2, _chests.CurrentNumberChest);
+
+            // The chest on (2, 2) has 4 health; the hit beside it breaks it.
+            Strike(new Vector3(2f, 10f, 1.5f), 5f);
+            Step();
+
+            Assert.False(Entities.Exists(chests[2f].Key));
+            Assert.False(chests[2f].Value.chestCollider);
+            Assert.Equal(1, _chests.CurrentNumberChest);
+            Assert.Equal(3, PiecesLeft().Count);
+            var reward = Assert.Single(With<AttractorComponent>());
+            Assert.Equal(AttractorType.Bonus, Entities.GetComponentData<AttractorComponent>(reward).attractorType);
+            Assert.Equal(7, Entities.GetComponentData<AttractorComponent>(reward).bonus);
+            Assert.True(Entities.Exists(chests[-2f].Key));
+
+            _level.ClearLevel();
+            Step();
+
+            Assert.False(Entities.Exists(chests[-2f].Key));
+            Assert.False(chests[-2f].Value.chestCollider);
+            Assert.Empty(_chests.ChestData);
+            Assert.Equal(0, _chests.CurrentNumberChest);
+            Assert.Empty(PiecesLeft());
+        }
+
+        /// <summary>
+        /// The spike trap (its hero-hitting part 1.5 around it, its enemy-hitting part a 2 x 2
+        /// box), acting half a second then resting a second, and the floor's trap counts.
+        /// </summary>
+        private TrapDataManifest Traps(params int[] counts)
+        {
+            var traps = ScriptableObject.CreateInstance<TrapDataManifest>();
+            traps.trapList.Add(new TrapDataManifest.TrapData
+            {
+                trapID = TrapID.Spikes, enemyAttackPrefab = EngineLoop.Prefab("SpikesHitEnemies"), playerAttackPrefab = EngineLoop.Prefab("SpikesHitHero"),
+                damageToEnemy = new Vector2(2f, 3f), damageToHero = new Vector2(1f, 1f), areaOfEnemyDamage = new Vector3(2f, 1f, 2f),
+                radiusOfHeroDamage = 1.5f, posYOffsetWhenSpawn = 0.25f, cooldown = 1f, actionTime = 0.5f
+            });
+            Set(traps, "trapCountByLevel", counts.ToList());
+            return traps;
+        }
+
+        /// <summary>
+        /// A trap floor tile for the trap event, which the thematic profile always rolls: as
+        /// many copies as the trap manifest counts for the next floor.
+        /// </summary>
+        private GameObject LoadWithTrapEvent(TrapDataManifest traps)
+        {
+            var trap = EngineLoop.Prefab("SpikeTrap");
+            var pieces = ScriptableObject.CreateInstance<MapPiecesData>();
+            pieces.mapPiecesData.Add(new PieceData
+            {
+                pieceID = PieceID.Floor,
+                prefabsDataSet = new List<PiecePrefabDataSet>
+                {
+                    new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData> { new PiecePrefabData { prefab = trap, chance = 1, placePositions = new List<PlacePosition> { PlacePosition.Border }, instanEntityAndObj = true } } }
+                }
+            });
+            var trapEvent = ScriptableObject.CreateInstance<ThematicEvent>();
+            trapEvent.eventType = ThematicEventType.TrapObstacles;
+            trapEvent.eventData = pieces;
+            trapEvent.rejectPositions = new List<PlacePosition>();
+            Load(() =>
+            {
+                Set(new GameObject("Traps").AddComponent<TrapManager>(), "trapManifest", traps);
+                // Events come with a theme: a railing one, whose patch changes nothing here.
+                var theme = Get<ThematicProfile>(Object.FindObjectOfType<ThematicController>(), "thematicProfile");
+                theme.railingChances = new List<ThematicChance> { new ThematicChance { themeID = MapThemeID.Type_A, chance = 1f } };
+                theme.railingData = new List<ThematicMapData> { new ThematicMapData { themeID = MapThemeID.Type_A, patchData = ScriptableObject.CreateInstance<MapPiecesData>() } };
+                theme.thematicEventChances.Add(new ThematicEventChance { thematicEvent = trapEvent, chance = 1f });
+            });
+            Step();
+            return trap;
+        }
+
+        [Theory]
+        [InlineData(new[] { 1, 3 }, 3)]
+        [InlineData(new[] { 2 }, 2)]
+        public void TheTrapEventPlacesTheTrapCountOfTheNextFloor(int[] counts, int placed)
+        {
+            LoadWithTrapEvent(Traps(counts));
+            Random.InitState(2);
+            _level.LoadLevel(0);
+
+            Assert.Equal(placed, Object.FindObjectsOfType<Transform>().Count(t => t.name.Contains(" SpikeTrap ")));
+        }
+
+        [Fact]
+        public void ASpikeTrapStrikesEnemiesInItsBoxAndTheHeroAroundItEachTimeItActs()
+        {
+            var trap = LoadWithTrapEvent(Traps(1));
+            // What the trap's authoring gives its entity.
+            Entities.AddComponentData(EntityPropProvider.Instance.ConvertEntity(trap), new TrapComponent { trapID = TrapID.Spikes });
+            Random.InitState(2);
+            _level.LoadLevel(0);
+            var spikes = Assert.Single(With<TrapComponent>());
+            Vector3 at = Position(spikes);
+            var near = Enemy(at + new Vector3(0.9f, 0f, 0.9f));
+            var far = Enemy(at + new Vector3(1.2f, 0f, 0f));
+
+            Step();
+
+            Assert.Equal(95f, Entities.GetComponentData<UnitStatComponent>(near).health);
+            Assert.Equal(100f, Entities.GetComponentData<UnitStatComponent>(far).health);
+            var heroHit = Entities.GetComponentData<EnemyProjectileComponent>(Assert.Single(With<EnemyProjectileComponent>()));
+            Assert.Equal((2f, 1.5f, DamageShape.AOE), (heroHit.damage, heroHit.radius, heroHit.damageShape));
+            Assert.Equal(at.y + 0.25f, Position(Assert.Single(With<EnemyProjectileComponent>())).y, 4);
+
+            // Half a second of action, a second of rest: it strikes again at 1.5 s, not before.
+            Step(85);
+            Assert.Equal(95f, Entities.GetComponentData<UnitStatComponent>(near).health);
+            Step(5);
+            Assert.Equal(90f, Entities.GetComponentData<UnitStatComponent>(near).health);
+        }
+
+        private static Entity Enemy(Vector3 position)
+        {
+            var enemy = Entities.CreateEntity();
+            Entities.AddComponentData(enemy, new Translation { Value = position });
+            Entities.AddComponentData(enemy, new UnitMoveComponent());
+            Entities.AddComponentData(enemy, new UnitStatComponent { health = 100f, maxHealth = 100f });
+            return enemy;
+        }
     }
 }

@@ -13,5 +13,9 @@ namespace NORDEVEX
         /// Distance from which the dropped pickup is pulled toward the hero.
         /// </summary>
         public float attractDistance;
+        /// <summary>
+        /// The prop (of EntityPropManifest) that a drop of this type spawns.
+        /// </summary>
+        public EntityPropID propID;
     }
 }

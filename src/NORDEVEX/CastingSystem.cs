@@ -12,7 +12,9 @@ namespace NORDEVEX
     /// charges (ChargeComponent), flies enemy projectiles and deals their damage to the hero
     /// (EnemyProjectileComponent), and deals the hero's attacks to the enemies (AttackComponent),
     /// rolling critical hits, showing damage numbers while showDamageNumber is on, and reporting
-    /// each frame's hits to the hero (statistics, life steal, procs, shake).
+    /// each frame's hits to the hero (statistics, life steal, procs, shake). The same attacks
+    /// break breakable props and chests (BreakablePropManager). It also runs the map's traps
+    /// (TrapComponent), which strike through TrapManager.
     /// </summary>
     public class CastingSystem : SystemBase
     {
@@ -38,6 +40,7 @@ namespace NORDEVEX
         {
             float deltaTime = Time.deltaTime;
             bool hasHero = ProximitySystem.TryGetHeroPosition(out var hero);
+            UpdateTraps(deltaTime);
             UpdateAbilities(deltaTime, hasHero, hero);
             UpdateCharges(deltaTime, hasHero, hero);
             UpdateEnemyProjectiles(deltaTime, hasHero, hero);
@@ -362,6 +365,52 @@ namespace NORDEVEX
 
         #endregion
 
+        #region Traps
+
+        /// <summary>
+        /// Each trap acts for durationAct seconds, then rests for cooldown seconds, and again. Its
+        /// first action comes at once, or after a random time up to randomTimeStart when
+        /// randActiveWhenSpawn is set. As it acts it strikes once through TrapManager, at its
+        /// position raised by posYOffsetWhenSpawn.
+        /// </summary>
+        private void UpdateTraps(float deltaTime)
+        {
+            var entities = EntityManager.CreateEntityQuery(typeof(TrapComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
+            TrapManager manager = null;
+            foreach (var entity in entities)
+            {
+                var trap = EntityManager.GetComponentData<TrapComponent>(entity);
+                if (!trap.started)
+                {
+                    trap.started = true;
+                    trap.acting = false;
+                    trap.timer = trap.randActiveWhenSpawn ? UnityEngine.Random.Range(0f, trap.randomTimeStart) : 0f;
+                }
+
+                trap.timer -= deltaTime;
+                if (trap.timer <= 0f)
+                {
+                    trap.acting = !trap.acting;
+                    trap.timer += trap.acting ? trap.durationAct : trap.cooldown;
+                    if (trap.acting)
+                    {
+                        manager ??= Object.FindObjectOfType<TrapManager>();
+                        if (manager != null)
+                        {
+                            float3 position = EntityManager.GetComponentData<Translation>(entity).Value + new float3(0f, trap.posYOffsetWhenSpawn, 0f);
+                            manager.SpawnSpikesCasting(trap.trapID, position, UnitRotation(entity));
+                        }
+                    }
+                }
+
+                EntityManager.SetComponentData(entity, trap);
+            }
+
+            entities.Dispose();
+        }
+
+        #endregion
+
         #region Hits
 
         private void UpdateEnemyProjectiles(float deltaTime, bool hasHero, float3 hero)
@@ -457,6 +506,7 @@ namespace NORDEVEX
                 shakeMask = new NativeArray<bool>(2, Allocator.Temp)
             };
             var enemies = EntityManager.CreateEntityQuery(typeof(UnitMoveComponent), typeof(UnitStatComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
+            var props = EntityManager.CreateEntityQuery(typeof(BreakablePropComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
             foreach (var attackEntity in attacks)
             {
                 var attack = EntityManager.GetComponentData<AttackComponent>(attackEntity);
@@ -473,6 +523,24 @@ namespace NORDEVEX
 
                 Vector3 center = EntityManager.GetComponentData<Translation>(attackEntity).Value;
                 float radius = attack.radius > 0f ? attack.radius : 1f;
+                // An attack with a box (a trap's) hits within its box, turned with it; others
+                // within their radius.
+                bool hasBox = EntityManager.HasComponent<BoxColliderDynamic.BoxGeometry>(attackEntity);
+                var box = EntityManager.GetComponentData<BoxColliderDynamic.BoxGeometry>(attackEntity);
+                Quaternion toLocal = Quaternion.Inverse(UnitRotation(attackEntity));
+                bool Reaches(Vector3 position)
+                {
+                    Vector3 flat = position - center;
+                    flat.y = 0f;
+                    if (!hasBox)
+                    {
+                        return flat.magnitude <= radius;
+                    }
+
+                    Vector3 local = toLocal * flat - (Vector3)box.center;
+                    return Mathf.Abs(local.x) <= box.size.x * 0.5f && Mathf.Abs(local.z) <= box.size.z * 0.5f;
+                }
+
                 foreach (var enemy in enemies)
                 {
                     if (!EntityManager.Exists(enemy))
@@ -487,9 +555,7 @@ namespace NORDEVEX
                     }
 
                     Vector3 position = EntityManager.GetComponentData<Translation>(enemy).Value;
-                    Vector3 flat = position - center;
-                    flat.y = 0f;
-                    if (flat.magnitude > radius)
+                    if (!Reaches(position))
                     {
                         continue;
                     }
@@ -509,10 +575,23 @@ namespace NORDEVEX
                     }
                 }
 
+                if (attack.damage > 0f)
+                {
+                    foreach (var prop in props)
+                    {
+                        if (EntityManager.Exists(prop) && !hits.ContainsKey(prop) && Reaches(EntityManager.GetComponentData<Translation>(prop).Value))
+                        {
+                            hits[prop] = UnityEngine.Time.time;
+                            HitProp(prop, attack.damage, center);
+                        }
+                    }
+                }
+
                 EntityManager.SetComponentData(attackEntity, attack);
             }
 
             ReportHits(frame);
+            props.Dispose();
             frame.damageByItem.Dispose();
             frame.lifeSteals.Dispose();
             frame.procPoints.Dispose();
@@ -579,6 +658,80 @@ namespace NORDEVEX
             {
                 ImpactManager.Instance.SpawnImpacts(new ImpactPoint { impactType = attack.impactType, location = position });
             }
+        }
+
+        /// <summary>
+        /// A hit on a whole prop or chest (not on a piece): its health drops by the damage, it
+        /// gives its dust once, a chest wobbles and bounces. At no health it breaks into its
+        /// pieces, pushed away from the hit; a chest gives its gold, another prop counts as a
+        /// broken barrel and drops what the drop rules roll, marked by its loot ray.
+        /// </summary>
+        private void HitProp(Entity prop, float damage, Vector3 from)
+        {
+            var manager = Object.FindObjectOfType<BreakablePropManager>();
+            var breakable = EntityManager.GetComponentData<BreakablePropComponent>(prop);
+            if (manager == null || breakable.isBreakProp || breakable.hp <= 0f)
+            {
+                return;
+            }
+
+            Vector3 position = EntityManager.GetComponentData<Translation>(prop).Value;
+            Vector3 push = position - from;
+            push.y = 0f;
+            breakable.hp -= damage;
+            breakable.forceOrigin = push.magnitude > 0.01f ? push.normalized : Vector3.forward;
+            EntityManager.SetComponentData(prop, breakable);
+            if (breakable.canSpawnDust)
+            {
+                manager.SpawnDust(prop);
+            }
+
+            manager.SetPropDistortion(prop);
+            manager.AddForce(prop);
+            if (breakable.hp > 0f)
+            {
+                return;
+            }
+
+            var chests = Object.FindObjectOfType<ChestSpawner>();
+            if (chests != null && chests.ChestData.ContainsKey(prop))
+            {
+                World.GetOrCreateSystem<UCCleanSystem>().SpawnGoldDrop(position, manager.GetNumberGold, prop.Index * 31 + prop.Version);
+            }
+            else
+            {
+                manager.ProcessQuestBreakBarrel(1);
+                DropFromRules(manager, position);
+            }
+
+            manager.SpawnBreakProp(prop);
+        }
+
+        /// <summary>
+        /// Spawns the prop of the drop type the drop rules roll, with its loot ray; nothing when
+        /// the scene has no rules or the type names no prop.
+        /// </summary>
+        private void DropFromRules(BreakablePropManager manager, Vector3 position)
+        {
+            var rules = Object.FindObjectOfType<BreakableDropRuleProcessor>();
+            var manifest = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
+            if (rules == null || manifest == null || EntityPropProvider.Instance == null)
+            {
+                return;
+            }
+
+            var type = rules.GetRandomType();
+            var prefab = manifest.GetPrefab(rules.GetBreakableEntityTypeData(type).propID);
+            if (prefab == null)
+            {
+                return;
+            }
+
+            var drop = EntityManager.Instantiate(EntityPropProvider.Instance.ConvertEntity(prefab));
+            EntityManager.SetComponentData(drop, new Translation { Value = position });
+            EntityManager.SetComponentData(drop, new Rotation { Value = quaternion.identity });
+            EntityManager.SetComponentData(drop, new LocalToWorld { Value = float4x4.TRS(position, quaternion.identity, prefab.transform.localScale) });
+            manager.SpawnLootRay(drop, position, type);
         }
 
         /// <summary>

@@ -64,6 +64,15 @@ namespace NORDEVEX
             SpawnPickup(position, AttractorType.MetaCurrency, 1, seed);
         }
 
+        /// <summary>
+        /// Drops gold at the position: a pickup worth <paramref name="gold"/> that pops out and is
+        /// then pulled to the hero.
+        /// </summary>
+        public void SpawnGoldDrop(Vector3 position, int gold, int seed)
+        {
+            SpawnPickup(position, AttractorType.Bonus, gold, seed);
+        }
+
         private Entity SpawnPickup(float3 position, AttractorType type, int bonus, int seed)
         {
             var random = new System.Random(seed);
