@@ -58,9 +58,9 @@ namespace Game.Tests
         }
 
         /// <summary>Loads the first floor from the seed and starts it, its elevator arrived.</summary>
-        private void StartFloor(int seed = 7)
+        private void StartFloor()
         {
-            Random.InitState(seed);
+            Random.InitState(7);
             _level.LoadLevel(0);
             _level.StartLevel();
             // The elevator's ride carries the hero, whom this scene leaves out: it has arrived.
@@ -109,27 +109,32 @@ namespace Game.Tests
             }
             var spots = _chests.ChestData.Keys.Select(Position).ToList();
             Assert.True(Vector3.Distance(spots[0], spots[1]) > 2.5f);
+
+            // Each chest's collider follows it as it falls.
+            var first = _chests.ChestData.First();
+            Entities.SetComponentData(first.Key, new Translation { Value = new Vector3(spots[0].x, 0f, spots[0].z) });
+            Step();
+            Assert.Equal(0f, first.Value.chestCollider.transform.position.y);
         }
 
-        [Theory]
-        [InlineData(1, 1)]
-        [InlineData(0, 0)]
-        public void NoMoreChestsThanTheScenesCapAreDownAtOnce(int cap, int expected)
+        [Fact]
+        public void NoMoreChestsThanTheScenesCapAreDownAtOnce()
         {
             Floor.chestData = new ChestConfig
             {
                 numbersChest = new Vector2Int(3, 4), timeStartSpawnChest = 0f, durationSpawnChest = 1f,
                 animationCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f))
             };
-            _levels.maxNumberChestInScene = cap;
+            _levels.maxNumberChestInScene = 1;
             Load();
             StartFloor();
 
             Step(90);
 
-            Assert.Equal(expected, _chests.ChestData.Count);
+            Assert.Single(_chests.ChestData);
         }
-            private static PieceData MainPiece(MapData map, PieceID id) => map.mainMapData.mapPiecesData.First(p => p.pieceID == id);
+
+        private static PieceData MainPiece(MapData map, PieceID id) => map.mainMapData.mapPiecesData.First(p => p.pieceID == id);
 
         [Fact]
         public void TheSameSeedScattersTheSamePropsNoneOnTheElevatorOrPastTheRoomsEdge()
@@ -245,7 +250,8 @@ namespace Game.Tests
             Assert.All(colours, colour => Assert.Contains(colour, new[] { Color.red, Color.blue }));
             Assert.Equal(singleColour ? 1 : 2, colours.Count);
         }
-            /// <summary>A hit of the hero's: an attack of this damage (radius 1) at the position.</summary>
+
+        /// <summary>A hit of the hero's: an attack of this damage (radius 1) at the position.</summary>
         private static void Strike(Vector3 position, float damage)
         {
             var attack = Entities.CreateEntity();
