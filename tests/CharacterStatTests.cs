@@ -24,7 +24,7 @@ namespace Game.Tests
         /// board) with the dash as its Skill action. The run's own frame loops (the game manager's
         /// start, the spawner, the level) are left off.
         /// </summary>
-        internal static CharacterManager LoadScene(CharacterData hero, CharacterStatScalingConfig scaling = null, GameConfig gameConfig = null)
+        internal static CharacterManager LoadScene(CharacterData hero, CharacterStatScalingConfig scaling = null, GameConfig gameConfig = null, LevelDataManifest levels = null)
         {
             scaling ??= ScriptableObject.CreateInstance<CharacterStatScalingConfig>();
             var experience = ScriptableObject.CreateInstance<ExperienceTable>();
@@ -96,8 +96,15 @@ namespace Game.Tests
                 Set(gameManager, "_damageNumberScale", ScriptableObject.CreateInstance<FloatVariable>());
                 var level = new GameObject("LevelManager").AddComponent<LevelManager>();
                 Set(gameManager, "levelManager", level);
+                Set(gameManager, "levelDataManifest", levels);
                 var map = new GameObject("MapGenerator").AddComponent<MapGenerator>();
-                new GameObject("SpawnPropManager").AddComponent<SpawnPropManager>();
+                var props = new GameObject("SpawnPropManager").AddComponent<SpawnPropManager>();
+                if (levels != null)
+                {
+                    Set(props, "_data", ScriptableObject.CreateInstance<SpawnPropData>());
+                    Set(new GameObject("Lights").AddComponent<LightEffectManager>(), "_lightEffectConfigurations",
+                        new List<LightEffectManager.LightEffectConfiguration> { new LightEffectManager.LightEffectConfiguration() });
+                }
                 new GameObject("EntityPropProvider").AddComponent<EntityPropProvider>();
                 var spawner = new GameObject("AutoSpawnManager").AddComponent<AutoSpawnManager>();
                 Set(spawner, "indiPrefabs", EngineLoop.Prefab("Indicator"));

@@ -116,7 +116,7 @@ namespace Game.Tests
         /// A walled main room with two doors and an elevator, and a side room on each side (Left
         /// and Right first, as the Up and Down rooms that span them read their sizes).
         /// </summary>
-        private static MapData Map(bool upDownSpanSides)
+        internal static MapData Map(bool upDownSpanSides)
         {
             var map = ScriptableObject.CreateInstance<MapData>();
             map.mainMapData = Pieces("Main",
@@ -189,7 +189,7 @@ namespace Game.Tests
             return elevator;
         }
 
-        private static LevelDataManifest Manifest(MapData map)
+        internal static LevelDataManifest Manifest(MapData map)
         {
             var level = ScriptableObject.CreateInstance<LevelData>();
             level.chestData = new ChestConfig { animationCurve = new AnimationCurve() };
@@ -200,14 +200,14 @@ namespace Game.Tests
             return manifest;
         }
 
-        private static LevelScores Scores()
+        internal static LevelScores Scores()
         {
             var scores = ScriptableObject.CreateInstance<LevelScores>();
             Set(scores, "scores", new List<LevelScores.Score> { new LevelScores.Score { score = 1f, duration = 60f, dropChanceMultiplier = 1f } });
             return scores;
         }
 
-        private static GameMasterConfiguration Rooms()
+        internal static GameMasterConfiguration Rooms()
         {
             var rooms = ScriptableObject.CreateInstance<GameMasterConfiguration>();
             Set(rooms, "roomSizeRules", new List<GameMasterConfiguration.RoomSizeRule>

@@ -141,7 +141,12 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        /// <summary>As under the engine, the object itself is searched whether or not it is active; its children only when active or asked for.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            var own = GetComponents<T>();
+            return own.Length > 0 ? own[0] : GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        }
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 

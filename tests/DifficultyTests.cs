@@ -1,0 +1,273 @@
+using System.Collections.Generic;
+using System.Linq;
+using I2.Loc;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using NORDEVEX.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.CharacterStatTests;
+
+namespace Game.Tests
+{
+    public class DifficultyTests : EngineTest
+    {
+        private const DifficultyID Hard = (DifficultyID)1;
+        private const DifficultyID Expert = (DifficultyID)2;
+
+        private readonly List<DifficultyModifierData> _difficulties = new List<DifficultyModifierData>
+        {
+            Difficulty(DifficultyID.Normal, 0f), Difficulty(Hard, 0.5f), Difficulty(Expert, 1f)
+        };
+        private readonly CharacterData _hero = Hero(null);
+        private UIStartingSelection _selection;
+        private UIDifficultyPanel _panel;
+        private StartingButton _difficultyRow;
+
+        public DifficultyTests()
+        {
+            _hero.characterID = CharacterID.Yurij;
+            _hero.startingWeaponsSelection = new List<ItemID> { ItemID.Test };
+            _hero.startingItemsSelection = new List<ItemID> { ItemID.ItemNil };
+            var terms = new LanguageSourceData();
+            terms.languages.Add("English");
+            foreach (var (id, name) in new[] { ("Normal", "Normal"), ("1", "Hard"), ("2", "Expert") })
+            {
+                terms.terms.Add(new TermData { Term = $"UI_Difficulty_Data_{id}_Name", Languages = new[] { name } });
+            }
+            LocalizationManager.AddSource(terms);
+        }
+
+        private static DifficultyModifierData Difficulty(DifficultyID id, float modifier)
+        {
+            var difficulty = ScriptableObject.CreateInstance<DifficultyModifierData>();
+            difficulty.difficultyID = id;
+            difficulty.color = new Color(modifier, 0f, 0f);
+            difficulty.enemyHealthModifier = modifier;
+            difficulty.eliteDamageModifier = modifier / 2f;
+            difficulty.bossSpeedModifier = modifier / 4f;
+            return difficulty;
+        }
+
+        private DifficultyUberButton Button(DifficultyID id) => _panel.ListButtons.Single(b => b.difficultyID == id).button;
+
+        private string ShownDifficulty => Get<TextMeshProUGUI>(_difficultyRow, "iconText").text;
+
+        private static bool Shown(Component component, string part) => Get<Image>(component, part).gameObject.activeSelf;
+
+        private static T UI<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        private static StartingButton Row(StartingButtonType type, Transform parent)
+        {
+            var row = UI<StartingButton>(type.ToString(), parent);
+            Set(row, "buttonType", type);
+            Set(row, "title", UI<TextMeshProUGUI>("Title", row.transform));
+            var icon = UI<RectTransform>("IconObject", row.transform);
+            Set(row, "iconObject", icon.gameObject);
+            Set(row, "icon", UI<Image>("Icon", icon));
+            Set(row, "glow", UI<Image>("Glow", icon));
+            Set(row, "iconText", UI<TextMeshProUGUI>("IconText", icon));
+            var effect = UI<UIParticleEffect>("Effect", row.transform);
+            UI<ParticleSystem>("Particles", effect.transform);
+            Set(row, "_effect", effect);
+            return row;
+        }
+
+        private static DifficultyButton DifficultyButton(DifficultyID id, Transform parent)
+        {
+            var button = UI<DifficultyUberButton>("Difficulty " + id, parent);
+            Set(button, "text", UI<TextMeshProUGUI>("Text", button.transform));
+            Set(button, "button", button.gameObject.AddComponent<Button>());
+            var icon = UI<Image>("Icon", button.transform);
+            Set(button, "iconButton", icon);
+            Set(button, "iconButtonRectTransform", icon.GetComponent<RectTransform>());
+            Set(button, "iconButtonLock", UI<Image>("Lock", button.transform));
+            Set(button, "highlight", UI<Image>("Highlight", button.transform));
+            return new DifficultyButton { difficultyID = id, button = button };
+        }
+
+        /// <summary>
+        /// The start area's services and the starting selection screen as the scene holds it: the
+        /// character's class, weapon, item and difficulty rows, the difficulty panel (a button for each
+        /// of the three difficulties, its info panel) and the item panel, closed. The first frame runs.
+        /// </summary>
+        private void LoadStartingScreen(params InventoryItemData[] items)
+        {
+            var config = ScriptableObject.CreateInstance<GameConfig>();
+            Set(config, "armoryManifestMain", ScriptableObject.CreateInstance<ArmoryRoomItemManifest>());
+            EngineLoop.RegisterAsset("GameConfig", config);
+            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
+            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", ScriptableObject.CreateInstance<ConditionManifest>());
+            var difficulties = ScriptableObject.CreateInstance<DifficultyManifest>();
+            difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = _difficulties });
+            var itemManifest = ScriptableObject.CreateInstance<InventoryItemManifest>();
+            itemManifest.items.AddRange(items);
+            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
+            sounds.sounds = new List<GameSoundElement>();
+            sounds.soundVariants = new List<GameSoundVariantElements>();
+            var line = EngineLoop.Prefab("Line");
+            line.AddComponent<TextMeshProUGUI>();
+
+            EngineLoop.Load(() =>
+            {
+                var collector = new GameObject("CollectorManager").AddComponent<CollectorManager>();
+                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform> { collector.transform });
+                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
+                var game = new GameObject("TAGameManager").AddComponent<TAGameManager>();
+                Set(game, "_gameConfig", config);
+                Set(game, "selectedDifficulty", _difficulties[0]);
+                game.enabled = false; // the run's frame loop is not part of this screen
+                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
+                new GameObject("CursorManager").AddComponent<CursorManager>().enabled = false; // the mouse's mode throughout
+                new GameObject("UIGetInputRewired").AddComponent<UIGetInputRewired>();
+
+                var screen = new GameObject("StartingSelection", typeof(RectTransform));
+                _selection = screen.AddComponent<UIStartingSelection>();
+                var controller = screen.AddComponent<UIStartingSelectionController>();
+                Set(_selection, "canvasGroup", screen.AddComponent<CanvasGroup>());
+                Set(_selection, "_controller", controller);
+                Set(_selection, "_itemManifest", itemManifest);
+                _difficultyRow = Row(StartingButtonType.Difficulty, screen.transform);
+                Set(_selection, "listButton", new List<StartingButton>
+                {
+                    Row(StartingButtonType.CharacterClass, screen.transform), Row(StartingButtonType.Weapon, screen.transform),
+                    Row(StartingButtonType.Item, screen.transform), _difficultyRow
+                });
+                var confirm = UI<Button>("Confirm", screen.transform);
+                Set(_selection, "buttonConfirmed", confirm);
+                Set(_selection, "buttonConfirmedHandlePointer", confirm.gameObject.AddComponent<UIHandlePointer>());
+
+                _panel = UI<UIDifficultyPanel>("DifficultyPanel", screen.transform);
+                Set(_panel, "txtArchetypeName", UI<TextMeshProUGUI>("Name", _panel.transform));
+                Set(_panel, "canvasGroup", _panel.gameObject.AddComponent<CanvasGroup>());
+                Set(_panel, "_controller", _panel.gameObject.AddComponent<UIDifficultyPanelController>());
+                Set(_panel, "_listButtons", _difficulties.Select(d => DifficultyButton(d.difficultyID, _panel.transform)).ToList());
+                var info = UI<UIDifficultyInfoPanel>("Info", _panel.transform);
+                Set(info, "canvasGroup", info.gameObject.AddComponent<CanvasGroup>());
+                Set(info, "contentTransform", UI<RectTransform>("Content", info.transform));
+                Set(info, "textTitle", UI<TextMeshProUGUI>("Title", info.transform));
+                Set(info, "descriptionLinePrefab", line);
+                Set(info, "styleManifest", ScriptableObject.CreateInstance<UITooltipStyleManifest>());
+                Set(info, "_difficultyManifest", difficulties);
+                Set(_panel, "_infoPanel", info);
+                Set(_selection, "_difficultyPanel", _panel);
+
+                var itemPanel = UI<UIStartingItemPanel>("ItemPanel", screen.transform);
+                Set(itemPanel, "canvasGroup", itemPanel.gameObject.AddComponent<CanvasGroup>());
+                Set(itemPanel, "rectDiv", UI<RectTransform>("Div", itemPanel.transform));
+                var tooltip = UI<UIStartingItemInfor>("Tooltip", screen.transform);
+                tooltip.enabled = false;
+                var tooltipGroup = tooltip.gameObject.AddComponent<CanvasGroup>();
+                tooltipGroup.interactable = false;
+                Set(tooltip, "canvasGroup", tooltipGroup);
+                Set(itemPanel, "tooltip", tooltip);
+                Set(_selection, "_uiStartingItemPanel", itemPanel);
+            });
+            Step();
+        }
+
+        /// <summary>The character is chosen and its starting options shown, as the character select does.</summary>
+        private void OpenStartingOptions()
+        {
+            _selection.CharacterData = _hero;
+            _selection.UpdateData(_difficulties, ScriptableObject.CreateInstance<CharacterArchetypeData>(), _hero);
+            _selection.Show();
+            Step();
+        }
+
+        /// <summary>The pointer goes onto the difficulty row, which opens the panel; its buttons rise in.</summary>
+        private void OpenDifficultyPanel()
+        {
+            _selection.OnHighlight(_difficultyRow);
+            Step(30);
+        }
+
+        private static void Hover(DifficultyUberButton button)
+        {
+            button.OnPointerEnter(null);
+            Step();
+        }
+
+        private void Confirm()
+        {
+            _selection.ButtonConfirmedHandlePointer.IsHover = true;
+            _selection.ButtonConfirmed.onClick.Invoke();
+        }
+
+        private static InventoryItemData StartingItem<T>(ItemID id) where T : InventoryItemData
+        {
+            var item = Item<T>();
+            Set(item, "itemID", id);
+            item.sprite = Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero);
+            return item;
+        }
+
+        [Fact]
+        public void TheDifficultyChosenOnTheStartingScreenIsTheRunsAndIsSavedWithTheCharactersStart()
+        {
+            LoadStartingScreen(StartingItem<InventoryWeaponData>(ItemID.Test), StartingItem<InventoryItemData>(ItemID.ItemNil));
+            DataManager.Instance.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = Hard });
+            CharacterData confirmed = null;
+            _selection.OnConfirmed += character => confirmed = character;
+            OpenStartingOptions();
+            Assert.Equal("Normal", ShownDifficulty);
+
+            OpenDifficultyPanel();
+            Assert.True(_panel.gameObject.activeSelf);
+            Hover(Button(Hard));
+            Assert.Equal("Hard", ShownDifficulty);
+            Button(Hard).Button.onClick.Invoke();
+            Step(60);
+            Assert.False(_panel.gameObject.activeSelf);
+            Confirm();
+
+            Assert.Same(_hero, confirmed);
+            Assert.Same(_difficulties[1], DataManager.Instance.SelectedDifficultyModifier);
+            Assert.Same(_difficulties[1], TAGameManager.Instance.CurrentDifficultyModifier);
+            Assert.True(DataManager.Instance.TryGetStarterSelectionData(CharacterID.Yurij, out var start));
+            Assert.Equal((ItemID.Test, ItemID.ItemNil, Hard), (start.weaponID, start.itemID, start.difficultyID));
+        }
+
+        [Fact]
+        public void TheChosenStartingWeaponItemAndDifficultyAreTheRunsOnceItStarts()
+        {
+            var levels = FloorGenerationTests.Manifest(FloorGenerationTests.Map(false));
+            levels.useGameMaster = false;
+            var weapon = StartingItem<InventoryWeaponData>(ItemID.Test);
+            var item = StartingItem<InventoryItemData>(ItemID.ItemNil);
+            var manifest = ScriptableObject.CreateInstance<InventoryItemManifest>();
+            manifest.items.AddRange(new[] { weapon, item });
+            var character = LoadScene(_hero, levels: levels);
+            var grid = character.InventoryGrid.GetComponent<InventoryGrid>();
+            EngineLoop.Load(() =>
+            {
+                var helper = new GameObject("InventoryGridHelper").AddComponent<InventoryGridHelper>();
+                Set(helper, "inventoryGrid", grid);
+                Set(helper, "inventoryItemManifest", manifest);
+            });
+
+            // The starting screen's confirm, then the character select's: the hero is loaded again.
+            DataManager.Instance.UpdateDifficultyModifier(_difficulties[2], true);
+            DataManager.Instance.SaveStarterSelectionData(new StarterSelectionData { characterID = CharacterID.Yurij, weaponID = ItemID.Test, itemID = ItemID.ItemNil, difficultyID = Expert });
+            TAGameManager.Instance.ReloadCharacter(true);
+            Step(3);
+            TAGameManager.Instance.StartRun();
+            Step(3);
+
+            Assert.Equal(new[] { weapon, item }, grid.PlacedItems.Select(p => p.ItemData).OrderBy(i => i.ItemID));
+            var spawner = Object.FindObjectOfType<AutoSpawnManager>(true);
+            Assert.Equal(2f, spawner.EnemyHealthModifier(false, false));
+            Assert.Equal(1f, spawner.EnemyHealthModifier(false, true));
+            Assert.Equal(1.5f, spawner.EnemyDamageModifier(false, true));
+            Assert.Equal(1.25f, spawner.EnemySpeedModifier(true, false));
+            Assert.Equal(1f, spawner.EnemySpeedModifier(false, false));
+        }
+    }
+}
