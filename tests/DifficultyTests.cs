@@ -22,6 +22,7 @@ namespace Game.Tests
             Difficulty(DifficultyID.Normal, 0f), Difficulty(Hard, 0.5f), Difficulty(Expert, 1f)
         };
         private readonly CharacterData _hero = Hero(null);
+        private readonly ArmoryRoomItemManifest _armory = ScriptableObject.CreateInstance<ArmoryRoomItemManifest>();
         private UIStartingSelection _selection;
         private UIDifficultyPanel _panel;
         private StartingButton _difficultyRow;
@@ -74,6 +75,7 @@ namespace Game.Tests
             Set(row, "icon", UI<Image>("Icon", icon));
             Set(row, "glow", UI<Image>("Glow", icon));
             Set(row, "iconText", UI<TextMeshProUGUI>("IconText", icon));
+            Set(row, "iconNone", Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero));
             var effect = UI<UIParticleEffect>("Effect", row.transform);
             UI<ParticleSystem>("Particles", effect.transform);
             Set(row, "_effect", effect);
@@ -101,7 +103,7 @@ namespace Game.Tests
         private void LoadStartingScreen(params InventoryItemData[] items)
         {
             var config = ScriptableObject.CreateInstance<GameConfig>();
-            Set(config, "armoryManifestMain", ScriptableObject.CreateInstance<ArmoryRoomItemManifest>());
+            Set(config, "armoryManifestMain", _armory);
             EngineLoop.RegisterAsset("GameConfig", config);
             EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
             EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", ScriptableObject.CreateInstance<ConditionManifest>());
@@ -268,6 +270,96 @@ namespace Game.Tests
             Assert.Equal(1.5f, spawner.EnemyDamageModifier(false, true));
             Assert.Equal(1.25f, spawner.EnemySpeedModifier(true, false));
             Assert.Equal(1f, spawner.EnemySpeedModifier(false, false));
+        }
+        [Theory]
+        [InlineData(null, 1)]
+        [InlineData(Hard, 2)]
+        public void DifficultiesPastTheBestOneReachedAreLockedAndCannotBeChosen(DifficultyID? reached, int open)
+        {
+            LoadStartingScreen(StartingItem<InventoryWeaponData>(ItemID.Test), StartingItem<InventoryItemData>(ItemID.ItemNil));
+            if (reached != null)
+            {
+                // Reached with another character: the difficulties open to every character.
+                DataManager.Instance.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Base, maxDifficulty = reached.Value });
+            }
+            OpenStartingOptions();
+            OpenDifficultyPanel();
+
+            Assert.Equal(new[] { true, open > 1, false }, _difficulties.Select(d => Button(d.difficultyID).IsInteractable));
+            Assert.Equal(new[] { false, open == 1, true }, _difficulties.Select(d => Shown(Button(d.difficultyID), "iconButtonLock")));
+            Assert.Equal(new[] { true, open > 1, false }, _difficulties.Select(d => Shown(Button(d.difficultyID), "iconButton")));
+
+            // Pointing at a locked one and clicking it chooses nothing and leaves the panel open.
+            Hover(Button(Expert));
+            Button(Expert).Button.onClick.Invoke();
+            Step(60);
+            Assert.True(_panel.gameObject.activeSelf);
+            Assert.Equal("Normal", ShownDifficulty);
+
+            // The pad's right steps through the open ones only and wraps round to the first.
+            var pad = Rewired.ReInput.players.GetPlayer(0);
+            var shown = new List<string>();
+            for (int i = 0; i < 2; i++)
+            {
+                pad.SetAxis("DPad Right", 1f);
+                Step();
+                Step(10);
+                shown.Add(ShownDifficulty);
+            }
+            Assert.Equal(open > 1 ? new[] { "Hard", "Normal" } : new[] { "Normal", "Normal" }, shown);
+
+            Confirm();
+            Assert.Same(_difficulties[0], DataManager.Instance.SelectedDifficultyModifier);
+        }
+
+        [Fact]
+        public void ANewBestDifficultyFlagsTheDifficultyRowUntilItIsPointedAt()
+        {
+            LoadStartingScreen(StartingItem<InventoryWeaponData>(ItemID.Test), StartingItem<InventoryItemData>(ItemID.ItemNil));
+            var data = DataManager.Instance;
+            var effect = Get<UIParticleEffect>(_difficultyRow, "_effect").GetComponentInChildren<ParticleSystem>(true);
+            bool Flagged() => PlayerPrefs.GetInt("UnlockDiff", 0) == 1;
+
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = Hard });
+            Assert.True(Flagged());
+            OpenStartingOptions();
+            Assert.True(Get<bool>(effect, "_playing"));
+            OpenDifficultyPanel();
+            Assert.False(Flagged());
+            Assert.False(Get<bool>(effect, "_playing"));
+
+            // As far as the best one of any character is no new best; a lower one is not kept.
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Base, maxDifficulty = Hard });
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = DifficultyID.Normal });
+            Assert.False(Flagged());
+            Assert.True(data.TryGetDifficultyCharacterData(CharacterID.Yurij, out var yurij));
+            Assert.Equal(Hard, yurij.maxDifficulty);
+
+            // Beating the last difficulty opens none, so it flags nothing, but it is kept.
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Base, maxDifficulty = DifficultyID.GrandMaster + 1 });
+            Assert.False(Flagged());
+            Assert.True(data.TryGetDifficultyCharacterData(CharacterID.Base, out var other));
+            Assert.Equal(DifficultyID.GrandMaster + 1, other.maxDifficulty);
+        }
+
+        [Fact]
+        public void TheSavedStartIsOfferedAgainWithoutAnItemLockedSinceAndTheTitleInTheBeatenDifficultysColour()
+        {
+            _armory.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.ItemNil });
+            LoadStartingScreen(StartingItem<InventoryWeaponData>(ItemID.Test), StartingItem<InventoryItemData>(ItemID.ItemNil));
+            var data = DataManager.Instance;
+            data.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = Expert });
+            data.SaveStarterSelectionData(new StarterSelectionData { characterID = CharacterID.Yurij, weaponID = ItemID.Test, itemID = ItemID.ItemNil, difficultyID = Expert });
+
+            OpenStartingOptions();
+
+            Assert.Equal("Expert", ShownDifficulty);
+            var title = Get<TextMeshProUGUI>(_selection.ListButton[0], "title").text;
+            Assert.Contains("<color=#" + RGUtility.ColorToHex(_difficulties[1].color) + ">", title);
+            Confirm();
+            Assert.Same(_difficulties[2], data.SelectedDifficultyModifier);
+            Assert.True(data.TryGetStarterSelectionData(CharacterID.Yurij, out var start));
+            Assert.Equal((ItemID.Test, ItemID.None, Expert), (start.weaponID, start.itemID, start.difficultyID));
         }
     }
 }
