@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using System.Linq;
+using I2.Loc;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using NORDEVEX.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class QuestTests : EngineTest
+    {
+        private static readonly Color Completed = Color.green;
+        private UIQuest _quests;
+        private UIInforQuest _detail;
+        private readonly List<UIButtonQuestCategory> _tabs = new List<UIButtonQuestCategory>();
+
+        public QuestTests()
+        {
+            var terms = new LanguageSourceData();
+            terms.languages.Add("English");
+            foreach (var (term, text) in new[]
+            {
+                ("ACH_HOARDER_ACHIEVEMENT_NAME", "Hoarder"), ("ACH_HOARDER_DESCRIPTION", "Hold {0} gold"),
+                ("ACH_TYCOON_ACHIEVEMENT_NAME", "Tycoon"), ("ACH_COLLECTOR_ACHIEVEMENT_NAME", "Collector"),
+                ("COND_Requirement_Tile", "Requirement"), ("COND_Requirement_Complete_Quest", "Complete {0} first"),
+                ("Character_Yurij_Class", "Yurij"), ("UI_Quest_Progress", "Progress"), ("UI_Quest_Complete", "Complete")
+            })
+            {
+                terms.terms.Add(new TermData { Term = term, Languages = new[] { text } });
+            }
+            LocalizationManager.AddSource(terms);
+        }
+
+        private static Condition Hold(string name, int gold)
+        {
+            var condition = ScriptableObject.CreateInstance<Condition>();
+            condition.name = name;
+            condition.eventType = CollectorEventType.MaterialChanged;
+            condition.parameters.targetValue = gold;
+            condition.parameters.collectValueSatisfyComparision = true;
+            condition.parameters.valueComparator = ConditionValueCompareOperator.GREATER_OR_EQUAL;
+            return condition;
+        }
+
+        private static T UI<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// The home zone's services and the quest board, with its category tabs (All, Characters,
+        /// Artifacts, General, All), a grid four slots wide and one row high, and the detail panel; the
+        /// board is then opened.
+        /// </summary>
+        private void LoadQuestBoard(params UnlockableEntry[] entries)
+        {
+            var config = ScriptableObject.CreateInstance<GameConfig>();
+            Set(config, "armoryManifestMain", ScriptableObject.CreateInstance<ArmoryRoomItemManifest>());
+            EngineLoop.RegisterAsset("GameConfig", config);
+            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
+            var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
+            conditions.list = entries.ToList();
+            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
+            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
+            sounds.sounds = new List<GameSoundElement>();
+            sounds.soundVariants = new List<GameSoundVariantElements>();
+
+            var slot = EngineLoop.Prefab("QuestItem");
+            slot.AddComponent<RectTransform>();
+            var item = slot.AddComponent<UIQuestItem>();
+            foreach (var part in new[] { "iconQuest", "iconLock", "hover", "glow" })
+            {
+                Set(item, part, UI<Image>(part, slot.transform));
+            }
+            Set(item, "completedColor", Completed);
+            Set(item, "normalColor", Color.white);
+            var row = EngineLoop.Prefab("ProgressQuest");
+            row.AddComponent<RectTransform>();
+            var progress = row.AddComponent<UIProgressQuest>();
+            Set(progress, "progressQuestText", UI<TextMeshProUGUI>("Text", row.transform));
+            Set(progress, "progressQuestValue", UI<TextMeshProUGUI>("Value", row.transform));
+            Set(progress, "imageProgress", UI<RectTransform>("Bar", row.transform).gameObject);
+            Set(progress, "fillProgressQuest", UI<Image>("Fill", row.transform));
+            Set(progress, "_layoutElement", row.AddComponent<LayoutElement>());
+
+            EngineLoop.Load(() =>
+            {
+                var collector = new GameObject("CollectorManager").AddComponent<CollectorManager>();
+                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform> { collector.transform });
+                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
+                var game = new GameObject("TAGameManager").AddComponent<TAGameManager>();
+                Set(game, "_gameConfig", config);
+                game.enabled = false; // the run's frame loop is not part of the board
+                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
+                new GameObject("CursorManager").AddComponent<CursorManager>().enabled = false; // the mouse's mode throughout
+                new GameObject("UIGetInputRewired").AddComponent<UIGetInputRewired>();
+                new GameObject("LevelManager").AddComponent<LevelManager>().enabled = false; // the floors' events the collector listens to
+
+                var board = new GameObject("Quest", typeof(RectTransform));
+                _quests = board.AddComponent<UIQuest>();
+                board.AddComponent<UIScrollBarController>();
+                var controller = board.AddComponent<UIQuestController>();
+                var root = UI<RectTransform>("Root", board.transform);
+                Set(_quests, "_rootTransform", root);
+                Set(_quests, "canvasGroup", board.AddComponent<CanvasGroup>());
+                Set(_quests, "questItemPrefab", item);
+                var container = UI<RectTransform>("Container", root);
+                Set(_quests, "container", container);
+                var content = UI<GridLayoutGroup>("Content", container);
+                content.cellSize = new Vector2(100f, 100f);
+                content.GetComponent<RectTransform>().sizeDelta = new Vector2(400f, 100f);
+                Set(_quests, "contentTransform", content.transform);
+                Set(_quests, "scrollRect", UI<ScrollRect>("Scroll", container));
+                Set(_quests, "numberRowQuest", 1);
+                Set(_quests, "numberMaxRowQuest", 3);
+                Set(_quests, "completionScheduleValue", UI<TextMeshProUGUI>("Completion", root));
+                Set(_quests, "bgOverlay", UI<RectTransform>("Overlay", board.transform).gameObject);
+                var back = UI<Button>("Back", root);
+                back.gameObject.AddComponent<CustomHighlight>();
+                Set(_quests, "btnBack", back);
+                Set(controller, "_handlePointerBackButton", back.gameObject.AddComponent<UIHandlePointer>());
+
+                var tabs = UI<UIListQuestCategoryTab>("Tabs", root);
+                foreach (var category in new[] { UIQuestCategory.Characters, UIQuestCategory.Artifacts, UIQuestCategory.General, UIQuestCategory.All })
+                {
+                    var tab = UI<UIButtonQuestCategory>(category.ToString(), tabs.transform);
+                    tab.gameObject.AddComponent<UIHandlePointer>();
+                    Set(tab, "questCategory", category);
+                    Set(tab, "_button", tab.gameObject.AddComponent<Button>());
+                    Set(tab, "text", UI<TextMeshProUGUI>("Text", tab.transform));
+                    Set(tab, "hover", UI<Image>("Hover", tab.transform));
+                    _tabs.Add(tab);
+                }
+                Set(tabs, "_listButton", _tabs.Cast<UIButtonTypeItemList>().ToList());
+                Set(_quests, "listQuestCategoryTab", tabs);
+                Set(controller, "listQuestCategoryTab", tabs);
+
+                _detail = UI<UIInforQuest>("Detail", root);
+                Set(_detail, "canvasGroup", _detail.gameObject.AddComponent<CanvasGroup>());
+                Set(_detail, "nameQuest", UI<TextMeshProUGUI>("Name", _detail.transform));
+                Set(_detail, "descriptionQuest", UI<TextMeshProUGUI>("Description", _detail.transform));
+                var reward = UI<RectTransform>("Reward", _detail.transform);
+                Set(_detail, "rewardQuest", UI<TextMeshProUGUI>("RewardText", reward));
+                Set(_detail, "rectTransformRewardQuest", reward);
+                Set(_detail, "uiProgressQuestPrefabs", progress);
+                Set(_detail, "uiProgressQuestContain", UI<VerticalLayoutGroup>("Progress", _detail.transform).transform);
+                Set(_detail, "styleManifest", ScriptableObject.CreateInstance<UITooltipStyleManifest>());
+                Set(_quests, "uiInforQuest", _detail);
+            });
+            Step();
+            _quests.ShowAnimated(false);
+            Step();
+        }
+
+        private static string Text(Component owner, string field) => Get<TextMeshProUGUI>(owner, field).text;
+
+        private static bool Shown(UIQuestItem slot, string part) => Get<Image>(slot, part).gameObject.activeSelf;
+
+        private string Completion => Get<TextMeshProUGUI>(_quests, "completionScheduleValue").text;
+
+        private void Tab(UIQuestCategory category)
+        {
+            _tabs.Single(t => t.Type == (int)category).ButtonTypeItemList.onClick.Invoke();
+        }
+
+        private void Reopen()
+        {
+            _quests.HideAnimated(null);
+            Step(30);
+            _quests.ShowAnimated(false);
+        }
+
+        [Fact]
+        public void TheBoardListsOpenQuestsBeforeLockedOnesAndMarksTheCompletedOnes()
+        {
+            var hoarder = Hold("ACH_Hoarder", 50);
+            var tycoon = Hold("ACH_Tycoon", 100);
+            var collector = Hold("ACH_Collector", 200);
+            var magnate = Hold("ACH_Magnate", 300);
+            LoadQuestBoard(
+                new UnlockableEntry { condition = tycoon, prerequisites = new Condition[] { hoarder } },
+                new UnlockableEntry { condition = hoarder },
+                new UnlockableEntry { condition = collector },
+                new UnlockableEntry { condition = magnate });
+            Tab(UIQuestCategory.All);
+
+            var slots = _quests.Items;
+            Assert.Equal(new[] { hoarder, collector, magnate, tycoon }, slots.Select(s => s.Data.condition));
+            Assert.Equal(new[] { false, false, false, true }, slots.Select(s => s.IsLock));
+            Assert.Equal(new[] { false, false, false, true }, slots.Select(s => Shown(s, "iconLock")));
+            Assert.Equal(new[] { true, true, true, false }, slots.Select(s => Shown(s, "iconQuest")));
+            Assert.Equal("0%", Completion);
+
+            DataManager.Instance.AddMaterial(60);
+            Reopen();
+            Tab(UIQuestCategory.Characters);
+            Tab(UIQuestCategory.All);
+
+            // The first quest is done, which opens the one that waited for it.
+            Assert.Equal(new[] { false, false, false, false }, slots.Select(s => s.IsLock));
+            Assert.Equal(Completed, Get<Image>(slots[0], "glow").color);
+            Assert.Equal(Color.white, Get<Image>(slots[1], "glow").color);
+            Assert.Equal("25%", Completion);
+        }
+    }
+}
