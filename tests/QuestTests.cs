@@ -208,5 +208,75 @@ namespace Game.Tests
             Assert.Equal(Color.white, Get<Image>(slots[1], "glow").color);
             Assert.Equal("25%", Completion);
         }
+        [Fact]
+        public void TheDetailShowsAnOpenQuestsProgressAndRewardsAndALockedOnesPrerequisite()
+        {
+            var hero = ScriptableObject.CreateInstance<CharacterData>();
+            hero.characterID = CharacterID.Yurij;
+            var hoarder = Hold("ACH_Hoarder", 50);
+            var tycoon = Hold("ACH_Tycoon", 100);
+            LoadQuestBoard(
+                new UnlockableEntry { condition = hoarder, unlockReward = hero, rewardMaterial1 = 10, rewardMaterial2 = 2 },
+                new UnlockableEntry { condition = tycoon, prerequisites = new Condition[] { hoarder } },
+                new UnlockableEntry { condition = Hold("ACH_Collector", 200) },
+                new UnlockableEntry { condition = Hold("ACH_Magnate", 300) });
+            DataManager.Instance.AddMaterial(20);
+            Tab(UIQuestCategory.All);
+            var controller = _quests.GetComponent<UIQuestController>();
+            var hoarderSlot = _quests.OriginalItems.Single(s => s.Data.condition == hoarder);
+            var tycoonSlot = _quests.OriginalItems.Single(s => s.Data.condition == tycoon);
+
+            controller.UpdateHoverQuestItem(hoarderSlot);
+            Step(30); // it fades in
+            Assert.Equal(1f, Get<CanvasGroup>(_detail, "canvasGroup").alpha);
+            Assert.Equal("Hoarder", Text(_detail, "nameQuest"));
+            Assert.Equal("Hold 50 gold", Text(_detail, "descriptionQuest"));
+            Assert.Equal("Yurij, 10 <sprite name=IconsRes_0>, 2 <sprite name=IconsRes_1>", Text(_detail, "rewardQuest"));
+            var row = Get<Transform>(_detail, "uiProgressQuestContain").GetComponentsInChildren<UIProgressQuest>().Single();
+            Assert.Equal("20/50", Text(row, "progressQuestValue"));
+            Assert.Equal(0.4f, Get<Image>(row, "fillProgressQuest").fillAmount, 3);
+
+            controller.UpdateHoverQuestItem(tycoonSlot);
+            Assert.Equal("Requirement", Text(_detail, "nameQuest"));
+            Assert.StartsWith("Complete <color=#", Text(_detail, "descriptionQuest"));
+            Assert.EndsWith(">Hoarder</color> first", Text(_detail, "descriptionQuest"));
+            Assert.False(Get<TextMeshProUGUI>(_detail, "rewardQuest").transform.parent.gameObject.activeSelf);
+
+            controller.UpdateHoverQuestItem(null);
+            Assert.Equal(0f, Get<CanvasGroup>(_detail, "canvasGroup").alpha);
+        }
+
+        [Fact]
+        public void TheTabsSplitTheQuestsByWhatTheyUnlockEachWithItsOwnShareDone()
+        {
+            var hero = ScriptableObject.CreateInstance<CharacterData>();
+            hero.characterID = CharacterID.Yurij;
+            var artifact = ScriptableObject.CreateInstance<InventoryItemData>();
+            var heroArtifact = Hold("ACH_Heirloom", 100);
+            heroArtifact.parameters.requireCharacter = true;
+            var feature = ScriptableObject.CreateInstance<FeatureData>();
+            LoadQuestBoard(
+                new UnlockableEntry { condition = Hold("ACH_Hoarder", 50), unlockReward = hero },
+                new UnlockableEntry { condition = heroArtifact, unlockReward = artifact },
+                new UnlockableEntry { condition = Hold("ACH_Trinket", 60), unlockReward = ScriptableObject.CreateInstance<InventoryItemData>() },
+                new UnlockableEntry { condition = Hold("ACH_Feature", 300), unlockReward = feature });
+            DataManager.Instance.AddMaterial(70);
+
+            var shown = new List<string>();
+            foreach (var category in new[] { UIQuestCategory.Artifacts, UIQuestCategory.General, UIQuestCategory.All, UIQuestCategory.Characters })
+            {
+                Tab(category);
+                shown.Add($"{category}: {string.Join(" ", _quests.Items.Select(s => s.Data.condition.name))} {Completion}");
+            }
+
+            // An item counts as an artifact only when a character must win it.
+            Assert.Equal(new[]
+            {
+                "Artifacts: ACH_Heirloom 0%",
+                "General: ACH_Trinket ACH_Feature 50%",
+                "All: ACH_Hoarder ACH_Heirloom ACH_Trinket ACH_Feature 50%",
+                "Characters: ACH_Hoarder 100%"
+            }, shown);
+        }
     }
 }
