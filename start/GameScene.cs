@@ -77,6 +77,12 @@ namespace GameStart
                 .Set("mapPrefab", GameData.Prefab("Start Area"))
                 .Set("armoryRoomPrefab", GameData.Prefab("Armory Room"));
             Add<SoundManager>("SoundManager").Set("soundCollection", GameData.New<SoundCollection>()).gameObject.AddComponent<AudioSource>();
+            // The music: one blank track for the main menu, the start area and the runs.
+            var music = Add<MusicManager>("MusicManager").Set("musics", new List<AudioClip>());
+            AddTo<BackgroundMusicMaster>(music.gameObject)
+                .Set("mainMenuBGM", Asset<AudioBundle>(bundle => bundle.audioClips.Add(new AudioClip { name = "Main Menu Music" })))
+                .Set("startAreaBGM", Asset<AudioBundle>(bundle => bundle.audioClips.Add(new AudioClip { name = "Start Area Music" })))
+                .Set("gameplayBGM", Asset<MusicClipBundle>(bundle => bundle.clips.Add(new MusicClip { clip = new AudioClip { name = "Run Music" } })));
             Add<ImpactManager>("ImpactManager");
             Add<AutoSpawnManager>("AutoSpawnManager")
                 .Set("indiPrefabs", GameData.Prefab("Spawn Indicator"))

@@ -1,4 +1,4 @@
-// Stand-in for Rewired.Controller and Joystick: an input device and its kind (no device is ever attached).
+// Stand-in for Rewired.Controller, Joystick and Keyboard: an input device and its kind (attached only when a test or the start feeds one).
 using System;
 
 namespace Rewired
@@ -10,8 +10,20 @@ namespace Rewired
 
     public sealed class Joystick : Controller
     {
+        internal Joystick(Guid hardwareTypeGuid) => this.hardwareTypeGuid = hardwareTypeGuid;
+
         public override ControllerType type => ControllerType.Joystick;
 
         public Guid hardwareTypeGuid { get; }
+    }
+
+    /// <summary>A controller that is not a joystick: the keyboard, the mouse or a custom one.</summary>
+    internal sealed class OtherController : Controller
+    {
+        private readonly ControllerType _type;
+
+        internal OtherController(ControllerType type) => _type = type;
+
+        public override ControllerType type => _type;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Rewired.Player: a player's actions; there is no device, so a button is down and an axis off 0 only in a frame that the start or a test feeds it.
+// Stand-in for Rewired.Player: a player's actions; there is no device, so a button is down and an axis off 0 only in a frame that the start or a test feeds it, and a controller is last active only when fed as such.
 using System.Collections.Generic;
 
 namespace Rewired
@@ -33,7 +33,8 @@ namespace Rewired
             _axes.Clear();
         }
 
-        public bool GetAnyButton() => false;
+        /// <summary>True in a frame in which a button was fed.</summary>
+        public bool GetAnyButton() => _buttonsDown.Count > 0;
 
         public bool GetAnyNegativeButton() => false;
 
@@ -41,14 +42,33 @@ namespace Rewired
 
         public float GetAxisRaw(string actionName) => GetAxis(actionName);
 
-        /// <summary>The player's controllers: none is attached, so none was last active and the joystick list is empty.</summary>
+        /// <summary>The player's controllers: none is attached and none was last active until one is fed with UseController.</summary>
         public sealed class ControllerHelper
         {
             private readonly List<Joystick> _joysticks = new List<Joystick>();
+            private Controller _lastActive;
 
             public IList<Joystick> Joysticks => _joysticks;
 
-            public Controller GetLastActiveController() => null;
+            public Controller GetLastActiveController() => _lastActive;
+
+            /// <summary>Stand-in only, the input fed: the player last used a controller of this type (a joystick of this
+            /// hardware type is attached first if none is); it stays the last active one until another is used.</summary>
+            public void UseController(ControllerType type, System.Guid hardwareTypeGuid = default)
+            {
+                if (type != ControllerType.Joystick)
+                {
+                    _lastActive = new OtherController(type);
+                    return;
+                }
+                var joystick = _joysticks.Find(j => j.hardwareTypeGuid == hardwareTypeGuid);
+                if (joystick == null)
+                {
+                    joystick = new Joystick(hardwareTypeGuid);
+                    _joysticks.Add(joystick);
+                }
+                _lastActive = joystick;
+            }
         }
     }
 }

@@ -14,8 +14,8 @@ namespace UnityEngine
 
         public static CursorLockMode lockState { get; set; }
 
-        /// <summary>The cursor's image as last set; null is the system's arrow.</summary>
-        internal static Texture2D Texture { get; private set; }
+        /// <summary>Stand-in only: the cursor's image as last set; null is the system's arrow.</summary>
+        public static Texture2D Texture { get; private set; }
 
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => Texture = texture;
     }

@@ -1,13 +1,18 @@
-// Stand-in for UnityEngine.Input: there is no keyboard, mouse or pad, so no key is held and the pointer rests at the origin.
+// Stand-in for UnityEngine.Input: there is no keyboard, mouse or pad, so no key is held and the pointer rests where it was last put (the origin at first).
 namespace UnityEngine
 {
     public static class Input
     {
+        static Input() => EngineLoop.Resetting += () => mousePosition = Vector3.zero;
+
         public static bool anyKey => false;
 
         public static bool anyKeyDown => false;
 
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; private set; }
+
+        /// <summary>Stand-in only, the input fed: the pointer moves to this screen position and stays there.</summary>
+        public static void MoveMouse(Vector3 position) => mousePosition = position;
 
         public static bool GetKey(KeyCode key) => false;
 
