@@ -34,7 +34,8 @@ public class UICreditsMembers : MonoBehaviour
 
     /// <summary>
     /// One line under root per member. A Localization member's name is a term: the line follows
-    /// the language. A Translation member (a translator) reads "name (language)".
+    /// the language (a name that no source has reads as written). A Translation member (a
+    /// translator) reads "name (language)".
     /// </summary>
     public void CreateCreditsMember(List<CreditsTranslationMember> members)
     {
@@ -52,7 +53,8 @@ public class UICreditsMembers : MonoBehaviour
                 {
                     localize.SetTerm(member.nameMember);
                 }
-                line.text = member.nameMember.GetTermTranslationSafe(member.nameMember);
+                // A name that is no term reads as written.
+                line.text = TranslationUtil.HasI2Key(member.nameMember) ? member.nameMember.GetTermTranslationSafe() : member.nameMember;
             }
             else
             {
