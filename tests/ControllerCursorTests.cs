@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using I2.Loc;
 using NORDEVEX;
 using NORDEVEX.UI;
 using Rewired;
@@ -168,6 +170,72 @@ namespace Game.Tests
             Player.controllers.UseController(ControllerType.Keyboard);
             Step();
             Assert.Same(icons["Keyboard"], icon.sprite);
+        }
+        /// <summary>A prompt prefab: its label (localised) and two images.</summary>
+        private static UIButtonController PromptPrefab(string name)
+        {
+            var prompt = EngineLoop.Prefab(name).AddComponent<UIButtonController>();
+            var label = new GameObject("Label").AddComponent<TextMeshProUGUI>();
+            label.gameObject.AddComponent<Localize>();
+            label.transform.SetParent(prompt.transform);
+            Set(prompt, "textUIButton", label);
+            for (int i = 0; i < 2; i++)
+            {
+                new GameObject("Image " + i).AddComponent<Image>().transform.SetParent(prompt.transform);
+            }
+            return prompt;
+        }
+
+        private static UIControllerTypeButton Button(TypeUIControllerButton type, params Sprite[] sprites)
+        {
+            var button = new UIControllerTypeButton { type = type };
+            button.sprites.AddRange(sprites.Select(sprite => new SpriteButton { sprite = sprite, colorStyle = Color.red }));
+            return button;
+        }
+
+        [Fact]
+        public void HintBarShowsAPromptPerButtonWithItsImagesAndLabelAndTheLockPromptsInTheirOwnRow()
+        {
+            var terms = new LanguageSourceData();
+            terms.languages.Add("English");
+            terms.terms.Add(new TermData { Term = "UI_Controller_Button_X", Languages = new[] { "Drop" } });
+            terms.terms.Add(new TermData { Term = "UI_Controller_Button_Switch", Languages = new[] { "Switch" } });
+            LocalizationManager.AddSource(terms);
+            var a = Sprite.Create(Texture(), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            var b = Sprite.Create(Texture(), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            UIController bar = null;
+            Transform lockRow = null;
+            EngineLoop.Load(() =>
+            {
+                bar = new GameObject("Hint Bar").AddComponent<UIController>();
+                lockRow = new GameObject("Lock Row").transform;
+                Set(bar, "uiButtonControllerPrefab", PromptPrefab("Prompt"));
+                Set(bar, "switchPrefab", PromptPrefab("Switch Prompt"));
+                Set(bar, "navigativePrefab", PromptPrefab("Navigation Prompt"));
+                Set(bar, "lockAndUnlockTransform", lockRow);
+            });
+
+            bar.Show(new List<UIControllerTypeButton>
+            {
+                Button(TypeUIControllerButton.X, a, b),
+                Button(TypeUIControllerButton.Switch, b, a),
+                Button(TypeUIControllerButton.Navigative, a, b),
+                Button(TypeUIControllerButton.Lock, a, b)
+            });
+
+            var prompts = bar.transform.Cast<Transform>().ToList();
+            Assert.Equal(2, prompts.Count);
+            Assert.Equal("Drop", prompts[0].GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.Equal(new[] { a, b }, prompts[0].GetComponentsInChildren<Image>().Select(image => image.sprite));
+            Assert.All(prompts[0].GetComponentsInChildren<Image>(), image => Assert.Equal(Color.red, image.color));
+            Assert.StartsWith("Switch Prompt", prompts[1].name);
+            Assert.Equal("Switch", prompts[1].GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.Equal(1, lockRow.childCount);
+
+            bar.Show(new List<UIControllerTypeButton> { Button(TypeUIControllerButton.X, a, b) });
+            Step();
+            Assert.Equal(1, bar.transform.childCount);
+            Assert.Equal(0, lockRow.childCount);
         }
     }
 }
