@@ -156,7 +156,7 @@ namespace Game.Tests
         }
 
         /// <summary>The component's curves and settings groups as the inspector has them: never null.</summary>
-        private static T Curves<T>(T component) where T : Component
+        internal static T Curves<T>(T component) where T : Component
         {
             foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
             {

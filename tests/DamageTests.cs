@@ -42,7 +42,7 @@ namespace Game.Tests
         }
 
         /// <summary>A weapon model with the hidden part that shows it on the hero's board.</summary>
-        private static GameObject Mounted(string name)
+        internal static GameObject Mounted(string name)
         {
             var mounted = EngineLoop.Prefab(name);
             var model = new GameObject("Model", typeof(MeshRenderer));

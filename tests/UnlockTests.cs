@@ -114,7 +114,7 @@ namespace Game.Tests
             return condition;
         }
 
-        private static Condition Total(string name, CollectorEventType eventType, int target)
+        internal static Condition Total(string name, CollectorEventType eventType, int target)
         {
             var condition = ScriptableObject.CreateInstance<Condition>();
             condition.name = name;

@@ -4,22 +4,24 @@ using UnityEngine;
 namespace NORDEVEX
 {
     /// <summary>
-    /// Blends a weapon's attack transform between its own pose (weight 0) and the pose of the item
-    /// on its mounting slot (weight 1), so the weapon seems to leave the mount and return to it.
-    /// Rebuild takes the transform's current pose as its own pose. With UpdateTarget, a pose that
-    /// something else wrote to the transform since the last blend becomes the new own pose, so
-    /// the blend follows an attack that moves the transform at the same time.
+    /// Blends the model of a weapon's attack instance (the instance's first child, the part that
+    /// is seen) between its rest pose on the instance (weight 0) and the pose of the item on its
+    /// mounting slot (weight 1), so the weapon seems to leave the mount and return to it. The
+    /// instance itself stays where the attack puts it: the attacks read and move it while the
+    /// blend runs. Rebuild takes the model's current local pose as its rest pose. With
+    /// UpdateTarget the rest pose follows the instance as the attack moves it; without, it stays
+    /// where the instance was at Rebuild. An instance without a child is blended itself, from its
+    /// pose at Rebuild.
     /// </summary>
     public class ItemTransformBlend
     {
         private readonly Transform _transform;
         private readonly MountingSlot _slot;
 
-        private Vector3 _targetPosition;
-        private Quaternion _targetRotation;
-        private Vector3 _appliedPosition;
-        private Quaternion _appliedRotation;
-        private bool _hasApplied;
+        private Vector3 _restLocalPosition;
+        private Quaternion _restLocalRotation = Quaternion.identity;
+        private Vector3 _rebuiltPosition;
+        private Quaternion _rebuiltRotation = Quaternion.identity;
         private float _weight;
 
         public ItemTransformBlend(Transform transform, MountingSlot slot)
@@ -33,9 +35,12 @@ namespace NORDEVEX
 
         public float Weight => _weight;
 
+        /// <summary>The part that is blended: the instance's first child, or the instance.</summary>
+        private Transform Model => _transform.childCount > 0 ? _transform.GetChild(0) : _transform;
+
         /// <summary>
         /// The mounted item's transform, or the slot's bone when the slot holds no item; null
-        /// without a slot, in which case the blend leaves the transform on its own pose.
+        /// without a slot, in which case the blend leaves the model on its rest pose.
         /// </summary>
         private Transform MountTransform
         {
@@ -57,9 +62,14 @@ namespace NORDEVEX
                 return;
             }
 
-            _targetPosition = _transform.position;
-            _targetRotation = _transform.rotation;
-            _hasApplied = false;
+            _rebuiltPosition = _transform.position;
+            _rebuiltRotation = _transform.rotation;
+            var model = Model;
+            if (model != _transform)
+            {
+                _restLocalPosition = model.localPosition;
+                _restLocalRotation = model.localRotation;
+            }
         }
 
         public void ApplyWeight(float weight)
@@ -69,27 +79,29 @@ namespace NORDEVEX
                 return;
             }
 
-            if (UpdateTarget && _hasApplied && WasMovedElsewhere())
-            {
-                _targetPosition = _transform.position;
-                _targetRotation = _transform.rotation;
-            }
-
             _weight = Mathf.Clamp01(weight);
 
-            Vector3 position = _targetPosition;
-            Quaternion rotation = _targetRotation;
+            var model = Model;
+            Vector3 restPosition = _rebuiltPosition;
+            Quaternion restRotation = _rebuiltRotation;
+            if (model != _transform)
+            {
+                var parentPosition = UpdateTarget ? _transform.position : _rebuiltPosition;
+                var parentRotation = UpdateTarget ? _transform.rotation : _rebuiltRotation;
+                restPosition = parentPosition + parentRotation * Vector3.Scale(_transform.lossyScale, _restLocalPosition);
+                restRotation = parentRotation * _restLocalRotation;
+            }
+
+            Vector3 position = restPosition;
+            Quaternion rotation = restRotation;
             Transform mount = MountTransform;
             if (mount != null)
             {
-                position = Vector3.Lerp(_targetPosition, mount.position, _weight);
-                rotation = Quaternion.Slerp(_targetRotation, mount.rotation, _weight);
+                position = Vector3.Lerp(restPosition, mount.position, _weight);
+                rotation = Quaternion.Slerp(restRotation, mount.rotation, _weight);
             }
 
-            _transform.SetPositionAndRotation(position, rotation);
-            _appliedPosition = _transform.position;
-            _appliedRotation = _transform.rotation;
-            _hasApplied = true;
+            model.SetPositionAndRotation(position, rotation);
         }
 
         /// <summary>
@@ -98,19 +110,6 @@ namespace NORDEVEX
         public Tweener DoBlendWeight(float from, float to, float duration)
         {
             return DOTween.To(() => from, ApplyWeight, to, duration);
-        }
-
-        private bool WasMovedElsewhere()
-        {
-            if (_transform.position != _appliedPosition)
-            {
-                return true;
-            }
-
-            Quaternion current = _transform.rotation;
-            float dot = current.x * _appliedRotation.x + current.y * _appliedRotation.y +
-                        current.z * _appliedRotation.z + current.w * _appliedRotation.w;
-            return Mathf.Abs(dot) < 0.99999f;
         }
     }
 }

@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameStart;
+using NodeCanvas.BehaviourTrees;
+using NodeCanvas.Framework;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using NORDEVEX.FSM;
+using Unity.Entities;
+using Unity.Transforms;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+using static Game.Tests.CharacterStatTests;
+using Sequence = NodeCanvas.Composites.Sequence;
+
+namespace Game.Tests
+{
+    public class BossTests : EngineTest
+    {
+        private const EnemyID Boss = EnemyID.Succubus_Range;
+        private readonly ITestOutputHelper _out;
+        private readonly List<string> _log = new List<string>();
+
+        public BossTests(ITestOutputHelper output)
+        {
+            _out = output;
+            Application.logMessageReceived += (c, s, t) => { if (t != LogType.Log) _out.WriteLine(t + ": " + c + (t == LogType.Exception ? "\n" + s : "")); };
+        }
+
+        private static EntityManager Entities => World.DefaultGameObjectInjectionWorld.EntityManager;
+
+        /// <summary>
+        /// The start's game scene with a boss of 100 health in its enemy list, its controller
+        /// prefab loaded by key, and a floor whose one wave brings it; a run is started and
+        /// entered at that floor (the floor before it cleared), and the boss is waited for.
+        /// </summary>
+        private static GameData EnterBossFloor(int floor, GameObject controller, Action<GameData> tune = null)
+        {
+            var data = GameData.Register();
+            var boss = ScriptableObject.CreateInstance<EnemyData>();
+            boss.enemyID = Boss;
+            boss.isBoss = true;
+            boss.maxHealth = 100f;
+            boss.damage = 3f;
+            boss.damageProjectile = 4f;
+            boss.speed = 2f;
+            boss.controllerObjectRef = new AssetReference(controller.name);
+            data.enemyManifest.list.Add(boss);
+            EngineLoop.RegisterAsset(Boss.ToString(), EngineLoop.Prefab("Boss"));
+            EngineLoop.RegisterAsset(controller.name, controller);
+            var first = data.levelManifest.GetLevelData(0);
+            var level = ScriptableObject.CreateInstance<LevelData>();
+            level.level = floor;
+            level.mapData = first.mapData;
+            level.chestData = first.chestData;
+            level.waves.Add(new WaveConfig { enemyConfigs = { new EnemyConfig { enemyID = Boss, maxNumbers = 1, spawnDuration = 1f } } });
+            Get<List<LevelData>>(data.levelManifest, "levelDatas").Add(level);
+            var bar = EngineLoop.Prefab("BossHealthBar");
+            new GameObject("Slider", typeof(RectTransform)).AddComponent<Slider>().transform.SetParent(bar.transform);
+            tune?.Invoke(data);
+
+            EngineLoop.Load(() =>
+            {
+                GameScene.Build(data);
+                var spawner = UnityEngine.Object.FindObjectOfType<AutoSpawnManager>();
+                Set(spawner, "bossHealthBarPrefab", bar);
+                Set(spawner, "canvasOverlayTransform", UnityEngine.Object.FindObjectOfType<Canvas>().transform);
+            });
+            Step();
+            DataManager.Instance.SelectedCharacter = data.character;
+            TAGameManager.Instance.ReloadCharacter(true);
+            TAGameManager.Instance.StartRun();
+            Step();
+            LevelManager.Instance.CurrentLevel = floor - 1;
+            TAGameManager.Instance.ProceedToNextLevel();
+            // The wave's one boss comes after its spawn time and indicator.
+            for (int i = 0; i < 200 && UnityEngine.Object.FindObjectOfType<BossControllerBase>() == null; i++)
+            {
+                Step();
+            }
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<BossControllerBase>());
+            return data;
+        }
+
+        /// <summary>A hit of the hero's side on whatever stands at the position.</summary>
+        private static void Hit(Vector3 position, float damage)
+        {
+            var hit = Entities.CreateEntity();
+            Entities.AddComponentData(hit, new Translation { Value = position });
+            Entities.AddComponentData(hit, new AttackComponent { damage = damage });
+            Step();
+            Entities.DestroyEntity(hit);
+            Step(); // the health bar shows it
+        }
+
+        /// <summary>
+        /// The final boss's controller prefab: the boss model (its body, head target, the swords'
+        /// mounting points and anchors) flying down in half a second, one boss data whose attack
+        /// set is the behaviour tree of the given nodes with two swords, its skill config per
+        /// difficulty.
+        /// </summary>
+        private static GameObject FinalBoss(FinalBoss_SwordWeapon_SkillConfig config, params BTNode[] tree)
+        {
+            var blade = EngineLoop.Prefab("Blade");
+            blade.AddComponent<BoxCollider>();
+            blade.AddComponent<Rigidbody>();
+            var edge = new GameObject("Edge");
+            edge.transform.SetParent(blade.transform);
+            edge.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            edge.AddComponent<BoxCollider>();
+            var swordPlayer = EngineLoop.Prefab("BossSwordPlayer");
+            Set(swordPlayer.AddComponent<FinalBossSwordWeapon>(), "protoPrefab", blade);
+            EngineLoop.RegisterAsset("BossSwordPlayer", swordPlayer);
+            var sword = Item<InventoryWeaponData>();
+            sword.playerPrefabRef = new AssetReference("BossSwordPlayer");
+            sword.mountedPrefab = DamageTests.Mounted("MountedBossSword");
+
+            var behaviour = ScriptableObject.CreateInstance<BehaviourTree>();
+            var root = new Sequence();
+            root.children.AddRange(tree);
+            behaviour.primeNode = root;
+            var data = ScriptableObject.CreateInstance<FinalBossData>();
+            data.attackSetData = new AttackSetData
+            {
+                attackSet = AttackSet.SetFirst,
+                behaviourTree = behaviour,
+                weaponData = new List<FinalBossWeaponData> { new FinalBossWeaponData { weaponData = sword, numberWeapon = 2 } }
+            };
+            data.skillConfig = new List<SkillConfigByDifficult> { new SkillConfigByDifficult { configData = config } };
+            var silent = ScriptableObject.CreateInstance<AudioBundle>();
+            data.audioBundle = new FinalBossSwordAudioBundle { swordSlashWave = silent, swordSpin = silent, swordCharge = silent, bossLaunch = silent, bossDie = silent };
+
+            var model = EngineLoop.Prefab("FinalBossModel");
+            model.AddComponent<Animator>();
+            var body = new GameObject("Body").AddComponent<SkinnedMeshRenderer>();
+            body.sharedMaterial = new Material((Shader)null);
+            body.transform.SetParent(model.transform);
+            new GameObject("HeadLookUp").transform.SetParent(model.transform);
+            Curves(model.AddComponent<PointContainer>());
+            model.AddComponent<FinalBossMountingManager>();
+            var anchors = Curves(model.AddComponent<FinalBossAnchoringManager>());
+            var profile = ScriptableObject.CreateInstance<AnchorProfile>();
+            profile.layers.Add(new AnchorProfile.AnchorLayer());
+            Set(anchors, "anchorProfile", profile);
+            foreach (var field in new[] { "containerTransform", "persistentContainerTransform", "anchorsTopContainerTransform", "anchorsForwardContainerTransform" })
+            {
+                var container = new GameObject(field).transform;
+                container.SetParent(model.transform);
+                new GameObject("point_0").transform.SetParent(container);
+                Set(anchors, field, container);
+            }
+
+            var controller = EngineLoop.Prefab("FinalBossController");
+            controller.AddComponent<Blackboard>();
+            controller.AddComponent<BehaviourTreeOwner>();
+            var boss = controller.AddComponent<FinalBossController>();
+            Set(boss, "finalBossData", new List<FinalBossData> { data });
+            Set(boss, "finalBossPrefab", model);
+            Set(boss, "indicatorBossPrefab", EngineLoop.Prefab("BossIndicator"));
+            Set(boss, "bossFlyDownDuration", 0.5f);
+            Set(boss, "bossFloating", new BossFloating { floatingAnimationCurve = new AnimationCurve(), scaleTime = 1f });
+            return controller;
+        }
+
+        [Fact]
+        public void FloorTenBossComesWithItsFloorsWaveShowsItsHealthAndItsDeathClearsTheStage()
+        {
+            var dead = UnlockTests.Total("Boss Slayer", CollectorEventType.FinalBossDead, 1);
+            EnterBossFloor(9, FloorBoss(), data => Conditions().list.Add(new UnlockableEntry { condition = dead }));
+            var boss = UnityEngine.Object.FindObjectOfType<BossLevel10Controller>();
+            var bar = boss.SliderProgressBar.transform.parent;
+            int finalVictories = 0;
+            TAGameManager.Instance.OnFinalVictory += () => finalVictories++;
+            Assert.Same(UnityEngine.Object.FindObjectOfType<Canvas>().transform, bar.parent);
+            Step();
+            Assert.Equal(1f, boss.SliderProgressBar.value);
+
+            Hit(boss.BossPosition, 75f);
+            Assert.Equal(0.25f, boss.SliderProgressBar.value);
+            Assert.Equal(9, LevelManager.Instance.CurrentLevel);
+
+            var entity = boss.BossEntity;
+            Hit(boss.BossPosition, 25f);
+            Step(3);
+
+            Assert.Equal(StateID.STAGECLEAR, GameStateMachine.Instance.CurrentStateID);
+            Assert.Equal(0, finalVictories);
+            Assert.True(boss == null && bar == null);
+            Assert.False(Entities.Exists(entity));
+            Assert.DoesNotContain(Unlocks.LockedConditions, c => c.Condition == dead);
+        }
+
+        [Fact]
+        public void FinalBossComesOnTheLastFloorAndItsDeathWinsTheRun()
+        {
+            EnterBossFloor(19, FinalBoss(SkillConfig()), data => data.gameConfig.numberMetaCurrencyFinalBossDrop = new Vector2Int(2, 2));
+            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
+            int finalVictories = 0;
+            TAGameManager.Instance.OnFinalVictory += () => finalVictories++;
+            Step(40); // it flies down
+            Assert.True(boss.SliderProgressBar.gameObject.activeSelf);
+            Assert.Equal(1f, boss.SliderProgressBar.value);
+
+            Hit(boss.BossPosition, 75f);
+            Assert.Equal(0.25f, boss.SliderProgressBar.value);
+
+            Hit(boss.BossPosition, 25f);
+            Step();
+            Assert.Equal(2, MetaCurrencyDrops());
+            Assert.Equal(1, finalVictories);
+            Step(80); // the pick-ups are pulled in for at most 1.2 seconds
+            Assert.Equal(StateID.VICTORY, GameStateMachine.Instance.CurrentStateID);
+            Assert.True(boss == null);
+        }
+
+        [Fact]
+        public void FinalBossFliesDownUnhurtAndHarmlessThenFightsAtItsOwnSpeedAndDamage()
+        {
+            EnterBossFloor(19, FinalBoss(SkillConfig()));
+            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
+            Step(); // its start: it is placed in the room's middle, above it
+            var entity = boss.BossEntity;
+            Assert.True(boss.BossTransform.position.y > 14f); // from 15 units up
+            Assert.Equal(new Vector3(8f, 0f, 8f), boss.BossPosition);
+            Assert.Equal(0f, Entities.GetComponentData<SeekTarget>(entity).speed);
+            Assert.Equal(0f, Entities.GetComponentData<UnitStatComponent>(entity).damage);
+            Assert.False(boss.SliderProgressBar.gameObject.activeSelf);
+            Hit(boss.BossPosition, 10f);
+            Assert.Equal(100f, Entities.GetComponentData<UnitStatComponent>(entity).health);
+
+            Step(30);
+            Assert.Equal(0f, boss.BossTransform.position.y);
+            Assert.Equal(2f, Entities.GetComponentData<SeekTarget>(entity).speed);
+            Assert.Equal(3f, Entities.GetComponentData<UnitStatComponent>(entity).damage);
+            Assert.True(boss.SliderProgressBar.gameObject.activeSelf);
+            Hit(boss.BossPosition, 10f);
+            Assert.Equal(90f, Entities.GetComponentData<UnitStatComponent>(entity).health);
+        }
+
+        [Theory]
+        [InlineData(DifficultyID.GrandMaster, 0.5f)]
+        [InlineData((DifficultyID)3, 0.25f)] // no config of its own: the last one
+        public void FinalBossTakesTheSkillConfigOfItsRunsDifficulty(DifficultyID difficulty, float chanceDash)
+        {
+            var normal = SkillConfig();
+            normal.chanceAttackSkill.chanceDash = 0.1f;
+            var grandMaster = SkillConfig();
+            grandMaster.chanceAttackSkill.chanceDash = 0.5f;
+            grandMaster.dashData.dashCooldown = 4f;
+            var fallback = SkillConfig();
+            fallback.chanceAttackSkill.chanceDash = 0.25f;
+            fallback.dashData.dashCooldown = 6f;
+            var setData = new SetFinalBossData { chanceDash = Shared("chanceDash"), dashCooldown = Shared("dashCooldown") };
+            var controller = FinalBoss(normal, new ConditionNode(new IsBossReady()), new ConditionNode(setData));
+            var bossData = Get<List<FinalBossData>>(controller.GetComponent<FinalBossController>(), "finalBossData")[0];
+            bossData.skillConfig = new List<SkillConfigByDifficult>
+            {
+                new SkillConfigByDifficult { difficultyID = DifficultyID.Normal, configData = normal },
+                new SkillConfigByDifficult { difficultyID = DifficultyID.GrandMaster, configData = grandMaster },
+                new SkillConfigByDifficult { difficultyID = DifficultyID.Normal, configData = fallback }
+            };
+            EnterBossFloor(19, controller, data => data.difficulty.difficultyID = difficulty);
+            Step(40);
+
+            var blackboard = UnityEngine.Object.FindObjectOfType<FinalBossController>().GetComponent<Blackboard>();
+            Assert.Equal(chanceDash, blackboard.GetVariableValue<float>("chanceDash"));
+            Assert.Equal(chanceDash == 0.5f ? 4f : 6f, blackboard.GetVariableValue<float>("dashCooldown"));
+        }
+
+        [Fact]
+        public void GyrateSkillSpreadsTheSwordsAroundTheBossSpinsThemAndMountsThemBack()
+        {
+            var config = SkillConfig();
+            config.timeAttackSkill.timeAttackSkill3 = new ActionTimeData { delayBeforeAttack = 0.2f, timeResetDataOrigin = 1f, timeWaitBeforeEndAction = 3f };
+            config.attack3Data.radiusAnchorBeforeGyrateWeapon = 3f;
+            config.attack3Data.maxRadiusGyrateWeapon = 3f;
+            config.attack3Data.anchorYPosition = 1f;
+            config.attack3Data.gyrateTimingProfile = new FinalBossSwordAttack3TimingProfile { anticipateSpeed = 0.1f, durationRotate = 1f, disappearSpeed = 0.1f };
+            EnterBossFloor(19, FinalBoss(config, new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()), new ActionNode(new FinalBoss_SwordWeapon_Attack3())));
+            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
+            Step(31); // it flies down, then the skill begins
+            Assert.Equal(0f, Entities.GetComponentData<SeekTarget>(boss.BossEntity).speed);
+
+            Step(20);
+            var swords = Swords();
+            Assert.Equal(2, swords.Length);
+            Assert.All(swords, sword => Assert.True(sword.gameObject.activeInHierarchy));
+            Assert.All(Mounted(), model => Assert.False(model.gameObject.activeInHierarchy));
+            // Half a turn apart around the boss, the odd one level at the anchor's height and radius.
+            var bearings = swords.Select(s => Mathf.Round(Quaternion.LookRotation((s.position - boss.BossPosition).ToPinnedY()).eulerAngles.y)).OrderBy(a => a);
+            Assert.Equal(new[] { 0f, 180f }, bearings);
+            Assert.Contains(swords, s => Mathf.Abs(s.position.y - 1f) < 1e-4f && Mathf.Abs(Vector3.Distance(s.position.ToPinnedY(), boss.BossPosition.ToPinnedY()) - 3f) < 1e-4f);
+
+            Step(60); // the speed is given back after a second
+            Assert.Equal(2f, Entities.GetComponentData<SeekTarget>(boss.BossEntity).speed);
+            Step(20);
+            Assert.All(Swords(), sword => Assert.False(sword.gameObject.activeInHierarchy));
+            Assert.All(Mounted(), model => Assert.True(model.gameObject.activeInHierarchy));
+        }
+
+        private static IUnlockStatusProvider Unlocks => CoreLifetimeScope.SharedContainer.Resolve<IUnlockStatusProvider>();
+
+        private static ConditionManifest Conditions() => Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN");
+
+        private static BBParameter<float> Shared(string name) => new BBParameter<float> { name = name };
+
+        /// <summary>The attack instances of the boss's swords (the part that carries the hit checker).</summary>
+        private static Transform[] Swords() => UnityEngine.Object.FindObjectsOfType<FinalBossCheckWeaponCollider>(true).Select(c => c.transform.parent).ToArray();
+
+        /// <summary>The models of the swords on the boss's mounting points.</summary>
+        private static Transform[] Mounted() => UnityEngine.Object.FindObjectsOfType<MountedItem>(true).Select(m => m.ItemTransform).ToArray();
+
+        private static int MetaCurrencyDrops()
+        {
+            var query = Entities.CreateEntityQuery(typeof(AttractorComponent));
+            return query.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray().Count(e => Entities.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.MetaCurrency);
+        }
+
+        /// <summary>A skill config whose sounds play nothing.</summary>
+        private static FinalBoss_SwordWeapon_SkillConfig SkillConfig() => ScriptableObject.CreateInstance<FinalBoss_SwordWeapon_SkillConfig>();
+
+        /// <summary>The floor-10 boss's controller prefab, with no behaviour tree.</summary>
+        private static GameObject FloorBoss()
+        {
+            var controller = EngineLoop.Prefab("BossLevel10Controller");
+            Set(controller.AddComponent<BossLevel10Controller>(), "bossData_SO", ScriptableObject.CreateInstance<BossLevel10Data>());
+            return controller;
+        }
+    }
+}
