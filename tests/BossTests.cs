@@ -302,6 +302,71 @@ namespace Game.Tests
             Assert.All(Mounted(), model => Assert.True(model.gameObject.activeInHierarchy));
         }
 
+        [Theory]
+        [InlineData(30f)] // the hero within reach: the slash falls on it
+        [InlineData(4f)] // farther: on the point that far towards it
+        public void SwordWaveSkillSlashesASwordAtTheHeroWithinItsReach(float reach)
+        {
+            var config = SkillConfig();
+            config.timeAttackSkill.timeAttackSkill2 = new ActionTimeData { delayBeforeAttack = 0.2f, durationAttack = 1f, timeResetDataOrigin = 1f, timeWaitBeforeEndAction = 3f };
+            config.attack2Data.numberAttack = 1;
+            config.attack2Data.maxDistanceBlendWeapon = reach;
+            config.attack2Data.swordData = new FinalBossSwordAttack2Setup
+            {
+                slashCurve = new VectorStream3(),
+                slashLookAtCurve = new VectorStream3(),
+                slashTimingProfile = new TimingProfile { anticipateSpeed = 0.2f, attackSpeed = 0.2f, disappearSpeed = 0.1f }
+            };
+            EnterBossFloor(19, FinalBoss(config, new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()), new ActionNode(new FinalBoss_SwordWeapon_Attack2())));
+            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
+            Step(50); // it flies down, then the skill's delay
+
+            var hero = CharacterManager.Instance.HeroPosition;
+            var toHero = hero - boss.BossPosition;
+            var aimed = (toHero.magnitude <= reach ? hero : boss.BossPosition + toHero.normalized * reach) + new Vector3(0f, 1f, 0f); // at the sword's attack height
+            var swords = Swords();
+            var slashing = Assert.Single(swords, s => s.gameObject.activeInHierarchy);
+            Assert.Equal(aimed.ToString(), slashing.position.ToString());
+            Assert.Single(Mounted(), m => !m.gameObject.activeInHierarchy);
+
+            Step(30); // the slash ends: the sword goes back on its mount
+            Assert.All(swords, s => Assert.False(s.gameObject.activeInHierarchy));
+            Assert.All(Mounted(), m => Assert.True(m.gameObject.activeInHierarchy));
+        }
+
+        [Fact]
+        public void ChargeSkillTurnsTheBossToTheHeroAndChargesHarmlessByTouchWithItsSwordsInFront()
+        {
+            var config = SkillConfig();
+            config.timeAttackSkill.timeAttackSkill4 = new ActionTimeData { delayBeforeAttack = 0.3f, durationAttack = 0.5f, timeWaitBeforeEndAction = 1f };
+            var indicator = EngineLoop.Prefab("ChargeIndicator");
+            indicator.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            config.attack4Data = new FinalBossSwordAttack4Data
+            {
+                chargeDistance = 4f,
+                rotateSpeed = 60f, // a full turn a frame
+                offsetTimeGetTargetBeforeCharge = 0.1f,
+                indicatorSetting = new FinalBossIndicatorSetting { indicatorPrefab = indicator, fadeInDuration = 0.1f, fadeOutDuration = 0.1f },
+                timingProfile = new TimingProfile { anticipateSpeed = 0.1f, disappearSpeed = 0.1f },
+                anchorData = new FinalBossSwordAttack4AnchorData { anchorPosition = new VectorStream3 { stream = new[] { new Vector3(-1f, 0f, 1f), new Vector3(0f, 0f, 1f), new Vector3(1f, 0f, 1f) } }, scaleXZ = Vector2.one }
+            };
+            EnterBossFloor(19, FinalBoss(config, new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()), new ActionNode(new FinalBoss_SwordWeapon_Attack4())));
+            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
+            Step(); // it comes facing the hero, who then steps aside
+            CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>().SetPositionCharacter(new Vector3(0f, 0f, 16f));
+            Step(50); // it flies down; the skill turns it to the hero and it charges after its delay
+            Assert.True(Entities.GetComponentData<UnitMoveComponent>(boss.BossEntity).charging);
+            Assert.Equal(0f, Entities.GetComponentData<UnitStatComponent>(boss.BossEntity).damage);
+
+            Step(30);
+            // 4 units from the room's middle towards the hero, the swords a step ahead on each side.
+            Assert.Equal(new Vector3(5.17f, 0f, 10.83f).ToString(), boss.BossPosition.ToString());
+            Assert.Equal(new[] { new Vector3(3.76f, 0f, 10.83f).ToString(), new Vector3(5.17f, 0f, 12.24f).ToString() },
+                Swords().Select(sword => sword.position.ToString()).OrderBy(p => p));
+            Assert.False(Entities.GetComponentData<UnitMoveComponent>(boss.BossEntity).charging);
+            Assert.Equal(3f, Entities.GetComponentData<UnitStatComponent>(boss.BossEntity).damage);
+        }
+
         private static IUnlockStatusProvider Unlocks => CoreLifetimeScope.SharedContainer.Resolve<IUnlockStatusProvider>();
 
         private static ConditionManifest Conditions() => Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN");
