@@ -13,7 +13,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using static Game.Tests.CharacterStatTests;
 using Sequence = NodeCanvas.Composites.Sequence;
 
@@ -22,15 +21,6 @@ namespace Game.Tests
     public class BossTests : EngineTest
     {
         private const EnemyID Boss = EnemyID.Succubus_Range;
-        private readonly ITestOutputHelper _out;
-        private readonly List<string> _log = new List<string>();
-
-        public BossTests(ITestOutputHelper output)
-        {
-            _out = output;
-            Application.logMessageReceived += (c, s, t) => { if (t != LogType.Log) _out.WriteLine(t + ": " + c + (t == LogType.Exception ? "\n" + s : "")); };
-        }
-
         private static EntityManager Entities => World.DefaultGameObjectInjectionWorld.EntityManager;
 
         /// <summary>
@@ -38,7 +28,7 @@ namespace Game.Tests
         /// prefab loaded by key, and a floor whose one wave brings it; a run is started and
         /// entered at that floor (the floor before it cleared), and the boss is waited for.
         /// </summary>
-        private static GameData EnterBossFloor(int floor, GameObject controller, Action<GameData> tune = null)
+        private static void EnterBossFloor(int floor, GameObject controller, Action<GameData> tune = null)
         {
             var data = GameData.Register();
             var boss = ScriptableObject.CreateInstance<EnemyData>();
@@ -83,7 +73,6 @@ namespace Game.Tests
                 Step();
             }
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<BossControllerBase>());
-            return data;
         }
 
         /// <summary>A hit of the hero's side on whatever stands at the position.</summary>
@@ -197,7 +186,12 @@ namespace Game.Tests
         [Fact]
         public void FinalBossComesOnTheLastFloorAndItsDeathWinsTheRun()
         {
-            EnterBossFloor(19, FinalBoss(SkillConfig()), data => data.gameConfig.numberMetaCurrencyFinalBossDrop = new Vector2Int(2, 2));
+            var drop = UnlockTests.Total("Final Drop", CollectorEventType.FinalBossDrop, 1);
+            EnterBossFloor(19, FinalBoss(SkillConfig()), data =>
+            {
+                data.gameConfig.numberMetaCurrencyFinalBossDrop = new Vector2Int(2, 2);
+                Conditions().list.Add(new UnlockableEntry { condition = drop });
+            });
             var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
             int finalVictories = 0;
             TAGameManager.Instance.OnFinalVictory += () => finalVictories++;
@@ -211,6 +205,7 @@ namespace Game.Tests
             Hit(boss.BossPosition, 25f);
             Step();
             Assert.Equal(2, MetaCurrencyDrops());
+            Assert.DoesNotContain(Unlocks.LockedConditions, c => c.Condition == drop);
             Assert.Equal(1, finalVictories);
             Step(80); // the pick-ups are pulled in for at most 1.2 seconds
             Assert.Equal(StateID.VICTORY, GameStateMachine.Instance.CurrentStateID);
@@ -335,6 +330,53 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SwordRainSkillRaisesTheBossSwordsDropsSwordsAroundTheHeroThenPutsThemAway()
+        {
+            var config = SkillConfig();
+            config.timeAttackSkill.timeAttackSkill1 = new ActionTimeData { delayBeforeAttack = 0.1f, durationAttack = 0.4f, timeResetDataOrigin = 2f, timeWaitBeforeEndAction = 2.5f };
+            var indicator = EngineLoop.Prefab("SwordRainIndicator");
+            indicator.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            var drop = EngineLoop.Prefab("SwordDrop");
+            var dropBlade = new GameObject("Sword");
+            dropBlade.transform.SetParent(drop.transform);
+            dropBlade.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            config.attack1Data = new FinalBossSwordAttack1Data
+            {
+                swordAttackPrefab = drop,
+                swordObjectName = "Sword",
+                numberSword = 3,
+                durationThrust = 0.3f,
+                radiusGetTargetPosition = 2f,
+                radiusSword = 0.5f,
+                delayTimeBeforeThrust = 0.1f,
+                indicatorSetting = new FinalBossIndicatorSetting { indicatorPrefab = indicator, fadeInDuration = 0.1f, fadeOutDuration = 0.1f, radiusIndicator = 1f },
+                swordThrustTiming = new TimingProfile { appearSpeed = 0.2f, disappearSpeed = 0.1f }
+            };
+            var rest = new NodeCanvas.Tasks.Actions.Wait { waitTime = new BBParameter<float>(60f) };
+            var controller = FinalBoss(config, new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()), new ActionNode(new FinalBoss_SwordWeapon_Attack1()), new ActionNode(rest));
+            var model = Get<GameObject>(controller.GetComponent<FinalBossController>(), "finalBossPrefab");
+            var rainAnchor = new GameObject("anchor_attack1").transform;
+            rainAnchor.SetParent(model.transform);
+            rainAnchor.localPosition = new Vector3(0f, 6f, 0f);
+            EnterBossFloor(19, controller);
+
+            Step(60); // it flies down; after the skill's delay its two swords are raised in turn
+            Assert.All(Swords(), sword => Assert.True(sword.gameObject.activeInHierarchy));
+            Assert.All(Mounted(), model => Assert.False(model.gameObject.activeInHierarchy));
+
+            Step(60); // three swords drop one by one, each onto its own spot near the hero
+            var hero = CharacterManager.Instance.HeroPosition;
+            var drops = Drops().Select(d => d.position).ToList();
+            Assert.Equal(3, drops.Count);
+            Assert.All(drops, d => Assert.True(d.y == 0f && Vector3.Distance(d, hero) <= 2f, $"{d} from the hero at {hero}"));
+            Assert.All(drops, d => Assert.True(drops.All(other => other == d || Vector3.Distance(other, d) > 0.5f)));
+
+            Step(80); // the skill ends: the dropped swords dissolve, the raised ones are put away
+            Assert.Empty(Drops());
+            Assert.All(Swords(), sword => Assert.False(sword.gameObject.activeInHierarchy));
+        }
+
+        [Fact]
         public void ChargeSkillTurnsTheBossToTheHeroAndChargesHarmlessByTouchWithItsSwordsInFront()
         {
             var config = SkillConfig();
@@ -367,14 +409,57 @@ namespace Game.Tests
             Assert.Equal(3f, Entities.GetComponentData<UnitStatComponent>(boss.BossEntity).damage);
         }
 
+        [Theory]
+        [InlineData(true, StatusEffectID.Paralysis, StatusEffectID.Poison, StatusEffectID.Wet)]
+        [InlineData(true, StatusEffectID.Hemorrhagic, StatusEffectID.Paralysis, StatusEffectID.Burn, StatusEffectID.Poison)]
+        [InlineData(false, StatusEffectID.Paralysis, StatusEffectID.Poison, StatusEffectID.Burn)]
+        [InlineData(false, StatusEffectID.Wet, StatusEffectID.StackUp, StatusEffectID.Poison)]
+        public void FloorTenBossCountsTheComboOfParalysisPoisonAndAnotherOfItsEffects(bool combo, params StatusEffectID[] effects)
+        {
+            var condition = UnlockTests.Total("Combo", CollectorEventType.FinalBossStatusEffectCombo, 1);
+            EnterBossFloor(9, FloorBoss(), data => Conditions().list.Add(new UnlockableEntry { condition = condition }));
+            var boss = UnityEngine.Object.FindObjectOfType<BossLevel10Controller>();
+            var buffer = Entities.GetBuffer<StatusEffectComponent>(boss.BossEntity);
+            foreach (var effect in effects)
+            {
+                buffer.Add(new StatusEffectComponent { statusID = effect, isEnemy = true, duration = 60f });
+            }
+
+            Step(2);
+
+            Assert.Equal(combo, !Unlocks.LockedConditions.Exists(c => c.Condition == condition));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void BossLeavesWithItsHealthBarWhenTheFloorIsWonOtherwiseAndItsDeathIsNotCounted(bool finalBoss)
+        {
+            EnterBossFloor(finalBoss ? 19 : 9, finalBoss ? FinalBoss(SkillConfig()) : FloorBoss());
+            var boss = UnityEngine.Object.FindObjectOfType<BossControllerBase>();
+            var bar = boss.SliderProgressBar.transform.parent;
+            Step(40);
+
+            UnityEngine.Object.FindObjectOfType<AutoSpawnManager>().WinFloor();
+            Step(2);
+
+            Assert.True(boss == null && bar == null);
+            Assert.False(TAGameManager.Instance.IsFinalBossDie);
+        }
+
         private static IUnlockStatusProvider Unlocks => CoreLifetimeScope.SharedContainer.Resolve<IUnlockStatusProvider>();
 
         private static ConditionManifest Conditions() => Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN");
 
         private static BBParameter<float> Shared(string name) => new BBParameter<float> { name = name };
 
-        /// <summary>The attack instances of the boss's swords (the part that carries the hit checker).</summary>
-        private static Transform[] Swords() => UnityEngine.Object.FindObjectsOfType<FinalBossCheckWeaponCollider>(true).Select(c => c.transform.parent).ToArray();
+        /// <summary>The attack instances of the boss's swords (whose edge carries the hit checker).</summary>
+        private static Transform[] Swords() => HitCheckers("Edge");
+
+        /// <summary>The swords the sword rain drops.</summary>
+        private static Transform[] Drops() => HitCheckers("Sword");
+
+        private static Transform[] HitCheckers(string part) => UnityEngine.Object.FindObjectsOfType<FinalBossCheckWeaponCollider>(true).Where(c => c.name == part).Select(c => c.transform.parent).ToArray();
 
         /// <summary>The models of the swords on the boss's mounting points.</summary>
         private static Transform[] Mounted() => UnityEngine.Object.FindObjectsOfType<MountedItem>(true).Select(m => m.ItemTransform).ToArray();
@@ -385,7 +470,7 @@ namespace Game.Tests
             return query.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray().Count(e => Entities.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.MetaCurrency);
         }
 
-        /// <summary>A skill config whose sounds play nothing.</summary>
+        /// <summary>A skill config with every time and distance 0, for the test to fill.</summary>
         private static FinalBoss_SwordWeapon_SkillConfig SkillConfig() => ScriptableObject.CreateInstance<FinalBoss_SwordWeapon_SkillConfig>();
 
         /// <summary>The floor-10 boss's controller prefab, with no behaviour tree.</summary>
