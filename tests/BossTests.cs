@@ -364,12 +364,13 @@ namespace Game.Tests
             Assert.All(Swords(), sword => Assert.True(sword.gameObject.activeInHierarchy));
             Assert.All(Mounted(), model => Assert.False(model.gameObject.activeInHierarchy));
 
-            Step(60); // three swords drop one by one, each onto its own spot near the hero
+            Step(60); // three swords drop one by one, each onto its own spot near the hero, under the raised ones
             var hero = CharacterManager.Instance.HeroPosition;
             var drops = Drops().Select(d => d.position).ToList();
             Assert.Equal(3, drops.Count);
             Assert.All(drops, d => Assert.True(d.y == 0f && Vector3.Distance(d, hero) <= 2f, $"{d} from the hero at {hero}"));
             Assert.All(drops, d => Assert.True(drops.All(other => other == d || Vector3.Distance(other, d) > 0.5f)));
+            Assert.All(Swords(), sword => Assert.True(sword.gameObject.activeInHierarchy)); // the raised ones stay up
 
             Step(80); // the skill ends: the dropped swords dissolve, the raised ones are put away
             Assert.Empty(Drops());
