@@ -368,7 +368,8 @@ namespace Game.Tests
             var hero = CharacterManager.Instance.HeroPosition;
             var drops = Drops().Select(d => d.position).ToList();
             Assert.Equal(3, drops.Count);
-            Assert.All(drops, d => Assert.True(d.y == 0f && Vector3.Distance(d, hero) <= 2f, $"{d} from the hero at {hero}"));
+            // On the ground, up to the radius from the hero along each axis (x and z are drawn apart).
+            Assert.All(drops, d => Assert.True(d.y == 0f && Mathf.Abs(d.x - hero.x) <= 2f && Mathf.Abs(d.z - hero.z) <= 2f, $"{d} from the hero at {hero}"));
             Assert.All(drops, d => Assert.True(drops.All(other => other == d || Vector3.Distance(other, d) > 0.5f)));
             Assert.All(Swords(), sword => Assert.True(sword.gameObject.activeInHierarchy)); // the raised ones stay up
 
