@@ -210,9 +210,7 @@ namespace GameStart
             var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas);
             var victory = Add<DOTweenAnimation>("Victory", levelVictory);
             levelVictory.Set("tfVictory", victory.transform).Set("tweenAppearAnimation", victory);
-            var settings = Add<UISettings>("UI Settings", canvas).Set("btnBack", Add<Button>("Settings Back Button", canvas));
-            AddTo<UISettingsController>(settings.gameObject);
-            settings.gameObject.SetActive(false);
+            var settings = Settings(canvas, data);
 
             // The hero's stats, inventory and damage tracking.
             var characterManager = Add<CharacterManager>("CharacterManager")
@@ -258,39 +256,125 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The main menu's composition prefab: the menu screen with its Start and Exit buttons,
-        /// and the credits panel.
+        /// The main menu's composition prefab: the menu screen with its Start, Options and Exit
+        /// buttons and its credits button, each with its saved onClick call, and the credits panel.
         /// </summary>
         private static GameObject MainMenu()
         {
             var menu = EngineLoop.Prefab("Main Menu");
-            var credits = Add<UICredits>("Credits", menu.transform);
-            var members = Add<RectTransform>("Members", credits);
-            credits.Set("_creditPanel", Add<RectTransform>("Credits Panel", credits).gameObject)
-                .Set("_canvasGroup", AddTo<CanvasGroup>(credits.gameObject))
-                .Set("_containerMemberCredits", members)
-                .Set("_canvasGroupMemberCredits", AddTo<CanvasGroup>(members.gameObject))
-                .Set("_manifest", GameData.New<CreditsManifest>());
+            var credits = Credits(menu);
             var screen = Add<UIMainMenuScreen>("Main Menu Screen", menu.transform);
             var buttons = new GameObject("Buttons").transform;
             buttons.SetParent(screen.transform, false);
-            foreach (var type in new[] { UIMainScreenButtonType.Start, UIMainScreenButtonType.Exit })
+            var actions = new (UIMainScreenButtonType, UnityEngine.Events.UnityAction)[]
+            {
+                (UIMainScreenButtonType.Start, screen.StartGame), (UIMainScreenButtonType.Options, screen.OptionsGame), (UIMainScreenButtonType.Exit, screen.ExitGame)
+            };
+            foreach (var (type, action) in actions)
             {
                 var button = Add<UIMainScreenButton>(type.ToString(), buttons);
-                AddTo<Button>(button.gameObject);
-                var feedbacks = AddTo<MMFeedbacks>(button.gameObject);
-                feedbacks.Feedbacks.Add(Add<MMFeedbackScale>("Scale", button).Set("Label", "Scale"));
+                AddTo<Button>(button.gameObject).onClick.AddPersistentListener(action);
                 var arrow = new GameObject("Arrow");
                 arrow.transform.SetParent(button.transform, false);
                 Add<DOTweenAnimation>("Arrow Tween", arrow.transform);
-                button.Set("buttonType", type).Set("feedbacks", feedbacks)
+                button.Set("buttonType", type).Set("feedbacks", ScaleFeedbacks(button))
                     .Set("hover", Add<RectTransform>("Hover", button)).Set("arrow", arrow);
             }
+            var creditsButton = Add<Button>("Credits Button", screen);
+            creditsButton.onClick.AddObjectPersistentListener(credits.OpenCreditPanel, AddTo<MMFeedbacks>(creditsButton.gameObject));
             screen.Set("txtVersion", Add<TextMeshProUGUI>("Version", screen))
                 .Set("groupButton", buttons)
                 .Set("_uiCredits", credits);
             AddTo<UIMainMenuScreenMovement>(screen.gameObject).Set("groupButton", buttons).Set("_uiCredits", credits);
             return menu;
+        }
+
+        /// <summary>
+        /// The credits: a scroll view of the list, built from a manifest of one role with one
+        /// member, with its heading and member templates (no translators, so no localised name).
+        /// </summary>
+        private static UICredits Credits(GameObject menu)
+        {
+            var credits = Add<UICredits>("Credits", menu.transform);
+            var panel = Add<ScrollRect>("Credits Panel", AddTo<RectTransform>(credits.gameObject));
+            var list = Add<RectTransform>("Members", panel);
+            panel.Set("m_Content", list).Set("m_VerticalScrollbar", Add<Scrollbar>("Scrollbar", panel));
+            var members = Prefab<UICreditsMembers>("Credits Members");
+            members.Set("root", Add<RectTransform>("Names", members)).Set("nameMemberPrefab", Prefab<TextMeshProUGUI>("Credits Name"));
+            return credits.Set("_creditPanel", panel.gameObject)
+                .Set("_canvasGroup", AddTo<CanvasGroup>(credits.gameObject))
+                .Set("_containerMemberCredits", list)
+                .Set("_canvasGroupMemberCredits", AddTo<CanvasGroup>(list.gameObject))
+                .Set("_manifest", Asset<CreditsManifest>(manifest => manifest.list.Add(
+                    new DetailsTypeCredits { typeCredits = TypeCredits.Programming, nameMembers = new List<string> { "NORDEVEX" } })))
+                .Set("nameTypeCreditsPrefab", Prefab<TextMeshProUGUI>("Credits Heading"))
+                .Set("creditsMembersPrefab", members)
+                .Set("_scrollRect", panel);
+        }
+
+        /// <summary>
+        /// The settings screen, closed: its back button, and for each tab a header button and a
+        /// panel of rows (graphics: vertical sync; audio: music and sound volumes; gameplay: camera
+        /// shake) named after the tab.
+        /// </summary>
+        private static UISettings Settings(Component canvas, GameData data)
+        {
+            var settings = Add<UISettings>("UI Settings", canvas);
+            var back = Add<UISettingsHoverButtonBack>("Back Button", settings);
+            back.Set("hover", Add<RectTransform>("Hover", back).gameObject).Set("_feedbacks", ScaleFeedbacks(back));
+            settings.Set("btnBack", AddTo<Button>(back.gameObject));
+            var panel = Add<RectTransform>("Panel Main", settings);
+            var tabs = new List<UISettingsScreenTab>();
+            foreach (UISettingScreenTabID id in System.Enum.GetValues(typeof(UISettingScreenTabID)))
+            {
+                var viewport = Add<ScrollRect>(id.ToString(), panel);
+                var content = Add<RectTransform>("Content", viewport);
+                viewport.Set("m_Content", content).gameObject.SetActive(false);
+                var tab = Add<UISettingsScreenTab>(id + " Tab", settings);
+                AddTo<Button>(tab.gameObject).onClick.AddPersistentListener(tab.SwitchTab);
+                tabs.Add(tab.Set("tabID", id).Set("viewport", viewport.gameObject)
+                    .Set("text", Add<TextMeshProUGUI>("Label", tab))
+                    .Set("image", AddTo<Image>(tab.gameObject))
+                    .Set("_customHighlight", AddTo<CustomHighlight>(tab.gameObject))
+                    .Set("_uiItemSfx", AddTo<UIItemSFX>(tab.gameObject))
+                    .Set("contentRectTransform", content)
+                    .Set("_scrollRect", viewport));
+            }
+            var vsync = Row<UISettingsVSync>("VSync", tabs[0]);
+            vsync.Set("toglle", Add<Toggle>("Toggle", vsync));
+            var music = Row<UISettingsMusic>("Music", tabs[1]);
+            music.Set("slider", Add<Slider>("Slider", music).Set("m_MaxValue", 100f)).Set("percentage", Add<TextMeshProUGUI>("Percentage", music));
+            var sound = Row<UISettingsSound>("Sound", tabs[1]);
+            sound.Set("slider", Add<Slider>("Slider", sound).Set("m_MaxValue", 100f)).Set("percentage", Add<TextMeshProUGUI>("Percentage", sound));
+            var shake = Row<UISettingCameraShake>("Camera Shake", tabs[2]);
+            shake.Set("toggle", Add<Toggle>("Toggle", shake)).Set("_onShakeCamera", data.cameraShake);
+            AddTo<UISettingsController>(settings.gameObject)
+                .Set("tabs", tabs)
+                .Set("panelMain", panel.gameObject)
+                .Set("_scrollBarController", Add<UIScrollBarController>("Scroll Bar", settings));
+            settings.gameObject.SetActive(false);
+            return settings;
+        }
+
+        /// <summary>
+        /// A settings row in the tab's panel: its highlight and name, and the component T that
+        /// steers its value.
+        /// </summary>
+        private static T Row<T>(string name, UISettingsScreenTab tab) where T : Component
+        {
+            var row = Add<UISettingScreenSelectable>(name, tab.ContentRectTransform);
+            row.Set("imageSelected", Add<Image>("Selected", row)).Set("name", Add<TextMeshProUGUI>("Name", row));
+            return AddTo<T>(row.gameObject);
+        }
+
+        /// <summary>
+        /// Button feedbacks holding the scale feedback labelled "Scale" that the buttons look up.
+        /// </summary>
+        private static MMFeedbacks ScaleFeedbacks(Component button)
+        {
+            var feedbacks = AddTo<MMFeedbacks>(button.gameObject);
+            feedbacks.Feedbacks.Add(Add<MMFeedbackScale>("Scale", button).Set("Label", "Scale"));
+            return feedbacks;
         }
 
         /// <summary>
