@@ -31,12 +31,7 @@ namespace Game.Tests
             scaling ??= ScriptableObject.CreateInstance<CharacterStatScalingConfig>();
             var experience = ScriptableObject.CreateInstance<ExperienceTable>();
             experience.expToLevelUpTable = new List<ExperienceTable.LevelUpInfo> { new ExperienceTable.LevelUpInfo { requiredExp = 100, inventoryPoints = 1 } };
-            gameConfig ??= ScriptableObject.CreateInstance<GameConfig>();
-            gameConfig.numberTemporaryPosition = 0;
-            EngineLoop.RegisterAsset("GameConfig", gameConfig);
-            var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
-            conditions.list = new List<UnlockableEntry>();
-            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
+            gameConfig = RegisterConfig(gameConfig);
             enemies ??= ScriptableObject.CreateInstance<EnemyManifest>();
 
             var heroPrefab = EngineLoop.Prefab("Hero");
@@ -114,14 +109,7 @@ namespace Game.Tests
                 sound.soundCollection.sounds = new List<GameSoundElement>();
                 new GameObject("PlayerDamageNumber").AddComponent<PlayerDamageNumber>();
                 new GameObject("Input").AddComponent<UIGetInputRewired>();
-                var temporary = new GameObject("InventoryTemporary").AddComponent<InventoryTemporaryPosition>();
-                Set(temporary, "_temporaryPositionData", new List<PositionShop3DData>());
-                Set(temporary, "_dynamicChestController", Chest());
-                var spareCells = new GameObject("SpareCells").transform;
-                new GameObject("SpareCell").transform.SetParent(spareCells);
-                Set(temporary, "backgroundContainerTransform", spareCells);
-                var shopPositions = new GameObject("ShopItem3DPosition").AddComponent<ShopItem3DPosition>();
-                Set(shopPositions, "lightObject", new GameObject("SpotLight", typeof(Light)));
+                var temporary = SpareSlots();
                 foreach (var manager in new Behaviour[] { gameManager, level, map, spawner, master, temporary })
                 {
                     manager.enabled = false;
@@ -174,6 +162,32 @@ namespace Game.Tests
             return component;
         }
 
+        /// <summary>The game config (no spare slots to buy) and an empty list of unlock conditions, registered.</summary>
+        internal static GameConfig RegisterConfig(GameConfig gameConfig = null)
+        {
+            gameConfig ??= ScriptableObject.CreateInstance<GameConfig>();
+            gameConfig.numberTemporaryPosition = 0;
+            EngineLoop.RegisterAsset("GameConfig", gameConfig);
+            var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
+            conditions.list = new List<UnlockableEntry>();
+            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
+            return gameConfig;
+        }
+
+        /// <summary>The inventory's spare slots beside the chest, with their one spare cell, and the shop's offer spots.</summary>
+        internal static InventoryTemporaryPosition SpareSlots()
+        {
+            var temporary = new GameObject("InventoryTemporary").AddComponent<InventoryTemporaryPosition>();
+            Set(temporary, "_temporaryPositionData", new List<PositionShop3DData>());
+            Set(temporary, "_dynamicChestController", Chest());
+            var spareCells = new GameObject("SpareCells").transform;
+            new GameObject("SpareCell").transform.SetParent(spareCells);
+            Set(temporary, "backgroundContainerTransform", spareCells);
+            var shopPositions = new GameObject("ShopItem3DPosition").AddComponent<ShopItem3DPosition>();
+            Set(shopPositions, "lightObject", new GameObject("SpotLight", typeof(Light)));
+            return temporary;
+        }
+
         /// <summary>The chest around the board, whose front edge bounds the spare slots.</summary>
         private static DynamicChestController Chest()
         {
@@ -198,7 +212,11 @@ namespace Game.Tests
             return volume;
         }
 
-        private static SuperInventoryGrid Grid()
+        /// <summary>
+        /// The character's 3D inventory grid (1 unit cells), with its highlighter, on the inventory
+        /// screen, whose management screen and movement are there but off.
+        /// </summary>
+        internal static SuperInventoryGrid Grid()
         {
             var cellPrefab = EngineLoop.Prefab("Cell");
             var cellBackground = new GameObject("Background", typeof(MeshRenderer));
@@ -232,6 +250,7 @@ namespace Game.Tests
             inventoryScreen.enabled = false;
             var movement = screen.AddComponent<InventoryMovement>();
             movement.enabled = false;
+            Set(movement, "uIInventoryManagementScreen", inventoryScreen);
             Set(movement, "inventoryGrid", grid);
             return grid;
         }

@@ -1,14 +1,9 @@
-using System.Collections.Generic;
-using DG.Tweening;
+using GameStart;
 using NORDEVEX;
-using NORDEVEX.Collector;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using Rewired;
-using SCPE;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
-using UnityEngine.Rendering;
 using VContainer;
 using Xunit;
 
@@ -142,112 +137,19 @@ namespace Game.Tests
             Step();
         }
 
-        private static T Add<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
-
-        private static T Asset<T>(string path) where T : ScriptableObject
-        {
-            var asset = ScriptableObject.CreateInstance<T>();
-            EngineLoop.RegisterAsset(path, asset);
-            return asset;
-        }
-
-        /// <summary>The game scene's flow and the managers it reaches, with the data they load by path.</summary>
+        /// <summary>The start's game scene (its flow and the managers it reaches), with three floors to a run.</summary>
         private void LoadGame()
         {
-            _config = Asset<GameConfig>("GameConfig");
+            var data = GameData.Register();
+            _config = data.gameConfig;
             _config.standardFloorCount = 3;
-            var items = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
-            Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
-            Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN").list = new List<UnlockableEntry>();
-            var enemies = ScriptableObject.CreateInstance<EnemyManifest>();
-            var profile = ScriptableObject.CreateInstance<VolumeProfile>();
-            profile.components.Add(ScriptableObject.CreateInstance<Transition>());
-            profile.components.Add(ScriptableObject.CreateInstance<Overlay>());
-            var effects = new List<ScreenEffectManager.TransitionEffectConfiguration>();
-            foreach (var effect in new[] { TransitionEffect.FadeOut, TransitionEffect.Slash, TransitionEffect.CircleRipple })
-            {
-                effects.Add(new ScreenEffectManager.TransitionEffectConfiguration { effectID = effect, duration = 0.25f });
-            }
-            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
-            sounds.sounds = new List<GameSoundElement>();
-            sounds.soundVariants = new List<GameSoundVariantElements>();
-            var theme = ScriptableObject.CreateInstance<ThematicProfile>();
-            theme.floorChances = theme.wallChances = theme.railingChances = theme.colorThemeChances = new List<ThematicChance>();
-            theme.colorData = new List<ThematicColorData> { new ThematicColorData() };
-
-            EngineLoop.Load(() =>
-            {
-                var volume = Add<Volume>("Volume");
-                volume.profile = profile;
-                var screenEffects = Add<ScreenEffectManager>("ScreenEffectManager");
-                Set(screenEffects, "_targetVolume", volume);
-                Set(screenEffects, "_secondTargetVolume", volume);
-                Set(screenEffects, "effects", effects);
-                _menu = Add<MainMenuManager>("MainMenuManager");
-                Set(_menu, "compositionPrefab", EngineLoop.Prefab("Main Menu"));
-                Set(_menu, "globalVolume", volume);
-                Set(_menu, "mainMenuVolume", volume);
-                Set(_menu, "camera", Add<Camera>("Camera"));
-                Set(_menu, "_rootTransform", new GameObject("Main Menu Root").transform);
-                var collector = Add<CollectorManager>("CollectorManager");
-                var gameMaster = Add<AutoGameMaster>("AutoGameMaster");
-                var thematic = gameMaster.gameObject.AddComponent<ThematicController>();
-                Set(thematic, "thematicProfile", theme);
-                Set(thematic, "mapMaterial", new Material(Shader.Find("Standard")));
-                Set(Add<GameLifetimeScope>("GameLifetimeScope"), "autoRegisterComponents",
-                    new List<Transform> { screenEffects.transform, _menu.transform, collector.transform, gameMaster.transform });
-
-                Set(Add<DataManager>("DataManager"), "enemyManifest", enemies);
-                var stateMachine = Add<GameStateMachine>("GameStateMachine");
-                _level = Add<LevelManager>("LevelManager");
-                Add<MapGenerator>("MapGenerator");
-                Add<SpawnPropManager>("SpawnPropManager");
-                Add<EntityPropProvider>("EntityPropProvider");
-                Add<UIGetInputRewired>("UIGetInputRewired");
-                var sound = Add<SoundManager>("SoundManager");
-                sound.gameObject.AddComponent<AudioSource>();
-                sound.soundCollection = sounds;
-                _spawner = Add<AutoSpawnManager>("AutoSpawnManager");
-                Set(_spawner, "indiPrefabs", EngineLoop.Prefab("Spawn Indicator"));
-                Set(_spawner, "vfxEliteEnemyPrefab", EngineLoop.Prefab("Elite VFX"));
-                var area = Add<StartAreaManager>("StartAreaManager");
-                Set(area, "mapPrefab", EngineLoop.Prefab("Start Area"));
-                Set(area, "armoryRoomPrefab", EngineLoop.Prefab("Armory Room"));
-
-                var characterManager = Add<CharacterManager>("CharacterManager");
-                Set(characterManager.gameObject.AddComponent<DPSTracker>(), "itemManifest", items);
-                characterManager.gameObject.AddComponent<LifeStealTracker>();
-                Set(characterManager, "tagManifest", ScriptableObject.CreateInstance<TagManifest>());
-                Set(characterManager, "inventoryGrid", Add<InventoryGrid>("Character Inventory Grid"));
-                Set(characterManager, "_aimingMode", ScriptableObject.CreateInstance<IntVariable>());
-                Set(characterManager, "_cameraShake", ScriptableObject.CreateInstance<IntVariable>());
-
-                var victory = Add<UILevelVictory>("UI Level Victory");
-                _victoryBanner = new GameObject("Victory").transform;
-                Set(victory, "tfVictory", _victoryBanner);
-                Set(victory, "tweenAppearAnimation", victory.gameObject.AddComponent<DOTweenAnimation>());
-                _settings = Add<UISettings>("UI Settings");
-                Set(_settings, "btnBack", Add<UnityEngine.UI.Button>("Settings Back Button"));
-                _settings.gameObject.SetActive(false);
-
-                _game = Add<TAGameManager>("TAGameManager");
-                Set(_game, "selectedDifficulty", ScriptableObject.CreateInstance<DifficultyModifierData>());
-                Set(_game, "defaultHeroData", ScriptableObject.CreateInstance<CharacterData>());
-                Set(_game, "characterManager", characterManager);
-                Set(_game, "levelManager", _level);
-                Set(_game, "startAreaManager", area);
-                Set(_game, "mainMenuManager", _menu);
-                Set(_game, "gameStateMachine", stateMachine);
-                Set(_game, "uiLevelVictory", victory);
-                Set(_game, "uiSettings", _settings);
-                Set(_game, "autoInitializationList", new List<Transform>());
-                Set(_game, "_gameConfig", _config);
-                Set(_game, "sceneReadyVariable", ScriptableObject.CreateInstance<BoolVariable>());
-                Set(_game, "i2Loader", EngineLoop.Prefab("I2 Loader"));
-                Set(_game, "_damageNumberScale", ScriptableObject.CreateInstance<FloatVariable>());
-                Set(_game, "levelDataManifest", ScriptableObject.CreateInstance<LevelDataManifest>());
-                Set(_game, "enemyManifest", enemies);
-            });
+            EngineLoop.Load(() => GameScene.Build(data));
+            _game = Object.FindObjectOfType<TAGameManager>();
+            _menu = Object.FindObjectOfType<MainMenuManager>();
+            _spawner = Object.FindObjectOfType<AutoSpawnManager>();
+            _level = Object.FindObjectOfType<LevelManager>();
+            _settings = Object.FindObjectOfType<UISettings>(true);
+            _victoryBanner = Get<Transform>(Object.FindObjectOfType<UILevelVictory>(true), "tfVictory");
         }
     }
 }

@@ -29,12 +29,7 @@ namespace Game.Tests
         /// </summary>
         private void LoadScene(bool[,] startingMask, bool expansion = false)
         {
-            var gameConfig = ScriptableObject.CreateInstance<GameConfig>();
-            gameConfig.numberTemporaryPosition = 0;
-            EngineLoop.RegisterAsset("GameConfig", gameConfig);
-            var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
-            conditions.list = new List<UnlockableEntry>();
-            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
+            var gameConfig = CharacterStatTests.RegisterConfig();
             var mask = ScriptableObject.CreateInstance<ScriptableMask>();
             mask.mask = startingMask;
             var hero = ScriptableObject.CreateInstance<CharacterData>();
@@ -42,14 +37,6 @@ namespace Game.Tests
             var tiers = ScriptableObject.CreateInstance<ColorSchemeCollection>();
             tiers.cellSchemes.colors.Add(new TierScheme.TierColor { tier = ItemRarity.Common });
 
-            var cellPrefab = EngineLoop.Prefab("Cell");
-            var cellBackground = new GameObject("Background", typeof(MeshRenderer));
-            cellBackground.transform.SetParent(cellPrefab.transform);
-            Set(cellPrefab.AddComponent<GridSlotView3D>(), "backgroundTransform", cellBackground.transform);
-            var placedPrefab = EngineLoop.Prefab("PlacedItem");
-            Set(placedPrefab.AddComponent<GridPlacedItem>(), "mode", GridPlacedItemMode.ThreeD);
-            var highlightPrefab = EngineLoop.Prefab("Highlight");
-            highlightPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             var unlockFx = EngineLoop.Prefab("UnlockFx");
             unlockFx.AddComponent<MMF_Player>();
             var expansionButton = EngineLoop.Prefab("ExpansionButton");
@@ -80,14 +67,7 @@ namespace Game.Tests
                 sound.soundCollection = ScriptableObject.CreateInstance<SoundCollection>();
                 sound.soundCollection.sounds = new List<GameSoundElement>();
                 var cursor = new GameObject("CursorManager").AddComponent<CursorManager>();
-                var temporary = new GameObject("InventoryTemporary").AddComponent<InventoryTemporaryPosition>();
-                Set(temporary, "_temporaryPositionData", new List<PositionShop3DData>());
-                Set(temporary, "_dynamicChestController", Chest());
-                var spareCells = new GameObject("SpareCells").transform;
-                new GameObject("SpareCell").transform.SetParent(spareCells);
-                Set(temporary, "backgroundContainerTransform", spareCells);
-                var shopPositions = new GameObject("ShopItem3DPosition").AddComponent<ShopItem3DPosition>();
-                Set(shopPositions, "lightObject", new GameObject("SpotLight", typeof(Light)));
+                var temporary = CharacterStatTests.SpareSlots();
                 foreach (var manager in new Behaviour[] { gameManager, character, sound, cursor, temporary })
                 {
                     manager.enabled = false;
@@ -95,32 +75,10 @@ namespace Game.Tests
 
                 _camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 
-                var screen = new GameObject("InventoryScreen");
-                var gridObject = new GameObject("CharacterInventoryGrid");
-                gridObject.transform.SetParent(screen.transform);
-                var items = new GameObject("Items").transform;
-                items.SetParent(gridObject.transform);
-                var cells = new GameObject("Cells").transform;
-                cells.SetParent(gridObject.transform);
-                var ui = new GameObject("UI").transform;
-                ui.SetParent(gridObject.transform);
-                var highlighter = new GameObject("Highlighter").AddComponent<InventoryHighlighter>();
-                _grid = gridObject.AddComponent<SuperInventoryGrid>();
-                Set(_grid, "growMode", InventoryGrowMode.GrowFromMask);
-                Set(_grid, "inventoryType", InventoryGridType.PlayerInventory);
-                Set(_grid, "cellSize", 1f);
-                Set(_grid, "placedItemPrefab", placedPrefab.GetComponent<GridPlacedItem>());
-                Set(_grid, "backgroundContainerTransform", cells);
-                Set(_grid, "cell3dPrefab", cellPrefab);
-                Set(_grid, "itemContainerTransform", items);
-                Set(_grid, "uiContainerTransform", ui);
-                Set(_grid, "inventoryHighlighter", highlighter);
+                _grid = CharacterStatTests.Grid();
+                var gridObject = _grid.gameObject;
                 Set(_grid, "unlockFxPrefab", unlockFx);
                 Set(_grid, "colorScheme", tiers);
-                Set(highlighter, "targetInventory", _grid);
-                Set(highlighter, "highlightPrefab", highlightPrefab);
-                Set(highlighter, "highlightCellPrefab", highlightPrefab);
-                Set(highlighter, "renderMaterial", new Material((Shader)null));
                 if (expansion)
                 {
                     var behavior = gridObject.AddComponent<InventoryExpansionBehavior>();
@@ -129,14 +87,8 @@ namespace Game.Tests
                     Set(_grid, "expansionBehavior", behavior);
                 }
 
-                var inventoryScreen = screen.AddComponent<UIInventoryManagementScreen>();
-                Set(inventoryScreen, "characterInventoryGrid", _grid);
-                inventoryScreen.enabled = false;
-                _screen = inventoryScreen;
-                var movement = screen.AddComponent<InventoryMovement>();
-                movement.enabled = false;
-                Set(movement, "uIInventoryManagementScreen", inventoryScreen);
-                Set(movement, "inventoryGrid", _grid);
+                var screen = gridObject.transform.parent.gameObject;
+                _screen = screen.GetComponent<UIInventoryManagementScreen>();
                 _dragDrop = screen.AddComponent<InventoryDragDropManager3D>();
                 Set(_dragDrop, "managedInventoryGrids", new List<InventoryGrid> { _grid });
                 _combiner = screen.AddComponent<InventoryCombiner>();
@@ -153,21 +105,6 @@ namespace Game.Tests
                 Set(_levelUp, "btnReroll", rerollButton);
             });
             Step();
-        }
-
-        /// <summary>The chest around the board, whose front edge bounds the spare slots.</summary>
-        private static DynamicChestController Chest()
-        {
-            var chest = new GameObject("Chest").AddComponent<DynamicChestController>();
-            var board = new GameObject("Board", typeof(MeshRenderer));
-            board.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(2f, 0.1f, 2f)) };
-            foreach (var (field, part) in new[] { ("boardLayerTransform", board), ("chestTransform", new GameObject("Body", typeof(MeshRenderer))), ("lidTransform", new GameObject("Lid", typeof(MeshRenderer))) })
-            {
-                part.transform.SetParent(chest.transform, false);
-                part.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-                Set(chest, field, part.transform);
-            }
-            return chest;
         }
 
         private static InventoryWeaponData Weapon(string name, int width, int height)

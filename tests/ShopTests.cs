@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cinemachine;
-using MoreMountains.Feedbacks;
+using GameStart;
 using NORDEVEX;
-using NORDEVEX.Collector;
-using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using TMPro;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -17,6 +13,7 @@ namespace Game.Tests
 {
     public class ShopTests : EngineTest
     {
+        private GameData _data;
         private GameConfig _config;
         private InventoryItemManifest _manifest;
         private CharacterData _character;
@@ -255,17 +252,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The data assets: a shop of three weapons (one tag) and four accessories, each 10 gold at the
-        /// lowest tier; a shop shows three accessories and two weapons; the hero starts with 100 gold.
+        /// The data assets: the start's, with a shop of three weapons (one tag) and four accessories, each
+        /// 10 gold at the lowest tier; a shop shows three accessories and two weapons; the hero starts with
+        /// 100 gold; every floor is an empty room.
         /// </summary>
         private void Data()
         {
-            _config = Asset<GameConfig>("GameConfig");
-            _config.itemFilter = new ItemFilter();
+            _data = GameData.Register();
+            _config = _data.gameConfig;
             _config.numberTemporaryPosition = 0;
-            Set(_config, "armoryManifestMain", ScriptableObject.CreateInstance<ArmoryRoomItemManifest>());
-            Asset<EntityPropManifest>("Manifests/EntityPropManifest");
-            _manifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
+            _manifest = _data.itemManifest;
             var blade = ScriptableObject.CreateInstance<ItemTag>();
             blade._id = "Blade";
             foreach (var name in new[] { "Sword", "Axe", "Mace", "Ring", "Amulet", "Boots", "Belt" })
@@ -288,14 +284,10 @@ namespace Game.Tests
                 _manifest.items.Add(item);
             }
             Table.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
-            Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
-            Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
-            Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN").list = new List<UnlockableEntry>();
-            Asset<StatManifest>("Manifests/StatManifest");
-            _character = ScriptableObject.CreateInstance<CharacterData>();
+            _character = _data.character;
             _character.stat.goldStart = 100;
-            _character.startingInventoryMask = ScriptableObject.CreateInstance<ScriptableMask>();
             _character.startingInventoryMask.mask = new bool[3, 2] { { true, true }, { true, true }, { true, true } };
+            _data.levelManifest = Floors();
         }
 
         /// <summary>
@@ -339,249 +331,44 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The game scene as far as the shop needs it: the managers the GameLifetimeScope finds and
-        /// registers, the game manager (initialising the grid, the roll service and the inventory
-        /// screen), the character on its inventory grid, the inventory screen with its shop presenter
-        /// and offer spots, and a hero prefab the game manager loads.
+        /// The start's game scene, with the shop's offer prefab and its five offer spots in three groups
+        /// beside the chest, the layout that places them, and the grid's 3D item prefab.
         /// </summary>
         private void BuildScene()
         {
-            var enemyManifest = ScriptableObject.CreateInstance<EnemyManifest>();
-            var hero = EngineLoop.Prefab("Hero");
-            hero.AddComponent<Hero>();
-            hero.AddComponent<HeroMovement>();
-            hero.AddComponent<PointContainer>();
-            hero.AddComponent<MountingManager>();
-            var anchors = hero.AddComponent<AnchoringManager>();
-            var profile = ScriptableObject.CreateInstance<AnchorProfile>();
-            profile.layers.Add(new AnchorProfile.AnchorLayer());
-            Set(anchors, "anchorProfile", profile);
-            foreach (var container in new[] { "containerTransform", "persistentContainerTransform" })
-            {
-                var child = new GameObject(container);
-                child.transform.SetParent(hero.transform);
-                Set(anchors, container, child.transform);
-            }
-            var ring = EngineLoop.Prefab("RingController");
-            ring.AddComponent<RingAnchorController>();
-            EngineLoop.RegisterAsset("Prefabs/RingController", ring);
-            EngineLoop.RegisterAsset("Hero", hero);
-            _character.characterPrefab = new UnityEngine.AddressableAssets.AssetReference("Hero");
-
             EngineLoop.Load(() =>
             {
-                var services = new GameObject("Services");
-                services.AddComponent<CollectorManager>();
-                var viewMode = services.AddComponent<ViewModeManager>();
-                Set(viewMode, "mainCamera", Add<Camera>("MainCamera"));
-                foreach (var camera in new[] { "camDefaultMode", "camInventoryMode", "camArmoryMode" })
+                GameScene.Build(_data);
+                var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
+                var definition = new ResolutionDefinition { shopRatioScale = 0f };
+                var groups = new List<PositionShop3DData>();
+                var spots = new List<PositionShop3DData>();
+                for (int i = 0; i < 5; i++)
                 {
-                    Set(viewMode, camera, Add<CinemachineVirtualCamera>(camera));
+                    if (i < 3)
+                    {
+                        groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
+                        definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
+                    }
+                    spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
+                    definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
                 }
-                Set(viewMode, "mainVolume", Volume());
-                Set(viewMode, "volumeInventoryMode", Volume());
-                Set(viewMode, "targetTransformsDefaultMode", new List<Transform>());
-                Set(viewMode, "targetTransformsInventoryMode", new List<Transform>());
-                services.AddComponent<CursorSetter>();
-                var effects = services.AddComponent<ScreenEffectManager>();
-                Set(effects, "_targetVolume", Volume());
-                Set(effects, "_secondTargetVolume", Volume());
-                Set(effects, "effects", new List<ScreenEffectManager.TransitionEffectConfiguration>
-                {
-                    new ScreenEffectManager.TransitionEffectConfiguration { effectID = TransitionEffect.Slash, duration = 0.1f },
-                    new ScreenEffectManager.TransitionEffectConfiguration { effectID = TransitionEffect.FadeOut, duration = 0.1f }
-                });
-                var menu = services.AddComponent<MainMenuManager>();
-                Set(menu, "globalVolume", Volume());
-                Set(menu, "mainMenuVolume", Volume());
-                var theme = ScriptableObject.CreateInstance<ThematicProfile>();
-                theme.colorThemeChances = theme.floorChances = theme.wallChances = theme.railingChances = new List<ThematicChance>();
-                theme.colorData = new List<ThematicColorData> { new ThematicColorData() };
-                var thematic = services.AddComponent<ThematicController>();
-                Set(thematic, "thematicProfile", theme);
-                Set(thematic, "mapMaterial", new Material((Shader)null));
-                services.AddComponent<AutoGameMaster>();
-                Set(Add<GameLifetimeScope>("GameLifetimeScope"), "autoRegisterComponents", new List<Transform> { services.transform });
-
-                Set(Add<DataManager>("DataManager"), "enemyManifest", enemyManifest);
-                var stateMachine = Add<GameStateMachine>("GameStateMachine");
-                _levelManager = Add<LevelManager>("LevelManager");
-                Add<MapGenerator>("MapGenerator");
-                var sound = Add<SoundManager>("SoundManager");
-                sound.gameObject.AddComponent<AudioSource>();
-                sound.soundCollection = ScriptableObject.CreateInstance<SoundCollection>();
-                sound.soundCollection.sounds = new List<GameSoundElement>();
-                var cursor = Add<CursorManager>("CursorManager");
-                Add<UIGetInputRewired>("UIGetInputRewired");
-                Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
-                Set(Add<SpawnPropManager>("SpawnPropManager"), "_data", ScriptableObject.CreateInstance<SpawnPropData>());
-                Add<ChestSpawner>("ChestSpawner");
-                var breakables = Add<BreakablePropManager>("BreakablePropManager");
-                Set(breakables, "chestDustPrefab", EngineLoop.Prefab("ChestDust"));
-                Set(breakables, "breakChestPieceDustPrefab", EngineLoop.Prefab("PieceDust"));
-                Set(Add<LightEffectManager>("LightEffectManager"), "_lightEffectConfigurations",
-                    new List<LightEffectManager.LightEffectConfiguration> { new LightEffectManager.LightEffectConfiguration() });
-                Add<EntityPropProvider>("EntityPropProvider");
-                var spawner = Add<AutoSpawnManager>("AutoSpawnManager");
-                Set(spawner, "indiPrefabs", EngineLoop.Prefab("Indicator"));
-                Set(spawner, "vfxEliteEnemyPrefab", EngineLoop.Prefab("EliteVfx"));
-                _grid = Grid(out var gridScreen);
-                var temporary = Add<InventoryTemporaryPosition>("InventoryTemporaryPosition");
-                Set(temporary, "_temporaryPositionData", new List<PositionShop3DData>());
-                Set(temporary, "backgroundContainerTransform", Get<Transform>(_grid, "backgroundContainerTransform"));
-
-                var characterObject = new GameObject("CharacterManager");
-                Set(characterObject.AddComponent<DPSTracker>(), "itemManifest", _manifest);
-                characterObject.AddComponent<LifeStealTracker>();
-                _characterManager = characterObject.AddComponent<CharacterManager>();
-                Set(_characterManager, "inventoryItemManifest", _manifest);
-                var characters = ScriptableObject.CreateInstance<CharacterDataManifest>();
-                var archetype = ScriptableObject.CreateInstance<CharacterArchetypeData>();
-                archetype.aspects.Add(_character);
-                characters.archetypes.Add(archetype);
-                Set(_characterManager, "characterDataManifest", characters);
-                Set(_characterManager, "tagManifest", ScriptableObject.CreateInstance<TagManifest>());
-                Set(_characterManager, "statScalingConfig", ScriptableObject.CreateInstance<CharacterStatScalingConfig>());
-                Set(_characterManager, "passiveDataManifest", ScriptableObject.CreateInstance<PassiveDataManifest>());
-                Set(_characterManager, "characterActions", new List<CharacterActionDefinition>());
-                Set(_characterManager, "_aimingMode", ScriptableObject.CreateInstance<IntVariable>());
-                Set(_characterManager, "_cameraShake", ScriptableObject.CreateInstance<IntVariable>());
-                Set(_characterManager, "inventoryGrid", _grid);
-
-                _screen = gridScreen.AddComponent<UIInventoryManagementScreen>();
-                gridScreen.AddComponent<CanvasGroup>();
-                var shop = new GameObject("Shop");
-                var rollService = shop.AddComponent<ItemRollService>();
-                Set(rollService, "inventoryItemManifest", _manifest);
-                Set(rollService, "gameConfig", _config);
-                _presenter = shop.AddComponent<UIShopPresenter>();
+                Set(positions, "_groupContainerSpawnPosition", groups);
+                Set(positions, "_listSpawnItem3DPosition", spots);
+                Set(_data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
+                _screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
+                _presenter = Get<UIShopPresenter>(_screen, "shopPresenter");
                 Set(_presenter, "item3DPrefab", ShopItemPrefab());
-                Add<InventoryDragDropManager>("InventoryDragDropManager");
-                Set(_screen, "itemRollService", rollService);
-                Set(_screen, "characterInventoryGrid", _grid);
-                Set(_screen, "shopPresenter", _presenter);
-                Set(_screen, "inventoryItemManifest", _manifest);
-                Set(_screen, "uiLevelupController", LevelUpPrompt(gridScreen.transform));
-                Set(_screen, "inventoryCombiner", gridScreen.AddComponent<InventoryCombiner>());
-                Set(_screen, "feedbackLevelUpActivate", gridScreen.AddComponent<MMFeedbacks>());
-                Set(_screen, "feedbackLevelUpDeactivate", gridScreen.AddComponent<MMFeedbacks>());
-                Set(_screen, "promptContainer", new GameObject("Prompt").transform);
-                _nextLevelButton = Add<Button>("NextLevel");
-                Set(_screen, "btnNextLevel", _nextLevelButton);
-                _rollButton = Uber("Roll");
-                Set(_screen, "btnRoll", _rollButton);
-                var wipe = Add<UITransitionController>("Wipe");
-                var wipeImage = wipe.gameObject.AddComponent<Image>();
-                wipeImage.material = new Material((Shader)null);
-                Set(wipe, "targetGraphic", wipeImage);
-                Set(_screen, "transitionController", wipe);
-                Set(_screen, "txtGold", Add<TextMeshProUGUI>("Gold"));
-                Set(_screen, "txtDiff", Add<TextMeshProUGUI>("Difficulty"));
-                Set(_screen, "inventoryMovement", gridScreen.GetComponent<InventoryMovement>());
-                Set(_screen, "uiItemInfo", ItemInfo());
-                Set(_screen, "characterClassPreviewInfo", ClassPreview());
-                var statPanel = Add<UIDescriptionStatManager>("StatPanel");
-                Set(statPanel, "_descriptionStat", Add<UIDescriptionStat>("StatDescription", statPanel.transform));
-                Set(_screen, "uiStatPanel", statPanel.gameObject.AddComponent<UIStatPanel>());
-                Set(statPanel.GetComponent<UIStatPanel>(), "contentTransform", new GameObject("Stats").transform);
-                Set(_screen, "EventLanguageChange", ScriptableObject.CreateInstance<VoidEvent>());
-                ShopPositions(out var layout);
-                Set(_screen, "_resolutionData", layout);
-
-                _gameManager = Add<TAGameManager>("TAGameManager");
-                Set(_gameManager, "selectedDifficulty", ScriptableObject.CreateInstance<DifficultyModifierData>());
-                Set(_gameManager, "defaultHeroData", _character);
-                Set(_gameManager, "characterManager", _characterManager);
-                Set(_gameManager, "levelManager", _levelManager);
-                Set(_gameManager, "mainMenuManager", menu);
-                Set(_gameManager, "uiInventoryManagement", _screen);
-                Set(_gameManager, "gameStateMachine", stateMachine);
-                Set(_gameManager, "autoInitializationList", new List<Transform> { _grid.transform, shop.transform, gridScreen.transform });
-                Set(_gameManager, "_gameConfig", _config);
-                Set(_gameManager, "_trackingCamera", Add<CinemachineVirtualCamera>("Camera"));
-                Set(_gameManager, "sceneReadyVariable", ScriptableObject.CreateInstance<BoolVariable>());
-                Set(_gameManager, "i2Loader", EngineLoop.Prefab("I2Loader"));
-                Set(_gameManager, "_damageNumberScale", ScriptableObject.CreateInstance<FloatVariable>());
-                Set(_gameManager, "levelDataManifest", Floors());
-                Set(_gameManager, "enemyManifest", enemyManifest);
-                var victory = Add<UILevelVictory>("UILevelVictory");
-                Set(victory, "tfVictory", new GameObject("Victory").transform);
-                Set(victory, "tweenAppearAnimation", victory.gameObject.AddComponent<DG.Tweening.DOTweenAnimation>());
-                Set(_gameManager, "uiLevelVictory", victory);
-                // Their frames read devices and menus this scene has none of; they still wake and register.
-                foreach (var loop in new Behaviour[] { _gameManager, gridScreen.GetComponent<InventoryMovement>(), cursor, temporary })
-                {
-                    loop.enabled = false;
-                }
+                var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
+                Set(placed, "mode", GridPlacedItemMode.ThreeD);
+                Set(Get<InventoryGrid>(_screen, "characterInventoryGrid"), "placedItemPrefab", placed);
             });
-        }
-
-        private static SuperInventoryGrid Grid(out GameObject screen)
-        {
-            var cellPrefab = EngineLoop.Prefab("Cell");
-            var cellBackground = new GameObject("Background", typeof(MeshRenderer));
-            cellBackground.transform.SetParent(cellPrefab.transform);
-            Set(cellPrefab.AddComponent<GridSlotView3D>(), "backgroundTransform", cellBackground.transform);
-            var placedPrefab = EngineLoop.Prefab("PlacedItem");
-            Set(placedPrefab.AddComponent<GridPlacedItem>(), "mode", GridPlacedItemMode.ThreeD);
-            var highlightPrefab = EngineLoop.Prefab("Highlight");
-            highlightPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-
-            screen = new GameObject("InventoryScreen");
-            var grid = Add<SuperInventoryGrid>("CharacterInventoryGrid", screen.transform);
-            var highlighter = Add<InventoryHighlighter>("Highlighter");
-            Set(grid, "growMode", InventoryGrowMode.GrowFromMask);
-            Set(grid, "inventoryType", InventoryGridType.PlayerInventory);
-            Set(grid, "cellSize", 1f);
-            Set(grid, "placedItemPrefab", placedPrefab.GetComponent<GridPlacedItem>());
-            Set(grid, "backgroundContainerTransform", new GameObject("Cells").transform);
-            Set(grid, "cell3dPrefab", cellPrefab);
-            Set(grid, "itemContainerTransform", new GameObject("Items").transform);
-            Set(grid, "uiContainerTransform", new GameObject("UI").transform);
-            Set(grid, "inventoryHighlighter", highlighter);
-            Set(highlighter, "targetInventory", grid);
-            Set(highlighter, "highlightPrefab", highlightPrefab);
-            Set(highlighter, "highlightCellPrefab", highlightPrefab);
-            Set(highlighter, "renderMaterial", new Material((Shader)null));
-            var movement = screen.AddComponent<InventoryMovement>();
-            Set(movement, "inventoryGrid", grid);
-            return grid;
-        }
-
-        /// <summary>
-        /// The shop's five offer spots in three groups beside the chest, with the layout that places them.
-        /// </summary>
-        private static ShopItem3DPosition ShopPositions(out ResolutionData layout)
-        {
-            var positions = Add<ShopItem3DPosition>("ShopItem3DPosition");
-            Set(positions, "lightObject", Add<Light>("ShopLight").gameObject);
-            var definition = new ResolutionDefinition { shopRatioScale = 0f };
-            var groups = new List<PositionShop3DData>();
-            var spots = new List<PositionShop3DData>();
-            for (int i = 0; i < 5; i++)
-            {
-                if (i < 3)
-                {
-                    groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
-                    definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
-                }
-                spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
-                definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
-            }
-            Set(positions, "_groupContainerSpawnPosition", groups);
-            Set(positions, "_listSpawnItem3DPosition", spots);
-            var chest = Add<DynamicChestController>("Chest");
-            foreach (var part in new[] { "boardLayerTransform", "chestTransform", "lidTransform" })
-            {
-                var renderer = Add<MeshRenderer>(part, chest.transform);
-                renderer.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-                renderer.sharedMaterial = new Material((Shader)null);
-                Set(chest, part, renderer.transform);
-            }
-            Set(positions, "_dynamicChestController", chest);
-            layout = ScriptableObject.CreateInstance<ResolutionData>();
-            Set(layout, "definitions", new List<ResolutionDefinition> { definition });
-            return positions;
+            _gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
+            _characterManager = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+            _levelManager = UnityEngine.Object.FindObjectOfType<LevelManager>();
+            _grid = Get<InventoryGrid>(_screen, "characterInventoryGrid");
+            _rollButton = Get<UberButton>(_screen, "btnRoll");
+            _nextLevelButton = Get<Button>(_screen, "btnNextLevel");
         }
 
         /// <summary>
@@ -610,48 +397,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The character header of the inventory screen: class and archetype labels, icon, hover frame and perk panel.
-        /// </summary>
-        private static UICharacterClassPreviewInfo ClassPreview()
-        {
-            var preview = Add<UICharacterClassPreviewInfo>("ClassPreview");
-            preview.gameObject.AddComponent<HorizontalLayoutGroup>();
-            foreach (var label in new[] { "txtArchetypeName", "txtClassName" })
-            {
-                var text = Add<TextMeshProUGUI>(label, preview.transform);
-                text.gameObject.AddComponent<LayoutElement>();
-                text.gameObject.AddComponent<I2.Loc.Localize>();
-                Set(preview, label, text);
-            }
-            Set(preview, "icon", Add<Image>("Icon", preview.transform));
-            var hover = Add<RectTransform>("Hover", preview.transform);
-            Set(preview, "hover", hover.gameObject.AddComponent<Image>());
-            Set(preview, "_rectTransformPreviewInfo", preview.gameObject.AddComponent<RectTransform>());
-            Set(preview, "_pointer", Add<UIHandlePointer>("Pointer", preview.transform));
-            var perks = Add<UICharacterInfoPanel>("Perks", preview.transform);
-            Set(perks, "_difficultyManifest", ScriptableObject.CreateInstance<DifficultyManifest>());
-            Set(preview, "_inforPerk", perks);
-            return preview;
-        }
-
-        /// <summary>
-        /// The item tooltip with its context menu and tag-bonus panel.
-        /// </summary>
-        private static UIItemInfo ItemInfo()
-        {
-            var info = Add<RectTransform>("ItemInfo").gameObject.AddComponent<UIItemInfo>();
-            Set(info, "canvasGroup", info.gameObject.AddComponent<CanvasGroup>());
-            var content = Add<RectTransform>("Content", info.transform);
-            content.gameObject.AddComponent<VerticalLayoutGroup>();
-            Set(info, "contentTransform", content);
-            var bonus = Add<RectTransform>("Bonus", info.transform);
-            Set(bonus.gameObject.AddComponent<UIInforBounsPanel>(), "canvasGroup", bonus.gameObject.AddComponent<CanvasGroup>());
-            Set(info, "rectInforBonusPanel", bonus);
-            Set(info, "contextMenu", Add<UIContextMenu>("ContextMenu", info.transform));
-            return info;
-        }
-
-        /// <summary>
         /// One offer on a spot: its model container, price label and 3D buy button.
         /// </summary>
         private static UIShopItem3D ShopItemPrefab()
@@ -670,52 +415,6 @@ namespace Game.Tests
             Set(buy, "textPrice", price);
             Set(offer, "buyButton", buy);
             return offer;
-        }
-
-        private static InventoryLevelUpController LevelUpPrompt(Transform parent)
-        {
-            var screen = Add<InventoryLevelUpController>("LevelUp", parent);
-            foreach (var field in new[] { "feedbackBeginLevelUp", "feedbackFinishLevelUp" })
-            {
-                Set(screen, field, screen.gameObject.AddComponent<MMF_Player>());
-            }
-            Set(screen, "btnReroll", Uber("LevelUpReroll"));
-            Set(screen, "EventLanguageChange", ScriptableObject.CreateInstance<VoidEvent>());
-            return screen;
-        }
-
-        private static UberButton Uber(string name)
-        {
-            var button = Add<UberButton>(name);
-            Set(button, "button", button.gameObject.AddComponent<Button>());
-            Set(button, "text", Add<TextMeshProUGUI>(name + "Text", button.transform));
-            return button;
-        }
-
-        private static UnityEngine.Rendering.Volume Volume()
-        {
-            var volume = Add<UnityEngine.Rendering.Volume>("Volume");
-            volume.profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
-            volume.profile.components.Add(ScriptableObject.CreateInstance<SCPE.Transition>());
-            volume.profile.components.Add(ScriptableObject.CreateInstance<SCPE.Overlay>());
-            return volume;
-        }
-
-        private static T Asset<T>(string path) where T : ScriptableObject
-        {
-            var asset = ScriptableObject.CreateInstance<T>();
-            EngineLoop.RegisterAsset(path, asset);
-            return asset;
-        }
-
-        private static T Add<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name);
-            if (parent != null)
-            {
-                go.transform.SetParent(parent, false);
-            }
-            return go.AddComponent<T>();
         }
     }
 }

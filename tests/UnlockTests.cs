@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Reflection;
+using GameStart;
 using I2.Loc;
 using NORDEVEX;
 using NORDEVEX.Collector;
-using NORDEVEX.FSM;
 using NORDEVEX.UI;
-using SCPE;
 using TMPro;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using VContainer;
 using Xunit;
@@ -123,30 +120,12 @@ namespace Game.Tests
             return condition;
         }
 
-        private static T Add<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
-
-        private static T Asset<T>(string path) where T : ScriptableObject
-        {
-            var asset = ScriptableObject.CreateInstance<T>();
-            EngineLoop.RegisterAsset(path, asset);
-            return asset;
-        }
-
-        /// <summary>The game scene with the conditions of <paramref name="entries"/>, the managers that send
-        /// the collector its events, and the completed-achievement pop-up.</summary>
+        /// <summary>The start's game scene with the conditions of <paramref name="entries"/> and the
+        /// completed-achievement pop-up.</summary>
         private void LoadGame(params UnlockableEntry[] entries)
         {
-            var config = Asset<GameConfig>("GameConfig");
-            var items = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
-            Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
-            Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN").list = new List<UnlockableEntry>(entries);
-            var enemies = ScriptableObject.CreateInstance<EnemyManifest>();
-            var profile = ScriptableObject.CreateInstance<VolumeProfile>();
-            profile.components.Add(ScriptableObject.CreateInstance<Transition>());
-            profile.components.Add(ScriptableObject.CreateInstance<Overlay>());
-            var theme = ScriptableObject.CreateInstance<ThematicProfile>();
-            theme.floorChances = theme.wallChances = theme.railingChances = theme.colorThemeChances = new List<ThematicChance>();
-            theme.colorData = new List<ThematicColorData> { new ThematicColorData() };
+            var data = GameData.Register();
+            Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN").list = new List<UnlockableEntry>(entries);
             // The pop-up queue is static, kept across scenes: a freshly started game has it empty.
             typeof(CompletedAchievementManager).GetField("displayQueue", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new Queue<ConditionData>());
@@ -166,63 +145,12 @@ namespace Game.Tests
 
             EngineLoop.Load(() =>
             {
-                var volume = Add<Volume>("Volume");
-                volume.profile = profile;
-                var screenEffects = Add<ScreenEffectManager>("ScreenEffectManager");
-                Set(screenEffects, "_targetVolume", volume);
-                Set(screenEffects, "_secondTargetVolume", volume);
-                Set(screenEffects, "effects", new List<ScreenEffectManager.TransitionEffectConfiguration>());
-                var menu = Add<MainMenuManager>("MainMenuManager");
-                Set(menu, "compositionPrefab", EngineLoop.Prefab("Main Menu"));
-                Set(menu, "globalVolume", volume);
-                Set(menu, "mainMenuVolume", volume);
-                Set(menu, "camera", Add<Camera>("Camera"));
-                Set(menu, "_rootTransform", new GameObject("Main Menu Root").transform);
-                var collector = Add<CollectorManager>("CollectorManager");
-                var gameMaster = Add<AutoGameMaster>("AutoGameMaster");
-                var thematic = gameMaster.gameObject.AddComponent<ThematicController>();
-                Set(thematic, "thematicProfile", theme);
-                Set(thematic, "mapMaterial", new Material(Shader.Find("Standard")));
-                Set(Add<GameLifetimeScope>("GameLifetimeScope"), "autoRegisterComponents",
-                    new List<Transform> { screenEffects.transform, menu.transform, collector.transform, gameMaster.transform });
-
-                Set(Add<DataManager>("DataManager"), "enemyManifest", enemies);
-                var stateMachine = Add<GameStateMachine>("GameStateMachine");
-                var level = Add<LevelManager>("LevelManager");
-                Add<MapGenerator>("MapGenerator");
-                Add<SpawnPropManager>("SpawnPropManager");
-                Add<EntityPropProvider>("EntityPropProvider");
-                Add<UIGetInputRewired>("UIGetInputRewired");
-                var spawner = Add<AutoSpawnManager>("AutoSpawnManager");
-                Set(spawner, "indiPrefabs", EngineLoop.Prefab("Spawn Indicator"));
-                Set(spawner, "vfxEliteEnemyPrefab", EngineLoop.Prefab("Elite VFX"));
-                var achievements = Add<CompletedAchievementManager>("CompletedAchievementManager");
+                GameScene.Build(data);
+                var achievements = new GameObject("CompletedAchievementManager").AddComponent<CompletedAchievementManager>();
                 Set(achievements, "completedAchievementPrefab", _popup);
                 Set(achievements, "_rootTransform", new GameObject("Achievement Root").transform);
-
-                var characterManager = Add<CharacterManager>("CharacterManager");
-                Set(characterManager.gameObject.AddComponent<DPSTracker>(), "itemManifest", items);
-                characterManager.gameObject.AddComponent<LifeStealTracker>();
-                Set(characterManager, "tagManifest", ScriptableObject.CreateInstance<TagManifest>());
-                Set(characterManager, "inventoryGrid", Add<InventoryGrid>("Character Inventory Grid"));
-                Set(characterManager, "_aimingMode", ScriptableObject.CreateInstance<IntVariable>());
-                Set(characterManager, "_cameraShake", ScriptableObject.CreateInstance<IntVariable>());
-
-                _game = Add<TAGameManager>("TAGameManager");
-                Set(_game, "selectedDifficulty", ScriptableObject.CreateInstance<DifficultyModifierData>());
-                Set(_game, "defaultHeroData", ScriptableObject.CreateInstance<CharacterData>());
-                Set(_game, "characterManager", characterManager);
-                Set(_game, "levelManager", level);
-                Set(_game, "mainMenuManager", menu);
-                Set(_game, "gameStateMachine", stateMachine);
-                Set(_game, "autoInitializationList", new List<Transform>());
-                Set(_game, "_gameConfig", config);
-                Set(_game, "sceneReadyVariable", ScriptableObject.CreateInstance<BoolVariable>());
-                Set(_game, "i2Loader", EngineLoop.Prefab("I2 Loader"));
-                Set(_game, "_damageNumberScale", ScriptableObject.CreateInstance<FloatVariable>());
-                Set(_game, "levelDataManifest", ScriptableObject.CreateInstance<LevelDataManifest>());
-                Set(_game, "enemyManifest", enemies);
             });
+            _game = Object.FindObjectOfType<TAGameManager>();
             Step();
             _popup = Object.FindObjectOfType<UICompletedAchievement>(true);
         }
