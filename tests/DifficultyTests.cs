@@ -58,13 +58,6 @@ namespace Game.Tests
 
         private static bool Shown(Component component, string part) => Get<Image>(component, part).gameObject.activeSelf;
 
-        private static T UI<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
         private static StartingButton Row(StartingButtonType type, Transform parent)
         {
             var row = UI<StartingButton>(type.ToString(), parent);
@@ -96,40 +89,22 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The start area's services and the starting selection screen as the scene holds it: the
+        /// The home zone's services and the starting selection screen as the scene holds it: the
         /// character's class, weapon, item and difficulty rows, the difficulty panel (a button for each
         /// of the three difficulties, its info panel) and the item panel, closed. The first frame runs.
         /// </summary>
         private void LoadStartingScreen(params InventoryItemData[] items)
         {
-            var config = ScriptableObject.CreateInstance<GameConfig>();
-            Set(config, "armoryManifestMain", _armory);
-            EngineLoop.RegisterAsset("GameConfig", config);
-            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
-            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", ScriptableObject.CreateInstance<ConditionManifest>());
             var difficulties = ScriptableObject.CreateInstance<DifficultyManifest>();
             difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = _difficulties });
             var itemManifest = ScriptableObject.CreateInstance<InventoryItemManifest>();
             itemManifest.items.AddRange(items);
-            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
-            sounds.sounds = new List<GameSoundElement>();
-            sounds.soundVariants = new List<GameSoundVariantElements>();
             var line = EngineLoop.Prefab("Line");
             line.AddComponent<TextMeshProUGUI>();
 
-            EngineLoop.Load(() =>
+            LoadHomeZone(game =>
             {
-                var collector = new GameObject("CollectorManager").AddComponent<CollectorManager>();
-                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform> { collector.transform });
-                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
-                var game = new GameObject("TAGameManager").AddComponent<TAGameManager>();
-                Set(game, "_gameConfig", config);
                 Set(game, "selectedDifficulty", _difficulties[0]);
-                game.enabled = false; // the run's frame loop is not part of this screen
-                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
-                new GameObject("CursorManager").AddComponent<CursorManager>().enabled = false; // the mouse's mode throughout
-                new GameObject("UIGetInputRewired").AddComponent<UIGetInputRewired>();
-
                 var screen = new GameObject("StartingSelection", typeof(RectTransform));
                 _selection = screen.AddComponent<UIStartingSelection>();
                 var controller = screen.AddComponent<UIStartingSelectionController>();
@@ -171,6 +146,42 @@ namespace Game.Tests
                 Set(tooltip, "canvasGroup", tooltipGroup);
                 Set(itemPanel, "tooltip", tooltip);
                 Set(_selection, "_uiStartingItemPanel", itemPanel);
+            }, _armory);
+        }
+
+        /// <summary>
+        /// The home zone's services as its scene holds them: the collector in the scope, the data and game
+        /// managers (the run's frame loop off), the sound and cursor managers (the mouse's mode throughout) and
+        /// the UI input; the game config (<paramref name="config"/> or a new one) with the armory manifest, and
+        /// the unlock conditions of <paramref name="entries"/>. <paramref name="scene"/> adds the screen. The
+        /// first frame runs.
+        /// </summary>
+        internal static void LoadHomeZone(System.Action<TAGameManager> scene, ArmoryRoomItemManifest armory = null, GameConfig config = null,
+            params UnlockableEntry[] entries)
+        {
+            config ??= ScriptableObject.CreateInstance<GameConfig>();
+            Set(config, "armoryManifestMain", armory ?? ScriptableObject.CreateInstance<ArmoryRoomItemManifest>());
+            EngineLoop.RegisterAsset("GameConfig", config);
+            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
+            var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
+            conditions.list = entries.ToList();
+            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
+            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
+            sounds.sounds = new List<GameSoundElement>();
+            sounds.soundVariants = new List<GameSoundVariantElements>();
+
+            EngineLoop.Load(() =>
+            {
+                var collector = new GameObject("CollectorManager").AddComponent<CollectorManager>();
+                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform> { collector.transform });
+                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
+                var game = new GameObject("TAGameManager").AddComponent<TAGameManager>();
+                Set(game, "_gameConfig", config);
+                game.enabled = false; // the run's frame loop is not part of these screens
+                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
+                new GameObject("CursorManager").AddComponent<CursorManager>().enabled = false; // the mouse's mode throughout
+                new GameObject("UIGetInputRewired").AddComponent<UIGetInputRewired>();
+                scene(game);
             });
             Step();
         }

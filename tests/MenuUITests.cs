@@ -10,13 +10,6 @@ namespace Game.Tests
 {
     public class MenuUITests : EngineTest
     {
-        private static T UI<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
         [Fact]
         public void PageShowsOneBasedNumbersAndDisablesTheArrowAtEachEnd()
         {

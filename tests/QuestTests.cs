@@ -46,13 +46,6 @@ namespace Game.Tests
             return condition;
         }
 
-        private static T UI<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
         /// <summary>
         /// The home zone's services and the quest board, with its category tabs (All, Characters,
         /// Artifacts, General, All), a grid four slots wide and one row high, and the detail panel; the
@@ -60,17 +53,6 @@ namespace Game.Tests
         /// </summary>
         private void LoadQuestBoard(params UnlockableEntry[] entries)
         {
-            var config = ScriptableObject.CreateInstance<GameConfig>();
-            Set(config, "armoryManifestMain", ScriptableObject.CreateInstance<ArmoryRoomItemManifest>());
-            EngineLoop.RegisterAsset("GameConfig", config);
-            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
-            var conditions = ScriptableObject.CreateInstance<ConditionManifest>();
-            conditions.list = entries.ToList();
-            EngineLoop.RegisterAsset("Manifests/ConditionManifest_MAIN", conditions);
-            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
-            sounds.sounds = new List<GameSoundElement>();
-            sounds.soundVariants = new List<GameSoundVariantElements>();
-
             var slot = EngineLoop.Prefab("QuestItem");
             slot.AddComponent<RectTransform>();
             var item = slot.AddComponent<UIQuestItem>();
@@ -89,17 +71,8 @@ namespace Game.Tests
             Set(progress, "fillProgressQuest", UI<Image>("Fill", row.transform));
             Set(progress, "_layoutElement", row.AddComponent<LayoutElement>());
 
-            EngineLoop.Load(() =>
+            DifficultyTests.LoadHomeZone(_ =>
             {
-                var collector = new GameObject("CollectorManager").AddComponent<CollectorManager>();
-                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform> { collector.transform });
-                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
-                var game = new GameObject("TAGameManager").AddComponent<TAGameManager>();
-                Set(game, "_gameConfig", config);
-                game.enabled = false; // the run's frame loop is not part of the board
-                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
-                new GameObject("CursorManager").AddComponent<CursorManager>().enabled = false; // the mouse's mode throughout
-                new GameObject("UIGetInputRewired").AddComponent<UIGetInputRewired>();
                 new GameObject("LevelManager").AddComponent<LevelManager>().enabled = false; // the floors' events the collector listens to
 
                 var board = new GameObject("Quest", typeof(RectTransform));
@@ -152,8 +125,7 @@ namespace Game.Tests
                 Set(_detail, "uiProgressQuestContain", UI<VerticalLayoutGroup>("Progress", _detail.transform).transform);
                 Set(_detail, "styleManifest", ScriptableObject.CreateInstance<UITooltipStyleManifest>());
                 Set(_quests, "uiInforQuest", _detail);
-            });
-            Step();
+            }, entries: entries);
             _quests.ShowAnimated(false);
             Step();
         }

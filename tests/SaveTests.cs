@@ -16,13 +16,6 @@ namespace Game.Tests
     {
         private Transform _menu;
 
-        private static T UI<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
         /// <summary>
         /// A start of the game: its data assets, then the scene's scope, data manager, sound, music and
         /// language managers, and the settings menu (closed) with the rows that <paramref name="rows"/>

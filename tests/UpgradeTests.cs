@@ -26,15 +26,8 @@ namespace Game.Tests
             return passive;
         }
 
-        private static T UI<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
         /// <summary>
-        /// The home zone's services (scope, data manager, game manager, sound and cursor managers) and the upgrade
+        /// The home zone's services (DifficultyTests.LoadHomeZone) and the upgrade
         /// screen with its row prefab, as the scene holds them; the screen is then opened.
         /// </summary>
         private static UIUpgradeCharacter LoadUpgradeScreen(float refundPrice, params PassiveData[] passives)
@@ -43,12 +36,7 @@ namespace Game.Tests
             config.pricePassiveRefund = refundPrice;
             var manifest = ScriptableObject.CreateInstance<PassiveDataManifest>();
             manifest.list = passives.ToList();
-            EngineLoop.RegisterAsset("GameConfig", config);
             EngineLoop.RegisterAsset("Manifests/PassiveDataManifest", manifest);
-            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
-            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
-            sounds.sounds = new List<GameSoundElement>();
-            sounds.soundVariants = new List<GameSoundVariantElements>();
 
             var pipPrefab = EngineLoop.Prefab("Pip");
             Set(pipPrefab.AddComponent<UIUpgradeLevel>(), "background", UI<Image>("On", pipPrefab.transform));
@@ -66,14 +54,8 @@ namespace Game.Tests
             Set(row, "feedbackUpgradeButton", UI<MMFeedbacks>("UpgradeFeedback", rowPrefab.transform));
 
             UIUpgradeCharacter screen = null;
-            EngineLoop.Load(() =>
+            DifficultyTests.LoadHomeZone(_ =>
             {
-                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform>());
-                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
-                Set(new GameObject("TAGameManager").AddComponent<TAGameManager>(), "_gameConfig", config);
-                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
-                new GameObject("CursorManager").AddComponent<CursorManager>();
-
                 var go = new GameObject("UpgradeCharacter", typeof(RectTransform), typeof(CanvasGroup));
                 screen = go.AddComponent<UIUpgradeCharacter>();
                 var root = UI<RectTransform>("Root", go.transform);
@@ -96,8 +78,7 @@ namespace Game.Tests
                 Set(screen, "buttonRefund", refund);
                 Set(screen, "textPrice", UI<TextMeshProUGUI>("RefundPrice", refund.transform));
                 Set(screen, "iconPrice", UI<Image>("RefundIcon", refund.transform));
-            });
-            Step();
+            }, config: config);
             screen.ShowAnimated(false);
             Step();
             return screen;
