@@ -129,12 +129,7 @@ namespace Game.Tests
             body.sharedMaterial = new Material((Shader)null);
             body.transform.SetParent(model.transform);
             new GameObject("HeadLookUp").transform.SetParent(model.transform);
-            Curves(model.AddComponent<PointContainer>());
-            model.AddComponent<FinalBossMountingManager>();
-            var anchors = Curves(model.AddComponent<FinalBossAnchoringManager>());
-            var profile = ScriptableObject.CreateInstance<AnchorProfile>();
-            profile.layers.Add(new AnchorProfile.AnchorLayer());
-            Set(anchors, "anchorProfile", profile);
+            var anchors = Anchors<FinalBossMountingManager, FinalBossAnchoringManager>(model);
             foreach (var field in new[] { "containerTransform", "persistentContainerTransform", "anchorsTopContainerTransform", "anchorsForwardContainerTransform" })
             {
                 var container = new GameObject(field).transform;

@@ -37,12 +37,7 @@ namespace Game.Tests
             var heroPrefab = EngineLoop.Prefab("Hero");
             heroPrefab.AddComponent<Hero>();
             heroPrefab.AddComponent<HeroMovement>();
-            Curves(heroPrefab.AddComponent<PointContainer>());
-            heroPrefab.AddComponent<MountingManager>();
-            var anchors = Curves(heroPrefab.AddComponent<AnchoringManager>());
-            var anchorProfile = ScriptableObject.CreateInstance<AnchorProfile>();
-            anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
-            Set(anchors, "anchorProfile", anchorProfile);
+            var anchors = Anchors<MountingManager, AnchoringManager>(heroPrefab);
             Set(anchors, "containerTransform", heroPrefab.transform);
             new GameObject("point_0").transform.SetParent(heroPrefab.transform); // a weapon's anchor point
             var ring = EngineLoop.Prefab("RingController");
@@ -146,6 +141,18 @@ namespace Game.Tests
             CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().ChangeState(MasterGameState.InGame);
             Step();
             return character;
+        }
+
+        /// <summary>The model's mounting points and its weapon anchors (one layer of them), their curves and settings set.</summary>
+        internal static TAnchors Anchors<TMounting, TAnchors>(GameObject model) where TMounting : MountingManager where TAnchors : AnchoringManager
+        {
+            Curves(model.AddComponent<PointContainer>());
+            model.AddComponent<TMounting>();
+            var anchors = Curves(model.AddComponent<TAnchors>());
+            var profile = ScriptableObject.CreateInstance<AnchorProfile>();
+            profile.layers.Add(new AnchorProfile.AnchorLayer());
+            Set(anchors, "anchorProfile", profile);
+            return anchors;
         }
 
         /// <summary>The component's curves and settings groups as the inspector has them: never null.</summary>

@@ -4,7 +4,6 @@ using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using Rewired;
 using UnityEngine;
-using VContainer;
 using Xunit;
 
 namespace Game.Tests
@@ -123,7 +122,7 @@ namespace Game.Tests
         }
 
         /// <summary>Stands in for the opening of a run: StartRun first puts the game in its InGame phase (the floor
-        /// itself needs the hero and a generated map, which this scene does not hold).</summary>
+        /// itself needs the hero loaded and a generated map, which these tests leave out).</summary>
         private void EnterRun(int floor)
         {
             CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().ChangeState(MasterGameState.InGame);

@@ -8,7 +8,6 @@ using NORDEVEX.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VContainer;
 using Xunit;
 
 namespace Game.Tests

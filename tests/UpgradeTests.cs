@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
 using MoreMountains.Feedbacks;
