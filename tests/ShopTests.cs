@@ -24,7 +24,6 @@ namespace Game.Tests
         private UIShopPresenter _presenter;
         private InventoryGrid _grid;
         private UberButton _rollButton;
-        private Button _nextLevelButton;
 
         private ItemRarityTable Table => _manifest.itemRarityTable;
         private List<UIShopItem3D> Offers => _presenter.Items3D;
@@ -296,79 +295,95 @@ namespace Game.Tests
         /// </summary>
         private void OpenShop()
         {
-            BuildScene();
-            Step();
-            DataManager.Instance.SelectedCharacter = _character;
-            _gameManager.ReloadCharacter(true);
-            _gameManager.StartRun();
-            WaitForShop();
-        }
-
-        /// <summary>
-        /// Leaves the shop by its next-level button; the next floor is cleared at once too.
-        /// </summary>
-        private void NextFloor()
-        {
-            _nextLevelButton.onClick.Invoke();
-            for (int i = 0; i < 600 && _screen.gameObject.activeSelf; i++)
-            {
-                Step();
-            }
-            WaitForShop();
-        }
-
-        /// <summary>
-        /// Runs frames until the floor-clear routine has shown the shop, then one more for its offers' Start.
-        /// </summary>
-        private void WaitForShop()
-        {
-            for (int i = 0; i < 600 && !(_screen.gameObject.activeSelf && _screen.InventoryState == InventoryState.Active); i++)
-            {
-                Step();
-            }
-            Assert.Equal(InventoryState.Active, _screen.InventoryState);
-            Step();
-        }
-
-        /// <summary>
-        /// The start's game scene, with the shop's offer prefab and its five offer spots in three groups
-        /// beside the chest, the layout that places them, and the grid's 3D item prefab.
-        /// </summary>
-        private void BuildScene()
-        {
-            EngineLoop.Load(() =>
-            {
-                GameScene.Build(_data);
-                var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
-                var definition = new ResolutionDefinition { shopRatioScale = 0f };
-                var groups = new List<PositionShop3DData>();
-                var spots = new List<PositionShop3DData>();
-                for (int i = 0; i < 5; i++)
-                {
-                    if (i < 3)
-                    {
-                        groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
-                        definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
-                    }
-                    spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
-                    definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
-                }
-                Set(positions, "_groupContainerSpawnPosition", groups);
-                Set(positions, "_listSpawnItem3DPosition", spots);
-                Set(_data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
-                _screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
-                _presenter = Get<UIShopPresenter>(_screen, "shopPresenter");
-                Set(_presenter, "item3DPrefab", ShopItemPrefab());
-                var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
-                Set(placed, "mode", GridPlacedItemMode.ThreeD);
-                Set(Get<InventoryGrid>(_screen, "characterInventoryGrid"), "placedItemPrefab", placed);
-            });
+            _screen = OpenShop(_data, ShopSpots);
+            _presenter = Get<UIShopPresenter>(_screen, "shopPresenter");
             _gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
             _characterManager = UnityEngine.Object.FindObjectOfType<CharacterManager>();
             _levelManager = UnityEngine.Object.FindObjectOfType<LevelManager>();
             _grid = Get<InventoryGrid>(_screen, "characterInventoryGrid");
             _rollButton = Get<UberButton>(_screen, "btnRoll");
-            _nextLevelButton = Get<Button>(_screen, "btnNextLevel");
+        }
+
+        private void NextFloor() => NextFloor(_screen);
+
+        /// <summary>
+        /// The start's game scene with the grid's 3D item prefab and the given additions; then the
+        /// data's hero is picked (after <paramref name="beforeRun"/>) and the run started. Its first
+        /// floor has no enemies, so it is cleared at once and the inventory screen opens on the shop.
+        /// </summary>
+        internal static UIInventoryManagementScreen OpenShop(GameData data, Action scene = null, Action<TAGameManager> beforeRun = null)
+        {
+            UIInventoryManagementScreen screen = null;
+            EngineLoop.Load(() =>
+            {
+                GameScene.Build(data);
+                screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
+                var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
+                Set(placed, "mode", GridPlacedItemMode.ThreeD);
+                Set(Get<InventoryGrid>(screen, "characterInventoryGrid"), "placedItemPrefab", placed);
+                scene?.Invoke();
+            });
+            Step();
+            var game = UnityEngine.Object.FindObjectOfType<TAGameManager>();
+            beforeRun?.Invoke(game);
+            DataManager.Instance.SelectedCharacter = data.character;
+            game.ReloadCharacter(true);
+            game.StartRun();
+            WaitForShop(screen);
+            return screen;
+        }
+
+        /// <summary>
+        /// Leaves the shop by its next-level button; the next floor is cleared at once too.
+        /// </summary>
+        internal static void NextFloor(UIInventoryManagementScreen screen)
+        {
+            Get<Button>(screen, "btnNextLevel").onClick.Invoke();
+            for (int i = 0; i < 600 && screen.gameObject.activeSelf; i++)
+            {
+                Step();
+            }
+            WaitForShop(screen);
+        }
+
+        /// <summary>
+        /// Runs frames until the floor-clear routine has shown the shop, then one more for its offers' Start.
+        /// </summary>
+        private static void WaitForShop(UIInventoryManagementScreen screen)
+        {
+            for (int i = 0; i < 600 && !(screen.gameObject.activeSelf && screen.InventoryState == InventoryState.Active); i++)
+            {
+                Step();
+            }
+            Assert.Equal(InventoryState.Active, screen.InventoryState);
+            Step();
+        }
+
+        /// <summary>
+        /// The shop's offer prefab and its five offer spots in three groups beside the chest, and the
+        /// layout that places them.
+        /// </summary>
+        private void ShopSpots()
+        {
+            var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
+            var definition = new ResolutionDefinition { shopRatioScale = 0f };
+            var groups = new List<PositionShop3DData>();
+            var spots = new List<PositionShop3DData>();
+            for (int i = 0; i < 5; i++)
+            {
+                if (i < 3)
+                {
+                    groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
+                    definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
+                }
+                spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
+                definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
+            }
+            Set(positions, "_groupContainerSpawnPosition", groups);
+            Set(positions, "_listSpawnItem3DPosition", spots);
+            Set(_data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
+            var screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
+            Set(Get<UIShopPresenter>(screen, "shopPresenter"), "item3DPrefab", ShopItemPrefab());
         }
 
         /// <summary>
