@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameStart;
@@ -218,7 +219,7 @@ namespace Game.Tests
         private UIInventoryTemporaryItem Waiting(int index) => _temporary.TemporaryPositionData[index].item?.GetComponent<UIInventoryTemporaryItem>();
 
         /// <summary>The entries of the item's context menu, as its tooltip builds them.</summary>
-        private static System.Collections.Generic.List<UIButon> Menu(object item)
+        private static List<UIButon> Menu(object item)
         {
             var builder = new TooltipBuilder(null, null);
             MethodInfo build = null;
