@@ -1,0 +1,359 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using GameStart;
+using I2.Loc;
+using MoreMountains.Tools;
+using NORDEVEX;
+using NORDEVEX.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static GameStart.GameScenes;
+
+namespace Game.Tests
+{
+    public class ArmoryTests : EngineTest
+    {
+        private const ItemID Free = ItemID.RandomMainWeapon;
+
+        private readonly List<ArmoryRoomItemData> _lockItems = new List<ArmoryRoomItemData>();
+        private readonly List<ItemID> _items = new List<ItemID>();
+        private readonly ItemTag _tag = ScriptableObject.CreateInstance<ItemTag>();
+        private UIArmoryRoomManagementScreen _screen;
+        private ArmoryShopGrid _grid;
+        private UIPage _page;
+        private RectTransform _requirement;
+        private TextMeshProUGUI _hudMaterial1;
+        private TextMeshProUGUI _price1;
+
+        private static DataManager Data => DataManager.Instance;
+        private ArmoryItemRoundButton Round => _screen.ArmoryItemRoundButton;
+        private IEnumerable<ItemID> Shown => _grid.CurrentArmoryGridItem.Select(p => p.ItemData.ItemID).OrderBy(id => id);
+
+        /// <summary>An item of the catalogue; locked in the armory, at a price and on a condition, when a requirement is given.</summary>
+        private void Catalogue(ItemID id, Requirement requirement = null)
+        {
+            _items.Add(id);
+            if (requirement != null)
+            {
+                _lockItems.Add(new ArmoryRoomItemData { itemID = id, requirement = requirement });
+            }
+        }
+
+        private static Requirement Price(int material1, int material2 = 0, ConditionUnlock condition = ConditionUnlock.NoUnlock, int number = 0, ItemTag tag = null, string message = null)
+        {
+            return new Requirement
+            {
+                material1 = material1,
+                material2 = material2,
+                conditionUnlockItem = new ConditionUnlockItem { conditionUnlock = condition, number = number, itemTag = tag, description = message }
+            };
+        }
+
+        /// <summary>
+        /// The game started (the start's game scene, its armory screen with the parts the start leaves
+        /// out: the grid's cells, the tooltip, the pages, the HUD, and the armory room with its table and
+        /// chest), the player in the start area with a character and the materials given. A second call is a new start
+        /// of the game, reading what the first one saved.
+        /// </summary>
+        private void StartGame(int width = 3, int height = 2, int material1 = 0, int material2 = 0)
+        {
+            var data = GameData.Register();
+            data.gameConfig.ArmoryManifest.lockItems.AddRange(_lockItems);
+            foreach (var id in _items)
+            {
+                var item = CharacterStatTests.Item<InventoryItemData>();
+                Set(item, "itemID", id);
+                item.name = item.itemName = id.ToString();
+                item.tags.Add(_tag);
+                GameData.Mesh("Model", item.gridPrefab.transform);
+                data.itemManifest.items.Add(item);
+            }
+            var terms = new LanguageSourceData();
+            terms.languages.Add("English");
+            terms.terms.Add(new TermData { Term = "UI_Armory_Room_List_Item_UnLock", Languages = new[] { "Unlocked {0}" } });
+            LocalizationManager.AddSource(terms);
+            EngineLoop.RegisterAsset("Manifests/TooltipStyleManifest", Asset<UITooltipStyleManifest>(style =>
+            {
+                foreach (var lineStyle in new[] { UILineStyle.Title, UILineStyle.Subtitle, UILineStyle.RequirementUnlock, UILineStyle.RequirementUnlockDescription })
+                {
+                    var line = Prefab<TextMeshProUGUI>("Line " + lineStyle);
+                    AddTo<Localize>(line.gameObject);
+                    style.styleInfos.Add(new UITooltipStyleManifest.StyleInfo { lineStyle = lineStyle, linePrefab = line.gameObject });
+                }
+            }));
+
+            EngineLoop.Load(() =>
+            {
+                GameScene.Build(data);
+                CompleteArmory(width, height);
+            });
+            Step();
+            if (material1 + material2 > 0)
+            {
+                Data.AddMaterial(material1, material2);
+            }
+            Object.FindObjectOfType<MainMenuManager>().StartGame();
+            Step(30);
+            // The character picked in the start area, as its character select does.
+            Data.SelectedCharacter = data.character;
+            TAGameManager.Instance.ReloadCharacter(true);
+            Step();
+        }
+
+        private void CompleteArmory(int width, int height)
+        {
+            var canvas = Object.FindObjectOfType<Canvas>();
+            _screen = Object.FindObjectOfType<UIArmoryRoomManagementScreen>();
+            _grid = Object.FindObjectOfType<ArmoryShopGrid>();
+            var cell = Prefab<ArmoryGridSlotView>("Armory Cell");
+            cell.Set("backgroundTransform", GameData.Mesh("Background", cell).transform);
+            _grid.Set("gridWidth", width).Set("gridHeight", height).Set("cellSize", 1f)
+                .Set("cellPrefab", cell.gameObject)
+                .Set("placedItemPrefab", Prefab<ArmoryPlaceItem>("Armory Item").Set("mode", GridPlacedItemMode.ThreeD))
+                .Set("backgroundContainerTransform", new GameObject("Armory Cells").transform);
+            _grid.ArmoryShopHighlighter.Set("renderMaterial", GameData.Material());
+
+            // The tooltip: its lines, its description and its requirement panel.
+            var info = Add<UIArmoryItemInfo>("UI Armory Item Info", Add<RectTransform>("Armory Tooltip", canvas));
+            var bonus = Add<UIInforBounsPanel>("Bonus Panel", info);
+            bonus.Set("canvasGroup", AddTo<CanvasGroup>(bonus.gameObject));
+            _requirement = Add<RectTransform>("Requirement", info);
+            info.Set("contentTransform", Add<RectTransform>("Content", info))
+                .Set("rectInforBonusPanel", bonus.GetComponent<RectTransform>())
+                .Set("canvasGroup", AddTo<CanvasGroup>(info.gameObject))
+                .Set("descriptionItem", Add<RectTransform>("Description", info))
+                .Set("div", Add<RectTransform>("Div", info).gameObject)
+                .Set("customTooltip", Add<RectTransform>("Custom", info))
+                .Set("requirementUnlock", _requirement)
+                .Set("requirementUnlockDiv", Add<RectTransform>("Requirement Div", info).gameObject);
+
+            _page = Add<UIPage>("Page", _screen);
+            _page.Set("btnLeft", Add<Button>("Left", _page)).Set("btnRight", Add<Button>("Right", _page))
+                .Set("maxNumberPage", Add<TextMeshProUGUI>("Pages", _page)).Set("currentNumberPage", Add<TextMeshProUGUI>("Current", _page));
+            _price1 = Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 1", Round));
+            Round.Set("metaCurrency1", _price1).Set("metaCurrency2", Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 2", Round)));
+            _screen.Set("uiArmoryItemInfo", info)
+                .Set("_page", _page)
+                .Set("_changeTypeItemList", Add<UIChangeTypeItemList>("Item Lists", _screen))
+                .Set("currentNumberItemUnlocked", Add<TextMeshProUGUI>("Unlocked Count", _screen))
+                .Set("vfxTrailItemMoveToChestPrefab", Prefab<TrailsFX.TrailEffect>("Item Trail"))
+                .Set("armoryPreviewItem", new ArmoryPreviewItemData
+                {
+                    speedItemDynamic = 1f, animationScale = 0.1f, animationItemDynamic = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f))
+                })
+                .Set("durationShakeChest", 0.2f).Set("durationJump", 0.2f).Set("durationOpenChest", 0.3f)
+                .Set("durationCloseChest", 0.3f).Set("durationMoveItemToChest", 0.3f);
+
+            // The HUD with the meta currencies.
+            var hud = Add<UIHUD>("HUD", canvas);
+            var difficulty = Add<HUDUIDifficulty>("Difficulty", hud);
+            difficulty.Set("canvasGroup", AddTo<CanvasGroup>(difficulty.gameObject))
+                .Set("imageIcon", Add<Image>("Icon", difficulty)).Set("textDiff", Add<TextMeshProUGUI>("Text", difficulty));
+            var currencies = Add<UIMetaCurrency>("Meta Currency", hud);
+            _hudMaterial1 = Add<TextMeshProUGUI>("Material 1", currencies);
+            currencies.Set("canvasGroup", AddTo<CanvasGroup>(currencies.gameObject))
+                .Set("txtMetaCurrency1", _hudMaterial1).Set("txtMetaCurrency2", Add<TextMeshProUGUI>("Material 2", currencies));
+            hud.Set("canvasGroup", AddTo<CanvasGroup>(hud.gameObject)).Set("difficulty", difficulty).Set("metaCurrency", currencies);
+
+            // The armory room: its table with the shop's view, the chest, the table's prompt and back button.
+            var room = Prefab<ViewArmoryController>("Armory Room");
+            var prompt = Add<UITextArmoryRoomV2>("Table Prompt", Add<Canvas>("Room Canvas", room));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            room.Set("shopItemPosition", Add<Transform>("Shop Item Position", room))
+                .Set("chest", GameData.Mesh("Chest", room))
+                .Set("chestVFX", Add<Transform>("Chest VFX", room).gameObject)
+                .Set("viewArmoryV2", prompt)
+                .Set("meshFilter", GameData.Mesh("Table", room).GetComponent<MeshFilter>())
+                .Set("btnBack", Add<Button>("Back", prompt))
+                .Set("follower", Add<Transform>("Follower", room))
+                .Set("targetFollower", Add<Transform>("Table View", room))
+                .Set("startCamPos", Add<Transform>("Camera Start", room))
+                .Set("heroPos", Add<Transform>("Hero At Table", room));
+            Object.FindObjectOfType<StartAreaManager>().Set("armoryRoomPrefab", room.gameObject);
+        }
+
+        /// <summary>The hero goes through the armory's gate, then up to its table, which opens the shop.</summary>
+        private static void OpenArmory()
+        {
+            MMGameEvent.Trigger("EnterGateArmoryRoom");
+            Step(60);
+            MMGameEvent.Trigger("ViewArmory");
+            Step(2);
+        }
+
+        private ArmoryPlaceItem OnGrid(ItemID id) => _grid.CurrentArmoryGridItem.Single(p => p.ItemData.ItemID == id);
+
+        /// <summary>The pointer over the item on the table: the engine sends the mouse message to its model.</summary>
+        private void Mouse(ItemID id, string message)
+        {
+            var model = OnGrid(id).GetComponentInChildren<ArmoryGridItemController>();
+            typeof(ArmoryGridItemController).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, null);
+        }
+
+        /// <summary>The player points at the item and clicks it, which pins its tooltip and shows its preview.</summary>
+        private void Click(ItemID id)
+        {
+            Mouse(id, "OnMouseEnter");
+            Mouse(id, "OnMouseDown");
+            Step(30);
+        }
+
+        /// <summary>The player presses the unlock button under the tooltip.</summary>
+        private void PressUnlock()
+        {
+            Round.Button.onClick.Invoke();
+            Step(90);
+        }
+
+        /// <summary>The item's model on the table wears the lock material.</summary>
+        private bool WearsLock(ItemID id)
+        {
+            var item = OnGrid(id);
+            return item.GetComponentInChildren<MeshRenderer>().sharedMaterial == item.ArmoryShopItemData.lockMaterial;
+        }
+
+        [Fact]
+        public void AnItemBoughtWithEnoughMaterialIsUnlockedPaidForSavedAndThenShownAmongTheUnlocked()
+        {
+            Catalogue(Free);
+            Catalogue(ItemID.WarriDumb, Price(30, 2));
+            Catalogue(ItemID.ItemNil, Price(100));
+            StartGame(material1: 50, material2: 5);
+            OpenArmory();
+
+            Assert.True(_screen.gameObject.activeSelf);
+            Assert.Equal(new[] { ItemID.ItemNil, ItemID.WarriDumb }, Shown);
+            Click(ItemID.WarriDumb);
+            Assert.True(Round.gameObject.activeInHierarchy);
+            Assert.Equal("30", _price1.text);
+            PressUnlock();
+
+            Assert.True(Data.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.Equal((20, 3), (Data.GlobalGameData.material1, Data.GlobalGameData.material2));
+            Assert.Equal("20", _hudMaterial1.text);
+            Assert.Equal(new[] { ItemID.ItemNil }, Shown);
+            Assert.False(Round.gameObject.activeSelf);
+
+            // The table's back button closes the shop; back at the table, the unlocked list holds it
+            // beside the item never locked.
+            Get<Button>(Object.FindObjectOfType<ViewArmoryController>(), "btnBack").onClick.Invoke();
+            Step(2);
+            Assert.False(_screen.gameObject.activeSelf);
+            MMGameEvent.Trigger("ViewArmory");
+            Step(2);
+            Assert.Equal(new[] { ItemID.ItemNil }, Shown);
+            Get<Button>(_screen, "showItemUnlockedButton").onClick.Invoke();
+            Step();
+            Assert.Equal(new[] { ItemID.WarriDumb, Free }, Shown);
+            Assert.Equal("Unlocked 2", Get<TextMeshProUGUI>(_screen, "currentNumberItemUnlocked").text);
+
+            // The next start of the game reads it back from the save.
+            EngineLoop.Reset();
+            StartGame();
+            Assert.True(Data.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.False(Data.IsItemUnlocked(ItemID.ItemNil));
+            Assert.Equal((20, 3), (Data.GlobalGameData.material1, Data.GlobalGameData.material2));
+            OpenArmory();
+            Assert.Equal(new[] { ItemID.ItemNil }, Shown);
+        }
+    
+        [Theory]
+        [InlineData(29, 2)]
+        [InlineData(30, 1)]
+        public void APurchaseShortOfEitherMaterialIsRefusedAndTakesNothing(int material1, int material2)
+        {
+            Catalogue(ItemID.WarriDumb, Price(30, 2));
+            StartGame(material1: material1, material2: material2);
+            OpenArmory();
+
+            Assert.True(WearsLock(ItemID.WarriDumb));
+            Click(ItemID.WarriDumb);
+            PressUnlock();
+
+            Assert.False(Data.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.Equal((material1, material2), (Data.GlobalGameData.material1, Data.GlobalGameData.material2));
+            Assert.Equal(new[] { ItemID.WarriDumb }, Shown);
+            Assert.True(Round.gameObject.activeInHierarchy);
+
+            // Once the material is there, the item shows its own look and the same button buys it.
+            Data.AddMaterial(30 - material1, 2 - material2);
+            Assert.False(WearsLock(ItemID.WarriDumb));
+            PressUnlock();
+            Assert.True(Data.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.Equal((0, 0), (Data.GlobalGameData.material1, Data.GlobalGameData.material2));
+        }
+
+        /// <summary>
+        /// Items A and B carry the condition; the item never locked and the one bought between them
+        /// (all share a tag) are what the counts can see.
+        /// </summary>
+        [Theory]
+        [InlineData(ConditionUnlock.UnlockItemRequire, 2, true)]
+        [InlineData(ConditionUnlock.UnlockItemRequireWithTag, 1, true)]
+        [InlineData(ConditionUnlock.ImportUnlockCondition, 0, false)]
+        [InlineData(ConditionUnlock.CustomMessage, 0, false)]
+        public void AnItemWhoseConditionIsNotMetWearsTheLockAndIsRefusedUntilItIsMet(ConditionUnlock condition, int number, bool metByOnePurchase)
+        {
+            Catalogue(Free);
+            Catalogue(ItemID.ItemNil, Price(10));
+            Catalogue(ItemID.WarriDumb, Price(10, 0, condition, number, _tag, "Win a run"));
+            Catalogue(ItemID.UniqueWarriDumb, Price(10, 0, condition, number, _tag, "Win a run"));
+            StartGame(material1: 100);
+            OpenArmory();
+
+            Assert.True(WearsLock(ItemID.WarriDumb));
+            Click(ItemID.WarriDumb);
+            var requirement = string.Join("|", _requirement.GetComponentsInChildren<TextMeshProUGUI>().Select(text => text.text));
+            Assert.Contains(condition == ConditionUnlock.CustomMessage ? "Win a run" : "[COND_REQUIREMENT_" + condition.ToString().ToUpper() + "]", requirement);
+            PressUnlock();
+            Assert.False(Data.IsItemUnlocked(ItemID.WarriDumb));
+            Assert.Equal(100, Data.GlobalGameData.material1);
+
+            Click(ItemID.ItemNil);
+            PressUnlock();
+            Assert.True(Data.IsItemUnlocked(ItemID.ItemNil));
+
+            Assert.Equal(!metByOnePurchase, WearsLock(ItemID.UniqueWarriDumb));
+            Click(ItemID.UniqueWarriDumb);
+            PressUnlock();
+            Assert.Equal(metByOnePurchase, Data.IsItemUnlocked(ItemID.UniqueWarriDumb));
+            Assert.Equal(metByOnePurchase ? 80 : 90, Data.GlobalGameData.material1);
+        }
+
+        [Fact]
+        public void TheLockedItemsArePagedByWhatTheGridHoldsAndABoughtOneLeavesItsPage()
+        {
+            var ids = new[] { ItemID.Test, ItemID.ItemNil, ItemID.WarriDumb, ItemID.UniqueWarriDumb, ItemID.TimeToTakeRest };
+            foreach (var id in ids)
+            {
+                Catalogue(id, Price(0));
+            }
+            StartGame(width: 2, height: 2);
+            OpenArmory();
+            var current = Get<TextMeshProUGUI>(_page, "currentNumberPage");
+
+            // Packed from the end of the list: the last four fill the first page's four cells.
+            Assert.Equal(ids.Skip(1), Shown);
+            Assert.Equal(("1", "2"), (current.text, Get<TextMeshProUGUI>(_page, "maxNumberPage").text));
+            Assert.Equal((false, true), (_page.BtnLeft.interactable, _page.BtnRight.interactable));
+            _page.BtnRight.onClick.Invoke();
+            Step();
+            Assert.Equal(new[] { ItemID.Test }, Shown);
+            Assert.Equal("2", current.text);
+            Assert.Equal((true, false), (_page.BtnLeft.interactable, _page.BtnRight.interactable));
+
+            _page.BtnLeft.onClick.Invoke();
+            Step();
+            Click(ItemID.WarriDumb);
+            PressUnlock();
+            _page.BtnRight.onClick.Invoke();
+            Step();
+            _page.BtnLeft.onClick.Invoke();
+            Step();
+            Assert.Equal(new[] { ItemID.ItemNil, ItemID.UniqueWarriDumb, ItemID.TimeToTakeRest }, Shown);
+        }
+    }
+}
