@@ -172,14 +172,39 @@ namespace Game.Tests
                 .Set("targetFollower", Add<Transform>("Table View", room))
                 .Set("startCamPos", Add<Transform>("Camera Start", room))
                 .Set("heroPos", Add<Transform>("Hero At Table", room));
-            Object.FindObjectOfType<StartAreaManager>().Set("armoryRoomPrefab", room.gameObject);
+            Gate("Armory Exit Gate", room, false);
+
+            // The start area with the armory's gate.
+            var area = Prefab<Transform>("Start Area");
+            Gate("Armory Gate", area, true);
+            Object.FindObjectOfType<StartAreaManager>().Set("armoryRoomPrefab", room.gameObject).Set("mapPrefab", area.gameObject);
         }
 
-        /// <summary>The hero goes through the armory's gate, then up to its table, which opens the shop.</summary>
+        /// <summary>A gate of the armory room, into it or out of it, with its prompt.</summary>
+        private static void Gate(string name, Component parent, bool into)
+        {
+            var gate = Add<ArmoryRoomController>(name, parent);
+            var prompt = Add<UITextArmoryRoom>("Gate Prompt", Add<Canvas>("Gate Canvas", gate));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            gate.Set("entranceArmoryRoom", prompt).Set("meshFilter", GameData.Mesh("Frame", gate).GetComponent<MeshFilter>()).Set("controlEnterRoom", into);
+        }
+
+        private static ArmoryRoomController GateInto(bool into)
+        {
+            return Object.FindObjectsOfType<ArmoryRoomController>(true).Single(gate => Get<bool>(gate, "controlEnterRoom") == into);
+        }
+
+        /// <summary>The hero walks into the gate: the engine sends OnTriggerEnter to the gate's trigger.</summary>
+        private static void WalkThrough(ArmoryRoomController gate)
+        {
+            typeof(ArmoryRoomController).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gate, new object[] { null });
+            Step(60);
+        }
+
+        /// <summary>The hero goes through the armory's gate, then up to its table, whose prompt opens the shop.</summary>
         private static void OpenArmory()
         {
-            MMGameEvent.Trigger("EnterGateArmoryRoom");
-            Step(60);
+            WalkThrough(GateInto(true));
             MMGameEvent.Trigger("ViewArmory");
             Step(2);
         }
@@ -260,6 +285,25 @@ namespace Game.Tests
             Assert.Equal(new[] { ItemID.ItemNil }, Shown);
         }
     
+        [Fact]
+        public void TheArmorysGatesTakeTheHeroFromTheStartAreaIntoTheRoomAndBack()
+        {
+            StartGame();
+            var into = GateInto(true);
+            var outOf = GateInto(false);
+            Assert.True(into.gameObject.activeInHierarchy);
+            Assert.False(outOf.gameObject.activeInHierarchy);
+
+            WalkThrough(into);
+            Assert.False(into.gameObject.activeInHierarchy);
+            Assert.True(outOf.gameObject.activeInHierarchy);
+            Assert.True(Data.HadEnterArmoryRoom());
+
+            WalkThrough(outOf);
+            Assert.True(into.gameObject.activeInHierarchy);
+            Assert.False(outOf.gameObject.activeInHierarchy);
+        }
+
         [Theory]
         [InlineData(29, 2)]
         [InlineData(30, 1)]
