@@ -5,6 +5,7 @@ using GameStart;
 using I2.Loc;
 using MoreMountains.Tools;
 using NORDEVEX;
+using NORDEVEX.Collector;
 using NORDEVEX.UI;
 using TMPro;
 using UnityEngine;
@@ -21,6 +22,7 @@ namespace Game.Tests
         private readonly List<ArmoryRoomItemData> _lockItems = new List<ArmoryRoomItemData>();
         private readonly List<ItemID> _items = new List<ItemID>();
         private readonly ItemTag _tag = ScriptableObject.CreateInstance<ItemTag>();
+        private readonly Dictionary<ItemID, Condition> _quests = new Dictionary<ItemID, Condition>();
         private UIArmoryRoomManagementScreen _screen;
         private ArmoryShopGrid _grid;
         private UIPage _page;
@@ -52,11 +54,21 @@ namespace Game.Tests
             };
         }
 
+        /// <summary>An item of the catalogue that a quest gives: holding at least 50 of the first material.</summary>
+        private void QuestReward(ItemID id)
+        {
+            var hoarder = UnlockTests.Total("ACH_Hoarder", CollectorEventType.MaterialChanged, 50);
+            hoarder.parameters.collectValueSatisfyComparision = true;
+            hoarder.parameters.valueComparator = ConditionValueCompareOperator.GREATER_OR_EQUAL;
+            _quests[id] = hoarder;
+            Catalogue(id);
+        }
+
         /// <summary>
         /// The game started (the start's game scene, its armory screen with the parts the start leaves
-        /// out: the grid's cells, the tooltip, the pages, the HUD, and the armory room with its table and
-        /// chest), the player in the start area with a character and the materials given. A second call is a new start
-        /// of the game, reading what the first one saved.
+        /// out: the grid's cells, the tooltip, the pages, the HUD, the start area's armory gate and the
+        /// armory room with its table, chest and exit gate), the player in the start area with a character
+        /// and the materials given. A second call is a new start of the game, reading what the first saved.
         /// </summary>
         private void StartGame(int width = 3, int height = 2, int material1 = 0, int material2 = 0)
         {
@@ -70,6 +82,10 @@ namespace Game.Tests
                 item.tags.Add(_tag);
                 GameData.Mesh("Model", item.gridPrefab.transform);
                 data.itemManifest.items.Add(item);
+                if (_quests.TryGetValue(id, out var quest))
+                {
+                    Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN").list.Add(new UnlockableEntry { condition = quest, unlockReward = item });
+                }
             }
             var terms = new LanguageSourceData();
             terms.languages.Add("English");
@@ -251,6 +267,7 @@ namespace Game.Tests
 
             Assert.True(_screen.gameObject.activeSelf);
             Assert.Equal(new[] { ItemID.ItemNil, ItemID.WarriDumb }, Shown);
+            Assert.All(_grid.CurrentArmoryGridItem, item => Assert.False(_grid.Grid[item.GridOrigin].IsItemUnlocked));
             Click(ItemID.WarriDumb);
             Assert.True(Round.gameObject.activeInHierarchy);
             Assert.Equal("30", _price1.text);
@@ -273,6 +290,7 @@ namespace Game.Tests
             Get<Button>(_screen, "showItemUnlockedButton").onClick.Invoke();
             Step();
             Assert.Equal(new[] { ItemID.WarriDumb, Free }, Shown);
+            Assert.All(_grid.CurrentArmoryGridItem, item => Assert.True(_grid.Grid[item.GridOrigin].IsItemUnlocked));
             Assert.Equal("Unlocked 2", Get<TextMeshProUGUI>(_screen, "currentNumberItemUnlocked").text);
 
             // The next start of the game reads it back from the save.
@@ -302,6 +320,33 @@ namespace Game.Tests
             WalkThrough(outOf);
             Assert.True(into.gameObject.activeInHierarchy);
             Assert.False(outOf.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void AQuestsRewardIsShownLockedWithNoPriceToPayUntilTheQuestGivesIt()
+        {
+            Catalogue(Free);
+            QuestReward(ItemID.TimeToTakeRest);
+            StartGame(material1: 20, material2: 5);
+            OpenArmory();
+
+            Assert.Equal(new[] { ItemID.TimeToTakeRest }, Shown);
+            Assert.True(WearsLock(ItemID.TimeToTakeRest));
+            Click(ItemID.TimeToTakeRest);
+            Assert.False(Round.gameObject.activeSelf);
+            Get<Button>(_screen, "showItemUnlockedButton").onClick.Invoke();
+            Step();
+            Assert.Equal(new[] { Free }, Shown);
+
+            // Holding 50 completes the quest.
+            Data.AddMaterial(30);
+            Get<Button>(Object.FindObjectOfType<ViewArmoryController>(), "btnBack").onClick.Invoke();
+            Step(2);
+            MMGameEvent.Trigger("ViewArmory");
+            Step(2);
+            Assert.Equal(new[] { ItemID.TimeToTakeRest, Free }, Shown);
+            Assert.False(WearsLock(ItemID.TimeToTakeRest));
+            Assert.Equal((50, 5), (Data.GlobalGameData.material1, Data.GlobalGameData.material2));
         }
 
         [Theory]
