@@ -1097,7 +1097,7 @@ namespace NORDEVEX
                 ArmoryPreviewItem armoryPreviewItem = PreviewItem.GetComponent<ArmoryPreviewItem>();
                 // The component is removed before cloning, so the copy that flies to the chest
                 // carries no preview behaviour.
-                Destroy(armoryPreviewItem);
+                DestroyImmediate(armoryPreviewItem);
 
                 // The clone takes the preview's parent and its world transform, so it starts
                 // exactly where the preview was.
