@@ -14,7 +14,6 @@ namespace Game.Tests
     public class ShopTests : EngineTest
     {
         private GameData _data;
-        private GameConfig _config;
         private InventoryItemManifest _manifest;
         private CharacterData _character;
         private TAGameManager _gameManager;
@@ -251,17 +250,23 @@ namespace Game.Tests
             Step();
         }
 
+        private void Data()
+        {
+            _data = ShopData();
+            _manifest = _data.itemManifest;
+            _character = _data.character;
+        }
+
         /// <summary>
         /// The data assets: the start's, with a shop of three weapons (one tag) and four accessories, each
         /// 10 gold at the lowest tier; a shop shows three accessories and two weapons; the hero starts with
         /// 100 gold; every floor is an empty room.
         /// </summary>
-        private void Data()
+        internal static GameData ShopData()
         {
-            _data = GameData.Register();
-            _config = _data.gameConfig;
-            _config.numberTemporaryPosition = 0;
-            _manifest = _data.itemManifest;
+            var data = GameData.Register();
+            data.gameConfig.numberTemporaryPosition = 0;
+            var manifest = data.itemManifest;
             var blade = ScriptableObject.CreateInstance<ItemTag>();
             blade._id = "Blade";
             foreach (var name in new[] { "Sword", "Axe", "Mace", "Ring", "Amulet", "Boots", "Belt" })
@@ -281,27 +286,47 @@ namespace Game.Tests
                     item.tags.Add(blade);
                     item.mountedPrefab = shape;
                 }
-                _manifest.items.Add(item);
+                manifest.items.Add(item);
             }
-            Table.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
-            _character = _data.character;
-            _character.stat.goldStart = 100;
-            _character.startingInventoryMask.mask = new bool[3, 2] { { true, true }, { true, true }, { true, true } };
-            _data.levelManifest = Floors();
+            manifest.itemRarityTable.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
+            data.character.stat.goldStart = 100;
+            data.character.startingInventoryMask.mask = new bool[3, 2] { { true, true }, { true, true }, { true, true } };
+            data.levelManifest = Floors();
+            return data;
+        }
+
+        private void OpenShop()
+        {
+            _screen = OpenShop(_data);
+            _presenter = Get<UIShopPresenter>(_screen, "shopPresenter");
+            _gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
+            _characterManager = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+            _levelManager = UnityEngine.Object.FindObjectOfType<LevelManager>();
+            _grid = Get<InventoryGrid>(_screen, "characterInventoryGrid");
+            _rollButton = Get<UberButton>(_screen, "btnRoll");
+            _nextLevelButton = Get<Button>(_screen, "btnNextLevel");
         }
 
         /// <summary>
-        /// Loads the game scene, picks the hero and starts the run; its first floor has no enemies, so
-        /// it is cleared at once and the shop opens.
+        /// Loads the game scene (with <paramref name="additions"/> made in the same load), picks the hero
+        /// and starts the run; its first floor has no enemies, so it is cleared at once and the shop
+        /// opens. Returns the inventory screen, showing the shop.
         /// </summary>
-        private void OpenShop()
+        internal static UIInventoryManagementScreen OpenShop(GameData data, Action additions = null)
         {
-            BuildScene();
+            UIInventoryManagementScreen screen = null;
+            EngineLoop.Load(() =>
+            {
+                screen = BuildScene(data);
+                additions?.Invoke();
+            });
             Step();
-            DataManager.Instance.SelectedCharacter = _character;
-            _gameManager.ReloadCharacter(true);
-            _gameManager.StartRun();
-            WaitForShop();
+            DataManager.Instance.SelectedCharacter = data.character;
+            var gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
+            gameManager.ReloadCharacter(true);
+            gameManager.StartRun();
+            WaitForShop(screen);
+            return screen;
         }
 
         /// <summary>
@@ -314,19 +339,19 @@ namespace Game.Tests
             {
                 Step();
             }
-            WaitForShop();
+            WaitForShop(_screen);
         }
 
         /// <summary>
         /// Runs frames until the floor-clear routine has shown the shop, then one more for its offers' Start.
         /// </summary>
-        private void WaitForShop()
+        private static void WaitForShop(UIInventoryManagementScreen screen)
         {
-            for (int i = 0; i < 600 && !(_screen.gameObject.activeSelf && _screen.InventoryState == InventoryState.Active); i++)
+            for (int i = 0; i < 600 && !(screen.gameObject.activeSelf && screen.InventoryState == InventoryState.Active); i++)
             {
                 Step();
             }
-            Assert.Equal(InventoryState.Active, _screen.InventoryState);
+            Assert.Equal(InventoryState.Active, screen.InventoryState);
             Step();
         }
 
@@ -334,41 +359,32 @@ namespace Game.Tests
         /// The start's game scene, with the shop's offer prefab and its five offer spots in three groups
         /// beside the chest, the layout that places them, and the grid's 3D item prefab.
         /// </summary>
-        private void BuildScene()
+        private static UIInventoryManagementScreen BuildScene(GameData data)
         {
-            EngineLoop.Load(() =>
+            GameScene.Build(data);
+            var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
+            var definition = new ResolutionDefinition { shopRatioScale = 0f };
+            var groups = new List<PositionShop3DData>();
+            var spots = new List<PositionShop3DData>();
+            for (int i = 0; i < 5; i++)
             {
-                GameScene.Build(_data);
-                var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
-                var definition = new ResolutionDefinition { shopRatioScale = 0f };
-                var groups = new List<PositionShop3DData>();
-                var spots = new List<PositionShop3DData>();
-                for (int i = 0; i < 5; i++)
+                if (i < 3)
                 {
-                    if (i < 3)
-                    {
-                        groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
-                        definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
-                    }
-                    spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
-                    definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
+                    groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
+                    definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
                 }
-                Set(positions, "_groupContainerSpawnPosition", groups);
-                Set(positions, "_listSpawnItem3DPosition", spots);
-                Set(_data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
-                _screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
-                _presenter = Get<UIShopPresenter>(_screen, "shopPresenter");
-                Set(_presenter, "item3DPrefab", ShopItemPrefab());
-                var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
-                Set(placed, "mode", GridPlacedItemMode.ThreeD);
-                Set(Get<InventoryGrid>(_screen, "characterInventoryGrid"), "placedItemPrefab", placed);
-            });
-            _gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
-            _characterManager = UnityEngine.Object.FindObjectOfType<CharacterManager>();
-            _levelManager = UnityEngine.Object.FindObjectOfType<LevelManager>();
-            _grid = Get<InventoryGrid>(_screen, "characterInventoryGrid");
-            _rollButton = Get<UberButton>(_screen, "btnRoll");
-            _nextLevelButton = Get<Button>(_screen, "btnNextLevel");
+                spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
+                definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
+            }
+            Set(positions, "_groupContainerSpawnPosition", groups);
+            Set(positions, "_listSpawnItem3DPosition", spots);
+            Set(data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
+            var screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
+            Set(Get<UIShopPresenter>(screen, "shopPresenter"), "item3DPrefab", ShopItemPrefab());
+            var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
+            Set(placed, "mode", GridPlacedItemMode.ThreeD);
+            Set(Get<InventoryGrid>(screen, "characterInventoryGrid"), "placedItemPrefab", placed);
+            return screen;
         }
 
         /// <summary>

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using NORDEVEX.UI;
 
 namespace NORDEVEX
@@ -10,6 +13,16 @@ namespace NORDEVEX
     public static class I2TermsUtility
     {
         private const string NotSuffix = "_Not";
+
+        /// <summary>
+        /// The name each item stat is declared under first. Some stats have a second name of the same
+        /// value (CriticalHitChance is CritChance), and ToString may give either, so a key built from
+        /// it would name a term the game does not have.
+        /// </summary>
+        private static readonly Dictionary<ItemStatID, string> ItemStatNames = typeof(ItemStatID)
+            .GetFields(BindingFlags.Public | BindingFlags.Static)
+            .GroupBy(field => (ItemStatID)field.GetValue(null))
+            .ToDictionary(group => group.Key, group => group.First().Name);
 
         /// <summary>
         /// The translation of the key, or the key in brackets when the term is missing.
@@ -42,7 +55,8 @@ namespace NORDEVEX
         /// </summary>
         public static string GetItemStat(this ItemStatID itemStatID, bool shortForm = false)
         {
-            return "Item_Stat_" + itemStatID + (shortForm ? "_Short" : "");
+            var name = ItemStatNames.TryGetValue(itemStatID, out var declared) ? declared : itemStatID.ToString();
+            return "Item_Stat_" + name + (shortForm ? "_Short" : "");
         }
 
         /// <summary>

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameStart;
+using I2.Loc;
+using NORDEVEX;
+using NORDEVEX.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class TooltipTests : EngineTest
+    {
+        // The tooltip colours as hex: label, plain value, bonus, description, the base value beside a bonus, negative.
+        private const string Label = "808080", Plain = "FFFFFF", Bonus = "00FF00", Base = "0000FF", Negative = "FF0000";
+
+        private readonly GameData _data;
+        private UIInventoryManagementScreen _screen;
+        private CharacterManager _hero;
+
+        public TooltipTests()
+        {
+            _data = ShopTests.ShopData();
+            var style = ScriptableObject.CreateInstance<UITooltipStyleManifest>();
+            style.colorTextStatLabel = new Color(0.5f, 0.5f, 0.5f);
+            style.colorTextStatValue = Color.white;
+            style.colorTextStatBonus = Color.green;
+            style.colorTextDescriptionDefault = Color.yellow;
+            style.colorPanelTextStatColor = Color.blue;
+            style.colorPanelTextStatValue = Color.cyan;
+            style.colorPanelTextStatValueNegative = Color.red;
+            var line = EngineLoop.Prefab("Line");
+            line.AddComponent<RectTransform>();
+            line.AddComponent<TextMeshProUGUI>();
+            line.AddComponent<Localize>();
+            style.styleInfos = Enum.GetValues(typeof(UILineStyle)).Cast<UILineStyle>()
+                .Select(lineStyle => new UITooltipStyleManifest.StyleInfo { lineStyle = lineStyle, linePrefab = line }).ToList();
+            EngineLoop.RegisterAsset("Manifests/TooltipStyleManifest", style);
+            var formats = ScriptableObject.CreateInstance<WeaponStatFormatManifest>();
+            Set(formats, "formats", new List<WeaponStatFormat>
+            {
+                new WeaponStatFormat(WeaponStatType.Damage, "F0"), new WeaponStatFormat(WeaponStatType.DPS, "F1"),
+                new WeaponStatFormat(WeaponStatType.CritChance, "F0"), new WeaponStatFormat(WeaponStatType.CritModifier, "F0"),
+                new WeaponStatFormat(WeaponStatType.Range, "F0"), new WeaponStatFormat(WeaponStatType.LifeSteal, "F0"),
+                new WeaponStatFormat(WeaponStatType.AttackSpeed, "0.##")
+            });
+            EngineLoop.RegisterAsset("Manifests/WeaponStatFormatManifest", formats);
+            var terms = new LanguageSourceData();
+            terms.languages.Add("English");
+            foreach (var (term, text) in new[]
+                     {
+                         ("Item_Name_Test", "Sword"), ("Item_Tag_Blade", "blade"), ("Item_Stat_Damage", "Damage"), ("Item_Stat_DPS", "DPS"),
+                         ("Item_Stat_CritChance", "Crit chance"), ("Item_Stat_CritModifier", "Crit damage"), ("Item_Stat_Range", "Range"),
+                         ("Item_Stat_LifeSteal", "Life steal"), ("Item_Stat_AttackSpeed", "Attack speed"),
+                         ("Character_currentHealth_Stat", "Health"), ("Character_armor_Stat", "Armor"), ("Character_critChance_Stat", "Crit chance")
+                     })
+            {
+                terms.terms.Add(new TermData { Term = term, Languages = new[] { text } });
+            }
+            LocalizationManager.AddSource(terms);
+        }
+
+        private InventoryWeaponData Sword => (InventoryWeaponData)Item("Sword");
+
+        private InventoryItemData Item(string name) => _data.itemManifest.items.Find(item => item.name == name);
+
+        private UIItemInfo Tooltip => Get<UIItemInfo>(_screen, "uiItemInfo");
+
+        /// <summary>The texts of the tooltip's lines under one of its parts (content, description, custom).</summary>
+        private List<string> Lines(string part = "contentTransform")
+        {
+            return Get<Transform>(Tooltip, part).Cast<Transform>().Select(line => line.GetComponentInChildren<TextMeshProUGUI>())
+                .Where(text => text != null && text.text != "").Select(text => text.text).ToList();
+        }
+
+        /// <summary>The stats panel's rows: each stat's name and value text.</summary>
+        private List<(string, string)> Rows()
+        {
+            var panel = Get<UIStatPanel>(_screen, "uiStatPanel");
+            return Get<Transform>(panel, "contentTransform").Cast<Transform>().Select(row => row.GetComponent<StatValue>()).Where(row => row != null)
+                .Select(row => (Get<TextMeshProUGUI>(row, "textName").text, Get<TextMeshProUGUI>(row, "textValue").text)).ToList();
+        }
+
+        /// <summary>
+        /// Opens the first floor's shop with the hero's stats; the tooltip has its parts (the item's shape, tier,
+        /// description and context menu) and the stats panel lists health, armor and crit chance.
+        /// </summary>
+        private void OpenShop(Action<CharacterStat> stat = null)
+        {
+            stat?.Invoke(_data.character.stat);
+            _data.character.stat.maxHealthBase = 20f;
+            var rows = Resources.Load<StatManifest>("Manifests/StatManifest");
+            rows.list.Add(new StatManifest.StatGroup
+            {
+                listStat = new List<StructStatValue>
+                {
+                    new StructStatValue { key = "currentHealth" }, new StructStatValue { key = "armor", statID = PowerUpStatID.Armor },
+                    new StructStatValue { key = "critChance" }
+                }
+            });
+            _screen = ShopTests.OpenShop(_data, () =>
+            {
+                CompleteTooltip(UnityEngine.Object.FindObjectOfType<UIItemInfo>());
+                var panel = UnityEngine.Object.FindObjectOfType<UIStatPanel>();
+                var row = Get<StatValue>(panel, "statValuePrefab");
+                Set(row, "textName", UI<TextMeshProUGUI>("Name", row.transform));
+                Set(row, "textValue", UI<TextMeshProUGUI>("Value", row.transform));
+                Set(panel, "defaultColor", Color.white);
+                Set(panel, "flashColor", Color.red);
+            });
+            _hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+        }
+
+        /// <summary>The tooltip's parts that the start's scene leaves out, as its prefab has them.</summary>
+        private static void CompleteTooltip(UIItemInfo info)
+        {
+            var content = Get<RectTransform>(info, "contentTransform");
+            content.gameObject.AddComponent<VerticalLayoutGroup>();
+            content.gameObject.AddComponent<LayoutElement>().minWidth = 300f;
+            var image = UI<VerticalLayoutGroup>("Image", info.transform);
+            var shape = UI<UIItemShapeGrid>("Shape", image.transform);
+            Set(shape, "imgItemIcon", UI<Image>("Icon", shape.transform));
+            Set(info, "verticalLayoutImageItem", image);
+            Set(info, "itemShapeGridTransform", shape.GetComponent<RectTransform>());
+            Set(info, "itemShapeGrid", shape);
+            Set(info, "txtItemTier", UI<TextMeshProUGUI>("Tier", image.transform));
+            Set(info, "colorScheme", ScriptableObject.CreateInstance<ColorSchemeCollection>());
+            Set(info, "descriptionItem", UI<RectTransform>("Description", info.transform));
+            Set(info, "customTooltip", UI<RectTransform>("Custom", info.transform));
+            Set(info, "div", new GameObject("Div"));
+            var menu = Get<UIContextMenu>(info, "contextMenu");
+            var button = EngineLoop.Prefab("ContextButton");
+            button.AddComponent<RectTransform>();
+            Set(button.AddComponent<UIButtonContextMenu>(), "btnClick", button.AddComponent<Button>());
+            button.AddComponent<CustomHighlight>();
+            UI<Image>("Background", button.transform);
+            UI<Image>("Icon", button.transform);
+            UI<TextMeshProUGUI>("Label", button.transform).gameObject.AddComponent<Localize>();
+            Set(menu, "buttonPrefab", button.GetComponent<UIButtonContextMenu>());
+            Set(menu, "contextTransform", menu.GetComponent<RectTransform>());
+        }
+
+        /// <summary>A weapon of one tier: its damage (with a share of the melee power), attack speed and crit.</summary>
+        private static void Weapon(InventoryWeaponData weapon, float damage, float strengthScale, float attackSpeed, float critChance, float critModifier)
+        {
+            Set(weapon, "itemID", ItemID.Test);
+            weapon.itemName = "Sword";
+            weapon.damage.Add(new TieredDamage { baseDamage = damage, strengthScale = strengthScale });
+            weapon.attackSpeed.Add(new TieredValue { value = attackSpeed });
+            weapon.critChance.Add(new TieredValue { value = critChance });
+            weapon.critModifier.Add(new TieredValue { value = critModifier });
+        }
+
+        private static string Line(string label, string value) => $"<color=#{Label}>{label}: {value}";
+
+        [Fact]
+        public void AWeaponInTheHerosGridShowsItsDamageWithTheHerosBonusMarked()
+        {
+            Weapon(Sword, 10f, 0.5f, 1f, 0.05f, 1.5f);
+            OpenShop(stat =>
+            {
+                stat.meleePower = 10f;
+                stat.critChance = 10f;
+            });
+            var placed = CharacterStatTests.Place(_hero, Sword, 0, 0);
+
+            placed.ShowTooltip(true);
+            Step();
+
+            Assert.Equal(new[]
+            {
+                "Sword", "Blade",
+                Line("Damage", $"<color=#{Bonus}>15</color> | <color=#{Base}>10</color>"),
+                Line("DPS", $"<color=#{Bonus}>15.0</color> | <color=#{Base}>10.0</color>"),
+                Line("Crit chance", $"<color=#{Bonus}>15%</color> | <color=#{Base}>5%</color>"),
+                Line("Crit damage", $"<color=#{Plain}>150%</color>"),
+                Line("Range", $"<color=#{Plain}>20"),
+                Line("Attack speed", $"<color=#{Plain}>1s</color>")
+            }, Lines());
+            Assert.Equal(1f, Get<CanvasGroup>(Tooltip, "canvasGroup").alpha);
+
+            placed.ShowTooltip(false);
+            Assert.Equal(0f, Get<CanvasGroup>(Tooltip, "canvasGroup").alpha);
+        }
+
+        [Fact]
+        public void TheStatsPanelListsTheHerosCurrentStats()
+        {
+            OpenShop(stat => stat.armor = 1f);
+
+            Assert.Equal(new[] { ("Health", "20 / 20"), ("Armor", "1"), ("Crit chance", "0") }, Rows());
+
+            var amulet = Item("Amulet");
+            amulet.powerups.Add(CharacterStatTests.Up(PowerUpStatID.Armor, 2f));
+            amulet.powerups.Add(CharacterStatTests.Up(PowerUpStatID.HealHP, 5f));
+            CharacterStatTests.Place(_hero, amulet, 0, 0);
+
+            Assert.Equal(new[] { ("Health", "20 / 25"), ("Armor", "3"), ("Crit chance", "0") }, Rows());
+        }
+    }
+}
