@@ -373,7 +373,9 @@ namespace Game.Tests
                     groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
                     definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
                 }
-                spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
+                var spot = new GameObject("Spot" + i).transform;
+                spot.SetParent(groups[i / 2].transform);
+                spots.Add(new PositionShop3DData { transform = spot });
                 definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
             }
             Set(positions, "_groupContainerSpawnPosition", groups);

@@ -7,6 +7,7 @@ using NORDEVEX;
 using NORDEVEX.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -14,8 +15,8 @@ namespace Game.Tests
 {
     public class TooltipTests : EngineTest
     {
-        // The tooltip colours as hex: label, plain value, bonus, description, the base value beside a bonus, negative.
-        private const string Label = "808080", Plain = "FFFFFF", Bonus = "00FF00", Base = "0000FF", Negative = "FF0000";
+        // The tooltip colours as hex: label, plain value, bonus, the base value beside a bonus, the panel's positive value, negative.
+        private const string Label = "808080", Plain = "FFFFFF", Bonus = "00FF00", Base = "0000FF", Cyan = "00FFFF", Negative = "FF0000";
 
         private readonly GameData _data;
         private UIInventoryManagementScreen _screen;
@@ -24,6 +25,31 @@ namespace Game.Tests
         public TooltipTests()
         {
             _data = ShopTests.ShopData();
+            EngineLoop.RegisterAsset("Manifests/TooltipStyleManifest", Style());
+            EngineLoop.RegisterAsset("Manifests/WeaponStatFormatManifest", Formats());
+            var terms = new LanguageSourceData();
+            terms.languages.Add("English");
+            foreach (var (term, text) in new[]
+                     {
+                         ("Item_Name_Test", "Sword"), ("Item_Tag_Blade", "blade"), ("Item_Stat_Damage", "Damage"), ("Item_Stat_DPS", "DPS"),
+                         ("Item_Stat_CritChance", "Crit chance"), ("Item_Stat_CritModifier", "Crit damage"), ("Item_Stat_Range", "Range"),
+                         ("Item_Stat_LifeSteal", "Life steal"), ("Item_Stat_AttackSpeed", "Attack speed"),
+                         ("Item_Name_ItemNil", "Ring"), ("Item_Name_WarriDumb", "Potion"), ("PowerUpStat_Armor", "Armor"),
+                         ("PowerUpStat_MoveSpeed", "Move speed"), ("PowerUpStat_Dodge", "Dodge"), ("PowerUpStat_Curse", "Curse"),
+                         ("PowerUpStat_EnemyAmount", "Enemies"), ("ROUTINE_StatIncrease", "Raises a stat by {0}"), ("UI_ContextMenu_Use", "Use"),
+                         ("Item_Description_Test", "Burns {SECONDARY_ProcChance} of foes {SECONDARY_ProcAmount} times; {RULE_PowerUp@0@0} armor and {RULE_PowerUp@0@1} move speed beside a blade."),
+                         ("Character_currentHealth_Stat", "Health"), ("Character_armor_Stat", "Armor"), ("Character_critChance_Stat", "Crit chance"),
+                         ("Character_critChance_Stat_Description_Positive", "Crits {0}% more often")
+                     })
+            {
+                terms.terms.Add(new TermData { Term = term, Languages = new[] { text } });
+            }
+            LocalizationManager.AddSource(terms);
+        }
+
+        /// <summary>The tooltip's colours, and one text line (with its localisation) for every line style.</summary>
+        private static UITooltipStyleManifest Style()
+        {
             var style = ScriptableObject.CreateInstance<UITooltipStyleManifest>();
             style.colorTextStatLabel = new Color(0.5f, 0.5f, 0.5f);
             style.colorTextStatValue = Color.white;
@@ -38,7 +64,12 @@ namespace Game.Tests
             line.AddComponent<Localize>();
             style.styleInfos = Enum.GetValues(typeof(UILineStyle)).Cast<UILineStyle>()
                 .Select(lineStyle => new UITooltipStyleManifest.StyleInfo { lineStyle = lineStyle, linePrefab = line }).ToList();
-            EngineLoop.RegisterAsset("Manifests/TooltipStyleManifest", style);
+            return style;
+        }
+
+        /// <summary>The weapon stats' number formats.</summary>
+        private static WeaponStatFormatManifest Formats()
+        {
             var formats = ScriptableObject.CreateInstance<WeaponStatFormatManifest>();
             Set(formats, "formats", new List<WeaponStatFormat>
             {
@@ -47,20 +78,7 @@ namespace Game.Tests
                 new WeaponStatFormat(WeaponStatType.Range, "F0"), new WeaponStatFormat(WeaponStatType.LifeSteal, "F0"),
                 new WeaponStatFormat(WeaponStatType.AttackSpeed, "0.##")
             });
-            EngineLoop.RegisterAsset("Manifests/WeaponStatFormatManifest", formats);
-            var terms = new LanguageSourceData();
-            terms.languages.Add("English");
-            foreach (var (term, text) in new[]
-                     {
-                         ("Item_Name_Test", "Sword"), ("Item_Tag_Blade", "blade"), ("Item_Stat_Damage", "Damage"), ("Item_Stat_DPS", "DPS"),
-                         ("Item_Stat_CritChance", "Crit chance"), ("Item_Stat_CritModifier", "Crit damage"), ("Item_Stat_Range", "Range"),
-                         ("Item_Stat_LifeSteal", "Life steal"), ("Item_Stat_AttackSpeed", "Attack speed"),
-                         ("Character_currentHealth_Stat", "Health"), ("Character_armor_Stat", "Armor"), ("Character_critChance_Stat", "Crit chance")
-                     })
-            {
-                terms.terms.Add(new TermData { Term = term, Languages = new[] { text } });
-            }
-            LocalizationManager.AddSource(terms);
+            return formats;
         }
 
         private InventoryWeaponData Sword => (InventoryWeaponData)Item("Sword");
@@ -110,6 +128,11 @@ namespace Game.Tests
                 Set(row, "textValue", UI<TextMeshProUGUI>("Value", row.transform));
                 Set(panel, "defaultColor", Color.white);
                 Set(panel, "flashColor", Color.red);
+                var description = UnityEngine.Object.FindObjectOfType<UIDescriptionStat>();
+                Set(description, "statName", UI<TextMeshProUGUI>("Name", description.transform));
+                Set(description, "statDescription", UI<TextMeshProUGUI>("Text", description.transform));
+                Set(description, "rectTransform", description.GetComponent<RectTransform>());
+                Set(description, "statScalingConfig", _data.statScaling);
             });
             _hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
         }
@@ -134,7 +157,7 @@ namespace Game.Tests
             var menu = Get<UIContextMenu>(info, "contextMenu");
             var button = EngineLoop.Prefab("ContextButton");
             button.AddComponent<RectTransform>();
-            Set(button.AddComponent<UIButtonContextMenu>(), "btnClick", button.AddComponent<Button>());
+            Set(button.AddComponent<UIButtonContextMenu>(), "btnClick", button.GetComponent<Button>() ?? button.AddComponent<Button>());
             button.AddComponent<CustomHighlight>();
             UI<Image>("Background", button.transform);
             UI<Image>("Icon", button.transform);
@@ -147,7 +170,6 @@ namespace Game.Tests
         private static void Weapon(InventoryWeaponData weapon, float damage, float strengthScale, float attackSpeed, float critChance, float critModifier)
         {
             Set(weapon, "itemID", ItemID.Test);
-            weapon.itemName = "Sword";
             weapon.damage.Add(new TieredDamage { baseDamage = damage, strengthScale = strengthScale });
             weapon.attackSpeed.Add(new TieredValue { value = attackSpeed });
             weapon.critChance.Add(new TieredValue { value = critChance });
@@ -199,6 +221,155 @@ namespace Game.Tests
             CharacterStatTests.Place(_hero, amulet, 0, 0);
 
             Assert.Equal(new[] { ("Health", "20 / 25"), ("Armor", "3"), ("Crit chance", "0") }, Rows());
+        }
+        [Fact]
+        public void AnOfferInTheShopShowsTheWeaponsStatsWithTheHerosBonus()
+        {
+            foreach (var weapon in _data.itemManifest.items.OfType<InventoryWeaponData>())
+            {
+                Weapon(weapon, 10f, 0.5f, 1f, 0.05f, 1.5f);
+                weapon.lifeSteal.Add(new TieredValue { value = 0.1f });
+            }
+            OpenShop(stat => stat.meleePower = 10f);
+            var offer = Get<UIShopPresenter>(_screen, "shopPresenter").Items3D.First(item => item.InstancedItem.ItemData is InventoryWeaponData);
+
+            offer.ShowTooltip(true);
+            Step();
+
+            Assert.Equal(new[]
+            {
+                "Sword", "Blade",
+                Line("Damage", $"<color=#{Bonus}>15</color> | <color=#{Base}>10</color>"),
+                Line("DPS", $"<color=#{Bonus}>15.0</color> | <color=#{Base}>10.0</color>"),
+                Line("Crit chance", $"<color=#{Plain}>5%</color>"),
+                Line("Crit damage", $"<color=#{Plain}>150%</color>"),
+                Line("Range", $"<color=#{Plain}>20"),
+                Line("Life steal", $"<color=#{Plain}>10%</color>"),
+                Line("Attack speed", $"<color=#{Plain}>1s</color>")
+            }, Lines());
+            Assert.Equal(1f, Get<CanvasGroup>(Tooltip, "canvasGroup").alpha);
+        }
+
+        [Fact]
+        public void PowerUpLinesAreSignedAndReverseStatsTakeTheOtherColour()
+        {
+            var ring = Item("Ring");
+            Set(ring, "itemID", ItemID.ItemNil);
+            ring.powerups.AddRange(new[]
+            {
+                CharacterStatTests.Up(PowerUpStatID.Armor, 2f), CharacterStatTests.Up(PowerUpStatID.MoveSpeed, 20f),
+                CharacterStatTests.Up(PowerUpStatID.Dodge, -5f), CharacterStatTests.Up(PowerUpStatID.Curse, 10f),
+                CharacterStatTests.Up(PowerUpStatID.EnemyAmount, -1f), CharacterStatTests.Up(PowerUpStatID.Armor, 1f)
+            });
+            OpenShop();
+
+            CharacterStatTests.Place(_hero, ring, 0, 0).ShowTooltip(true);
+            Step();
+
+            Assert.Equal(new[]
+            {
+                "Ring",
+                $"<color=#{Bonus}>+3</color> Armor",
+                $"<color=#{Bonus}>+20%</color> Move speed",
+                $"<color=#{Negative}>-5%</color> Dodge",
+                $"<color=#{Negative}>+10</color> Curse",
+                $"<color=#{Bonus}>-1</color> Enemies"
+            }, Lines());
+        }
+
+        [Fact]
+        public void TheDescriptionFillsItsPlaceholdersFromTheItemsTierAndRules()
+        {
+            Weapon(Sword, 10f, 0f, 1f, 0f, 1f);
+            Sword.hasDescription = true;
+            Sword.secondaryStats.Add(new KeyedTieredValue { statID = ItemStatID.BurnChance, value = 0.25f });
+            Sword.secondaryStats.Add(new KeyedTieredValue { statID = ItemStatID.ProcCount, value = 3f });
+            Sword.combinationData.rules.Add(new CombinationRule
+            {
+                powerUps = { CharacterStatTests.Up(PowerUpStatID.Armor, 3f), CharacterStatTests.Up(PowerUpStatID.MoveSpeed, 0.25f) }
+            });
+            var ring = Item("Ring");
+            Set(ring, "itemID", ItemID.ItemNil);
+            ring.hasDescription = true;
+            ring.description = "A plain ring.";
+            OpenShop();
+
+            CharacterStatTests.Place(_hero, Sword, 0, 0).ShowTooltip(true);
+            Step();
+            Assert.Equal(new[] { "<color=#FFEB04>Burns 25% of foes 3 times; +3 armor and +25% move speed beside a blade." }, Lines("descriptionItem"));
+
+            // An item whose description has no term shows its own text.
+            CharacterStatTests.Place(_hero, ring, 1, 0).ShowTooltip(true);
+            Step();
+            Assert.Equal(new[] { "<color=#FFEB04>A plain ring." }, Lines("descriptionItem"));
+        }
+
+        [Fact]
+        public void ProjectileCountsAreMarkedBesideTheDamage()
+        {
+            var builder = new TooltipBuilder(Style(), Formats());
+
+            // More projectiles than the weapon's own mark the damage as a bonus, each count beside its value.
+            builder.AddStatLine("Damage", 10f, 0f, "", 10f, true, WeaponStatType.Damage, projectile: 3f, intrinsicValue: 2f);
+            // A single projectile gets no marker.
+            builder.AddStatLine("Damage", 10f, 0f, "", 10f, true, WeaponStatType.Damage, projectile: 1f, intrinsicValue: 1f);
+            builder.AddStatLine("Damage", 12f, 2f, "", 10f, true, WeaponStatType.Damage, projectile: 3f, intrinsicValue: 3f);
+
+            Assert.Equal(new[]
+            {
+                Line("Damage", $"<color=#{Bonus}>10x3</color> | <color=#{Base}>10x2</color>"),
+                Line("Damage", $"<color=#{Plain}>10</color>"),
+                Line("Damage", $"<color=#{Bonus}>12x3</color> | <color=#{Base}>10x3</color>")
+            }, builder.Lines.Select(line => line.left));
+        }
+
+        [Fact]
+        public void PointingAtAStatRowShowsItsDescriptionWithTheValueAfterTheDelay()
+        {
+            OpenShop(stat => stat.critChance = 10f);
+            var panel = Get<UIStatPanel>(_screen, "uiStatPanel");
+            var row = Get<Transform>(panel, "contentTransform").GetComponentsInChildren<StatValue>().Single(value => value._ID == "critChance");
+            var description = UnityEngine.Object.FindObjectOfType<UIDescriptionStat>(true);
+
+            row.OnPointerEnter(new PointerEventData());
+            Step(20);
+            Assert.False(description.gameObject.activeSelf);
+            Step(15);
+
+            Assert.True(description.gameObject.activeSelf);
+            Assert.Equal("Crit chance", Get<TextMeshProUGUI>(description, "statName").text);
+            Assert.Equal($"Crits <color=#{Cyan}>10</color>% more often", Get<TextMeshProUGUI>(description, "statDescription").text);
+
+            row.OnPointerExit(new PointerEventData());
+            Assert.False(description.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void UsingAConsumableRaisesAStatAndItsRowShowsTheNewValueInTheFlashColour()
+        {
+            var potion = Item("Belt");
+            Set(potion, "itemID", ItemID.WarriDumb);
+            potion.isConsumable = true;
+            var raise = ScriptableObject.CreateInstance<StatIncreaseRoutine>();
+            raise.i2Key = "StatIncrease";
+            raise.availablePowerUps = new List<PowerUpStatID> { PowerUpStatID.Armor };
+            potion.routines.Add(new ParameterizedRoutine { routine = raise, value = 2f });
+            OpenShop(stat => stat.armor = 1f);
+
+            CharacterStatTests.Place(_hero, potion, 0, 0).ShowTooltip(true);
+            Step();
+            Assert.Equal(new[] { "Potion", "Raises a stat by 2" }, Lines());
+
+            var use = Get<UIContextMenu>(Tooltip, "contextMenu").ListBtn.Single(button => button.GetComponentInChildren<TextMeshProUGUI>().text == "Use");
+            use.GetComponent<Button>().onClick.Invoke();
+
+            var armor = Get<Transform>(Get<UIStatPanel>(_screen, "uiStatPanel"), "contentTransform").GetComponentsInChildren<StatValue>().Single(value => value._ID == "armor");
+            var text = Get<TextMeshProUGUI>(armor, "textValue");
+            Assert.Equal("3", text.text);
+            Assert.Equal(Color.red, text.color);
+            Assert.Empty(_hero.InventoryGrid.GetComponent<InventoryGrid>().AllInstancedItems());
+            Step(70);
+            Assert.Equal(Color.white, text.color);
         }
     }
 }
