@@ -4,7 +4,9 @@ using System.Linq;
 using GameStart;
 using I2.Loc;
 using NORDEVEX;
+using NORDEVEX.FSM;
 using NORDEVEX.UI;
+using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -94,10 +96,10 @@ namespace Game.Tests
                 .Where(text => text != null && text.text != "").Select(text => text.text).ToList();
         }
 
-        /// <summary>The stats panel's rows: each stat's name and value text.</summary>
-        private List<(string, string)> Rows()
+        /// <summary>The stats panel's rows (the inventory's by default): each stat's name and value text.</summary>
+        private List<(string, string)> Rows(UIStatPanel panel = null)
         {
-            var panel = Get<UIStatPanel>(_screen, "uiStatPanel");
+            panel ??= Get<UIStatPanel>(_screen, "uiStatPanel");
             return Get<Transform>(panel, "contentTransform").Cast<Transform>().Select(row => row.GetComponent<StatValue>()).Where(row => row != null)
                 .Select(row => (Get<TextMeshProUGUI>(row, "textName").text, Get<TextMeshProUGUI>(row, "textValue").text)).ToList();
         }
@@ -108,24 +110,12 @@ namespace Game.Tests
         /// </summary>
         private void OpenShop(Action<CharacterStat> stat = null)
         {
-            stat?.Invoke(_data.character.stat);
-            _data.character.stat.maxHealthBase = 20f;
-            var rows = Resources.Load<StatManifest>("Manifests/StatManifest");
-            rows.list.Add(new StatManifest.StatGroup
-            {
-                listStat = new List<StructStatValue>
-                {
-                    new StructStatValue { key = "currentHealth" }, new StructStatValue { key = "armor", statID = PowerUpStatID.Armor },
-                    new StructStatValue { key = "critChance" }
-                }
-            });
+            HeroAndRows(stat);
             _screen = ShopTests.OpenShop(_data, () =>
             {
                 CompleteTooltip(UnityEngine.Object.FindObjectOfType<UIItemInfo>());
                 var panel = UnityEngine.Object.FindObjectOfType<UIStatPanel>();
-                var row = Get<StatValue>(panel, "statValuePrefab");
-                Set(row, "textName", UI<TextMeshProUGUI>("Name", row.transform));
-                Set(row, "textValue", UI<TextMeshProUGUI>("Value", row.transform));
+                Texts(Get<StatValue>(panel, "statValuePrefab"));
                 Set(panel, "defaultColor", Color.white);
                 Set(panel, "flashColor", Color.red);
                 var description = UnityEngine.Object.FindObjectOfType<UIDescriptionStat>();
@@ -135,6 +125,28 @@ namespace Game.Tests
                 Set(description, "statScalingConfig", _data.statScaling);
             });
             _hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+        }
+
+        /// <summary>The hero's stats (20 max health) and the stat panels' rows: health, armor and crit chance.</summary>
+        private void HeroAndRows(Action<CharacterStat> stat)
+        {
+            stat?.Invoke(_data.character.stat);
+            _data.character.stat.maxHealthBase = 20f;
+            Resources.Load<StatManifest>("Manifests/StatManifest").list.Add(new StatManifest.StatGroup
+            {
+                listStat = new List<StructStatValue>
+                {
+                    new StructStatValue { key = "currentHealth" }, new StructStatValue { key = "armor", statID = PowerUpStatID.Armor },
+                    new StructStatValue { key = "critChance" }
+                }
+            });
+        }
+
+        /// <summary>A stat row's name and value texts.</summary>
+        private static void Texts(StatValue row)
+        {
+            Set(row, "textName", UI<TextMeshProUGUI>("Name", row.transform));
+            Set(row, "textValue", UI<TextMeshProUGUI>("Value", row.transform));
         }
 
         /// <summary>The tooltip's parts that the start's scene leaves out, as its prefab has them.</summary>
@@ -370,6 +382,63 @@ namespace Game.Tests
             Assert.Empty(_hero.InventoryGrid.GetComponent<InventoryGrid>().AllInstancedItems());
             Step(70);
             Assert.Equal(Color.white, text.color);
+        }
+        [Fact]
+        public void PausingARunSlidesTheStatPanelInWithTheHerosStatsAndResumingFadesItOut()
+        {
+            HeroAndRows(stat => stat.armor = 2f);
+            // The floor's one wave comes after a minute, so the run stays in play.
+            var floor = Get<List<LevelData>>(_data.levelManifest, "levelDatas")[0];
+            floor.waves.Add(new WaveConfig { timeStart = 60f, enemyConfigs = { new EnemyConfig { enemyID = EnemyID.Succubus_Melee, maxNumbers = 1, spawnDuration = 1f } } });
+            UIPause pause = null;
+            EngineLoop.Load(() =>
+            {
+                GameScene.Build(_data);
+                pause = UI<UIPause>("Pause", UnityEngine.Object.FindObjectOfType<Canvas>().transform);
+                var root = UI<RectTransform>("Root", pause.transform);
+                var panel = UI<UIStatPanelV2>("Stat Panel", root);
+                var row = EngineLoop.Prefab("Stat Row").AddComponent<StatValue>();
+                Texts(row);
+                Set(panel, "statValuePrefab", row);
+                Set(panel, "contentTransform", UI<RectTransform>("Stats", panel.transform));
+                Set(panel, "container", panel.GetComponent<RectTransform>());
+                Set(panel, "_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>());
+                Set(panel, "rectTransformXOut", -300f);
+                Set(panel.gameObject.AddComponent<UIDescriptionStatManager>(), "_descriptionStat", UI<UIDescriptionStat>("Stat Description", panel.transform));
+                Set(pause, "_rootTransform", root);
+                Set(pause, "uiStatPanel", panel);
+            });
+            Step();
+            DataManager.Instance.SelectedCharacter = _data.character;
+            var game = UnityEngine.Object.FindObjectOfType<TAGameManager>();
+            game.ReloadCharacter(true);
+            game.StartRun();
+            for (int i = 0; i < 300 && !GameStateMachine.Instance.IsState(StateID.NORMAL); i++)
+            {
+                Step();
+            }
+            var statPanel = Get<UIStatPanelV2>(pause, "uiStatPanel");
+            var container = statPanel.GetComponent<RectTransform>();
+            var root = Get<Transform>(pause, "_rootTransform");
+            Assert.False(root.gameObject.activeSelf);
+
+            ReInput.players.GetPlayer(0).PressButton("Pause Game");
+            Step();
+
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(root.gameObject.activeSelf);
+            Assert.Equal(new[] { ("Health", "20 / 20"), ("Armor", "2"), ("Crit chance", "0") }, Rows(statPanel));
+            Assert.True(container.anchoredPosition.x < 0f);
+            Step(20);
+            Assert.Equal(0f, container.anchoredPosition.x);
+            Assert.Equal(1f, Get<CanvasGroup>(statPanel, "_canvasGroup").alpha);
+
+            ReInput.players.GetPlayer(0).PressButton("Back");
+            Step(30);
+
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(0f, Get<CanvasGroup>(statPanel, "_canvasGroup").alpha);
+            Assert.False(root.gameObject.activeSelf);
         }
     }
 }
