@@ -35,7 +35,7 @@ namespace Game.Tests
                      {
                          ("Item_Name_Test", "Sword"), ("Item_Tag_Blade", "blade"), ("Item_Stat_Damage", "Damage"), ("Item_Stat_DPS", "DPS"),
                          ("Item_Stat_CritChance", "Crit chance"), ("Item_Stat_CritModifier", "Crit damage"), ("Item_Stat_Range", "Range"),
-                         ("Item_Stat_LifeSteal", "Life steal"), ("Item_Stat_AttackSpeed", "Attack speed"),
+                         ("Item_Stat_LifeSteal", "Life steal"), ("Item_Stat_AttackSpeed", "Attack speed"), ("Item_Stat_IncreasedGold", "Gold"),
                          ("Item_Name_ItemNil", "Ring"), ("Item_Name_WarriDumb", "Potion"), ("PowerUpStat_Armor", "Armor"),
                          ("PowerUpStat_MoveSpeed", "Move speed"), ("PowerUpStat_Dodge", "Dodge"), ("PowerUpStat_Curse", "Curse"),
                          ("PowerUpStat_EnemyAmount", "Enemies"), ("ROUTINE_StatIncrease", "Raises a stat by {0}"), ("UI_ContextMenu_Use", "Use"),
@@ -235,14 +235,18 @@ namespace Game.Tests
             Assert.Equal(new[] { ("Health", "20 / 25"), ("Armor", "3"), ("Crit chance", "0") }, Rows());
         }
         [Fact]
-        public void AnOfferInTheShopShowsTheWeaponsStatsWithTheHerosBonus()
+        public void AnOfferInTheShopShowsTheWeaponsStatsWithTheHerosBonuses()
         {
             foreach (var weapon in _data.itemManifest.items.OfType<InventoryWeaponData>())
             {
                 Weapon(weapon, 10f, 0.5f, 1f, 0.05f, 1.5f);
                 weapon.lifeSteal.Add(new TieredValue { value = 0.1f });
             }
-            OpenShop(stat => stat.meleePower = 10f);
+            OpenShop(stat =>
+            {
+                stat.meleePower = 10f;
+                stat.attackSpeed = 100f;
+            });
             var offer = Get<UIShopPresenter>(_screen, "shopPresenter").Items3D.First(item => item.InstancedItem.ItemData is InventoryWeaponData);
 
             offer.ShowTooltip(true);
@@ -252,12 +256,13 @@ namespace Game.Tests
             {
                 "Sword", "Blade",
                 Line("Damage", $"<color=#{Bonus}>15</color> | <color=#{Base}>10</color>"),
-                Line("DPS", $"<color=#{Bonus}>15.0</color> | <color=#{Base}>10.0</color>"),
+                Line("DPS", $"<color=#{Bonus}>30.0</color> | <color=#{Base}>10.0</color>"),
                 Line("Crit chance", $"<color=#{Plain}>5%</color>"),
                 Line("Crit damage", $"<color=#{Plain}>150%</color>"),
                 Line("Range", $"<color=#{Plain}>20"),
                 Line("Life steal", $"<color=#{Plain}>10%</color>"),
-                Line("Attack speed", $"<color=#{Plain}>1s</color>")
+                // Fewer seconds between attacks is a gain too.
+                Line("Attack speed", $"<color=#{Bonus}>0.5s</color> | <color=#{Base}>1s</color>")
             }, Lines());
             Assert.Equal(1f, Get<CanvasGroup>(Tooltip, "canvasGroup").alpha);
         }
@@ -314,6 +319,25 @@ namespace Game.Tests
             CharacterStatTests.Place(_hero, ring, 1, 0).ShowTooltip(true);
             Step();
             Assert.Equal(new[] { "<color=#FFEB04>A plain ring." }, Lines("descriptionItem"));
+        }
+
+        [Fact]
+        public void AnItemStatLineAddsThePowerUpsTheGridGivesTheWeaponToItsOwnValue()
+        {
+            Weapon(Sword, 10f, 0f, 1f, 0f, 1f);
+            Sword.secondaryStats.Add(new KeyedTieredValue { statID = ItemStatID.IncreasedGold, value = 10f });
+            // With no item in its mask, the weapon gives itself 5 more gold.
+            Sword.combinationData.rules.Add(new CombinationRule
+            {
+                effectType = CombinationEffectType.EffectOnOtherItems, negate = true, modifyWeapons = true,
+                itemPowerUps = { new ItemPowerUp { itemStatID = ItemStatID.IncreasedGold, value = 5f } }
+            });
+            OpenShop();
+
+            CharacterStatTests.Place(_hero, Sword, 0, 0).ShowTooltip(true);
+            Step();
+
+            Assert.Contains($"Gold: <color=#{Bonus}>15</color> | <color=#{Base}>10</color>", Lines());
         }
 
         [Fact]
