@@ -234,6 +234,7 @@ namespace Game.Tests
 
             Assert.Equal(new[] { ("Health", "20 / 25"), ("Armor", "3"), ("Crit chance", "0") }, Rows());
         }
+
         [Fact]
         public void AnOfferInTheShopShowsTheWeaponsStatsWithTheHerosBonuses()
         {
@@ -283,6 +284,7 @@ namespace Game.Tests
             CharacterStatTests.Place(_hero, ring, 0, 0).ShowTooltip(true);
             Step();
 
+            // The two armor power-ups make one line.
             Assert.Equal(new[]
             {
                 "Ring",
