@@ -14,7 +14,6 @@ namespace Game.Tests
     public class ShopTests : EngineTest
     {
         private GameData _data;
-        private GameConfig _config;
         private InventoryItemManifest _manifest;
         private CharacterData _character;
         private TAGameManager _gameManager;
@@ -250,17 +249,23 @@ namespace Game.Tests
             Step();
         }
 
+        private void Data()
+        {
+            _data = ShopData();
+            _manifest = _data.itemManifest;
+            _character = _data.character;
+        }
+
         /// <summary>
         /// The data assets: the start's, with a shop of three weapons (one tag) and four accessories, each
         /// 10 gold at the lowest tier; a shop shows three accessories and two weapons; the hero starts with
         /// 100 gold; every floor is an empty room.
         /// </summary>
-        private void Data()
+        internal static GameData ShopData()
         {
-            _data = GameData.Register();
-            _config = _data.gameConfig;
-            _config.numberTemporaryPosition = 0;
-            _manifest = _data.itemManifest;
+            var data = GameData.Register();
+            data.gameConfig.numberTemporaryPosition = 0;
+            var manifest = data.itemManifest;
             var blade = ScriptableObject.CreateInstance<ItemTag>();
             blade._id = "Blade";
             foreach (var name in new[] { "Sword", "Axe", "Mace", "Ring", "Amulet", "Boots", "Belt" })
@@ -280,22 +285,18 @@ namespace Game.Tests
                     item.tags.Add(blade);
                     item.mountedPrefab = shape;
                 }
-                _manifest.items.Add(item);
+                manifest.items.Add(item);
             }
-            Table.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
-            _character = _data.character;
-            _character.stat.goldStart = 100;
-            _character.startingInventoryMask.mask = new bool[3, 2] { { true, true }, { true, true }, { true, true } };
-            _data.levelManifest = Floors();
+            manifest.itemRarityTable.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
+            data.character.stat.goldStart = 100;
+            data.character.startingInventoryMask.mask = new bool[3, 2] { { true, true }, { true, true }, { true, true } };
+            data.levelManifest = Floors();
+            return data;
         }
 
-        /// <summary>
-        /// Loads the game scene, picks the hero and starts the run; its first floor has no enemies, so
-        /// it is cleared at once and the shop opens.
-        /// </summary>
         private void OpenShop()
         {
-            _screen = OpenShop(_data, ShopSpots);
+            _screen = OpenShop(_data);
             _presenter = Get<UIShopPresenter>(_screen, "shopPresenter");
             _gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
             _characterManager = UnityEngine.Object.FindObjectOfType<CharacterManager>();
@@ -304,31 +305,25 @@ namespace Game.Tests
             _rollButton = Get<UberButton>(_screen, "btnRoll");
         }
 
-        private void NextFloor() => NextFloor(_screen);
-
         /// <summary>
-        /// The start's game scene with the grid's 3D item prefab and the given additions; then the
-        /// data's hero is picked (after <paramref name="beforeRun"/>) and the run started. Its first
-        /// floor has no enemies, so it is cleared at once and the inventory screen opens on the shop.
+        /// Loads the game scene (with <paramref name="additions"/> made in the same load), picks the hero
+        /// and starts the run; its first floor has no enemies, so it is cleared at once and the shop
+        /// opens. Returns the inventory screen, showing the shop.
         /// </summary>
-        internal static UIInventoryManagementScreen OpenShop(GameData data, Action scene = null, Action<TAGameManager> beforeRun = null)
+        internal static UIInventoryManagementScreen OpenShop(GameData data, Action additions = null, Action<TAGameManager> beforeRun = null)
         {
             UIInventoryManagementScreen screen = null;
             EngineLoop.Load(() =>
             {
-                GameScene.Build(data);
-                screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
-                var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
-                Set(placed, "mode", GridPlacedItemMode.ThreeD);
-                Set(Get<InventoryGrid>(screen, "characterInventoryGrid"), "placedItemPrefab", placed);
-                scene?.Invoke();
+                screen = BuildScene(data);
+                additions?.Invoke();
             });
             Step();
-            var game = UnityEngine.Object.FindObjectOfType<TAGameManager>();
-            beforeRun?.Invoke(game);
+            var gameManager = UnityEngine.Object.FindObjectOfType<TAGameManager>();
+            beforeRun?.Invoke(gameManager);
             DataManager.Instance.SelectedCharacter = data.character;
-            game.ReloadCharacter(true);
-            game.StartRun();
+            gameManager.ReloadCharacter(true);
+            gameManager.StartRun();
             WaitForShop(screen);
             return screen;
         }
@@ -336,6 +331,8 @@ namespace Game.Tests
         /// <summary>
         /// Leaves the shop by its next-level button; the next floor is cleared at once too.
         /// </summary>
+        private void NextFloor() => NextFloor(_screen);
+
         internal static void NextFloor(UIInventoryManagementScreen screen)
         {
             Get<Button>(screen, "btnNextLevel").onClick.Invoke();
@@ -360,11 +357,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The shop's offer prefab and its five offer spots in three groups beside the chest, and the
-        /// layout that places them.
+        /// The start's game scene, with the shop's offer prefab and its five offer spots in three groups
+        /// beside the chest, the layout that places them, and the grid's 3D item prefab.
         /// </summary>
-        private void ShopSpots()
+        private static UIInventoryManagementScreen BuildScene(GameData data)
         {
+            GameScene.Build(data);
             var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
             var definition = new ResolutionDefinition { shopRatioScale = 0f };
             var groups = new List<PositionShop3DData>();
@@ -376,14 +374,20 @@ namespace Game.Tests
                     groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
                     definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
                 }
-                spots.Add(new PositionShop3DData { transform = new GameObject("Spot" + i).transform });
+                var spot = new GameObject("Spot" + i).transform;
+                spot.SetParent(groups[i / 2].transform);
+                spots.Add(new PositionShop3DData { transform = spot });
                 definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
             }
             Set(positions, "_groupContainerSpawnPosition", groups);
             Set(positions, "_listSpawnItem3DPosition", spots);
-            Set(_data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
+            Set(data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
             var screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
             Set(Get<UIShopPresenter>(screen, "shopPresenter"), "item3DPrefab", ShopItemPrefab());
+            var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
+            Set(placed, "mode", GridPlacedItemMode.ThreeD);
+            Set(Get<InventoryGrid>(screen, "characterInventoryGrid"), "placedItemPrefab", placed);
+            return screen;
         }
 
         /// <summary>
