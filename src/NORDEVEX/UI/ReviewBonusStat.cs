@@ -9,12 +9,7 @@ namespace NORDEVEX.UI
         None,
         Positive,
         Negative,
-        /// <summary>
-        /// FormatLineStat's names judge the base value against the real one: BUFF when the base is
-        /// the better of the two (damage fell, or a time in seconds grew), so the real value is a
-        /// loss; DEBUFF when the real value is the better one.
-        /// </summary>
-        BUFF = Negative,
-        DEBUFF = Positive
+        BUFF = Positive,
+        DEBUFF = Negative
     }
 }

@@ -116,15 +116,15 @@ namespace NORDEVEX.UI
 			if (FormatString(realStatValue) != FormatString(originalStatValue) && Math.Abs(Math.Round(subResult, 2)) >= 0.01)
             {
 				isBonus = true;
-				// With prefix "s" a lower value is a debuff, and with any other prefix a lower
-				// value is a buff. For example, 8 against 10 with "s" gives DEBUFF.
+				// With prefix "s" (a time) a lower value is a buff, and with any other prefix a lower
+				// value is a debuff. For example, 8 against 10 with "s" gives BUFF.
 				if (subResult < 0)
                 {
-					reviewBonusStat = _prefix == "s" ? ReviewBonusStat.DEBUFF : ReviewBonusStat.BUFF;
+					reviewBonusStat = _prefix == "s" ? ReviewBonusStat.BUFF : ReviewBonusStat.DEBUFF;
 				}
                 else
                 {
-					reviewBonusStat = _prefix == "s" ? ReviewBonusStat.BUFF : ReviewBonusStat.DEBUFF;
+					reviewBonusStat = _prefix == "s" ? ReviewBonusStat.DEBUFF : ReviewBonusStat.BUFF;
 				}
 			}
             else
