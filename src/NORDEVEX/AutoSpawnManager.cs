@@ -1303,10 +1303,9 @@ namespace NORDEVEX
             // previousSpawnPosition for the next AroundPreviousPoint spawn.
             var spawnPos = GetSpawnPosition(enemyConfig);
 
-            // The enemy faces the hero, then turns by a random yaw. The lower bound is the negated
-            // x, so with (-20, 20) the range is NextFloat(20, 20) and the turn is always 20
-            // degrees; a range needs x and y of opposite sign to the default.
-            var rotation = Quaternion.LookRotation(targetPos - spawnPos, Vector3.up) * Quaternion.Euler(0, uRandom.NextFloat(-enemyLookRange.x, enemyLookRange.y),0);
+            // The enemy faces the hero, then turns by a random yaw between x and y degrees: with
+            // (-20, 20), up to 20 degrees either way.
+            var rotation = Quaternion.LookRotation(targetPos - spawnPos, Vector3.up) * Quaternion.Euler(0, uRandom.NextFloat(enemyLookRange.x, enemyLookRange.y),0);
 
             entityManager.SetComponentData(monsterInstance, new Translation { Value = spawnPos });
             entityManager.SetComponentData(monsterInstance, new Rotation { Value = rotation });
