@@ -310,5 +310,30 @@ namespace Game.Tests
             });
             return level;
         }
+
+        [Fact]
+        public void ADoorEntryThatDrawsFromAListOfPrefabsIsRolledByItsWeight()
+        {
+            // Beside the single-prefab door, an entry with no single prefab that draws from its
+            // own list, weighted 1000 to 1.
+            var map = Map(false);
+            var doors = map.mainMapData.GetPieceDataByID(PieceID.Door).prefabsDataSet[0].piecesPrefabData;
+            var listed = doors[0];
+            listed.prefab = null;
+            listed.haveMorePrefabs = true;
+            listed.prefabs = new List<GameObject> { Prefab("ListedDoor") };
+            listed.chance = 1000;
+            doors.Add(listed);
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var generator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
+            var placed = generator.RoomsDataDict[generator.MainMapObject].positionData.Values
+                .Where(c => c.majorPiece.pieceID == PieceID.Door && c.majorPiece.piecePrefab)
+                .Select(c => c.majorPiece.piecePrefab.name).ToList();
+            Assert.NotEmpty(placed);
+            Assert.All(placed, name => Assert.Equal("ListedDoor", name));
+        }
     }
 }

@@ -745,11 +745,11 @@ namespace NORDEVEX
             ChanceTable<int>       chanceTable    = new ChanceTable<int>();
             List<PiecePrefabData> piecesPrefabData = mapPiecesData.GetPieceDataByID(PieceID.Door).GetPiecePrefabDataSet(dataSetID).piecesPrefabData;
 
-            // A prefab entry with no single prefab is left out of the table, so the roll never
-            // returns its index.
+            // A prefab entry with neither a single prefab nor a prefab list is left out of the
+            // table, so the roll never returns its index.
             foreach (PiecePrefabData pieceData in piecesPrefabData)
             {
-                if (pieceData.prefab == null)
+                if (pieceData.prefab == null && !pieceData.haveMorePrefabs)
                 {
                     continue;
                 }
