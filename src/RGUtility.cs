@@ -52,7 +52,7 @@ public static class RGUtility
         {
             return default;
         }
-        return list[random.Next(0, list.Count)];
+        return list[random.Next(0, list.Count - 1)];
     }
 
     /// <summary>
@@ -92,7 +92,7 @@ public static class RGUtility
         var result = list == null ? new List<T>() : new List<T>(list);
         for (int i = result.Count - 1; i > 0; i--)
         {
-            int j = random.Next(0, i + 1);
+            int j = random.Next(0, i);
             (result[i], result[j]) = (result[j], result[i]);
         }
         return result;

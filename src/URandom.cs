@@ -45,7 +45,8 @@ public class URandom
     }
 
     /// <summary>
-    /// An int in min..max-1 (max excluded, as Random.Range); min when the range is empty.
+    /// An int in min..max, both included (so Next(0, Count - 1) is an index of a list); min when
+    /// max is below it.
     /// </summary>
     public int Next(int min, int max)
     {
@@ -53,7 +54,7 @@ public class URandom
         {
             return min;
         }
-        return _random.Next(min, max);
+        return _random.Next(min, max + 1);
     }
 
     /// <summary>

@@ -163,8 +163,8 @@ namespace NORDEVEX
       if (_anchors.Count > 0)
       {
         
-        // URandom.Next's upper bound is taken as given; the last free anchor in the list may never
-        // be picked if that bound is exclusive, and with one free anchor the range is 0 to 0.
+        // URandom.Next's upper bound is included, so any free anchor can be picked; with one free
+        // anchor the range is 0 to 0.
         int index = _random.Next(0, _anchors.Count - 1);
         
         var anchorInfo = _anchors[index];

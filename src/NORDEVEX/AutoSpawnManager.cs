@@ -1372,7 +1372,7 @@ namespace NORDEVEX
             
             var attackChanceMod = enemyData.attackSkillChance * (1f + enemyConfig.attackChanceModifier + GlobalChanceAttackSkillModifier);
 
-            // uRandom.Next's bound handling decides whether maxExp itself can be rolled.
+            // uRandom.Next includes its upper bound, so maxExp itself can be rolled.
             var exp = uRandom.Next(enemyData.exp.minExp, enemyData.exp.maxExp);
             
 

@@ -118,8 +118,7 @@ namespace NORDEVEX
         {
             if (_anchorsTop.Count > 0)
             {
-                // Next's upper bound is exclusive, so the last free anchor is never picked while
-                // two or more are free.
+                // Next's upper bound is included, so any free anchor can be picked.
                 int aIndex = _random.Next(0, _anchorsTop.Count - 1);
                 
                 AnchorInfo aAnchorInfo = _anchorsTop[aIndex];

@@ -1529,8 +1529,8 @@ namespace NORDEVEX
                             break;
                         }
 
-                        // The upper bound here is width - 1, so the last floor column and row
-                        // never receive a Border piece if Next excludes its maximum.
+                        // Next includes its upper bound, width - 1, so every floor column and row
+                        // can receive a Border piece.
                         Vector3 randomPosition = new Vector3(uRandom.Next(0, width - 1), uRandom.Next(0, lenght - 1), 0);
 
                         if (roomData.positionData.ContainsKey(randomPosition) && !roomData.positionData[randomPosition].floorPiece.placed)
