@@ -59,7 +59,7 @@ namespace NORDEVEX {
 
         /// <summary>
         /// Anchors move from this list to _usedAnchorHandles on GetAnchor and are added back on
-        /// ReleaseAnchor, so an id can sit in both lists at once.
+        /// ReleaseAnchor, so an id sits in one list at a time.
         /// </summary>
         private List<RingAnchorInfo> _anchorHandles = new List<RingAnchorInfo>();
         private List<RingAnchorInfo> _usedAnchorHandles = new List<RingAnchorInfo>();
@@ -76,8 +76,8 @@ namespace NORDEVEX {
         }
 
         /// <summary>
-        /// Spreads anchors by id over the combined count, so duplicate entries in both lists shrink
-        /// the angle step and the jitter is rolled again on every call.
+        /// Spreads anchors by id over the combined count of both lists; the jitter is rolled again
+        /// on every call.
         /// </summary>
         void UpdatePosition() {
             List<RingAnchorInfo> allAnchors = new List<RingAnchorInfo>();
@@ -152,13 +152,14 @@ namespace NORDEVEX {
 
         /// <summary>
         /// Hands out the first free anchor, or a handle with id -1 when all are in use. The anchor
-        /// stays in _anchorHandles, so Update keeps animating it.
+        /// leaves _anchorHandles, so Update stops animating it until it is released.
         /// </summary>
         public AnchorHandle GetAnchor() {
             foreach ( var anchorHandle in _anchorHandles ) {
                 bool used = _usedAnchorHandles.Any( x => x.id == anchorHandle.id );
 
                 if ( !used ) {
+                    _anchorHandles.Remove( anchorHandle );
                     _usedAnchorHandles.Add( anchorHandle );
 
                     return new AnchorHandle {
