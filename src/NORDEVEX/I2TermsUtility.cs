@@ -199,11 +199,11 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// Steam achievement id of a condition: its name in upper case.
+        /// Steam achievement id of a condition: its name, as the achievements' sync reads them.
         /// </summary>
         public static string GetAchievementID(string conditionName)
         {
-            return conditionName.ToUpperInvariant();
+            return conditionName;
         }
     }
 }

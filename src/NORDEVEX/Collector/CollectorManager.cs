@@ -191,8 +191,8 @@ namespace NORDEVEX.Collector
                     foreach (var cond in conditionDatas)
                     {
                         counter++;
-                        // The condition name is used directly as the Steam achievement ID here,
-                        // while EmitUnlockedConditions maps the name through I2TermsUtility first.
+                        // The condition name is the Steam achievement ID, the same one that
+                        // EmitUnlockedConditions gets through I2TermsUtility.
                         SteamUserStats.GetAchievement(cond.condition.name, out var achieved);
                         if (cond.isUnlocked && !achieved)
                         {
