@@ -312,6 +312,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ADoorWiderThanACellReservesItsOtherCellsAsDoorOnItsWallWithoutAPrefab()
+        {
+            var map = Map(false);
+            var doors = map.mainMapData.GetPieceDataByID(PieceID.Door).prefabsDataSet[0].piecesPrefabData;
+            var wide = doors[0];
+            wide.size = new Vector3Int(2, 1, 1);
+            doors[0] = wide;
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var generator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
+            var cells = generator.RoomsDataDict[generator.MainMapObject].positionData.Values
+                .Where(c => c.majorPiece.pieceID == PieceID.Door).ToList();
+            var anchors = cells.Where(c => c.majorPiece.piecePrefab).ToList();
+            var reserved = cells.Where(c => !c.majorPiece.piecePrefab).ToList();
+            Assert.NotEmpty(anchors);
+            Assert.NotEmpty(reserved);
+            Assert.All(reserved, c => Assert.True(c.majorPiece.placed));
+            Assert.All(reserved, c => Assert.Contains(c.majorPiece.side, anchors.Select(a => a.majorPiece.side)));
+        }
+
+        [Fact]
         public void ADoorEntryThatDrawsFromAListOfPrefabsIsRolledByItsWeight()
         {
             // Beside the single-prefab door, an entry with no single prefab that draws from its

@@ -155,7 +155,7 @@ namespace NORDEVEX
                         MMLightShaker[] shaker2s = vfx.GetComponentsInChildren<MMLightShaker>();
                         if (shaker2s.Length > 0)
                         {
-                            foreach (AutoShaker shaker in shakers)
+                            foreach (MMLightShaker shaker in shaker2s)
                             {
                                 shaker.enabled = false;
                             }
@@ -280,7 +280,7 @@ namespace NORDEVEX
                         MMLightShaker[] shaker2s = vfx.GetComponentsInChildren<MMLightShaker>();
                         if (shaker2s.Length > 0)
                         {
-                            foreach (AutoShaker shaker in shakers)
+                            foreach (MMLightShaker shaker in shaker2s)
                             {
                                 shaker.enabled = true;
                             }

@@ -868,8 +868,8 @@ namespace NORDEVEX
                                                 {
                                                     PositionData tempReserveData = roomData.positionData[keyReserve];
                                                     tempReserveData.majorPiece.placed       = true;
-                                                    tempPosition.majorPiece.piecePrefab            = null;
-                                                    tempPosition.majorPiece.transformData = new TransformData
+                                                    tempReserveData.majorPiece.piecePrefab            = null;
+                                                    tempReserveData.majorPiece.transformData = new TransformData
                                                     {
                                                         offsetPosition = pieceData.offsetPosition,
                                                         offsetRotate = pieceData.offsetRotate,
@@ -879,8 +879,8 @@ namespace NORDEVEX
                                                         avoidSpawnEnemy = pieceData.avoidSpawnEnemy,
                                                         blockShape = pieceData.blockShape
                                                     };
-                                                    tempPosition.majorPiece.side = positionEdgePick[pickPosition];
-                                                    tempPosition.majorPiece.pieceID = PieceID.Door;
+                                                    tempReserveData.majorPiece.side = positionEdgePick[pickPosition];
+                                                    tempReserveData.majorPiece.pieceID = PieceID.Door;
                                                     tempReserveData.majorPiece.placeOption       = pieceData.placeOption;
                                                     tempReserveData.majorPiece.decorPlaceOptionType = pieceData.decorPlaceOptionType;
                                                     tempReserveData.majorPiece.transformData.instanEntityAndObj   = pieceData.instanEntityAndObj;
