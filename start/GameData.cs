@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using NORDEVEX;
 using NORDEVEX.Collector;
+using NORDEVEX.UI;
+using I2.Loc;
+using TMPro;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -29,6 +32,7 @@ namespace GameStart
         public BreakableDropRule dropRule;
         public ThematicProfile thematicProfile;
         public ResolutionData resolutionData;
+        public ColorSchemeCollection tierColors;
         public List<ScreenEffectManager.TransitionEffectConfiguration> transitionEffects = new List<ScreenEffectManager.TransitionEffectConfiguration>();
         public DifficultyModifierData difficulty;
         public CharacterData character;
@@ -46,7 +50,7 @@ namespace GameStart
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
             Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
-            Asset<StatManifest>("Manifests/StatManifest");
+            data.RegisterTooltip();
             data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
             var difficulties = Asset<DifficultyManifest>("Manifests/DifficultyManifest");
             difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = { data.difficulty } });
@@ -67,13 +71,65 @@ namespace GameStart
                 data.transitionEffects.Add(new ScreenEffectManager.TransitionEffectConfiguration { effectID = effect, duration = 0.25f });
             }
             data.tagManifest = New<TagManifest>();
-            data.resolutionData = New<ResolutionData>().Set("definitions", new List<ResolutionDefinition> { new ResolutionDefinition() });
+            data.resolutionData = New<ResolutionData>().Set("definitions", new List<ResolutionDefinition> { ShopLayout() });
+            data.tierColors = New<ColorSchemeCollection>();
+            data.tierColors.cellSchemes.colors.Add(new TierScheme.TierColor { tier = ItemRarity.Common });
             data.sceneReady = New<BoolVariable>();
             data.damageNumberScale = New<FloatVariable>();
             data.aimingMode = New<IntVariable>();
             data.cameraShake = New<IntVariable>();
             data.languageChanged = New<VoidEvent>();
             return data;
+        }
+
+        /// <summary>
+        /// The tooltips' line prefab (a text) for every line style, the weapon stats' number
+        /// formats, and the stat panel's rows: health, armor and crit chance.
+        /// </summary>
+        private void RegisterTooltip()
+        {
+            var line = EngineLoop.Prefab("Tooltip Line");
+            GameScenes.AddTo<RectTransform>(line);
+            GameScenes.AddTo<TextMeshProUGUI>(line);
+            GameScenes.AddTo<Localize>(line);
+            var style = Asset<UITooltipStyleManifest>("Manifests/TooltipStyleManifest");
+            foreach (UILineStyle lineStyle in System.Enum.GetValues(typeof(UILineStyle)))
+            {
+                style.styleInfos.Add(new UITooltipStyleManifest.StyleInfo { lineStyle = lineStyle, linePrefab = line });
+            }
+            Asset<WeaponStatFormatManifest>("Manifests/WeaponStatFormatManifest").Set("formats", new List<WeaponStatFormat>
+            {
+                new WeaponStatFormat(WeaponStatType.Damage, "F0"), new WeaponStatFormat(WeaponStatType.DPS, "F1"),
+                new WeaponStatFormat(WeaponStatType.CritChance, "F0"), new WeaponStatFormat(WeaponStatType.CritModifier, "F0"),
+                new WeaponStatFormat(WeaponStatType.Range, "F0"), new WeaponStatFormat(WeaponStatType.LifeSteal, "F0"),
+                new WeaponStatFormat(WeaponStatType.AttackSpeed, "0.##")
+            });
+            Asset<StatManifest>("Manifests/StatManifest").list.Add(new StatManifest.StatGroup
+            {
+                listStat = new List<StructStatValue>
+                {
+                    new StructStatValue { key = "currentHealth" }, new StructStatValue { key = "armor", statID = PowerUpStatID.Armor },
+                    new StructStatValue { key = "critChance" }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The inventory screen's layout: the shop's three offer groups side by side and its five
+        /// offers a unit behind them, at full size.
+        /// </summary>
+        private static ResolutionDefinition ShopLayout()
+        {
+            var layout = new ResolutionDefinition { shopRatioScale = 0f };
+            for (int i = 0; i < 5; i++)
+            {
+                if (i < 3)
+                {
+                    layout.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
+                }
+                layout.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
+            }
+            return layout;
         }
 
         /// <summary>

@@ -74,8 +74,8 @@ namespace GameStart
             var stateMachine = Add<GameStateMachine>("GameStateMachine");
             var levelManager = Add<LevelManager>("LevelManager");
             var startArea = Add<StartAreaManager>("StartAreaManager")
-                .Set("mapPrefab", GameData.Prefab("Start Area"))
-                .Set("armoryRoomPrefab", GameData.Prefab("Armory Room"));
+                .Set("armoryRoomPrefab", ArmoryRoom().gameObject)
+                .Set("mapPrefab", StartArea().gameObject);
             Add<SoundManager>("SoundManager").Set("soundCollection", GameData.New<SoundCollection>()).gameObject.AddComponent<AudioSource>();
             // The music: one blank track for the main menu, the start area and the runs.
             var music = Add<MusicManager>("MusicManager").Set("musics", new List<AudioClip>());
@@ -84,7 +84,7 @@ namespace GameStart
                 .Set("startAreaBGM", Asset<AudioBundle>(bundle => bundle.audioClips.Add(new AudioClip { name = "Start Area Music" })))
                 .Set("gameplayBGM", Asset<MusicClipBundle>(bundle => bundle.clips.Add(new MusicClip { clip = new AudioClip { name = "Run Music" } })));
             Add<ImpactManager>("ImpactManager");
-            Add<AutoSpawnManager>("AutoSpawnManager")
+            var spawner = Add<AutoSpawnManager>("AutoSpawnManager")
                 .Set("indiPrefabs", GameData.Prefab("Spawn Indicator"))
                 .Set("vfxEliteEnemyPrefab", GameData.Prefab("Elite VFX"));
             Add<MapGenerator>("MapGenerator");
@@ -116,16 +116,28 @@ namespace GameStart
             chest.Set("boardLayerTransform", GameData.Mesh("Board", chest).transform)
                 .Set("chestTransform", GameData.Mesh("Chest Body", chest).transform)
                 .Set("lidTransform", GameData.Mesh("Lid", chest).transform);
+            // Its cells are one unit wide; a cell opened by a level-up plays the unlock effect, and
+            // the expansion (off) would grow the board.
             var grid = Add<SuperInventoryGrid>("Character Inventory Grid")
                 .Set("growMode", InventoryGrowMode.GrowFromMask)
-                .Set("inventoryType", InventoryGridType.PlayerInventory);
+                .Set("inventoryType", InventoryGridType.PlayerInventory)
+                .Set("cellSize", 1f);
             var cell = Prefab<GridSlotView3D>("Cell");
             cell.Set("backgroundTransform", GameData.Mesh("Background", cell).transform);
+            var placedItem = Prefab<GridPlacedItem>("Placed Item").Set("mode", GridPlacedItemMode.ThreeD);
+            var unlockFx = EngineLoop.Prefab("Unlock FX");
+            AddTo<MMF_Player>(unlockFx);
             var gridBackground = new GameObject("Grid Background").transform;
             grid.Set("cell3dPrefab", cell.gameObject)
+                .Set("placedItemPrefab", placedItem)
                 .Set("backgroundContainerTransform", gridBackground)
                 .Set("itemContainerTransform", new GameObject("Items").transform)
-                .Set("uiContainerTransform", new GameObject("UI").transform);
+                .Set("uiContainerTransform", new GameObject("UI").transform)
+                .Set("colorScheme", data.tierColors)
+                .Set("unlockFxPrefab", unlockFx)
+                .Set("expansionBehavior", AddTo<InventoryExpansionBehavior>(grid.gameObject)
+                    .Set("inventoryGrid", grid)
+                    .Set("chestController", chest));
             var highlighter = Add<InventoryHighlighter>("Inventory Highlighter")
                 .Set("targetInventory", grid)
                 .Set("highlightPrefab", GameData.Mesh("Highlight", null, true))
@@ -134,38 +146,66 @@ namespace GameStart
                 .Set("targetInventory", grid)
                 .Set("ghostingPrefab", GameData.Prefab("Ghost"));
             grid.Set("inventoryHighlighter", highlighter).Set("placementGhosting", ghosting);
-            Add<ShopItem3DPosition>("Shop Item 3D Position")
-                .Set("lightObject", Add<Light>("Spot Light").gameObject)
-                .Set("_dynamicChestController", chest);
+            // The shop's five offer spots in three groups (placed by the resolution's layout).
+            var shopPositions = Add<ShopItem3DPosition>("Shop Item 3D Position");
+            var groups = new List<PositionShop3DData>();
+            var spots = new List<PositionShop3DData>();
+            for (int i = 0; i < 5; i++)
+            {
+                if (i < 3)
+                {
+                    groups.Add(new PositionShop3DData { transform = Add<Transform>("Group " + i, shopPositions) });
+                }
+                spots.Add(new PositionShop3DData { transform = Add<Transform>("Spot " + i, groups[i / 2].transform) });
+            }
+            shopPositions.Set("lightObject", Add<Light>("Spot Light").gameObject)
+                .Set("_dynamicChestController", chest)
+                .Set("_groupContainerSpawnPosition", groups)
+                .Set("_listSpawnItem3DPosition", spots);
+            // The waiting slots show their items on cells like the board's.
             Add<InventoryTemporaryPosition>("Inventory Temporary Position")
                 .Set("backgroundContainerTransform", gridBackground)
                 .Set("_dynamicChestController", chest)
-                .Set("_temporaryPositionPrefab", GameData.Prefab("Temporary Position"));
+                .Set("_temporaryPositionPrefab", GameData.Prefab("Temporary Position"))
+                .Set("placedItemPrefab", placedItem.gameObject)
+                .Set("cell3dPrefab", cell.gameObject)
+                .Set("_itemPrefab", TemporaryItemPrefab());
             Add<InventoryTemporaryMovement>("Inventory Temporary Movement");
 
-            // The armory's 3D shop grid.
-            var armoryGrid = Add<ArmoryShopGrid>("Armory Shop Grid").Set("itemContainerTransform", new GameObject("Armory Items").transform);
+            // The armory's 3D shop grid: three by two cells of one unit.
+            var armoryCell = Prefab<ArmoryGridSlotView>("Armory Cell");
+            armoryCell.Set("backgroundTransform", GameData.Mesh("Background", armoryCell).transform);
+            var armoryGrid = Add<ArmoryShopGrid>("Armory Shop Grid")
+                .Set("gridWidth", 3).Set("gridHeight", 2).Set("cellSize", 1f)
+                .Set("cellPrefab", armoryCell.gameObject)
+                .Set("placedItemPrefab", Prefab<ArmoryPlaceItem>("Armory Item").Set("mode", GridPlacedItemMode.ThreeD))
+                .Set("backgroundContainerTransform", new GameObject("Armory Cells").transform)
+                .Set("itemContainerTransform", new GameObject("Armory Items").transform);
             var armoryHighlighter = Add<ArmoryShopHighlighter>("Armory Shop Highlighter")
                 .Set("targetInventory", armoryGrid)
                 .Set("highlightPrefab", GameData.Mesh("Armory Highlight", null, true))
-                .Set("highlightCellPrefab", GameData.Mesh("Armory Highlight Cell", null, true));
+                .Set("highlightCellPrefab", GameData.Mesh("Armory Highlight Cell", null, true))
+                .Set("renderMaterial", GameData.Material());
             armoryGrid.Set("armoryShopHighlighter", armoryHighlighter);
 
-            // The UI: the inventory screen with its parts, the tooltip, the armory, victory and settings.
+            // The UI: the inventory screen with its parts, the tooltip, the armory, victory, settings and the HUD.
             var canvas = Add<Canvas>("Canvas");
             var inventoryScreen = Add<UIInventoryManagementScreen>("UI Inventory Management Screen", canvas);
             AddTo<CanvasGroup>(inventoryScreen.gameObject);
-            var itemInfo = Add<UIItemInfo>("UI Item Info", Add<RectTransform>("Tooltip", canvas));
-            var bonusPanel = Add<UIInforBounsPanel>("Bonus Panel", itemInfo);
-            bonusPanel.Set("canvasGroup", AddTo<CanvasGroup>(bonusPanel.gameObject));
-            itemInfo.Set("contentTransform", Add<RectTransform>("Content", itemInfo))
-                .Set("rectInforBonusPanel", AddTo<RectTransform>(bonusPanel.gameObject))
-                .Set("canvasGroup", AddTo<CanvasGroup>(itemInfo.gameObject))
-                .Set("contextMenu", Add<UIContextMenu>("Context Menu", itemInfo));
+            var itemInfo = ItemInfo(canvas, data);
+            // The hero's stats: a row of name and value per stat, white, flashing red on a change.
+            var statRow = Prefab<StatValue>("Stat Value");
+            statRow.Set("textName", Add<TextMeshProUGUI>("Name", AddTo<RectTransform>(statRow.gameObject)))
+                .Set("textValue", Add<TextMeshProUGUI>("Value", statRow));
             var statPanel = Add<UIStatPanel>("Stat Panel", inventoryScreen);
-            statPanel.Set("contentTransform", Add<RectTransform>("Stats", statPanel)).Set("statValuePrefab", Prefab<StatValue>("Stat Value"));
-            var statDescription = AddTo<UIDescriptionStatManager>(statPanel.gameObject)
-                .Set("_descriptionStat", Add<UIDescriptionStat>("Stat Description", statPanel));
+            statPanel.Set("contentTransform", Add<RectTransform>("Stats", statPanel)).Set("statValuePrefab", statRow)
+                .Set("defaultColor", Color.white).Set("flashColor", Color.red);
+            var description = Add<UIDescriptionStat>("Stat Description", statPanel);
+            description.Set("statName", Add<TextMeshProUGUI>("Name", description))
+                .Set("statDescription", Add<TextMeshProUGUI>("Text", description))
+                .Set("rectTransform", description.GetComponent<RectTransform>())
+                .Set("statScalingConfig", data.statScaling);
+            var statDescription = AddTo<UIDescriptionStatManager>(statPanel.gameObject).Set("_descriptionStat", description);
             var movement = Add<InventoryMovement>("Inventory Movement")
                 .Set("uIInventoryManagementScreen", inventoryScreen)
                 .Set("inventoryGrid", grid)
@@ -173,7 +213,7 @@ namespace GameStart
             inventoryScreen
                 .Set("itemRollService", itemRollService)
                 .Set("characterInventoryGrid", grid)
-                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen))
+                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen).Set("item3DPrefab", ShopItemPrefab()))
                 .Set("inventoryItemManifest", data.itemManifest)
                 .Set("btnNextLevel", AddTo<CustomHighlight>(Add<Button>("Next Level Button", inventoryScreen).gameObject).GetComponent<Button>())
                 .Set("btnRoll", UberButton("Roll Button", inventoryScreen))
@@ -185,6 +225,7 @@ namespace GameStart
                 .Set("characterClassPreviewInfo", ClassPreview(inventoryScreen))
                 .Set("promptContainer", Add<RectTransform>("Prompts", inventoryScreen))
                 .Set("uiLevelupController", Add<InventoryLevelUpController>("Level Up", inventoryScreen)
+                    .Set("buttonPrefab", LevelUpButtonPrefab())
                     .Set("btnReroll", UberButton("Reroll Button", inventoryScreen))
                     .Set("feedbackBeginLevelUp", Add<MMF_Player>("Begin Level Up Feedback", inventoryScreen))
                     .Set("feedbackFinishLevelUp", Add<MMF_Player>("Finish Level Up Feedback", inventoryScreen))
@@ -205,12 +246,14 @@ namespace GameStart
                 .Set("showItemLockedButton", Add<Button>("Show Locked Button", canvas))
                 .Set("showItemUnlockedButton", Add<Button>("Show Unlocked Button", canvas))
                 .Set("buttonBack", Add<Button>("Back Button", canvas));
-            armoryScreen.Set("armoryItemRoundButton", Add<ArmoryItemRoundButton>("Unlock Button", armoryScreen)
-                .Set("button", Add<Button>("Button", armoryScreen)));
+            Armory(armoryScreen, canvas);
             var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas);
             var victory = Add<DOTweenAnimation>("Victory", levelVictory);
             levelVictory.Set("tfVictory", victory.transform).Set("tweenAppearAnimation", victory);
             var settings = Settings(canvas, data);
+            Hud(canvas);
+            // A boss's health bar shows over the UI.
+            spawner.Set("bossHealthBarPrefab", BossHealthBarPrefab()).Set("canvasOverlayTransform", canvas.transform);
 
             // The hero's stats, inventory and damage tracking.
             var characterManager = Add<CharacterManager>("CharacterManager")
@@ -253,6 +296,209 @@ namespace GameStart
                 .Set("_damageNumberScale", data.damageNumberScale)
                 .Set("levelDataManifest", data.levelManifest)
                 .Set("enemyManifest", data.enemyManifest);
+
+            // The completed-achievement pop-up, which finds the collector above.
+            Add<CompletedAchievementManager>("CompletedAchievementManager")
+                .Set("completedAchievementPrefab", AchievementPopupPrefab())
+                .Set("_rootTransform", Add<RectTransform>("Achievement Root", canvas));
+        }
+
+        /// <summary>
+        /// The item tooltip: its lines, the item's shape and tier, its description and custom
+        /// parts, and the context menu with its button prefab (a highlight, background, icon and
+        /// localised label).
+        /// </summary>
+        private static UIItemInfo ItemInfo(Component canvas, GameData data)
+        {
+            var info = Add<UIItemInfo>("UI Item Info", Add<RectTransform>("Tooltip", canvas));
+            var bonusPanel = Add<UIInforBounsPanel>("Bonus Panel", info);
+            bonusPanel.Set("canvasGroup", AddTo<CanvasGroup>(bonusPanel.gameObject));
+            var content = Add<RectTransform>("Content", info);
+            AddTo<VerticalLayoutGroup>(content.gameObject);
+            AddTo<LayoutElement>(content.gameObject).minWidth = 300f;
+            var menu = Add<UIContextMenu>("Context Menu", info);
+            var button = EngineLoop.Prefab("Context Button");
+            AddTo<RectTransform>(button);
+            AddTo<UIButtonContextMenu>(button).Set("btnClick", AddTo<Button>(button));
+            AddTo<CustomHighlight>(button);
+            Add<Image>("Background", button.transform);
+            Add<Image>("Icon", button.transform);
+            AddTo<Localize>(Add<TextMeshProUGUI>("Label", button.transform).gameObject);
+            menu.Set("buttonPrefab", button.GetComponent<UIButtonContextMenu>()).Set("contextTransform", menu.GetComponent<RectTransform>());
+            var image = Add<VerticalLayoutGroup>("Image", info);
+            var shape = Add<UIItemShapeGrid>("Shape", image);
+            shape.Set("imgItemIcon", Add<Image>("Icon", shape));
+            return info.Set("contentTransform", content)
+                .Set("rectInforBonusPanel", AddTo<RectTransform>(bonusPanel.gameObject))
+                .Set("canvasGroup", AddTo<CanvasGroup>(info.gameObject))
+                .Set("contextMenu", menu)
+                .Set("verticalLayoutImageItem", image)
+                .Set("itemShapeGridTransform", shape.GetComponent<RectTransform>())
+                .Set("itemShapeGrid", shape)
+                .Set("txtItemTier", Add<TextMeshProUGUI>("Tier", image))
+                .Set("colorScheme", data.tierColors)
+                .Set("descriptionItem", Add<RectTransform>("Description", info))
+                .Set("customTooltip", Add<RectTransform>("Custom", info))
+                .Set("div", Add<RectTransform>("Div", info).gameObject);
+        }
+
+        /// <summary>
+        /// A shop offer on its spot: its model container, price label and 3D buy button.
+        /// </summary>
+        private static UIShopItem3D ShopItemPrefab()
+        {
+            var offer = Prefab<UIShopItem3D>("Shop Item");
+            offer.Set("itemContainer", Add<Transform>("Container", offer))
+                .Set("animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
+            var price = Add<TextMeshPro>("Price", offer);
+            return offer.Set("textItemPrice", price).Set("buyButton", Add<ButtonBuy>("Buy", offer).Set("textPrice", price));
+        }
+
+        /// <summary>
+        /// An item waiting in a spare slot: its model container and its float.
+        /// </summary>
+        private static UIInventoryTemporaryItem TemporaryItemPrefab()
+        {
+            var item = Prefab<UIInventoryTemporaryItem>("Temporary Item");
+            return item.Set("itemContainer", Add<Transform>("Container", item))
+                .Set("animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
+        }
+
+        /// <summary>
+        /// A level-up's button on a locked cell at the board's edge: a blank mesh as its origin and icon.
+        /// </summary>
+        private static LevelUpButtonController LevelUpButtonPrefab()
+        {
+            var button = EngineLoop.Prefab("Expansion Button");
+            var origin = Add<MeshRenderer>("Origin", button.transform).transform;
+            return AddTo<LevelUpButtonController>(button).Set("originTransform", origin).Set("iconTransform", origin);
+        }
+
+        /// <summary>
+        /// The armory screen's parts: the unlock button with its two prices, the tooltip with its
+        /// requirement panel, the pages, the locked/unlocked lists, the unlocked count, the item's
+        /// preview and its flight into the chest.
+        /// </summary>
+        private static void Armory(UIArmoryRoomManagementScreen screen, Component canvas)
+        {
+            var round = Add<ArmoryItemRoundButton>("Unlock Button", screen);
+            round.Set("button", Add<Button>("Button", screen))
+                .Set("metaCurrency1", Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 1", round)))
+                .Set("metaCurrency2", Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 2", round)));
+            var info = Add<UIArmoryItemInfo>("UI Armory Item Info", Add<RectTransform>("Armory Tooltip", canvas));
+            var bonus = Add<UIInforBounsPanel>("Bonus Panel", info);
+            bonus.Set("canvasGroup", AddTo<CanvasGroup>(bonus.gameObject));
+            info.Set("contentTransform", Add<RectTransform>("Content", info))
+                .Set("rectInforBonusPanel", bonus.GetComponent<RectTransform>())
+                .Set("canvasGroup", AddTo<CanvasGroup>(info.gameObject))
+                .Set("descriptionItem", Add<RectTransform>("Description", info))
+                .Set("div", Add<RectTransform>("Div", info).gameObject)
+                .Set("customTooltip", Add<RectTransform>("Custom", info))
+                .Set("requirementUnlock", Add<RectTransform>("Requirement", info))
+                .Set("requirementUnlockDiv", Add<RectTransform>("Requirement Div", info).gameObject);
+            var page = Add<UIPage>("Page", screen);
+            page.Set("btnLeft", Add<Button>("Left", page)).Set("btnRight", Add<Button>("Right", page))
+                .Set("maxNumberPage", Add<TextMeshProUGUI>("Pages", page)).Set("currentNumberPage", Add<TextMeshProUGUI>("Current", page));
+            screen.Set("armoryItemRoundButton", round)
+                .Set("uiArmoryItemInfo", info)
+                .Set("_page", page)
+                .Set("_changeTypeItemList", Add<UIChangeTypeItemList>("Item Lists", screen))
+                .Set("currentNumberItemUnlocked", Add<TextMeshProUGUI>("Unlocked Count", screen))
+                .Set("vfxTrailItemMoveToChestPrefab", Prefab<TrailsFX.TrailEffect>("Item Trail"))
+                .Set("armoryPreviewItem", new ArmoryPreviewItemData
+                {
+                    speedItemDynamic = 1f, animationScale = 0.1f, animationItemDynamic = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f))
+                })
+                .Set("durationShakeChest", 0.2f).Set("durationJump", 0.2f).Set("durationOpenChest", 0.3f)
+                .Set("durationCloseChest", 0.3f).Set("durationMoveItemToChest", 0.3f);
+        }
+
+        /// <summary>
+        /// The start area's map: the gate into the armory room.
+        /// </summary>
+        private static Transform StartArea()
+        {
+            var area = Prefab<Transform>("Start Area");
+            Gate("Armory Gate", area, true);
+            return area;
+        }
+
+        /// <summary>
+        /// The armory room: its table with the shop's view, the chest, the table's prompt and back
+        /// button, and the gate out.
+        /// </summary>
+        private static ViewArmoryController ArmoryRoom()
+        {
+            var room = Prefab<ViewArmoryController>("Armory Room");
+            var prompt = Add<UITextArmoryRoomV2>("Table Prompt", Add<Canvas>("Room Canvas", room));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            room.Set("shopItemPosition", Add<Transform>("Shop Item Position", room))
+                .Set("chest", GameData.Mesh("Chest", room))
+                .Set("chestVFX", Add<Transform>("Chest VFX", room).gameObject)
+                .Set("viewArmoryV2", prompt)
+                .Set("meshFilter", GameData.Mesh("Table", room).GetComponent<MeshFilter>())
+                .Set("btnBack", Add<Button>("Back", prompt))
+                .Set("follower", Add<Transform>("Follower", room))
+                .Set("targetFollower", Add<Transform>("Table View", room))
+                .Set("startCamPos", Add<Transform>("Camera Start", room))
+                .Set("heroPos", Add<Transform>("Hero At Table", room));
+            Gate("Armory Exit Gate", room, false);
+            return room;
+        }
+
+        /// <summary>
+        /// A gate of the armory room, into it or out of it, with its prompt.
+        /// </summary>
+        private static void Gate(string name, Component parent, bool into)
+        {
+            var gate = Add<ArmoryRoomController>(name, parent);
+            var prompt = Add<UITextArmoryRoom>("Gate Prompt", Add<Canvas>("Gate Canvas", gate));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            gate.Set("entranceArmoryRoom", prompt).Set("meshFilter", GameData.Mesh("Frame", gate).GetComponent<MeshFilter>()).Set("controlEnterRoom", into);
+        }
+
+        /// <summary>
+        /// The HUD: the difficulty and the meta currencies.
+        /// </summary>
+        private static void Hud(Component canvas)
+        {
+            var hud = Add<UIHUD>("HUD", canvas);
+            var difficulty = Add<HUDUIDifficulty>("Difficulty", hud);
+            difficulty.Set("canvasGroup", AddTo<CanvasGroup>(difficulty.gameObject))
+                .Set("imageIcon", Add<Image>("Icon", difficulty)).Set("textDiff", Add<TextMeshProUGUI>("Text", difficulty));
+            var currencies = Add<UIMetaCurrency>("Meta Currency", hud);
+            currencies.Set("canvasGroup", AddTo<CanvasGroup>(currencies.gameObject))
+                .Set("txtMetaCurrency1", Add<TextMeshProUGUI>("Material 1", currencies))
+                .Set("txtMetaCurrency2", Add<TextMeshProUGUI>("Material 2", currencies));
+            hud.Set("canvasGroup", AddTo<CanvasGroup>(hud.gameObject)).Set("difficulty", difficulty).Set("metaCurrency", currencies);
+        }
+
+        /// <summary>
+        /// A boss's health bar: a slider.
+        /// </summary>
+        private static GameObject BossHealthBarPrefab()
+        {
+            var bar = EngineLoop.Prefab("Boss Health Bar");
+            Add<Slider>("Slider", AddTo<RectTransform>(bar));
+            return bar;
+        }
+
+        /// <summary>
+        /// The completed-achievement pop-up: the quest's icon, name and description, and the
+        /// unlocked reward's text.
+        /// </summary>
+        private static UICompletedAchievement AchievementPopupPrefab()
+        {
+            var go = EngineLoop.Prefab("Completed Achievement");
+            var container = AddTo<RectTransform>(go);
+            var popup = AddTo<UICompletedAchievement>(go);
+            popup.Set("_canvasGroup", AddTo<CanvasGroup>(go))
+                .Set("icon", AddTo<Image>(go))
+                .Set("container", container)
+                .Set("nameQuest", Add<TextMeshProUGUI>("Name", popup))
+                .Set("description", Add<TextMeshProUGUI>("Description", popup));
+            var unlocked = Add<TextMeshProUGUI>("Unlocked", popup);
+            return popup.Set("textUnlockObject", unlocked).Set("unlockObject", unlocked.gameObject);
         }
 
         /// <summary>

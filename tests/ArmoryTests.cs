@@ -65,10 +65,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The game started (the start's game scene, its armory screen with the parts the start leaves
-        /// out: the grid's cells, the tooltip, the pages, the HUD, the start area's armory gate and the
-        /// armory room with its table, chest and exit gate), the player in the start area with a character
-        /// and the materials given. A second call is a new start of the game, reading what the first saved.
+        /// The game started (the start's game scene, its armory grid <paramref name="width"/> by
+        /// <paramref name="height"/>), the player in the start area with a character and the materials
+        /// given. A second call is a new start of the game, reading what the first saved.
         /// </summary>
         private void StartGame(int width = 3, int height = 2, int material1 = 0, int material2 = 0)
         {
@@ -91,21 +90,18 @@ namespace Game.Tests
             terms.languages.Add("English");
             terms.terms.Add(new TermData { Term = "UI_Armory_Room_List_Item_UnLock", Languages = new[] { "Unlocked {0}" } });
             LocalizationManager.AddSource(terms);
-            EngineLoop.RegisterAsset("Manifests/TooltipStyleManifest", Asset<UITooltipStyleManifest>(style =>
-            {
-                foreach (var lineStyle in new[] { UILineStyle.Title, UILineStyle.Subtitle, UILineStyle.RequirementUnlock, UILineStyle.RequirementUnlockDescription })
-                {
-                    var line = Prefab<TextMeshProUGUI>("Line " + lineStyle);
-                    AddTo<Localize>(line.gameObject);
-                    style.styleInfos.Add(new UITooltipStyleManifest.StyleInfo { lineStyle = lineStyle, linePrefab = line.gameObject });
-                }
-            }));
 
             EngineLoop.Load(() =>
             {
                 GameScene.Build(data);
-                CompleteArmory(width, height);
+                Object.FindObjectOfType<ArmoryShopGrid>().Set("gridWidth", width).Set("gridHeight", height);
             });
+            _screen = Object.FindObjectOfType<UIArmoryRoomManagementScreen>(true);
+            _grid = Object.FindObjectOfType<ArmoryShopGrid>();
+            _page = Get<UIPage>(_screen, "_page");
+            _requirement = Get<RectTransform>(Get<UIArmoryItemInfo>(_screen, "uiArmoryItemInfo"), "requirementUnlock");
+            _hudMaterial1 = Get<TextMeshProUGUI>(Object.FindObjectOfType<UIMetaCurrency>(), "txtMetaCurrency1");
+            _price1 = Get<TextMeshProUGUI>(Round, "metaCurrency1");
             Step();
             if (material1 + material2 > 0)
             {
@@ -117,92 +113,6 @@ namespace Game.Tests
             Data.SelectedCharacter = data.character;
             TAGameManager.Instance.ReloadCharacter(true);
             Step();
-        }
-
-        private void CompleteArmory(int width, int height)
-        {
-            var canvas = Object.FindObjectOfType<Canvas>();
-            _screen = Object.FindObjectOfType<UIArmoryRoomManagementScreen>();
-            _grid = Object.FindObjectOfType<ArmoryShopGrid>();
-            var cell = Prefab<ArmoryGridSlotView>("Armory Cell");
-            cell.Set("backgroundTransform", GameData.Mesh("Background", cell).transform);
-            _grid.Set("gridWidth", width).Set("gridHeight", height).Set("cellSize", 1f)
-                .Set("cellPrefab", cell.gameObject)
-                .Set("placedItemPrefab", Prefab<ArmoryPlaceItem>("Armory Item").Set("mode", GridPlacedItemMode.ThreeD))
-                .Set("backgroundContainerTransform", new GameObject("Armory Cells").transform);
-            _grid.ArmoryShopHighlighter.Set("renderMaterial", GameData.Material());
-
-            // The tooltip: its lines, its description and its requirement panel.
-            var info = Add<UIArmoryItemInfo>("UI Armory Item Info", Add<RectTransform>("Armory Tooltip", canvas));
-            var bonus = Add<UIInforBounsPanel>("Bonus Panel", info);
-            bonus.Set("canvasGroup", AddTo<CanvasGroup>(bonus.gameObject));
-            _requirement = Add<RectTransform>("Requirement", info);
-            info.Set("contentTransform", Add<RectTransform>("Content", info))
-                .Set("rectInforBonusPanel", bonus.GetComponent<RectTransform>())
-                .Set("canvasGroup", AddTo<CanvasGroup>(info.gameObject))
-                .Set("descriptionItem", Add<RectTransform>("Description", info))
-                .Set("div", Add<RectTransform>("Div", info).gameObject)
-                .Set("customTooltip", Add<RectTransform>("Custom", info))
-                .Set("requirementUnlock", _requirement)
-                .Set("requirementUnlockDiv", Add<RectTransform>("Requirement Div", info).gameObject);
-
-            _page = Add<UIPage>("Page", _screen);
-            _page.Set("btnLeft", Add<Button>("Left", _page)).Set("btnRight", Add<Button>("Right", _page))
-                .Set("maxNumberPage", Add<TextMeshProUGUI>("Pages", _page)).Set("currentNumberPage", Add<TextMeshProUGUI>("Current", _page));
-            _price1 = Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 1", Round));
-            Round.Set("metaCurrency1", _price1).Set("metaCurrency2", Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 2", Round)));
-            _screen.Set("uiArmoryItemInfo", info)
-                .Set("_page", _page)
-                .Set("_changeTypeItemList", Add<UIChangeTypeItemList>("Item Lists", _screen))
-                .Set("currentNumberItemUnlocked", Add<TextMeshProUGUI>("Unlocked Count", _screen))
-                .Set("vfxTrailItemMoveToChestPrefab", Prefab<TrailsFX.TrailEffect>("Item Trail"))
-                .Set("armoryPreviewItem", new ArmoryPreviewItemData
-                {
-                    speedItemDynamic = 1f, animationScale = 0.1f, animationItemDynamic = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f))
-                })
-                .Set("durationShakeChest", 0.2f).Set("durationJump", 0.2f).Set("durationOpenChest", 0.3f)
-                .Set("durationCloseChest", 0.3f).Set("durationMoveItemToChest", 0.3f);
-
-            // The HUD with the meta currencies.
-            var hud = Add<UIHUD>("HUD", canvas);
-            var difficulty = Add<HUDUIDifficulty>("Difficulty", hud);
-            difficulty.Set("canvasGroup", AddTo<CanvasGroup>(difficulty.gameObject))
-                .Set("imageIcon", Add<Image>("Icon", difficulty)).Set("textDiff", Add<TextMeshProUGUI>("Text", difficulty));
-            var currencies = Add<UIMetaCurrency>("Meta Currency", hud);
-            _hudMaterial1 = Add<TextMeshProUGUI>("Material 1", currencies);
-            currencies.Set("canvasGroup", AddTo<CanvasGroup>(currencies.gameObject))
-                .Set("txtMetaCurrency1", _hudMaterial1).Set("txtMetaCurrency2", Add<TextMeshProUGUI>("Material 2", currencies));
-            hud.Set("canvasGroup", AddTo<CanvasGroup>(hud.gameObject)).Set("difficulty", difficulty).Set("metaCurrency", currencies);
-
-            // The armory room: its table with the shop's view, the chest, the table's prompt and back button.
-            var room = Prefab<ViewArmoryController>("Armory Room");
-            var prompt = Add<UITextArmoryRoomV2>("Table Prompt", Add<Canvas>("Room Canvas", room));
-            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
-            room.Set("shopItemPosition", Add<Transform>("Shop Item Position", room))
-                .Set("chest", GameData.Mesh("Chest", room))
-                .Set("chestVFX", Add<Transform>("Chest VFX", room).gameObject)
-                .Set("viewArmoryV2", prompt)
-                .Set("meshFilter", GameData.Mesh("Table", room).GetComponent<MeshFilter>())
-                .Set("btnBack", Add<Button>("Back", prompt))
-                .Set("follower", Add<Transform>("Follower", room))
-                .Set("targetFollower", Add<Transform>("Table View", room))
-                .Set("startCamPos", Add<Transform>("Camera Start", room))
-                .Set("heroPos", Add<Transform>("Hero At Table", room));
-            Gate("Armory Exit Gate", room, false);
-
-            // The start area with the armory's gate.
-            var area = Prefab<Transform>("Start Area");
-            Gate("Armory Gate", area, true);
-            Object.FindObjectOfType<StartAreaManager>().Set("armoryRoomPrefab", room.gameObject).Set("mapPrefab", area.gameObject);
-        }
-
-        /// <summary>A gate of the armory room, into it or out of it, with its prompt.</summary>
-        private static void Gate(string name, Component parent, bool into)
-        {
-            var gate = Add<ArmoryRoomController>(name, parent);
-            var prompt = Add<UITextArmoryRoom>("Gate Prompt", Add<Canvas>("Gate Canvas", gate));
-            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
-            gate.Set("entranceArmoryRoom", prompt).Set("meshFilter", GameData.Mesh("Frame", gate).GetComponent<MeshFilter>()).Set("controlEnterRoom", into);
         }
 
         private static ArmoryRoomController GateInto(bool into)

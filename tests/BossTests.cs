@@ -49,17 +49,9 @@ namespace Game.Tests
             level.chestData = first.chestData;
             level.waves.Add(new WaveConfig { enemyConfigs = { new EnemyConfig { enemyID = Boss, maxNumbers = 1, spawnDuration = 1f } } });
             Get<List<LevelData>>(data.levelManifest, "levelDatas").Add(level);
-            var bar = EngineLoop.Prefab("BossHealthBar");
-            new GameObject("Slider", typeof(RectTransform)).AddComponent<Slider>().transform.SetParent(bar.transform);
             tune?.Invoke(data);
 
-            EngineLoop.Load(() =>
-            {
-                GameScene.Build(data);
-                var spawner = UnityEngine.Object.FindObjectOfType<AutoSpawnManager>();
-                Set(spawner, "bossHealthBarPrefab", bar);
-                Set(spawner, "canvasOverlayTransform", UnityEngine.Object.FindObjectOfType<Canvas>().transform);
-            });
+            EngineLoop.Load(() => GameScene.Build(data));
             Step();
             DataManager.Instance.SelectedCharacter = data.character;
             TAGameManager.Instance.ReloadCharacter(true);

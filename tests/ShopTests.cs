@@ -315,7 +315,8 @@ namespace Game.Tests
             UIInventoryManagementScreen screen = null;
             EngineLoop.Load(() =>
             {
-                screen = BuildScene(data);
+                GameScene.Build(data);
+                screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
                 additions?.Invoke();
             });
             Step();
@@ -357,40 +358,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The start's game scene, with the shop's offer prefab and its five offer spots in three groups
-        /// beside the chest, the layout that places them, and the grid's 3D item prefab.
-        /// </summary>
-        private static UIInventoryManagementScreen BuildScene(GameData data)
-        {
-            GameScene.Build(data);
-            var positions = UnityEngine.Object.FindObjectOfType<ShopItem3DPosition>();
-            var definition = new ResolutionDefinition { shopRatioScale = 0f };
-            var groups = new List<PositionShop3DData>();
-            var spots = new List<PositionShop3DData>();
-            for (int i = 0; i < 5; i++)
-            {
-                if (i < 3)
-                {
-                    groups.Add(new PositionShop3DData { transform = new GameObject("Group" + i).transform });
-                    definition.shopItem3DPositions.listPositionContainItemShop3D.Add(new Vector3(i, 0f, 0f));
-                }
-                var spot = new GameObject("Spot" + i).transform;
-                spot.SetParent(groups[i / 2].transform);
-                spots.Add(new PositionShop3DData { transform = spot });
-                definition.shopItem3DPositions.listPositionItemShop3D.Add(new Vector3(i, 0f, 1f));
-            }
-            Set(positions, "_groupContainerSpawnPosition", groups);
-            Set(positions, "_listSpawnItem3DPosition", spots);
-            Set(data.resolutionData, "definitions", new List<ResolutionDefinition> { definition });
-            var screen = UnityEngine.Object.FindObjectOfType<UIInventoryManagementScreen>(true);
-            Set(Get<UIShopPresenter>(screen, "shopPresenter"), "item3DPrefab", ShopItemPrefab());
-            var placed = EngineLoop.Prefab("PlacedItem").AddComponent<GridPlacedItem>();
-            Set(placed, "mode", GridPlacedItemMode.ThreeD);
-            Set(Get<InventoryGrid>(screen, "characterInventoryGrid"), "placedItemPrefab", placed);
-            return screen;
-        }
-
-        /// <summary>
         /// One floor, used for every level: an empty 4 x 4 room.
         /// </summary>
         internal static LevelDataManifest Floors()
@@ -413,27 +380,6 @@ namespace Game.Tests
             var floors = ScriptableObject.CreateInstance<LevelDataManifest>();
             Set(floors, "levelDatas", new List<LevelData> { level });
             return floors;
-        }
-
-        /// <summary>
-        /// One offer on a spot: its model container, price label and 3D buy button.
-        /// </summary>
-        private static UIShopItem3D ShopItemPrefab()
-        {
-            var prefab = EngineLoop.Prefab("ShopItem");
-            var offer = prefab.AddComponent<UIShopItem3D>();
-            var container = new GameObject("Container");
-            container.transform.SetParent(prefab.transform);
-            Set(offer, "itemContainer", container.transform);
-            Set(offer, "animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
-            var price = new GameObject("Price").AddComponent<TextMeshPro>();
-            price.transform.SetParent(prefab.transform);
-            Set(offer, "textItemPrice", price);
-            var buy = new GameObject("Buy").AddComponent<ButtonBuy>();
-            buy.transform.SetParent(prefab.transform);
-            Set(buy, "textPrice", price);
-            Set(offer, "buyButton", buy);
-            return offer;
         }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameStart;
-using MoreMountains.Feedbacks;
 using NORDEVEX;
 using NORDEVEX.Collector;
 using NORDEVEX.UI;
@@ -155,10 +154,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The start's game scene in the shop after the first floor: the hero's board of one-unit
-        /// cells opened by the mask, the spare slots (their count in the config) with their item,
-        /// cell and board-item prefabs; with expansion, the board grows when a level-up opens a
-        /// cell on its edge.
+        /// The start's game scene in the shop after the first floor: the hero's board opened by the
+        /// mask, the spare slots (their count in the config); with expansion, the board grows when a
+        /// level-up opens a cell on its edge.
         /// </summary>
         private void OpenShop(bool[,] mask, int slots = 1, bool useSlots = true, bool expansion = false, System.Action<TAGameManager> beforeRun = null)
         {
@@ -169,42 +167,14 @@ namespace Game.Tests
             data.levelManifest = ShopTests.Floors();
             _screen = ShopTests.OpenShop(data, () =>
             {
-                var screen = Object.FindObjectOfType<UIInventoryManagementScreen>(true);
-                var grid = Get<InventoryGrid>(screen, "characterInventoryGrid");
-                Set(grid, "cellSize", 1f);
-                var temporary = Object.FindObjectOfType<InventoryTemporaryPosition>();
-                Set(temporary, "placedItemPrefab", Get<GridPlacedItem>(grid, "placedItemPrefab").gameObject);
-                Set(temporary, "cell3dPrefab", Get<GameObject>(grid, "cell3dPrefab"));
-                Set(temporary, "_itemPrefab", SlotItemPrefab());
                 if (expansion)
                 {
-                    Expansion(grid);
+                    Set(Get<InventoryGrid>(Object.FindObjectOfType<UIInventoryManagementScreen>(true), "characterInventoryGrid"), "enableExpansionBehavior", true);
                 }
             }, beforeRun);
             _grid = Get<InventoryGrid>(_screen, "characterInventoryGrid");
             _temporary = Object.FindObjectOfType<InventoryTemporaryPosition>();
             _hero = Object.FindObjectOfType<CharacterManager>();
-        }
-
-        private static void Expansion(InventoryGrid grid)
-        {
-            var behavior = grid.gameObject.AddComponent<InventoryExpansionBehavior>();
-            Set(behavior, "inventoryGrid", grid);
-            Set(grid, "enableExpansionBehavior", true);
-            Set(grid, "expansionBehavior", behavior);
-            var unlockFx = EngineLoop.Prefab("UnlockFx");
-            unlockFx.AddComponent<MMF_Player>();
-            Set(grid, "unlockFxPrefab", unlockFx);
-            var tiers = ScriptableObject.CreateInstance<ColorSchemeCollection>();
-            tiers.cellSchemes.colors.Add(new TierScheme.TierColor { tier = ItemRarity.Common });
-            Set(grid, "colorScheme", tiers);
-            var button = EngineLoop.Prefab("ExpansionButton");
-            var origin = new GameObject("Origin", typeof(MeshRenderer));
-            origin.transform.SetParent(button.transform);
-            var controller = button.AddComponent<LevelUpButtonController>();
-            Set(controller, "originTransform", origin.transform);
-            Set(controller, "iconTransform", origin.transform);
-            Set(Object.FindObjectOfType<InventoryLevelUpController>(true), "buttonPrefab", controller);
         }
 
         private GridPlacedItem Place(InventoryItemData item, int x, int y, Dir dir = Dir.Down)
@@ -250,18 +220,6 @@ namespace Game.Tests
             mesh.transform.SetParent(shape.transform);
             model.AddComponent<GridItemController>();
             item.gridPrefab = model;
-            return item;
-        }
-
-        /// <summary>A spare slot's item: its model container and its float.</summary>
-        private static UIInventoryTemporaryItem SlotItemPrefab()
-        {
-            var prefab = EngineLoop.Prefab("TemporaryItem");
-            var item = prefab.AddComponent<UIInventoryTemporaryItem>();
-            var container = new GameObject("Container");
-            container.transform.SetParent(prefab.transform);
-            Set(item, "itemContainer", container.transform);
-            Set(item, "animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
             return item;
         }
     }

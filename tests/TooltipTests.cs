@@ -27,8 +27,7 @@ namespace Game.Tests
         public TooltipTests()
         {
             _data = ShopTests.ShopData();
-            EngineLoop.RegisterAsset("Manifests/TooltipStyleManifest", Style());
-            EngineLoop.RegisterAsset("Manifests/WeaponStatFormatManifest", Formats());
+            Style();
             var terms = new LanguageSourceData();
             terms.languages.Add("English");
             foreach (var (term, text) in new[]
@@ -49,38 +48,13 @@ namespace Game.Tests
             LocalizationManager.AddSource(terms);
         }
 
-        /// <summary>The tooltip's colours, and one text line (with its localisation) for every line style.</summary>
+        /// <summary>The start's tooltip style, the stat panel's base value in blue and its positive value in cyan.</summary>
         private static UITooltipStyleManifest Style()
         {
-            var style = ScriptableObject.CreateInstance<UITooltipStyleManifest>();
-            style.colorTextStatLabel = new Color(0.5f, 0.5f, 0.5f);
-            style.colorTextStatValue = Color.white;
-            style.colorTextStatBonus = Color.green;
-            style.colorTextDescriptionDefault = Color.yellow;
+            var style = Resources.Load<UITooltipStyleManifest>("Manifests/TooltipStyleManifest");
             style.colorPanelTextStatColor = Color.blue;
             style.colorPanelTextStatValue = Color.cyan;
-            style.colorPanelTextStatValueNegative = Color.red;
-            var line = EngineLoop.Prefab("Line");
-            line.AddComponent<RectTransform>();
-            line.AddComponent<TextMeshProUGUI>();
-            line.AddComponent<Localize>();
-            style.styleInfos = Enum.GetValues(typeof(UILineStyle)).Cast<UILineStyle>()
-                .Select(lineStyle => new UITooltipStyleManifest.StyleInfo { lineStyle = lineStyle, linePrefab = line }).ToList();
             return style;
-        }
-
-        /// <summary>The weapon stats' number formats.</summary>
-        private static WeaponStatFormatManifest Formats()
-        {
-            var formats = ScriptableObject.CreateInstance<WeaponStatFormatManifest>();
-            Set(formats, "formats", new List<WeaponStatFormat>
-            {
-                new WeaponStatFormat(WeaponStatType.Damage, "F0"), new WeaponStatFormat(WeaponStatType.DPS, "F1"),
-                new WeaponStatFormat(WeaponStatType.CritChance, "F0"), new WeaponStatFormat(WeaponStatType.CritModifier, "F0"),
-                new WeaponStatFormat(WeaponStatType.Range, "F0"), new WeaponStatFormat(WeaponStatType.LifeSteal, "F0"),
-                new WeaponStatFormat(WeaponStatType.AttackSpeed, "0.##")
-            });
-            return formats;
         }
 
         private InventoryWeaponData Sword => (InventoryWeaponData)Item("Sword");
@@ -105,77 +79,21 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Opens the first floor's shop with the hero's stats; the tooltip has its parts (the item's shape, tier,
-        /// description and context menu) and the stats panel lists health, armor and crit chance.
+        /// Opens the first floor's shop with the hero's stats (the start's stats panel lists health, armor and
+        /// crit chance).
         /// </summary>
         private void OpenShop(Action<CharacterStat> stat = null)
         {
-            HeroAndRows(stat);
-            _screen = ShopTests.OpenShop(_data, () =>
-            {
-                CompleteTooltip(UnityEngine.Object.FindObjectOfType<UIItemInfo>());
-                var panel = UnityEngine.Object.FindObjectOfType<UIStatPanel>();
-                Texts(Get<StatValue>(panel, "statValuePrefab"));
-                Set(panel, "defaultColor", Color.white);
-                Set(panel, "flashColor", Color.red);
-                var description = UnityEngine.Object.FindObjectOfType<UIDescriptionStat>();
-                Set(description, "statName", UI<TextMeshProUGUI>("Name", description.transform));
-                Set(description, "statDescription", UI<TextMeshProUGUI>("Text", description.transform));
-                Set(description, "rectTransform", description.GetComponent<RectTransform>());
-                Set(description, "statScalingConfig", _data.statScaling);
-            });
+            Hero(stat);
+            _screen = ShopTests.OpenShop(_data);
             _hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
         }
 
-        /// <summary>The hero's stats (20 max health) and the stat panels' rows: health, armor and crit chance.</summary>
-        private void HeroAndRows(Action<CharacterStat> stat)
+        /// <summary>The hero's stats, with 20 max health.</summary>
+        private void Hero(Action<CharacterStat> stat)
         {
             stat?.Invoke(_data.character.stat);
             _data.character.stat.maxHealthBase = 20f;
-            Resources.Load<StatManifest>("Manifests/StatManifest").list.Add(new StatManifest.StatGroup
-            {
-                listStat = new List<StructStatValue>
-                {
-                    new StructStatValue { key = "currentHealth" }, new StructStatValue { key = "armor", statID = PowerUpStatID.Armor },
-                    new StructStatValue { key = "critChance" }
-                }
-            });
-        }
-
-        /// <summary>A stat row's name and value texts.</summary>
-        private static void Texts(StatValue row)
-        {
-            Set(row, "textName", UI<TextMeshProUGUI>("Name", row.transform));
-            Set(row, "textValue", UI<TextMeshProUGUI>("Value", row.transform));
-        }
-
-        /// <summary>The tooltip's parts that the start's scene leaves out, as its prefab has them.</summary>
-        private static void CompleteTooltip(UIItemInfo info)
-        {
-            var content = Get<RectTransform>(info, "contentTransform");
-            content.gameObject.AddComponent<VerticalLayoutGroup>();
-            content.gameObject.AddComponent<LayoutElement>().minWidth = 300f;
-            var image = UI<VerticalLayoutGroup>("Image", info.transform);
-            var shape = UI<UIItemShapeGrid>("Shape", image.transform);
-            Set(shape, "imgItemIcon", UI<Image>("Icon", shape.transform));
-            Set(info, "verticalLayoutImageItem", image);
-            Set(info, "itemShapeGridTransform", shape.GetComponent<RectTransform>());
-            Set(info, "itemShapeGrid", shape);
-            Set(info, "txtItemTier", UI<TextMeshProUGUI>("Tier", image.transform));
-            Set(info, "colorScheme", ScriptableObject.CreateInstance<ColorSchemeCollection>());
-            Set(info, "descriptionItem", UI<RectTransform>("Description", info.transform));
-            Set(info, "customTooltip", UI<RectTransform>("Custom", info.transform));
-            Set(info, "div", new GameObject("Div"));
-            var menu = Get<UIContextMenu>(info, "contextMenu");
-            var button = EngineLoop.Prefab("ContextButton");
-            button.AddComponent<RectTransform>();
-            Set(button.AddComponent<UIButtonContextMenu>(), "btnClick", button.GetComponent<Button>() ?? button.AddComponent<Button>());
-            button.AddComponent<CustomHighlight>();
-            UI<Image>("Background", button.transform);
-            UI<Image>("Icon", button.transform);
-            UI<TextMeshProUGUI>("Label", button.transform).gameObject.AddComponent<Localize>();
-            Set(menu, "buttonPrefab", button.GetComponent<UIButtonContextMenu>());
-            Set(menu, "contextTransform", menu.GetComponent<RectTransform>());
         }
 
         /// <summary>A weapon of one tier: its damage (with a share of the melee power), attack speed and crit.</summary>
@@ -345,7 +263,7 @@ namespace Game.Tests
         [Fact]
         public void ProjectileCountsAreMarkedBesideTheDamage()
         {
-            var builder = new TooltipBuilder(Style(), Formats());
+            var builder = new TooltipBuilder(Style(), Resources.Load<WeaponStatFormatManifest>("Manifests/WeaponStatFormatManifest"));
 
             // More projectiles than the weapon's own mark the damage as a bonus, each count beside its value.
             builder.AddStatLine("Damage", 10f, 0f, "", 10f, true, WeaponStatType.Damage, projectile: 3f, intrinsicValue: 2f);
@@ -412,7 +330,7 @@ namespace Game.Tests
         [Fact]
         public void PausingARunSlidesTheStatPanelInWithTheHerosStatsAndResumingFadesItOut()
         {
-            HeroAndRows(stat => stat.armor = 2f);
+            Hero(stat => stat.armor = 2f);
             // The floor's one wave comes after a minute, so the run stays in play.
             var floor = Get<List<LevelData>>(_data.levelManifest, "levelDatas")[0];
             floor.waves.Add(new WaveConfig { timeStart = 60f, enemyConfigs = { new EnemyConfig { enemyID = EnemyID.Succubus_Melee, maxNumbers = 1, spawnDuration = 1f } } });
@@ -420,11 +338,11 @@ namespace Game.Tests
             EngineLoop.Load(() =>
             {
                 GameScene.Build(_data);
+                // The pause screen, which the start leaves out, with the inventory's stat row.
+                var row = Get<StatValue>(UnityEngine.Object.FindObjectOfType<UIStatPanel>(), "statValuePrefab");
                 pause = UI<UIPause>("Pause", UnityEngine.Object.FindObjectOfType<Canvas>().transform);
                 var root = UI<RectTransform>("Root", pause.transform);
                 var panel = UI<UIStatPanelV2>("Stat Panel", root);
-                var row = EngineLoop.Prefab("Stat Row").AddComponent<StatValue>();
-                Texts(row);
                 Set(panel, "statValuePrefab", row);
                 Set(panel, "contentTransform", UI<RectTransform>("Stats", panel.transform));
                 Set(panel, "container", panel.GetComponent<RectTransform>());

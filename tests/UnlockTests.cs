@@ -7,7 +7,6 @@ using NORDEVEX.Collector;
 using NORDEVEX.UI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -119,8 +118,7 @@ namespace Game.Tests
             return condition;
         }
 
-        /// <summary>The start's game scene with the conditions of <paramref name="entries"/> and the
-        /// completed-achievement pop-up.</summary>
+        /// <summary>The start's game scene with the conditions of <paramref name="entries"/>.</summary>
         private void LoadGame(params UnlockableEntry[] entries)
         {
             var data = GameData.Register();
@@ -128,27 +126,7 @@ namespace Game.Tests
             // The pop-up queue is static, kept across scenes: a freshly started game has it empty.
             typeof(CompletedAchievementManager).GetField("displayQueue", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new Queue<ConditionData>());
-            var popup = EngineLoop.Prefab("UI Completed Achievement");
-            popup.AddComponent<RectTransform>();
-            _popup = popup.AddComponent<UICompletedAchievement>();
-            Set(_popup, "_canvasGroup", popup.AddComponent<CanvasGroup>());
-            Set(_popup, "icon", popup.AddComponent<Image>());
-            Set(_popup, "container", popup.GetComponent<RectTransform>());
-            foreach (var text in new[] { "nameQuest", "description", "textUnlockObject" })
-            {
-                var child = EngineLoop.Prefab(text);
-                child.transform.SetParent(popup.transform);
-                Set(_popup, text, child.AddComponent<TextMeshProUGUI>());
-            }
-            Set(_popup, "unlockObject", Get<TextMeshProUGUI>(_popup, "textUnlockObject").gameObject);
-
-            EngineLoop.Load(() =>
-            {
-                GameScene.Build(data);
-                var achievements = new GameObject("CompletedAchievementManager").AddComponent<CompletedAchievementManager>();
-                Set(achievements, "completedAchievementPrefab", _popup);
-                Set(achievements, "_rootTransform", new GameObject("Achievement Root").transform);
-            });
+            EngineLoop.Load(() => GameScene.Build(data));
             _game = Object.FindObjectOfType<TAGameManager>();
             Step();
             _popup = Object.FindObjectOfType<UICompletedAchievement>(true);
