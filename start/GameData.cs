@@ -104,6 +104,8 @@ namespace GameStart
                 new WeaponStatFormat(WeaponStatType.Range, "F0"), new WeaponStatFormat(WeaponStatType.LifeSteal, "F0"),
                 new WeaponStatFormat(WeaponStatType.AttackSpeed, "0.##")
             });
+            Asset<ColorSchemeCollection>("TierColorSchemes");
+            Asset<WeaponSplineShapeManifest>("Manifests/WeaponSplineShapeManifest");
             Asset<StatManifest>("Manifests/StatManifest").list.Add(new StatManifest.StatGroup
             {
                 listStat = new List<StructStatValue>
