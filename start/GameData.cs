@@ -40,13 +40,20 @@ namespace GameStart
         public FloatVariable damageNumberScale;
         public IntVariable aimingMode;
         public IntVariable cameraShake;
+        public IntVariable showDPS;
+        public FloatVariable brightness;
+        public StringVariable language;
         public VoidEvent languageChanged;
+        public List<VirtualCameraProfile> cameraAngles;
 
         public static GameData Register()
         {
             var data = new GameData();
             data.gameConfig = Asset<GameConfig>("GameConfig");
             data.gameConfig.Set("armoryManifestMain", Named(New<ArmoryRoomItemManifest>(), "ArmoryManifest"));
+            // The player picks the language in the settings.
+            data.gameConfig.useLanguageControl = true;
+            RegisterLanguages();
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
             Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
@@ -78,8 +85,39 @@ namespace GameStart
             data.damageNumberScale = New<FloatVariable>();
             data.aimingMode = New<IntVariable>();
             data.cameraShake = New<IntVariable>();
+            data.showDPS = New<IntVariable>();
+            data.brightness = New<FloatVariable>();
+            data.language = New<StringVariable>();
             data.languageChanged = New<VoidEvent>();
+            data.cameraAngles = new List<VirtualCameraProfile>
+            {
+                CameraAngle("Default", new Vector3(50f, 0f, 0f), new Vector3(0f, 12f, -10f)), CameraAngle("Top", new Vector3(70f, 0f, 0f), new Vector3(0f, 16f, -6f))
+            };
             return data;
+        }
+
+        /// <summary>
+        /// The game's language source, which the localisation package loads itself: the languages
+        /// that the settings offer, no terms.
+        /// </summary>
+        private static void RegisterLanguages()
+        {
+            var source = new LanguageSourceData();
+            source.languages.AddRange(new[] { "English", "Japanese", "Korean", "Russian", "Simplified Chinese", "Traditional Chinese", "German", "Vietnamese" });
+            LocalizationManager.AddSource(source);
+        }
+
+        /// <summary>
+        /// A camera angle of the run's camera, named after its type.
+        /// </summary>
+        private static VirtualCameraProfile CameraAngle(string type, Vector3 rotation, Vector3 offset)
+        {
+            var profile = Named(New<VirtualCameraProfile>(), "Camera " + type);
+            profile.profileName = profile.name;
+            profile.profileType = type;
+            profile.cameraRotation = rotation;
+            profile.followOffset = offset;
+            return profile;
         }
 
         /// <summary>

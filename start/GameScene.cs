@@ -3,6 +3,7 @@ using Cinemachine;
 using DG.Tweening;
 using I2.Loc;
 using MoreMountains.Feedbacks;
+using MoreMountains.Tools;
 using NORDEVEX;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
@@ -10,7 +11,9 @@ using NORDEVEX.UI;
 using SCPE;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using static GameStart.GameScenes;
 
@@ -28,9 +31,12 @@ namespace GameStart
             // Camera and post-processing.
             var camera = Add<Camera>("Main Camera");
             camera.tag = "MainCamera";
+            // The run's camera, whose follow offset the camera angles set.
             var trackingCamera = Add<CinemachineVirtualCamera>("Tracking Camera");
+            AddTo<CinemachineTransposer>(trackingCamera.gameObject);
+            // Its colour adjustments carry the brightness.
             var globalVolume = Add<Volume>("Global Volume");
-            globalVolume.profile = GameData.Profile(typeof(Overlay));
+            globalVolume.profile = GameData.Profile(typeof(Overlay), typeof(ColorAdjustments));
             var menuVolume = Add<Volume>("Main Menu Volume");
             menuVolume.profile = GameData.Profile(typeof(Overlay));
             var transitionVolume = Add<Volume>("Transition Volume");
@@ -71,6 +77,10 @@ namespace GameStart
             });
 
             Add<DataManager>("DataManager").Set("enemyManifest", data.enemyManifest);
+            // The saved language, brightness and the UI's current selection.
+            Add<LanguageManager>("LanguageManager").Set("_language", data.language);
+            Add<BrightnessManager>("BrightnessManager").Set("globalVolume", globalVolume).Set("_brightness", data.brightness);
+            Add<EventSystem>("EventSystem");
             var stateMachine = Add<GameStateMachine>("GameStateMachine");
             var levelManager = Add<LevelManager>("LevelManager");
             var startArea = Add<StartAreaManager>("StartAreaManager")
@@ -251,7 +261,7 @@ namespace GameStart
             var victory = Add<DOTweenAnimation>("Victory", levelVictory);
             levelVictory.Set("tfVictory", victory.transform).Set("tweenAppearAnimation", victory);
             var settings = Settings(canvas, data);
-            Hud(canvas);
+            Hud(canvas, data);
             // A boss's health bar shows over the UI.
             spawner.Set("bossHealthBarPrefab", BossHealthBarPrefab()).Set("canvasOverlayTransform", canvas.transform);
 
@@ -296,6 +306,12 @@ namespace GameStart
                 .Set("_damageNumberScale", data.damageNumberScale)
                 .Set("levelDataManifest", data.levelManifest)
                 .Set("enemyManifest", data.enemyManifest);
+
+            // The camera angles the settings offer, on the run's camera.
+            Add<CameraProfileManager>("CameraProfileManager")
+                .Set("profiles", data.cameraAngles)
+                .Set("targetCamera", trackingCamera)
+                .Set("defaultCameraAngle", data.cameraAngles[0]);
 
             // The completed-achievement pop-up, which finds the collector above.
             Add<CompletedAchievementManager>("CompletedAchievementManager")
@@ -458,9 +474,10 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The HUD: the difficulty and the meta currencies.
+        /// The HUD: the difficulty, the meta currencies, and the run's stats panel (health, shield
+        /// and experience bars, the DPS readout the settings show or hide, the control mode).
         /// </summary>
-        private static void Hud(Component canvas)
+        private static void Hud(Component canvas, GameData data)
         {
             var hud = Add<UIHUD>("HUD", canvas);
             var difficulty = Add<HUDUIDifficulty>("Difficulty", hud);
@@ -471,6 +488,23 @@ namespace GameStart
                 .Set("txtMetaCurrency1", Add<TextMeshProUGUI>("Material 1", currencies))
                 .Set("txtMetaCurrency2", Add<TextMeshProUGUI>("Material 2", currencies));
             hud.Set("canvasGroup", AddTo<CanvasGroup>(hud.gameObject)).Set("difficulty", difficulty).Set("metaCurrency", currencies);
+            var stats = Add<UIDisplayStats>("Stats", hud);
+            var shielded = Add<RectTransform>("Health With Shield", stats);
+            stats.Set("canvasGroup", AddTo<CanvasGroup>(stats.gameObject))
+                .Set("healthBar", Add<MMProgressBar>("Health", stats))
+                .Set("healthWithShieldBar", new HealthWithShieldBar
+                {
+                    parent = shielded.gameObject,
+                    healthBar = Add<MMProgressBar>("Health", shielded),
+                    shieldBar = Add<MMProgressBar>("Shield", shielded),
+                    txtHealth = Add<TextMeshProUGUI>("Health Value", shielded),
+                    txtShield = Add<TextMeshProUGUI>("Shield Value", shielded)
+                })
+                .Set("experienceBar", Add<MMProgressBar>("Experience", stats))
+                .Set("txtHealthValue", Add<TextMeshProUGUI>("Health Value", stats))
+                .Set("txtDps", Add<TextMeshProUGUI>("DPS", stats))
+                .Set("txtDebugControlMode", Add<TextMeshProUGUI>("Control Mode", stats))
+                .Set("_showDPS", data.showDPS);
         }
 
         /// <summary>
@@ -560,8 +594,10 @@ namespace GameStart
 
         /// <summary>
         /// The settings screen, closed: its back button, and for each tab a header button and a
-        /// panel of rows (graphics: vertical sync; audio: music and sound volumes; gameplay: camera
-        /// shake) named after the tab.
+        /// panel of rows named after the tab. Graphics: quality, screen mode, resolution, frame rate
+        /// cap with its limit (or else vertical sync), brightness; audio: music and sound volumes;
+        /// gameplay: language, camera angle, camera shake, damage numbers and their scale, DPS,
+        /// aiming mode.
         /// </summary>
         private static UISettings Settings(Component canvas, GameData data)
         {
@@ -586,14 +622,29 @@ namespace GameStart
                     .Set("contentRectTransform", content)
                     .Set("_scrollRect", viewport));
             }
-            var vsync = Row<UISettingsVSync>("VSync", tabs[0]);
-            vsync.Set("toglle", Add<Toggle>("Toggle", vsync));
-            var music = Row<UISettingsMusic>("Music", tabs[1]);
-            music.Set("slider", Add<Slider>("Slider", music).Set("m_MaxValue", 100f)).Set("percentage", Add<TextMeshProUGUI>("Percentage", music));
-            var sound = Row<UISettingsSound>("Sound", tabs[1]);
-            sound.Set("slider", Add<Slider>("Slider", sound).Set("m_MaxValue", 100f)).Set("percentage", Add<TextMeshProUGUI>("Percentage", sound));
-            var shake = Row<UISettingCameraShake>("Camera Shake", tabs[2]);
-            shake.Set("toggle", Add<Toggle>("Toggle", shake)).Set("_onShakeCamera", data.cameraShake);
+            var graphics = tabs[(int)UISettingScreenTabID.GRAPHICS];
+            DropdownRow<UISettingsGraphics>("Quality", graphics);
+            DropdownRow<UISettingsScreenMode>("Screen Mode", graphics);
+            DropdownRow<UISettingsResolution>("Resolution", graphics);
+            // The cap shows its limit in place of vertical sync while it is on; both sit below it, so
+            // the cap's row keeps its place in the tab as they swap.
+            var frameRateCap = ToggleRow<UISettingsFrameRateCap>("Frame Rate Cap", graphics, "toglle");
+            // The limit in whole frames per second, within the range the saved cap keeps.
+            var limit = SliderRow<UISettingsLimitFPS>("Limit FPS", graphics, "valueFPS", 20f, 120f, true);
+            var vsync = ToggleRow<UISettingsVSync>("VSync", graphics, "toglle");
+            frameRateCap.Set("vSync", vsync).Set("limitFPS", limit);
+            SliderRow<UISettingsBrightness>("Brightness", graphics).Set("_brightness", data.brightness);
+            var audio = tabs[(int)UISettingScreenTabID.AUDIO];
+            SliderRow<UISettingsMusic>("Music", audio);
+            SliderRow<UISettingsSound>("Sound", audio);
+            var gameplay = tabs[(int)UISettingScreenTabID.GAMEPLAY];
+            DropdownRow<UISettingsLanguage>("Language", gameplay).Set("_language", data.language).Set("OnLanguageChange", data.languageChanged);
+            DropdownRow<UISettingsCameraAngle>("Camera Angle", gameplay);
+            ToggleRow<UISettingCameraShake>("Camera Shake", gameplay, "toggle").Set("_onShakeCamera", data.cameraShake);
+            ToggleRow<UISettingsShowDamageNumber>("Damage Numbers", gameplay, "toglle");
+            SliderRow<UISettingsDamageNumberScale>("Damage Number Scale", gameplay).Set("_damageNumberScale", data.damageNumberScale);
+            ToggleRow<UISettingShowDPS>("DPS", gameplay, "toggle").Set("_onShowDPS", data.showDPS);
+            DropdownRow<UISettingsAimingMode>("Aiming Mode", gameplay).Set("_aimingMode", data.aimingMode).Set("OnLanguageChange", data.languageChanged);
             AddTo<UISettingsController>(settings.gameObject)
                 .Set("tabs", tabs)
                 .Set("panelMain", panel.gameObject)
@@ -611,6 +662,58 @@ namespace GameStart
             var row = Add<UISettingScreenSelectable>(name, tab.ContentRectTransform);
             row.Set("imageSelected", Add<Image>("Selected", row)).Set("name", Add<TextMeshProUGUI>("Name", row));
             return AddTo<T>(row.gameObject);
+        }
+
+        /// <summary>
+        /// A row whose value is a toggle (set in its field named field), showing an On or Off label.
+        /// </summary>
+        private static T ToggleRow<T>(string name, UISettingsScreenTab tab, string field) where T : Component
+        {
+            var row = Row<T>(name, tab);
+            var toggle = Add<Toggle>("Toggle", row);
+            AddTo<UISettingsToggleOnOff>(toggle.gameObject)
+                .Set("textOn", Add<TextMeshProUGUI>("On", toggle).gameObject)
+                .Set("textOff", Add<TextMeshProUGUI>("Off", toggle).gameObject);
+            return row.Set(field, toggle);
+        }
+
+        /// <summary>
+        /// A row whose value is a slider from min to max (a percent by default; whole numbers if
+        /// whole), with the text that shows the value (set in its field named text).
+        /// </summary>
+        private static T SliderRow<T>(string name, UISettingsScreenTab tab, string text = "percentage", float min = 0f, float max = 100f, bool whole = false) where T : Component
+        {
+            var row = Row<T>(name, tab);
+            return row.Set("slider", Add<Slider>("Slider", row).Set("m_MinValue", min).Set("m_MaxValue", max).Set("m_WholeNumbers", whole))
+                .Set(text, Add<TextMeshProUGUI>("Value", row));
+        }
+
+        /// <summary>
+        /// A row whose value is chosen in a dropdown or stepped by its left and right buttons. The
+        /// dropdown shows the choice in its localised caption and opens its list from its template:
+        /// a scroll view (which voices and steers the gamepad's moves in the open list) with a
+        /// viewport of five items, each item a toggle with its label.
+        /// </summary>
+        private static T DropdownRow<T>(string name, UISettingsScreenTab tab) where T : Component
+        {
+            var row = Row<T>(name, tab);
+            var dropdown = Add<UISettingsDropdown>("Dropdown", row);
+            var caption = Add<TextMeshProUGUI>("Label", dropdown);
+            AddTo<Localize>(caption.gameObject);
+            var template = Add<ScrollRect>("Template", dropdown);
+            AddTo<UIDropdownTemplateSetting>(template.gameObject);
+            AddTo<UISettingsDropdownController>(template.gameObject);
+            var viewport = Add<RectTransform>("Viewport", template);
+            viewport.sizeDelta = new Vector2(400f, 300f);
+            var content = Add<RectTransform>("Content", viewport);
+            var item = Add<Toggle>("Item", content);
+            item.GetComponent<RectTransform>().sizeDelta = new Vector2(400f, 60f);
+            var itemLabel = Add<TextMeshProUGUI>("Item Label", item);
+            template.Set("m_Content", content).Set("m_Viewport", viewport);
+            dropdown.Set("m_Template", template.GetComponent<RectTransform>()).Set("m_CaptionText", caption).Set("m_ItemText", itemLabel);
+            return row.Set("dropdown", dropdown)
+                .Set("left", Add<Button>("Left", row))
+                .Set("right", Add<Button>("Right", row));
         }
 
         /// <summary>
