@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using GameStart;
 using I2.Loc;
 using NORDEVEX;
-using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using TMPro;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -17,21 +16,15 @@ namespace Game.Tests
         private Transform _menu;
 
         /// <summary>
-        /// A start of the game: its data assets, then the scene's scope, data manager, sound, music and
-        /// language managers, and the settings menu (closed) with the rows that <paramref name="rows"/>
-        /// adds to it. The first frame runs.
+        /// A start of the game: the start's game scene, with two armory items locked and an item
+        /// tier passive of three levels; <paramref name="rows"/> picks its rows from the settings
+        /// screen (closed). The first frame runs.
         /// </summary>
         private DataManager Start(System.Action<Transform> rows = null)
         {
-            var source = new LanguageSourceData();
-            source.languages.AddRange(new[] { "English", "Japanese" });
-            LocalizationManager.AddSource(source);
-            var locked = ScriptableObject.CreateInstance<ArmoryRoomItemManifest>();
-            locked.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.WarriDumb });
-            locked.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.UniqueWarriDumb });
-            var config = ScriptableObject.CreateInstance<GameConfig>();
-            config.useLanguageControl = true;
-            Set(config, "armoryManifestMain", locked);
+            var data = GameData.Register();
+            data.gameConfig.ArmoryManifest.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.WarriDumb });
+            data.gameConfig.ArmoryManifest.lockItems.Add(new ArmoryRoomItemData { itemID = ItemID.UniqueWarriDumb });
             var tier = ScriptableObject.CreateInstance<PassiveData>();
             tier.passiveID = PassiveID.ItemTier;
             tier.maxLevel = 3;
@@ -39,27 +32,10 @@ namespace Game.Tests
             {
                 new PassiveData.PassiveLevel { price = 10 }, new PassiveData.PassiveLevel { price = 20 }, new PassiveData.PassiveLevel { price = 40 },
             };
-            var passives = ScriptableObject.CreateInstance<PassiveDataManifest>();
-            passives.list.Add(tier);
-            EngineLoop.RegisterAsset("GameConfig", config);
-            EngineLoop.RegisterAsset("Manifests/PassiveDataManifest", passives);
-            EngineLoop.RegisterAsset("Manifests/InventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
-            var sounds = ScriptableObject.CreateInstance<SoundCollection>();
-            sounds.sounds = new List<GameSoundElement>();
-            sounds.soundVariants = new List<GameSoundVariantElements>();
-
-            EngineLoop.Load(() =>
-            {
-                Set(new GameObject("GameLifetimeScope").AddComponent<GameLifetimeScope>(), "autoRegisterComponents", new List<Transform>());
-                Set(new GameObject("DataManager").AddComponent<DataManager>(), "enemyManifest", ScriptableObject.CreateInstance<EnemyManifest>());
-                new GameObject("GameStateMachine").AddComponent<GameStateMachine>();
-                new GameObject("SoundManager", typeof(AudioSource)).AddComponent<SoundManager>().soundCollection = sounds;
-                Set(new GameObject("MusicManager").AddComponent<MusicManager>(), "musics", new List<AudioClip>());
-                Set(new GameObject("LanguageManager").AddComponent<LanguageManager>(), "_language", ScriptableObject.CreateInstance<StringVariable>());
-                _menu = new GameObject("Settings", typeof(RectTransform)).transform;
-                _menu.gameObject.SetActive(false);
-                rows?.Invoke(_menu);
-            });
+            data.passiveManifest.list.Add(tier);
+            EngineLoop.Load(() => GameScene.Build(data));
+            _menu = Object.FindObjectOfType<UISettings>(true).transform;
+            rows?.Invoke(_menu);
             Step();
             return DataManager.Instance;
         }
@@ -71,41 +47,21 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>Opens the settings screen (on its graphics tab).</summary>
         private static void OpenMenu(Transform menu)
         {
-            menu.gameObject.SetActive(true);
+            TAGameManager.Instance.ShowUISettings();
             Step();
         }
 
-        private static T Row<T>(string name, Transform menu) where T : MonoBehaviour
+        /// <summary>Clicks the header of the settings tab, which shows its rows.</summary>
+        private void OpenTab(UISettingScreenTabID tab)
         {
-            var row = UI<T>(name, menu);
-            var dropdown = UI<TMP_Dropdown>("Dropdown", row.transform);
-            var caption = UI<TextMeshProUGUI>("Caption", dropdown.transform);
-            caption.gameObject.AddComponent<Localize>();
-            Set(dropdown, "m_CaptionText", caption);
-            Set(row, "dropdown", dropdown);
-            Set(row, "left", UI<Button>("Left", row.transform));
-            Set(row, "right", UI<Button>("Right", row.transform));
-            return row;
+            _menu.Find(tab + " Tab").GetComponent<Button>().onClick.Invoke();
+            Step();
         }
 
-        private static T ToggleRow<T>(string name, Transform menu) where T : MonoBehaviour
-        {
-            var row = UI<T>(name, menu);
-            Set(row, "toglle", UI<Toggle>("Toggle", row.transform));
-            return row;
-        }
-
-        private static T SliderRow<T>(string name, Transform menu) where T : MonoBehaviour
-        {
-            var row = UI<T>(name, menu);
-            var slider = UI<Slider>("Slider", row.transform);
-            Set(slider, "m_MaxValue", 100f);
-            Set(row, "slider", slider);
-            Set(row, "percentage", UI<TextMeshProUGUI>("Percentage", row.transform));
-            return row;
-        }
+        private static T Row<T>(Transform menu) where T : MonoBehaviour => menu.GetComponentInChildren<T>(true);
 
         [Fact]
         public void MetaProgressIsReadBackByTheNextStart()
@@ -198,11 +154,11 @@ namespace Game.Tests
             UISettingsShowDamageNumber damageNumbers = null;
             void Rows(Transform menu)
             {
-                graphics = Row<UISettingsGraphics>("Graphics", menu);
-                screenMode = Row<UISettingsScreenMode>("ScreenMode", menu);
-                resolution = Row<UISettingsResolution>("Resolution", menu);
-                vSync = ToggleRow<UISettingsVSync>("VSync", menu);
-                damageNumbers = ToggleRow<UISettingsShowDamageNumber>("DamageNumbers", menu);
+                graphics = Row<UISettingsGraphics>(menu);
+                screenMode = Row<UISettingsScreenMode>(menu);
+                resolution = Row<UISettingsResolution>(menu);
+                vSync = Row<UISettingsVSync>(menu);
+                damageNumbers = Row<UISettingsShowDamageNumber>(menu);
             }
             Start(Rows);
             Assert.Equal((int)GraphicQuality.High, QualitySettings.qualityLevel);
@@ -216,6 +172,7 @@ namespace Game.Tests
             screenMode.Next();
             resolution.Previous();
             vSync.Previous();
+            OpenTab(UISettingScreenTabID.GAMEPLAY);
             damageNumbers.Previous();
             Quit();
             QualitySettings.SetQualityLevel(0);
@@ -236,6 +193,7 @@ namespace Game.Tests
             Assert.Equal(1, Get<TMP_Dropdown>(screenMode, "dropdown").value);
             Assert.Equal(2, Get<TMP_Dropdown>(resolution, "dropdown").value);
             Assert.False(Get<Toggle>(vSync, "toglle").isOn);
+            OpenTab(UISettingScreenTabID.GAMEPLAY);
             Assert.False(Get<Toggle>(damageNumbers, "toglle").isOn);
         }
 
@@ -251,17 +209,17 @@ namespace Game.Tests
             UISettingsLanguage language = null;
             void Rows(Transform menu)
             {
-                sound = SliderRow<UISettingsSound>("Sound", menu);
-                music = SliderRow<UISettingsMusic>("Music", menu);
-                language = Row<UISettingsLanguage>("Language", menu);
-                Set(language, "_language", ScriptableObject.CreateInstance<StringVariable>());
-                Set(language, "OnLanguageChange", ScriptableObject.CreateInstance<VoidEvent>());
+                sound = Row<UISettingsSound>(menu);
+                music = Row<UISettingsMusic>(menu);
+                language = Row<UISettingsLanguage>(menu);
             }
             Start(Rows);
             OpenMenu(_menu);
+            OpenTab(UISettingScreenTabID.AUDIO);
 
             Get<Slider>(sound, "slider").value = 40f;
             Get<Slider>(music, "slider").value = 70f;
+            OpenTab(UISettingScreenTabID.GAMEPLAY);
             language.Next();
             Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
             Quit();
@@ -272,9 +230,11 @@ namespace Game.Tests
             Assert.Equal(0.7f, MusicManager.Instance.Volume, 4);
             Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
             OpenMenu(_menu);
+            OpenTab(UISettingScreenTabID.AUDIO);
             Assert.Equal(40f, Get<Slider>(sound, "slider").value, 3);
             Assert.Equal("40%", Get<TextMeshProUGUI>(sound, "percentage").text);
             Assert.Equal("70%", Get<TextMeshProUGUI>(music, "percentage").text);
+            OpenTab(UISettingScreenTabID.GAMEPLAY);
             Assert.Equal(1, Get<TMP_Dropdown>(language, "dropdown").value);
         }
     }

@@ -6,6 +6,7 @@ using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using Rewired;
 using TMPro;
+using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -42,7 +43,14 @@ namespace Game.Tests
             Object.FindObjectsOfType<UIMainScreenButton>().Single(b => b.ButtonType == type).GetComponent<Button>();
 
         private static string[] ShownSettingsRows() =>
-            Object.FindObjectsOfType<UISettingScreenSelectable>().Select(row => row.name).OrderBy(name => name).ToArray();
+            Object.FindObjectsOfType<UISettingScreenSelectable>().Select(row => row.name).OrderBy(name => name, System.StringComparer.Ordinal).ToArray();
+
+        /// <summary>Holds a direction on the gamepad for one frame, then lets the menu settle.</summary>
+        private static void Move(string axis, float value)
+        {
+            ReInput.players.GetPlayer(0).SetAxis(axis, value);
+            Step(10);
+        }
 
         [Fact]
         public void TheStartBootsTheGameToTheMainMenuWithNothingThrown()
@@ -67,13 +75,14 @@ namespace Game.Tests
             MenuButton(UIMainScreenButtonType.Options).onClick.Invoke();
             Step(10);
             Assert.True(settings.IsShown());
-            Assert.Equal(new[] { "VSync" }, ShownSettingsRows());
+            var graphics = new[] { "Brightness", "Frame Rate Cap", "Quality", "Resolution", "Screen Mode", "VSync" };
+            Assert.Equal(graphics, ShownSettingsRows());
             Press("Switch Right");
             Assert.Equal(new[] { "Music", "Sound" }, ShownSettingsRows());
             Press("Switch Right");
-            Assert.Equal(new[] { "Camera Shake" }, ShownSettingsRows());
+            Assert.Equal(new[] { "Aiming Mode", "Camera Angle", "Camera Shake", "DPS", "Damage Number Scale", "Damage Numbers", "Language" }, ShownSettingsRows());
             settings.transform.Find("GRAPHICS Tab").GetComponent<Button>().onClick.Invoke();
-            Assert.Equal(new[] { "VSync" }, ShownSettingsRows());
+            Assert.Equal(graphics, ShownSettingsRows());
             Press("Back");
             Assert.False(settings.IsShown());
             Assert.False(menu.IsShowOptions);
@@ -88,13 +97,64 @@ namespace Game.Tests
             Step(30);
             var credits = Object.FindObjectOfType<ScrollRect>();
             Assert.Equal("Credits Panel", credits?.name);
-            // The start has no language source: the role's heading reads as a missing term.
+            // The start's language source has no terms: the role's heading reads as a missing term.
             Assert.Equal(new[] { "[PROGRAMMING]", "NORDEVEX" }, credits.GetComponentsInChildren<TextMeshProUGUI>().Select(text => text.text));
             Press("Back", 30);
             Assert.False(credits.gameObject.activeSelf);
 
             MenuButton(UIMainScreenButtonType.Exit).onClick.Invoke();
             Assert.True(EngineLoop.QuitRequested);
+            Assert.Empty(_failures);
+        }
+
+        [Fact]
+        public void TheGamepadSetsEachSettingThroughItsRow()
+        {
+            Boot();
+            ReInput.players.GetPlayer(0).controllers.UseController(ControllerType.Joystick);
+            MenuButton(UIMainScreenButtonType.Options).onClick.Invoke();
+            Step(10);
+
+            // Graphics: the frame rate cap (fourth row) turns on at its 60 FPS, its limit takes the
+            // place of vertical sync and one step right raises it; a step right on brightness.
+            for (int i = 0; i < 3; i++)
+            {
+                Move("Left Vertical", -1f);
+            }
+            Press("Select");
+            Assert.Equal(60, Application.targetFrameRate);
+            Assert.Contains("Limit FPS", ShownSettingsRows());
+            Assert.DoesNotContain("VSync", ShownSettingsRows());
+            Move("Left Vertical", -1f);
+            Move("Left Horizontal", 1f);
+            Assert.Equal(61, Application.targetFrameRate);
+            Move("Left Vertical", -1f);
+            Move("Left Horizontal", 1f);
+            Assert.Equal(0.02f, BrightnessManager.Instance.Brightness, 4);
+
+            // Gameplay: the camera angle's list opens on Select, the pad moves down it and Select
+            // takes the second angle; camera shake turns off; the damage number scale grows a step;
+            // the DPS readout shows; the aiming mode steps to twin stick.
+            Press("Switch Right");
+            Press("Switch Right");
+            Move("Left Vertical", -1f);
+            Press("Select");
+            Move("DPad Down", 1f);
+            Press("Select");
+            Assert.Equal("Camera Top", PlayerPrefs.GetString("Camera_Angle"));
+            Move("Left Vertical", -1f);
+            Press("Select");
+            Assert.Equal(0, Get<IntVariable>(CharacterManager.Instance, "_cameraShake").Value);
+            Move("Left Vertical", -1f);
+            Move("Left Vertical", -1f);
+            Move("Left Horizontal", 1f);
+            Assert.Equal(1.015f, TAGameManager.Instance.DamageNumberScale, 3);
+            Move("Left Vertical", -1f);
+            Press("Select");
+            Assert.True(Object.FindObjectOfType<UIDisplayStats>(true).transform.Find("DPS").gameObject.activeSelf);
+            Move("Left Vertical", -1f);
+            Move("Left Horizontal", 1f);
+            Assert.Equal(CharacterControlMode.TWIN_STICK_MODE, CharacterManager.Instance.CharacterControlMode);
             Assert.Empty(_failures);
         }
 
