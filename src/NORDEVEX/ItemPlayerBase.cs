@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;
@@ -20,6 +21,7 @@ namespace NORDEVEX
         private IWeaponStatProvider _weaponStats;
         private IProximityProvider _proximity;
         private float _lastActivationTime = float.NegativeInfinity;
+        private readonly List<Object> _destroyLater = new List<Object>();
 
         public InstancedItem InstancedItem => _instancedItem;
         public bool IsShutdown => _isShutdown;
@@ -85,6 +87,33 @@ namespace NORDEVEX
         public virtual void Shutdown()
         {
             _isShutdown = true;
+        }
+
+        /// <summary>
+        /// Destroys the object together with this player.
+        /// </summary>
+        protected void DestroyLater(Object obj)
+        {
+            if (obj != null && !_destroyLater.Contains(obj))
+            {
+                _destroyLater.Add(obj);
+            }
+        }
+
+        /// <summary>
+        /// Destroys the objects handed to DestroyLater.
+        /// </summary>
+        protected void DestroyLaterObjects()
+        {
+            foreach (var obj in _destroyLater)
+            {
+                if (obj != null)
+                {
+                    Destroy(obj);
+                }
+            }
+
+            _destroyLater.Clear();
         }
 
         /// <summary>

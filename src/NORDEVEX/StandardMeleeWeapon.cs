@@ -71,8 +71,6 @@ namespace NORDEVEX
         protected Vector3 _attackPosGizmo;
         protected Vector3 _followOrigin;
         protected Vector3 _followTranslation;
-
-        private readonly List<Object> _destroyLater = new List<Object>();
         private AraTrail[] _trails = new AraTrail[0];
         private Entity _castingPrefabEntity = Entity.Null;
         private Entity _castingEntity = Entity.Null;
@@ -160,15 +158,7 @@ namespace NORDEVEX
                 Destroy(_attackTransform.gameObject);
             }
 
-            foreach (var obj in _destroyLater)
-            {
-                if (obj != null)
-                {
-                    Destroy(obj);
-                }
-            }
-
-            _destroyLater.Clear();
+            DestroyLaterObjects();
         }
 
         /// <summary>
@@ -271,17 +261,6 @@ namespace NORDEVEX
             }
 
             _soundPlayer.PlayThrottledSFXSound(attackSound);
-        }
-
-        /// <summary>
-        /// Destroys the object together with this weapon.
-        /// </summary>
-        protected void DestroyLater(Object obj)
-        {
-            if (obj != null && !_destroyLater.Contains(obj))
-            {
-                _destroyLater.Add(obj);
-            }
         }
 
         protected void BeginState(AttackState state)

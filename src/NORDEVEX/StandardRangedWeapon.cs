@@ -94,7 +94,6 @@ namespace NORDEVEX
         private int _shotCount;
         private IImpactSpawner _impactSpawner;
         private Entity _castingPrefabEntity = Entity.Null;
-        private readonly List<Object> _destroyLater = new List<Object>();
         private readonly List<GameObject> _projectiles = new List<GameObject>();
         private readonly List<Tween> _projectileTweens = new List<Tween>();
 
@@ -186,15 +185,7 @@ namespace NORDEVEX
                 Destroy(weaponTransform.gameObject);
             }
 
-            foreach (var obj in _destroyLater)
-            {
-                if (obj != null)
-                {
-                    Destroy(obj);
-                }
-            }
-
-            _destroyLater.Clear();
+            DestroyLaterObjects();
         }
 
         /// <summary>
@@ -245,17 +236,6 @@ namespace NORDEVEX
             if (material != null)
             {
                 material.SetFloat(WeaponEmissionIntensityID, weaponEmissionIntensity);
-            }
-        }
-
-        /// <summary>
-        /// Destroys the object together with this weapon.
-        /// </summary>
-        protected void DestroyLater(Object obj)
-        {
-            if (obj != null && !_destroyLater.Contains(obj))
-            {
-                _destroyLater.Add(obj);
             }
         }
 
