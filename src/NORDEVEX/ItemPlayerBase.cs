@@ -13,10 +13,14 @@ namespace NORDEVEX
     /// </summary>
     public class ItemPlayerBase : MonoBehaviour
     {
+        [SerializeField] private AudioBundle attackSound;
+
         protected InstancedItem _instancedItem;
         protected IAnchorProvider _anchorProvider;
         protected ISoundPlayer _soundPlayer;
         protected bool _isShutdown;
+        protected bool _isInAction;
+        protected AttackState _attackState;
 
         private IWeaponStatProvider _weaponStats;
         private IProximityProvider _proximity;
@@ -87,6 +91,38 @@ namespace NORDEVEX
         public virtual void Shutdown()
         {
             _isShutdown = true;
+        }
+
+        protected void BeginState(AttackState state)
+        {
+            _attackState = state;
+        }
+
+        protected virtual void BeginAction()
+        {
+            _isInAction = true;
+            _attackState = AttackState.Anticipate;
+        }
+
+        protected virtual void EndAction()
+        {
+            _isInAction = false;
+            _attackState = AttackState.None;
+        }
+
+        protected void PlayAttackSFX()
+        {
+            if (attackSound == null)
+            {
+                return;
+            }
+
+            if (_soundPlayer == null)
+            {
+                _soundPlayer = CoreLifetimeScope.SharedContainer.Resolve<ISoundPlayer>();
+            }
+
+            _soundPlayer.PlayThrottledSFXSound(attackSound);
         }
 
         /// <summary>

@@ -41,7 +41,6 @@ namespace NORDEVEX
         /// <summary>Roll of the weapon mesh around its forward axis, in degrees.</summary>
         [SerializeField] protected float rotationWeaponAxisZ;
         [SerializeField] private float weaponEmissionIntensity = 1f;
-        [SerializeField] private AudioBundle attackSound;
         [SerializeField] private GameObject castingEntityPrefab;
 
         [Header("Slash")]
@@ -63,8 +62,6 @@ namespace NORDEVEX
         protected Material _weaponMaterial;
         protected Vector3 _defaultScale = Vector3.one;
         protected Sequence _sequence;
-        protected bool _isInAction;
-        protected AttackState _attackState;
         protected bool _currentMirrorState;
         protected readonly List<AttackTrigger> _activeTriggers = new List<AttackTrigger>();
         protected WeaponTrailInfo _trailInfo;
@@ -246,38 +243,6 @@ namespace NORDEVEX
                     trail.emit = false;
                 }
             }
-        }
-
-        protected void PlayAttackSFX()
-        {
-            if (attackSound == null)
-            {
-                return;
-            }
-
-            if (_soundPlayer == null)
-            {
-                _soundPlayer = CoreLifetimeScope.SharedContainer.Resolve<ISoundPlayer>();
-            }
-
-            _soundPlayer.PlayThrottledSFXSound(attackSound);
-        }
-
-        protected void BeginState(AttackState state)
-        {
-            _attackState = state;
-        }
-
-        protected virtual void BeginAction()
-        {
-            _isInAction = true;
-            _attackState = AttackState.Anticipate;
-        }
-
-        protected virtual void EndAction()
-        {
-            _isInAction = false;
-            _attackState = AttackState.None;
         }
 
         /// <summary>

@@ -46,7 +46,6 @@ namespace NORDEVEX
         [SerializeField] protected bool enableWeaponEmission;
         [SerializeField] private float weaponEmissionIntensity = 1f;
         [SerializeField] protected float attackYPosition = 1f;
-        [SerializeField] private AudioBundle attackSound;
 
         /// <summary>Hold the weapon on a persistent anchor of the anchor provider while it attacks.</summary>
         [Header("Placement")]
@@ -82,8 +81,6 @@ namespace NORDEVEX
 
         protected Transform weaponTransform;
         protected Sequence sequence;
-        protected bool _isInAction;
-        protected AttackState _attackState;
         protected Vector3 _targetAttackPosition;
         protected Vector3 _kickbackDirection;
         protected float _kickbackTimer;
@@ -245,38 +242,6 @@ namespace NORDEVEX
             {
                 weaponTransform.gameObject.SetActive(active);
             }
-        }
-
-        protected void BeginState(AttackState state)
-        {
-            _attackState = state;
-        }
-
-        protected virtual void BeginAction()
-        {
-            _isInAction = true;
-            _attackState = AttackState.Anticipate;
-        }
-
-        protected virtual void EndAction()
-        {
-            _isInAction = false;
-            _attackState = AttackState.None;
-        }
-
-        protected void PlayAttackSFX()
-        {
-            if (attackSound == null)
-            {
-                return;
-            }
-
-            if (_soundPlayer == null)
-            {
-                _soundPlayer = CoreLifetimeScope.SharedContainer.Resolve<ISoundPlayer>();
-            }
-
-            _soundPlayer.PlayThrottledSFXSound(attackSound);
         }
 
         /// <summary>
