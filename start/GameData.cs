@@ -16,7 +16,7 @@ namespace GameStart
     /// blank art (empty prefabs). Register makes them and registers those the code loads by path
     /// or key.
     /// </summary>
-    public class GameData
+    public partial class GameData
     {
         public GameConfig gameConfig;
         public InventoryItemManifest itemManifest;
@@ -251,12 +251,17 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The hero prefab: its movement, the item mounting points on its back, the weapon
+        /// The hero prefab: its body (a collider and a rigidbody), its movement, the item mounting points on its back, the weapon
         /// anchors around it (one layer of anchors) and its dash trail, no model.
         /// </summary>
         private static GameObject HeroPrefab()
         {
             var hero = GameScenes.Prefab<Hero>("Hero");
+            // Its body, which walks into the start area's trigger areas.
+            var body = GameScenes.AddTo<BoxCollider>(hero.gameObject);
+            body.center = new Vector3(0f, 1f, 0f);
+            body.size = new Vector3(1f, 2f, 1f);
+            GameScenes.AddTo<Rigidbody>(hero.gameObject).useGravity = false;
             GameScenes.AddTo<HeroMovement>(hero.gameObject);
             GameScenes.AddTo<PointContainer>(hero.gameObject);
             GameScenes.AddTo<MountingManager>(hero.gameObject);

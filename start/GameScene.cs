@@ -24,7 +24,7 @@ namespace GameStart
     /// inventory and shop, the UI screens they drive, with their serialized references set. No
     /// art: empty objects, blank meshes and materials.
     /// </summary>
-    public static class GameScene
+    public static partial class GameScene
     {
         public static void Build(GameData data)
         {
@@ -536,12 +536,13 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The main menu's composition prefab: the menu screen with its Start, Options and Exit
-        /// buttons and its credits button, each with its saved onClick call, and the credits panel.
+        /// The main menu's composition prefab, a canvas: the menu screen with its Start, Options and
+        /// Exit buttons (each labelled) and its credits button, each with its saved onClick call, and the credits panel.
         /// </summary>
         private static GameObject MainMenu()
         {
             var menu = EngineLoop.Prefab("Main Menu");
+            AddTo<Canvas>(menu);
             var credits = Credits(menu);
             var screen = Add<UIMainMenuScreen>("Main Menu Screen", menu.transform);
             var buttons = new GameObject("Buttons").transform;
@@ -554,9 +555,9 @@ namespace GameStart
             {
                 var button = Add<UIMainScreenButton>(type.ToString(), buttons);
                 AddTo<Button>(button.gameObject).onClick.AddPersistentListener(action);
-                var arrow = new GameObject("Arrow");
-                arrow.transform.SetParent(button.transform, false);
-                Add<DOTweenAnimation>("Arrow Tween", arrow.transform);
+                Add<TextMeshProUGUI>("Label", button).text = type.ToString();
+                // The arrow's tween is on the arrow, which the button finds while the arrow is hidden.
+                var arrow = Add<DOTweenAnimation>("Arrow", button).gameObject;
                 button.Set("buttonType", type).Set("feedbacks", ScaleFeedbacks(button))
                     .Set("hover", Add<RectTransform>("Hover", button)).Set("arrow", arrow);
             }
@@ -615,7 +616,7 @@ namespace GameStart
                 var tab = Add<UISettingsScreenTab>(id + " Tab", settings);
                 AddTo<Button>(tab.gameObject).onClick.AddPersistentListener(tab.SwitchTab);
                 tabs.Add(tab.Set("tabID", id).Set("viewport", viewport.gameObject)
-                    .Set("text", Add<TextMeshProUGUI>("Label", tab))
+                    .Set("text", Add<TextMeshProUGUI>("Label", tab).Set("m_text", id.ToString()))
                     .Set("image", AddTo<Image>(tab.gameObject))
                     .Set("_customHighlight", AddTo<CustomHighlight>(tab.gameObject))
                     .Set("_uiItemSfx", AddTo<UIItemSFX>(tab.gameObject))
@@ -654,13 +655,15 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A settings row in the tab's panel: its highlight and name, and the component T that
+        /// A settings row in the tab's panel: its highlight and labelled name, and the component T that
         /// steers its value.
         /// </summary>
         private static T Row<T>(string name, UISettingsScreenTab tab) where T : Component
         {
             var row = Add<UISettingScreenSelectable>(name, tab.ContentRectTransform);
-            row.Set("imageSelected", Add<Image>("Selected", row)).Set("name", Add<TextMeshProUGUI>("Name", row));
+            var label = Add<TextMeshProUGUI>("Name", row);
+            label.text = name;
+            row.Set("imageSelected", Add<Image>("Selected", row)).Set("name", label);
             return AddTo<T>(row.gameObject);
         }
 
@@ -672,8 +675,8 @@ namespace GameStart
             var row = Row<T>(name, tab);
             var toggle = Add<Toggle>("Toggle", row);
             AddTo<UISettingsToggleOnOff>(toggle.gameObject)
-                .Set("textOn", Add<TextMeshProUGUI>("On", toggle).gameObject)
-                .Set("textOff", Add<TextMeshProUGUI>("Off", toggle).gameObject);
+                .Set("textOn", Add<TextMeshProUGUI>("On", toggle).Set("m_text", "On").gameObject)
+                .Set("textOff", Add<TextMeshProUGUI>("Off", toggle).Set("m_text", "Off").gameObject);
             return row.Set(field, toggle);
         }
 

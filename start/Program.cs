@@ -5,9 +5,9 @@ using UnityEngine.SceneManagement;
 namespace GameStart
 {
     /// <summary>
-    /// The engine's part of a launch: registers the game's scenes and assets, loads the first scene
-    /// and runs frames of 1/60 s until the game quits, or until the frame count given as the one
-    /// optional argument.
+    /// The engine's part of a launch: registers the game's scenes and assets, loads the first scene,
+    /// runs the commands typed on standard input, then frames of 1/60 s until the game quits, or
+    /// until the frame count given as the one optional argument.
     /// </summary>
     public static class Program
     {
@@ -20,16 +20,26 @@ namespace GameStart
                 return 2;
             }
 
+            // The typed commands run first, between frames; then the game runs on.
+            var input = Launch(Console.Out, Console.Error, maxFrames);
+            input.Run(Console.In);
+            while (!input.Stopped)
+            {
+                input.Execute("wait 1");
+            }
+            Console.WriteLine(EngineLoop.QuitRequested ? $"Quit after {input.Frames} frames." : $"Stopped after {input.Frames} frames.");
+            return 0;
+        }
+
+        /// <summary>
+        /// Registers the scenes and assets and loads the first scene; the typed input returned
+        /// runs the frames, writing the screen to output and unreadable lines to error.
+        /// </summary>
+        public static TypedInput Launch(System.IO.TextWriter output, System.IO.TextWriter error, int maxFrames = -1)
+        {
             GameScenes.Register();
             SceneManager.LoadScene(GameScenes.FirstScene);
-            int frame = 0;
-            while (!EngineLoop.QuitRequested && (maxFrames < 0 || frame < maxFrames))
-            {
-                EngineLoop.Step(1f / 60f);
-                frame++;
-            }
-            Console.WriteLine(EngineLoop.QuitRequested ? $"Quit after {frame} frames." : $"Stopped after {frame} frames.");
-            return 0;
+            return new TypedInput(output, error, maxFrames);
         }
     }
 }

@@ -14,24 +14,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class StartTests : EngineTest
+    public class StartTests : TypedStartTest
     {
-        private readonly List<string> _failures = new List<string>();
-
-        /// <summary>Boots the game through the start, keeping each error or exception logged.</summary>
-        private void Boot()
-        {
-            Application.logMessageReceived += (condition, stackTrace, type) =>
-            {
-                if (type == LogType.Exception || type == LogType.Error)
-                {
-                    _failures.Add(condition + "\n" + stackTrace);
-                }
-            };
-            GameScenes.Register();
-            SceneManager.LoadScene(GameScenes.FirstScene);
-            Step(300);
-        }
+        /// <summary>Boots the game through the start to its main menu.</summary>
+        private void Boot() => Play("wait 300");
 
         private static void Press(string action, int frames = 10)
         {
@@ -53,11 +39,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TypedLinesOpenTheOptionsStepARowAndGoBackAndTheSettingIsSaved()
+        {
+            string down = "hold Left\\ Vertical -1 1\nwait 9\n";
+            string shown = Play("wait 300\nuse joystick\n" + down + "press Select 10\n" + string.Concat(Enumerable.Repeat(down, 5))
+                + "hold Left Horizontal 1 1\nwait 9\nscreen\npress Back 30\nscreen\n");
+
+            var screens = shown.Split("Version: Build v1.0");
+            Assert.Contains("Name: Brightness\nValue: 1%", screens[0].Replace("\r", ""));
+            Assert.Contains("Label: GRAPHICS", screens[0]);
+            Assert.DoesNotContain("Name: Brightness", screens[1]);
+            Assert.Contains("Label: Options", screens[1]);
+            // 1% of the brightness row's range of 2.
+            Assert.Equal(0.02f, PlayerPrefs.GetFloat("Brightness"), 4);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void TheStartBootsTheGameToTheMainMenuWithNothingThrown()
         {
             Boot();
 
-            Assert.Empty(_failures);
+            Assert.Empty(Errors);
             Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
             Assert.True(Object.FindObjectOfType<MainMenuManager>().IsShowMainMenu);
             // The loading screen of the first scene removes itself once the game scene is ready.
@@ -104,7 +107,7 @@ namespace Game.Tests
 
             MenuButton(UIMainScreenButtonType.Exit).onClick.Invoke();
             Assert.True(EngineLoop.QuitRequested);
-            Assert.Empty(_failures);
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -155,7 +158,7 @@ namespace Game.Tests
             Move("Left Vertical", -1f);
             Move("Left Horizontal", 1f);
             Assert.Equal(CharacterControlMode.TWIN_STICK_MODE, CharacterManager.Instance.CharacterControlMode);
-            Assert.Empty(_failures);
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -168,7 +171,7 @@ namespace Game.Tests
             Assert.Equal(MasterGameState.StartArea, TAGameManager.Instance.CurrentMasterGameState);
             Assert.False(Object.FindObjectOfType<MainMenuManager>().IsShowMainMenu);
             Assert.Null(Object.FindObjectOfType<UIMainMenuScreen>());
-            Assert.Empty(_failures);
+            Assert.Empty(Errors);
         }
     }
 }

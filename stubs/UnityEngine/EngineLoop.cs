@@ -85,6 +85,7 @@ namespace UnityEngine
             Coroutine.Resume(false);
             RunCallback("LateUpdate");
             Coroutine.Resume(true);
+            TriggerContacts.Update();
             LateTick?.Invoke();
             ProcessDestroyQueue();
             LoadPendingScene();
