@@ -53,6 +53,9 @@ namespace GameStart
             data.gameConfig.Set("armoryManifestMain", Named(New<ArmoryRoomItemManifest>(), "ArmoryManifest"));
             // The player picks the language in the settings.
             data.gameConfig.useLanguageControl = true;
+            // A run that ends is sent to the run-record server's client, loaded from its prefab.
+            data.gameConfig.isUsingBackendService = true;
+            EngineLoop.RegisterAsset("BackendService", GameScenes.Prefab<BackendService>("BackendService").gameObject);
             RegisterLanguages();
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
@@ -251,7 +254,7 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The hero prefab: its body (a collider and a rigidbody), its movement, the item mounting points on its back, the weapon
+        /// The hero prefab: its body (a collider and a rigidbody), its movement, death and flash, the item mounting points on its back, the weapon
         /// anchors around it (one layer of anchors) and its dash trail, no model.
         /// </summary>
         private static GameObject HeroPrefab()
@@ -263,6 +266,9 @@ namespace GameStart
             body.size = new Vector3(1f, 2f, 1f);
             GameScenes.AddTo<Rigidbody>(hero.gameObject).useGravity = false;
             GameScenes.AddTo<HeroMovement>(hero.gameObject);
+            // Its body's death and revive, and its flash when hurt.
+            GameScenes.AddTo<Character>(hero.gameObject);
+            GameScenes.AddTo<HeroFlash>(hero.gameObject);
             GameScenes.AddTo<PointContainer>(hero.gameObject);
             GameScenes.AddTo<MountingManager>(hero.gameObject);
             var anchorProfile = New<AnchorProfile>();

@@ -207,15 +207,8 @@ namespace GameStart
             var statRow = Prefab<StatValue>("Stat Value");
             statRow.Set("textName", Add<TextMeshProUGUI>("Name", AddTo<RectTransform>(statRow.gameObject)))
                 .Set("textValue", Add<TextMeshProUGUI>("Value", statRow));
-            var statPanel = Add<UIStatPanel>("Stat Panel", inventoryScreen);
-            statPanel.Set("contentTransform", Add<RectTransform>("Stats", statPanel)).Set("statValuePrefab", statRow)
-                .Set("defaultColor", Color.white).Set("flashColor", Color.red);
-            var description = Add<UIDescriptionStat>("Stat Description", statPanel);
-            description.Set("statName", Add<TextMeshProUGUI>("Name", description))
-                .Set("statDescription", Add<TextMeshProUGUI>("Text", description))
-                .Set("rectTransform", description.GetComponent<RectTransform>())
-                .Set("statScalingConfig", data.statScaling);
-            var statDescription = AddTo<UIDescriptionStatManager>(statPanel.gameObject).Set("_descriptionStat", description);
+            var statPanel = StatPanel<UIStatPanel>("Stat Panel", inventoryScreen, statRow, data);
+            var statDescription = statPanel.GetComponent<UIDescriptionStatManager>();
             var movement = Add<InventoryMovement>("Inventory Movement")
                 .Set("uIInventoryManagementScreen", inventoryScreen)
                 .Set("inventoryGrid", grid)
@@ -287,7 +280,7 @@ namespace GameStart
             AddTo<DPSTracker>(characterManager.gameObject).Set("itemManifest", data.itemManifest);
             AddTo<LifeStealTracker>(characterManager.gameObject);
 
-            Add<TAGameManager>("TAGameManager")
+            var game = Add<TAGameManager>("TAGameManager")
                 .Set("selectedDifficulty", data.difficulty)
                 .Set("defaultHeroData", data.character)
                 .Set("characterManager", characterManager)
@@ -306,6 +299,8 @@ namespace GameStart
                 .Set("_damageNumberScale", data.damageNumberScale)
                 .Set("levelDataManifest", data.levelManifest)
                 .Set("enemyManifest", data.enemyManifest);
+            // The pause, game-over and victory screens, whose buttons call the game manager.
+            RunEnd(canvas, data, statRow, globalVolume, levelVictory, placedItem, game);
 
             // The camera angles the settings offer, on the run's camera.
             Add<CameraProfileManager>("CameraProfileManager")

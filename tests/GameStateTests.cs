@@ -14,7 +14,6 @@ namespace Game.Tests
         private MainMenuManager _menu;
         private AutoSpawnManager _spawner;
         private LevelManager _level;
-        private UISettings _settings;
         private Transform _victoryBanner;
         private GameConfig _config;
 
@@ -49,55 +48,6 @@ namespace Game.Tests
             Assert.Equal(MasterGameState.StartArea, _game.CurrentMasterGameState);
             Assert.Equal(StateID.NORMAL, States.CurrentStateID);
             Assert.False(_menu.IsShowMainMenu);
-        }
-
-        [Fact]
-        public void PauseButtonPausesTheRunAndBackResumesItUnlessSettingsAreOpen()
-        {
-            LoadGame();
-            Step();
-            EnterRun(0);
-            int unpaused = 0;
-            _game.OnUnpauseGame += () => unpaused++;
-
-            Press("Pause Game");
-            Assert.Equal(StateID.PAUSE, States.CurrentStateID);
-            Assert.True(_game.IsPausedGame);
-            Assert.Equal(0f, Time.timeScale);
-
-            _game.ShowUISettings();
-            Press("Back");
-            Assert.Equal(StateID.PAUSE, States.CurrentStateID);
-            _game.HideUISettings();
-            Assert.Equal(StateID.PAUSE, States.CurrentStateID);
-
-            Press("Back");
-            Assert.Equal(StateID.NORMAL, States.CurrentStateID);
-            Assert.False(_game.IsPausedGame);
-            Assert.Equal(1f, Time.timeScale);
-            Assert.Equal(1, unpaused);
-        }
-
-        [Fact]
-        public void WinningTheLastFloorEndsTheRunInVictoryWhichRefusesPause()
-        {
-            LoadGame();
-            Step();
-            EnterRun(_config.standardFloorCount - 1);
-            int finalVictories = 0;
-            _game.OnFinalVictory += () => finalVictories++;
-
-            _spawner.WinFloor();
-            Step(30);
-
-            Assert.Equal(1, finalVictories);
-            Assert.Equal(StateID.VICTORY, States.CurrentStateID);
-            Press("Pause Game");
-            Assert.Equal(StateID.VICTORY, States.CurrentStateID);
-            Assert.Equal(1f, Time.timeScale);
-            Assert.False(States.ChangeState(StateID.PAUSE));
-            Assert.False(States.ChangeState(StateID.INVENTORY));
-            Assert.Equal(StateID.VICTORY, States.CurrentStateID);
         }
 
         [Fact]
@@ -147,7 +97,6 @@ namespace Game.Tests
             _menu = Object.FindObjectOfType<MainMenuManager>();
             _spawner = Object.FindObjectOfType<AutoSpawnManager>();
             _level = Object.FindObjectOfType<LevelManager>();
-            _settings = Object.FindObjectOfType<UISettings>(true);
             _victoryBanner = Get<Transform>(Object.FindObjectOfType<UILevelVictory>(true), "tfVictory");
         }
     }

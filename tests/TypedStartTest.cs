@@ -34,5 +34,12 @@ namespace Game.Tests
             Assert.Equal("", _unread.ToString());
             return _screen.ToString().Substring(printed);
         }
+
+        /// <summary>The program is closed and started anew on the same data folder: the next Play launches it again.</summary>
+        protected void StartAnew()
+        {
+            EngineLoop.Reset();
+            _start = null;
+        }
     }
 }

@@ -345,6 +345,8 @@ namespace NORDEVEX
                     break;
                 case NORDEVEX.FSM.StateID.VICTORY:
                     RecordRunData(victory:true);
+                    // The victory screen and its buttons back; nothing showed it at the final victory.
+                    uiLevelVictory.Show();
                     break;
             }
         }
@@ -602,11 +604,13 @@ namespace NORDEVEX
             _isGameStarted = true;
         }
         /// <summary>
-        /// Ends the run without destroying the hero first: run-end behaviours and OnRunEnd run,
-        /// then ReloadCharacter finds no hero and spawns a fresh one at the default pose.
+        /// Ends the run: the hero is destroyed (OnRunEnd drops the reference to it), run-end
+        /// behaviours and OnRunEnd run, then ReloadCharacter spawns a fresh one at the default pose.
         /// </summary>
         public void RestartRun()
         {
+            if (_hero)
+                GameObject.Destroy(_hero.gameObject);
             ExecuteCharacterRunEndBehaviours();
             OnRunEnd?.Invoke();
 
