@@ -299,8 +299,8 @@ namespace GameStart
                 .Set("_damageNumberScale", data.damageNumberScale)
                 .Set("levelDataManifest", data.levelManifest)
                 .Set("enemyManifest", data.enemyManifest);
-            // The pause, game-over and victory screens, whose buttons call the game manager.
-            RunEnd(canvas, data, statRow, globalVolume, levelVictory, placedItem, game);
+            // The pause, game-over and victory screens, whose buttons call the game manager; the revive effect.
+            RunEnd(canvas, data, statRow, globalVolume, levelVictory, placedItem, game, characterManager);
 
             // The camera angles the settings offer, on the run's camera.
             Add<CameraProfileManager>("CameraProfileManager")

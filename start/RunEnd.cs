@@ -36,11 +36,15 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The run's end and pause screens on the canvas; the victory banner gets its buttons.
+        /// The run's end and pause screens on the canvas; the victory banner gets its buttons and
+        /// the hero's revive its effect.
         /// </summary>
         private static void RunEnd(Component canvas, GameData data, StatValue statRow, Volume globalVolume, UILevelVictory victory,
-            GridPlacedItem placedItem, TAGameManager game)
+            GridPlacedItem placedItem, TAGameManager game, CharacterManager character)
         {
+            character.Set("vfxRevivePrefab", GameData.Prefab("Revive VFX")).Set("vfxAlternateRevivePrefab", GameData.Prefab("Revive VFX Low"))
+                .Set("vfxReviveDuration", 1f);
+
             // The pause screen: the hero's stats sliding in, and its buttons. Restart resumes
             // time first, as going back to the main menu does.
             var pause = Add<UIPause>("UI Pause", canvas);
