@@ -65,6 +65,7 @@ namespace GameStart
             data.RegisterEnemy();
             data.RegisterLevel();
             data.RegisterCharacter();
+            data.RegisterCharacters();
 
             data.trapManifest = New<TrapDataManifest>();
             data.trapManifest.trapList.Add(new TrapDataManifest.TrapData { trapID = TrapID.Spikes, enemyAttackPrefab = Prefab("Spikes") });

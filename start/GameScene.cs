@@ -85,7 +85,7 @@ namespace GameStart
             var levelManager = Add<LevelManager>("LevelManager");
             var startArea = Add<StartAreaManager>("StartAreaManager")
                 .Set("armoryRoomPrefab", ArmoryRoom().gameObject)
-                .Set("mapPrefab", StartArea().gameObject);
+                .Set("mapPrefab", StartArea(data).gameObject);
             Add<SoundManager>("SoundManager").Set("soundCollection", GameData.New<SoundCollection>()).gameObject.AddComponent<AudioSource>();
             // The music: one blank track for the main menu, the start area and the runs.
             var music = Add<MusicManager>("MusicManager").Set("musics", new List<AudioClip>());
@@ -202,7 +202,7 @@ namespace GameStart
             var canvas = Add<Canvas>("Canvas");
             var inventoryScreen = Add<UIInventoryManagementScreen>("UI Inventory Management Screen", canvas);
             AddTo<CanvasGroup>(inventoryScreen.gameObject);
-            var itemInfo = ItemInfo(canvas, data);
+            var itemInfo = ItemInfo<UIItemInfo>(canvas, data);
             // The hero's stats: a row of name and value per stat, white, flashing red on a change.
             var statRow = Prefab<StatValue>("Stat Value");
             statRow.Set("textName", Add<TextMeshProUGUI>("Name", AddTo<RectTransform>(statRow.gameObject)))
@@ -286,6 +286,7 @@ namespace GameStart
             });
             AddTo<DPSTracker>(characterManager.gameObject).Set("itemManifest", data.itemManifest);
             AddTo<LifeStealTracker>(characterManager.gameObject);
+            CharacterSelectScene(data);
 
             Add<TAGameManager>("TAGameManager")
                 .Set("selectedDifficulty", data.difficulty)
@@ -324,9 +325,9 @@ namespace GameStart
         /// parts, and the context menu with its button prefab (a highlight, background, icon and
         /// localised label).
         /// </summary>
-        private static UIItemInfo ItemInfo(Component canvas, GameData data)
+        private static T ItemInfo<T>(Component canvas, GameData data, string name = "UI Item Info") where T : UIItemInfo
         {
-            var info = Add<UIItemInfo>("UI Item Info", Add<RectTransform>("Tooltip", canvas));
+            var info = Add<T>(name, Add<RectTransform>("Tooltip", canvas));
             var bonusPanel = Add<UIInforBounsPanel>("Bonus Panel", info);
             bonusPanel.Set("canvasGroup", AddTo<CanvasGroup>(bonusPanel.gameObject));
             var content = Add<RectTransform>("Content", info);
@@ -432,10 +433,11 @@ namespace GameStart
         /// <summary>
         /// The start area's map: the gate into the armory room.
         /// </summary>
-        private static Transform StartArea()
+        private static Transform StartArea(GameData data)
         {
             var area = Prefab<Transform>("Start Area");
             Gate("Armory Gate", area, true);
+            CharacterSelect(area, data);
             return area;
         }
 

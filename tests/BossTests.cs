@@ -49,6 +49,8 @@ namespace Game.Tests
             level.chestData = first.chestData;
             level.waves.Add(new WaveConfig { enemyConfigs = { new EnemyConfig { enemyID = Boss, maxNumbers = 1, spawnDuration = 1f } } });
             Get<List<LevelData>>(data.levelManifest, "levelDatas").Add(level);
+            // The hero has no weapon.
+            data.character.startingWeaponsSelection.Clear();
             tune?.Invoke(data);
 
             EngineLoop.Load(() => GameScene.Build(data));

@@ -144,6 +144,14 @@ namespace UnityEngine
                 CopySerializedFields(value, copy, map);
                 return copy;
             }
+            if (!type.IsPrimitive && !type.IsEnum && type.IsSerializable && type.Namespace != "UnityEngine")
+            {
+                // A serializable struct of the game's is copied field by field too, so that the
+                // engine objects it holds point at their copies.
+                var copy = RuntimeHelpers.GetUninitializedObject(type);
+                CopySerializedFields(value, copy, map);
+                return copy;
+            }
             return value;
         }
 

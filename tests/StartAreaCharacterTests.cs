@@ -1,0 +1,45 @@
+using System.Linq;
+using GameStart;
+using NORDEVEX;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The start area's character select, played with typed lines from the main menu's Start.</summary>
+    public class StartAreaCharacterTests : TypedStartTest
+    {
+        /// <summary>The main menu's Start: the start area loads with the first archetype's slot focused.</summary>
+        private const string EnterStartArea = "wait 300\nuse joystick\npress Select 60\n";
+
+        /// <summary>One step of the gamepad's stick, then the menus settle.</summary>
+        private static string Step(string axis, int value) => $"hold {axis.Replace(" ", "\\ ")} {value} 3\nwait 20\n";
+
+        private static string Up => Step("Left Vertical", 1);
+        private static string Down => Step("Left Vertical", -1);
+        private static string Right => Step("Left Horizontal", 1);
+        private static string Left => Step("Left Horizontal", -1);
+
+        [Fact]
+        public void TheSlotsClassAndStartingWeaponChosenWithTheGamepadGiveTheHeroOfThatCharacter()
+        {
+            // The second archetype's slot, then the first's: its class menu, and Back to the slots.
+            Assert.Equal("Name: [CHARACTER_2_NAME]\n", Play(EnterStartArea + Right + "screen\n"));
+            Assert.Contains("Text: [CHARACTER_YURIJ_CLASS]", Play(Left + "press Select 60\nscreen\n"));
+            Assert.Equal("Name: [CHARACTER_1_NAME]\n", Play("press Back 60\nscreen\n"));
+
+            // Its second class; the weapon row (above the difficulty row) opens the weapons, the
+            // second one is chosen, then the confirm button below the rows.
+            string chosen = Play("press Select 60\n" + Down + "press Select 60\n" + Up + Up + Right + "screen\npress Select 30\n" + Down + Down + "press Select 60\nscreen\n");
+
+            Assert.Contains("Weapon Name: [ITEM_NAME_111]", chosen);
+            Assert.Contains("hero: position (-3, 0, 0) health 12/12", chosen);
+            Assert.Equal(CharacterID.Yurij, DataManager.Instance.SelectedCharacter.characterID);
+            Assert.Equal((12f, 1f), (CharacterManager.Instance.MaxHealth, CharacterManager.Instance.Armor));
+            var grid = Object.FindObjectOfType<SuperInventoryGrid>();
+            Assert.Equal(new[] { GameData.Dagger }, grid.AllPlacedItems().Select(item => item.ItemData.ItemID));
+            Assert.Contains(Object.FindObjectsOfType<ItemPlayerBase>(), weapon => weapon.name.StartsWith("Dagger Player"));
+            Assert.Empty(Errors);
+        }
+    }
+}
