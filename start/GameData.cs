@@ -56,7 +56,7 @@ namespace GameStart
             RegisterLanguages();
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");
-            Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
+            var conditions = Asset<ConditionManifest>("Manifests/ConditionManifest_MAIN");
             data.RegisterTooltip();
             data.difficulty = Named(New<DifficultyModifierData>(), "Difficulty");
             var difficulties = Asset<DifficultyManifest>("Manifests/DifficultyManifest");
@@ -65,6 +65,7 @@ namespace GameStart
             data.RegisterEnemy();
             data.RegisterLevel();
             data.RegisterCharacter();
+            data.RegisterStations(conditions);
 
             data.trapManifest = New<TrapDataManifest>();
             data.trapManifest.trapList.Add(new TrapDataManifest.TrapData { trapID = TrapID.Spikes, enemyAttackPrefab = Prefab("Spikes") });

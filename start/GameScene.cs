@@ -114,6 +114,7 @@ namespace GameStart
             Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
             Add<EntityPropProvider>("EntityPropProvider").Set("entityPropManifest", data.entityPropManifest);
             Add<UIGetInputRewired>("UIGetInputRewired");
+            Add<ControllerMapManager>("ControllerMapManager");
             Add<CursorManager>("CursorManager");
             Add<InventoryDragDropManager>("InventoryDragDropManager");
             var itemRollService = Add<ItemRollService>("ItemRollService")
@@ -257,6 +258,7 @@ namespace GameStart
                 .Set("showItemUnlockedButton", Add<Button>("Show Unlocked Button", canvas))
                 .Set("buttonBack", Add<Button>("Back Button", canvas));
             Armory(armoryScreen, canvas);
+            ArmoryPad(armoryScreen, armoryGrid);
             var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas);
             var victory = Add<DOTweenAnimation>("Victory", levelVictory);
             levelVictory.Set("tfVictory", victory.transform).Set("tweenAppearAnimation", victory);
@@ -430,12 +432,12 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The start area's map: the gate into the armory room.
+        /// The start area's map: its stations.
         /// </summary>
         private static Transform StartArea()
         {
             var area = Prefab<Transform>("Start Area");
-            Gate("Armory Gate", area, true);
+            Stations(area);
             return area;
         }
 
@@ -447,7 +449,7 @@ namespace GameStart
         {
             var room = Prefab<ViewArmoryController>("Armory Room");
             var prompt = Add<UITextArmoryRoomV2>("Table Prompt", Add<Canvas>("Room Canvas", room));
-            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt)).Set("currentIcon", Add<Image>("Icon", prompt));
             room.Set("shopItemPosition", Add<Transform>("Shop Item Position", room))
                 .Set("chest", GameData.Mesh("Chest", room))
                 .Set("chestVFX", Add<Transform>("Chest VFX", room).gameObject)
@@ -459,6 +461,7 @@ namespace GameStart
                 .Set("startCamPos", Add<Transform>("Camera Start", room))
                 .Set("heroPos", Add<Transform>("Hero At Table", room));
             Gate("Armory Exit Gate", room, false);
+            ArmoryRoomStations(room);
             return room;
         }
 
@@ -469,7 +472,7 @@ namespace GameStart
         {
             var gate = Add<ArmoryRoomController>(name, parent);
             var prompt = Add<UITextArmoryRoom>("Gate Prompt", Add<Canvas>("Gate Canvas", gate));
-            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt)).Set("currentIcon", Add<Image>("Icon", prompt));
             gate.Set("entranceArmoryRoom", prompt).Set("meshFilter", GameData.Mesh("Frame", gate).GetComponent<MeshFilter>()).Set("controlEnterRoom", into);
         }
 

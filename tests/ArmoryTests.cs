@@ -72,6 +72,9 @@ namespace Game.Tests
         private void StartGame(int width = 3, int height = 2, int material1 = 0, int material2 = 0)
         {
             var data = GameData.Register();
+            // The start's own locked items are left out: each test lays out its catalogue.
+            data.itemManifest.items.RemoveAll(item => data.gameConfig.ArmoryManifest.lockItems.Exists(locked => locked.itemID == item.ItemID));
+            data.gameConfig.ArmoryManifest.lockItems.Clear();
             data.gameConfig.ArmoryManifest.lockItems.AddRange(_lockItems);
             foreach (var id in _items)
             {

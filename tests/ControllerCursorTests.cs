@@ -147,7 +147,7 @@ namespace Game.Tests
             Image icon = null;
             EngineLoop.Load(() =>
             {
-                Set(new GameObject("ControllerMapManager").AddComponent<ControllerMapManager>(), "controllerMaps", new List<ControllerMap> { psMap });
+                Set(ControllerMapManager.Instance, "controllerMaps", new List<ControllerMap> { psMap });
                 var promptObject = new GameObject("Hero Action Prompt");
                 icon = new GameObject("Icon").AddComponent<Image>();
                 icon.transform.SetParent(promptObject.transform);
