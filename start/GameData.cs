@@ -62,8 +62,6 @@ namespace GameStart
             var difficulties = Asset<DifficultyManifest>("Manifests/DifficultyManifest");
             difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = { data.difficulty } });
             data.RegisterProps();
-            data.RegisterEnemy();
-            data.RegisterLevel();
             data.RegisterCharacter();
 
             data.trapManifest = New<TrapDataManifest>();
@@ -93,6 +91,7 @@ namespace GameStart
             {
                 CameraAngle("Default", new Vector3(50f, 0f, 0f), new Vector3(0f, 12f, -10f)), CameraAngle("Top", new Vector3(70f, 0f, 0f), new Vector3(0f, 16f, -6f))
             };
+            data.RegisterRun();
             return data;
         }
 
@@ -188,44 +187,6 @@ namespace GameStart
         }
 
         /// <summary>
-        /// One enemy; its prefab is an Addressable keyed by the enemy id's name.
-        /// </summary>
-        private void RegisterEnemy()
-        {
-            enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
-            var enemy = Named(New<EnemyData>(), "Succubus Melee");
-            enemy.enemyID = EnemyID.Succubus_Melee;
-            enemy.maxHealth = 10f;
-            enemy.damage = 1f;
-            enemy.speed = 2f;
-            enemyManifest.list.Add(enemy);
-            EngineLoop.RegisterAsset(enemy.enemyID.ToString(), Prefab(enemy.name));
-        }
-
-        /// <summary>
-        /// One level: a 16 by 16 room of floor tiles, one wave of three of the enemy, 30 seconds.
-        /// </summary>
-        private void RegisterLevel()
-        {
-            var pieces = New<MapPiecesData>();
-            pieces.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
-            var floor = new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 };
-            var floorSet = new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(floor) } };
-            pieces.mapPiecesData.Add(GameScenes.Deserialized(new PieceData { pieceID = PieceID.Floor, prefabsDataSet = new List<PiecePrefabDataSet> { floorSet } }));
-            var level = Named(New<LevelData>(), "Level 0");
-            level.mapData.mapData = New<MapData>();
-            level.mapData.mapData.mainMapData = pieces;
-            level.mapData.roomSize = new Vector2Int(16, 16);
-            level.mapData.tileSize = 4;
-            level.mapData.numbersHeight = 1;
-            level.mapData.numbersDeep = 1;
-            level.levelDuration = 30f;
-            var enemies = new EnemyConfig { enemyID = EnemyID.Succubus_Melee, maxNumbers = 3, spawnDuration = 5f };
-            level.waves.Add(new WaveConfig { enemyConfigs = { GameScenes.Deserialized(enemies) } });
-            levelManifest = New<LevelDataManifest>().Set("levelDatas", new List<LevelData> { level });
-        }
-
-        /// <summary>
         /// One character, its hero prefab (an Addressable) and the stat tables its manager reads.
         /// </summary>
         private void RegisterCharacter()
@@ -234,6 +195,8 @@ namespace GameStart
             character.characterName = "Hero";
             character.characterPrefab = new AssetReference("Hero");
             character.startingInventoryMask = New<ScriptableMask>();
+            character.startingInventoryMask.mask = new bool[3, 3] { { true, true, true }, { true, true, true }, { true, true, true } };
+            character.startingWeaponsSelection.Add(Sword);
             characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
             characterManifest.list.Add(character);
             var archetype = New<CharacterArchetypeData>();
@@ -246,8 +209,6 @@ namespace GameStart
                 config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 0f });
                 config.shieldStartFloorData.convertData.Add(new MagicConvertToShieldValue { magicPowerRangeMin = 10f, shieldValue = 0.5f });
             });
-            experienceTable = New<ExperienceTable>();
-            experienceTable.expToLevelUpTable.Add(new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 });
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace GameStart
             inventoryScreen
                 .Set("itemRollService", itemRollService)
                 .Set("characterInventoryGrid", grid)
-                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen).Set("item3DPrefab", ShopItemPrefab()))
+                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen).Set("item3DPrefab", ShopItemPrefab(data)))
                 .Set("inventoryItemManifest", data.itemManifest)
                 .Set("btnNextLevel", AddTo<CustomHighlight>(Add<Button>("Next Level Button", inventoryScreen).gameObject).GetComponent<Button>())
                 .Set("btnRoll", UberButton("Roll Button", inventoryScreen))
@@ -317,6 +317,7 @@ namespace GameStart
             Add<CompletedAchievementManager>("CompletedAchievementManager")
                 .Set("completedAchievementPrefab", AchievementPopupPrefab())
                 .Set("_rootTransform", Add<RectTransform>("Achievement Root", canvas));
+            Floors(data, canvas);
         }
 
         /// <summary>
@@ -359,12 +360,14 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A shop offer on its spot: its model container, price label and 3D buy button.
+        /// A shop offer on its spot: its model container, hover effect in its tier's colour, price label
+        /// and 3D buy button.
         /// </summary>
-        private static UIShopItem3D ShopItemPrefab()
+        private static UIShopItem3D ShopItemPrefab(GameData data)
         {
             var offer = Prefab<UIShopItem3D>("Shop Item");
             offer.Set("itemContainer", Add<Transform>("Container", offer))
+                .Set("vfxPrefab", Prefab<ParticleSystem>("Offer VFX").gameObject).Set("colorScheme", data.tierColors)
                 .Set("animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
             var price = Add<TextMeshPro>("Price", offer);
             return offer.Set("textItemPrice", price).Set("buyButton", Add<ButtonBuy>("Buy", offer).Set("textPrice", price));

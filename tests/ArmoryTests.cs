@@ -72,6 +72,8 @@ namespace Game.Tests
         private void StartGame(int width = 3, int height = 2, int material1 = 0, int material2 = 0)
         {
             var data = GameData.Register();
+            // The armory lists the items of the catalogue below, not the start's run items.
+            data.itemManifest.items.Clear();
             data.gameConfig.ArmoryManifest.lockItems.AddRange(_lockItems);
             foreach (var id in _items)
             {

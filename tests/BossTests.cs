@@ -31,6 +31,8 @@ namespace Game.Tests
         private static void EnterBossFloor(int floor, GameObject controller, Action<GameData> tune = null)
         {
             var data = GameData.Register();
+            // A run of twenty floors, the last the final boss's.
+            data.gameConfig.standardFloorCount = 20;
             var boss = ScriptableObject.CreateInstance<EnemyData>();
             boss.enemyID = Boss;
             boss.isBoss = true;
@@ -39,16 +41,23 @@ namespace Game.Tests
             boss.damageProjectile = 4f;
             boss.speed = 2f;
             boss.controllerObjectRef = new AssetReference(controller.name);
+            // The boss takes the place of the start's enemy of its id.
+            data.enemyManifest.list.RemoveAll(enemy => enemy.enemyID == Boss);
             data.enemyManifest.list.Add(boss);
             EngineLoop.RegisterAsset(Boss.ToString(), EngineLoop.Prefab("Boss"));
             EngineLoop.RegisterAsset(controller.name, controller);
             var first = data.levelManifest.GetLevelData(0);
             var level = ScriptableObject.CreateInstance<LevelData>();
             level.level = floor;
-            level.mapData = first.mapData;
             level.chestData = first.chestData;
             level.waves.Add(new WaveConfig { enemyConfigs = { new EnemyConfig { enemyID = Boss, maxNumbers = 1, spawnDuration = 1f } } });
-            Get<List<LevelData>>(data.levelManifest, "levelDatas").Add(level);
+            var floors = Get<List<LevelData>>(data.levelManifest, "levelDatas");
+            floors.Add(level);
+            // Every floor a walled 16 by 16 room from the origin, with no elevator; the hero has no weapon.
+            var room = ShopTests.Floors().GetLevelData(0).mapData;
+            room.roomSize = new Vector2Int(16, 16);
+            floors.ForEach(each => each.mapData = room);
+            data.character.startingWeaponsSelection.Clear();
             tune?.Invoke(data);
 
             EngineLoop.Load(() => GameScene.Build(data));

@@ -258,14 +258,17 @@ namespace Game.Tests
 
         /// <summary>
         /// The data assets: the start's, with a shop of three weapons (one tag) and four accessories, each
-        /// 10 gold at the lowest tier; a shop shows three accessories and two weapons; the hero starts with
-        /// 100 gold; every floor is an empty room.
+        /// 10 gold at the lowest tier, in place of its items and rarity table; a shop shows three accessories and two weapons;
+        /// the hero starts with no weapon and 100 gold; every floor is an empty room.
         /// </summary>
         internal static GameData ShopData()
         {
             var data = GameData.Register();
             data.gameConfig.numberTemporaryPosition = 0;
+            data.character.startingWeaponsSelection.Clear();
             var manifest = data.itemManifest;
+            manifest.items.Clear();
+            manifest.itemRarityTable = new ItemRarityTable();
             var blade = ScriptableObject.CreateInstance<ItemTag>();
             blade._id = "Blade";
             foreach (var name in new[] { "Sword", "Axe", "Mace", "Ring", "Amulet", "Boots", "Belt" })
@@ -313,6 +316,8 @@ namespace Game.Tests
         internal static UIInventoryManagementScreen OpenShop(GameData data, Action additions = null, Action<TAGameManager> beforeRun = null)
         {
             UIInventoryManagementScreen screen = null;
+            // More floors than a test plays, so that each floor's end is a stage clear.
+            data.gameConfig.standardFloorCount = 20;
             EngineLoop.Load(() =>
             {
                 GameScene.Build(data);

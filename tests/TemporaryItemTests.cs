@@ -164,6 +164,7 @@ namespace Game.Tests
             data.gameConfig.numberTemporaryPosition = slots;
             data.gameConfig.useInventoryTemporaryPosition = useSlots;
             data.character.startingInventoryMask.mask = mask;
+            data.character.startingWeaponsSelection.Clear();
             data.levelManifest = ShopTests.Floors();
             _screen = ShopTests.OpenShop(data, () =>
             {

@@ -3,7 +3,8 @@ namespace NORDEVEX
     /// <summary>
     /// The part of the inventory screen that keyboard/controller navigation is in. None (0) is
     /// "nowhere". The upper-case and other names the screens use for the same part share its
-    /// value (CHARACTERGRID is Inventory, BUTTON_REROLL is Roll, CONTEXTMENU is Menu...).
+    /// value (CHARACTERGRID is Inventory, BUTTON_REROLL is Roll, CONTEXTMENU is Menu...). The
+    /// shop's offers stand on the chest left of the grid, so Shop and ShopItem3D are Chest.
     /// </summary>
     public enum Region
     {
@@ -14,7 +15,6 @@ namespace NORDEVEX
         Roll,
         NextLevel,
         StatPanel,
-        ShopItem3D,
         Menu,
         Combination,
         Dragging,
@@ -34,7 +34,8 @@ namespace NORDEVEX
         BUTTON_NEXT_STAGE = NextLevel,
         OtherButtons = NextLevel,
         StatMenu = StatPanel,
-        Shop = ShopItem3D,
+        ShopItem3D = Chest,
+        Shop = Chest,
         CONTEXTMENU = Menu,
         Item_Set = Menu
     }

@@ -1,0 +1,56 @@
+using DamageNumbersPro;
+using MoreMountains.Feedbacks;
+using NORDEVEX;
+using NORDEVEX.FSM;
+using NORDEVEX.UI;
+using SCPE;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using static GameStart.GameScenes;
+
+namespace GameStart
+{
+    /// <summary>
+    /// The run's parts of the "Game" scene: what puts the starting weapon on the hero's board, the
+    /// shop's gamepad movement, the HUD's gold, level-up points, floor timer and danger overlay,
+    /// and the damage numbers over enemies and the hero.
+    /// </summary>
+    public static partial class GameScene
+    {
+        private static void Floors(GameData data, Component canvas)
+        {
+            Add<InventoryGridHelper>("InventoryGridHelper")
+                .Set("inventoryGrid", Object.FindObjectOfType<SuperInventoryGrid>(true))
+                .Set("inventoryItemManifest", data.itemManifest);
+            AddTo<ShopMovement>(Object.FindObjectOfType<UIShopPresenter>(true).gameObject);
+
+            // The HUD: gold and level-up points beside the bars, the floor's time left, and the
+            // danger overlay on the run's volume.
+            var stats = Object.FindObjectOfType<UIDisplayStats>(true);
+            var levelUp = Add<TextMeshProUGUI>("Level Up", stats);
+            levelUp.text = "Level up";
+            stats.Set("txtGold", Add<TextMeshProUGUI>("Gold", stats))
+                .Set("txtLevelUp", levelUp)
+                .Set("txtLevelUpStat", Add<TextMeshProUGUI>("Level Up Points", stats))
+                .Set("feedbackLevelUp", Add<MMFeedbacks>("Level Up Feedback", stats));
+            var hud = Object.FindObjectOfType<UIHUD>(true);
+            Add<UIElapsedTime>("Floor Timer", hud).Set("text", Add<TextMeshProUGUI>("Time", hud));
+            var dangerVolume = Add<Volume>("Danger Volume");
+            dangerVolume.profile = GameData.Profile(typeof(Danger));
+            Add<UIDanger>("Danger", hud).Set("_targetVolume", dangerVolume).Set("enableDangerOverlay", true);
+
+            // Damage numbers: the hits on enemies, and the heals, dodges and nullified hits on the hero.
+            var numbers = Add<DamageNumberManager>("DamageNumberManager");
+            numbers.rootTransform = Add<Transform>("Damage Numbers", numbers);
+            numbers.defaultDamageNumber = Prefab<DamageNumber>("Damage Number");
+            numbers.missTextNumber = Prefab<DamageNumber>("Miss Text");
+            numbers.dodgeTextNumber = Prefab<DamageNumber>("Dodge Text");
+            numbers.retaliateTextNumber = Prefab<DamageNumber>("Retaliate Text");
+            Object.FindObjectOfType<PlayerDamageNumber>()
+                .Set("healthNumber", Prefab<DamageNumber>("Health Number"))
+                .Set("dodgedText", Prefab<DamageNumber>("Dodged Text"))
+                .Set("nullifiedNumber", Prefab<DamageNumber>("Nullified Number"));
+        }
+    }
+}

@@ -1,0 +1,228 @@
+using System.Collections.Generic;
+using NORDEVEX;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace GameStart
+{
+    /// <summary>
+    /// The run's data in its plainest form: the floor count, the two floors (a room of floor tiles
+    /// with the elevator, a crate and a spike trap, waves of two enemies, a short time), the two
+    /// enemies, the shop's items (a sword, a bow, a ring and an amulet, in two tiers) with the
+    /// rarity table it rolls from, and the experience table.
+    /// </summary>
+    public partial class GameData
+    {
+        /// <summary>The items' ids: the sword is the one a character starts with.</summary>
+        public const ItemID Sword = (ItemID)101;
+        public const ItemID Bow = (ItemID)102;
+        public const ItemID Ring = (ItemID)201;
+        public const ItemID Amulet = (ItemID)202;
+
+        /// <summary>Seconds a floor lasts.</summary>
+        public const float FloorDuration = 20f;
+
+        private void RegisterRun()
+        {
+            gameConfig.standardFloorCount = 2;
+            RegisterEnemies();
+            RegisterFloors();
+            RegisterItems();
+            experienceTable = New<ExperienceTable>();
+            experienceTable.expToLevelUpTable = new List<ExperienceTable.LevelUpInfo>
+            {
+                new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 },
+                new ExperienceTable.LevelUpInfo { requiredExp = 30, inventoryPoints = 1 },
+                new ExperienceTable.LevelUpInfo { requiredExp = 60, inventoryPoints = 2 }
+            };
+        }
+
+        /// <summary>
+        /// Two enemies, each prefab an Addressable keyed by its id's name: a quick one that hits
+        /// when it reaches the hero, and a slower, tougher one.
+        /// </summary>
+        private void RegisterEnemies()
+        {
+            enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 6f, 2f, 2.5f, 3));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 12f, 3f, 1.5f, 5));
+        }
+
+        private static EnemyData Enemy(EnemyID id, string name, float health, float damage, float speed, int experience)
+        {
+            var enemy = Named(New<EnemyData>(), name);
+            enemy.enemyID = id;
+            enemy.enemyName = name;
+            enemy.maxHealth = health;
+            enemy.damage = damage;
+            enemy.speed = speed;
+            enemy.hitDistance = 1.2f;
+            enemy.exp = new EnemyData.ExpRange { minExp = experience, maxExp = experience };
+            enemy.gold = new EnemyData.GoldDrop { chance = 1f, range = new EnemyData.IntRange { min = 2, max = 2 } };
+            EngineLoop.RegisterAsset(id.ToString(), Prefab(name));
+            return enemy;
+        }
+
+        /// <summary>
+        /// The two floors: a 16 by 16 room of floor tiles around the elevator, with a crate and a
+        /// spike trap among the tiles; a wave of the quick enemy, then one of both; FloorDuration
+        /// seconds each.
+        /// </summary>
+        private void RegisterFloors()
+        {
+            var pieces = New<MapPiecesData>();
+            pieces.mapName = "Floor";
+            pieces.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
+            pieces.mapPiecesData.Add(Piece(PieceID.Floor, new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 }));
+            pieces.mapPiecesData.Add(Piece(PieceID.Elevator, new PiecePrefabData { prefab = ElevatorPrefab(), chance = 1 }));
+            var map = New<MapData>();
+            map.mainMapData = pieces;
+            var levels = new List<LevelData>();
+            for (int floor = 0; floor < gameConfig.standardFloorCount; floor++)
+            {
+                var level = Named(New<LevelData>(), "Level " + floor);
+                level.level = floor;
+                level.levelDuration = FloorDuration;
+                level.chestData = new ChestConfig { animationCurve = new AnimationCurve() };
+                level.mapData = new MapConfig
+                {
+                    mapData = map, roomSize = new Vector2Int(16, 16), offsetPosition = new Vector3(-8f, 0f, -8f),
+                    tileSize = 4, numbersHeight = 1, numbersDeep = 1, jitterClampHeroPos = Vector2.one
+                };
+                level.waves.Add(Wave(0f, (EnemyID.Succubus_Melee, 3 + floor, 6f)));
+                level.waves.Add(Wave(6f, (EnemyID.Succubus_Melee, 3, 6f), (EnemyID.Succubus_Range, 2 + floor, 6f)));
+                levels.Add(level);
+            }
+            levelManifest = New<LevelDataManifest>().Set("levelDatas", levels);
+        }
+
+        private static PieceData Piece(PieceID id, PiecePrefabData prefab)
+        {
+            var set = new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(prefab) } };
+            return GameScenes.Deserialized(new PieceData { pieceID = id, prefabsDataSet = new List<PiecePrefabDataSet> { set } });
+        }
+
+        /// <summary>
+        /// A wave from its start time: each enemy's count, spawned evenly at the room's edge over
+        /// the seconds given.
+        /// </summary>
+        private static WaveConfig Wave(float start, params (EnemyID enemy, int count, float seconds)[] enemies)
+        {
+            var wave = new WaveConfig { timeStart = start };
+            foreach (var (enemy, count, seconds) in enemies)
+            {
+                wave.enemyConfigs.Add(GameScenes.Deserialized(new EnemyConfig
+                {
+                    enemyID = enemy, maxNumbers = count, spawnDuration = seconds,
+                    enemySpawnMode = SpawnMode.EvenlySpread, locationSpawnMode = SpawnLocationMode.MapEdge
+                }));
+            }
+            return wave;
+        }
+
+        /// <summary>
+        /// The elevator the floor's map generator waits for: its cellar door rises from a unit
+        /// below the floor in a second, carrying the hero at its pivot.
+        /// </summary>
+        private static GameObject ElevatorPrefab()
+        {
+            var elevator = GameScenes.Prefab<ElevatorController>("Elevator");
+            elevator.Set("cellarDoorObj", Mesh("Cellar Door", elevator))
+                .Set("cellarStartPosition", new Vector3(0f, -1f, 0f))
+                .Set("duration", 1f)
+                .Set("pivot", GameScenes.Add<Transform>("Pivot", elevator).gameObject)
+                .Set("_material", Material())
+                .Set("_emissionAnimation", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+            return elevator.gameObject;
+        }
+
+        /// <summary>
+        /// The shop's items: a sword and a bow (one weapon tag), a ring and an amulet (power-ups),
+        /// each one or two cells, in two tiers; the rarity table gives a tier in four to the
+        /// second, rerolls cost 2 gold and 1 more each time, and a shop shows three power-ups.
+        /// </summary>
+        private void RegisterItems()
+        {
+            var blade = New<ItemTag>();
+            blade._id = "Weapon";
+            var sword = Weapon<StandardMeleeWeapon>(Sword, "Sword", 1, 2, 10, blade, 8f, 1f, 2.5f);
+            sword.Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
+            {
+                tween = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f }
+            });
+            var bow = Weapon<StandardRangedWeapon>(Bow, "Bow", 2, 1, 12, blade, 5f, 1.5f, 6f);
+            bow.Set("projectilePrefab", Prefab("Arrow"));
+            itemManifest.items.Add(PowerUp(Ring, "Ring", 1, 1, 8, PowerUpStatID.Armor, 2f));
+            itemManifest.items.Add(PowerUp(Amulet, "Amulet", 1, 2, 14, PowerUpStatID.MaxShieldValue, 5f));
+            var table = itemManifest.itemRarityTable;
+            table.levelTierChances = new List<ItemRarityTable.LevelTierChance>
+            {
+                new ItemRarityTable.LevelTierChance { level = 0, tierWeights = new List<float> { 75f, 25f, 0f, 0f } }
+            };
+            table.baseRollCost = 2;
+            table.rollCostPerLevel = 1;
+            table.rollCostPerReroll = 1;
+            table.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
+            gameConfig.enableItemCombining = true;
+            // The offers' hover effect and the board's cells take their tier's colour.
+            foreach (var tier in new[] { ItemRarity.Common, ItemRarity.Rare, ItemRarity.Epic })
+            {
+                tierColors.vfxItem3DSchemes.colors.Add(new TierScheme.TierColor { tier = tier });
+                if (tier != ItemRarity.Common)
+                {
+                    tierColors.cellSchemes.colors.Add(new TierScheme.TierColor { tier = tier });
+                }
+            }
+        }
+
+        /// <summary>
+        /// A weapon of width x height cells and its price, with its damage per tier, its attack
+        /// time in seconds and its range; its player prefab (an Addressable keyed by its name),
+        /// mounted model and board model.
+        /// </summary>
+        private T Weapon<T>(ItemID id, string name, int width, int height, int price, ItemTag tag, float damage, float attackTime, float range) where T : ItemPlayerBase
+        {
+            var weapon = Item<InventoryWeaponData>(id, name, width, height, price);
+            weapon.tags.Add(tag);
+            foreach (var tier in new[] { ItemRarity.Common, ItemRarity.Rare, ItemRarity.Epic })
+            {
+                float scale = 1f + (int)tier * 0.5f;
+                weapon.damage.Add(new TieredDamage { tier = tier, baseDamage = damage * scale });
+                weapon.attackSpeed.Add(new TieredValue { tier = tier, value = attackTime });
+                weapon.range.Add(new TieredValue { tier = tier, value = range * 10f });
+                weapon.critModifier.Add(new TieredValue { tier = tier, value = 1.5f });
+            }
+            var player = GameScenes.Prefab<T>(name + " Player");
+            player.Set("protoPrefab", Mesh(name + " Model", null, true)).Set("castingEntityPrefab", Prefab(name + " Cast"));
+            EngineLoop.RegisterAsset(player.name, player.gameObject);
+            weapon.playerPrefabRef = new AssetReference(player.name);
+            var mounted = GameScenes.Prefab<MountedItem>("Mounted " + name);
+            mounted.Set("itemTransform", Mesh("Model", mounted).transform);
+            weapon.mountedPrefab = mounted.gameObject;
+            itemManifest.items.Add(weapon);
+            return player;
+        }
+
+        /// <summary>A power-up item raising a stat by value.</summary>
+        private static InventoryItemData PowerUp(ItemID id, string name, int width, int height, int price, PowerUpStatID stat, float value)
+        {
+            var item = Item<InventoryItemData>(id, name, width, height, price);
+            item.powerups.Add(new Powerup { powerupStatID = stat, value = value });
+            return item;
+        }
+
+        /// <summary>An item of width x height cells at its price, with its board model (a mesh under its model).</summary>
+        private static T Item<T>(ItemID id, string name, int width, int height, int price) where T : InventoryItemData
+        {
+            var item = Named(New<T>(), name);
+            item.Set("itemID", id).Set("price", price);
+            item.itemName = name;
+            item.width = width;
+            item.height = height;
+            var model = GameScenes.Prefab<GridItemController>(name);
+            Mesh("Mesh", GameScenes.Add<Transform>("Model", model));
+            item.gridPrefab = model.gameObject;
+            return item;
+        }
+    }
+}
