@@ -24,6 +24,14 @@ namespace GameStart
                 .Set("inventoryGrid", Object.FindObjectOfType<SuperInventoryGrid>(true))
                 .Set("inventoryItemManifest", data.itemManifest);
             AddTo<ShopMovement>(Object.FindObjectOfType<UIShopPresenter>(true).gameObject);
+            // The camera looks down on the floor and the board, where the run's camera angle has it
+            // (the virtual cameras move nothing); the gamepad drags items on the hero's board, and
+            // steps through an item's context menu.
+            Camera.main.transform.SetPositionAndRotation(data.cameraAngles[0].followOffset, Quaternion.Euler(data.cameraAngles[0].cameraRotation));
+            Object.FindObjectOfType<InventoryDragDropManager3D>()
+                .Set("managedInventoryGrids", new System.Collections.Generic.List<InventoryGrid> { Object.FindObjectOfType<SuperInventoryGrid>(true) });
+            Add<InventoryContextMenuMovement>("Inventory Context Menu Movement");
+            Object.FindObjectOfType<PlacementGhosting>().Set("ghostingSuccess", GameData.Material()).Set("ghostingFailure", GameData.Material());
 
             // The HUD: gold and level-up points beside the bars, the floor's time left, and the
             // danger overlay on the run's volume.

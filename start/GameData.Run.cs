@@ -9,7 +9,7 @@ namespace GameStart
     /// The run's data in its plainest form: the floor count, the two floors (a room of floor tiles
     /// with the elevator, a crate and a spike trap, waves of two enemies, a short time), the two
     /// enemies, the shop's items (a sword, a bow, a ring and an amulet, in two tiers) with the
-    /// rarity table it rolls from, and the experience table.
+    /// rarity table it rolls from, what armor takes off a hit, and the experience table.
     /// </summary>
     public partial class GameData
     {
@@ -28,6 +28,8 @@ namespace GameStart
             RegisterEnemies();
             RegisterFloors();
             RegisterItems();
+            // Each point of armor takes a tenth off a hit, up to a quarter.
+            statScaling.armorValueMapping = new VectorStream { stream = new[] { 0f, 0.1f, 0.2f, 0.25f } };
             experienceTable = New<ExperienceTable>();
             experienceTable.expToLevelUpTable = new List<ExperienceTable.LevelUpInfo>
             {
@@ -44,8 +46,8 @@ namespace GameStart
         private void RegisterEnemies()
         {
             enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
-            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 6f, 2f, 2.5f, 3));
-            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 12f, 3f, 1.5f, 5));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 6f, 1f, 2.5f, 3));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 12f, 2f, 1.5f, 5));
         }
 
         private static EnemyData Enemy(EnemyID id, string name, float health, float damage, float speed, int experience)
@@ -138,22 +140,23 @@ namespace GameStart
 
         /// <summary>
         /// The shop's items: a sword and a bow (one weapon tag), a ring and an amulet (power-ups),
-        /// each one or two cells, in two tiers; the rarity table gives a tier in four to the
-        /// second, rerolls cost 2 gold and 1 more each time, and a shop shows three power-ups.
+        /// each one or two cells, the sword and ring of the first tier, the bow and amulet of the
+        /// second; the rarity table gives the second tier one roll in four; rerolls cost 2 gold and
+        /// 1 more each time, and a shop shows the power-ups (three if there were).
         /// </summary>
         private void RegisterItems()
         {
             var blade = New<ItemTag>();
             blade._id = "Weapon";
-            var sword = Weapon<StandardMeleeWeapon>(Sword, "Sword", 1, 2, 10, blade, 8f, 1f, 2.5f);
-            sword.Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
+            var sword = Weapon<StandardMeleeWeapon>(Sword, "Sword", ItemRarity.Common, 1, 2, 10, blade, 8f, 1f, 2.5f);
+            sword.Set("attackPattern", AttackPattern.Thrust).Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
             {
                 tween = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f }
             });
-            var bow = Weapon<StandardRangedWeapon>(Bow, "Bow", 2, 1, 12, blade, 5f, 1.5f, 6f);
+            var bow = Weapon<StandardRangedWeapon>(Bow, "Bow", ItemRarity.Rare, 2, 1, 12, blade, 5f, 1.5f, 6f);
             bow.Set("projectilePrefab", Prefab("Arrow"));
-            itemManifest.items.Add(PowerUp(Ring, "Ring", 1, 1, 8, PowerUpStatID.Armor, 2f));
-            itemManifest.items.Add(PowerUp(Amulet, "Amulet", 1, 2, 14, PowerUpStatID.MaxShieldValue, 5f));
+            itemManifest.items.Add(PowerUp(Ring, "Ring", ItemRarity.Common, 1, 1, 8, PowerUpStatID.Armor, 2f));
+            itemManifest.items.Add(PowerUp(Amulet, "Amulet", ItemRarity.Rare, 1, 2, 14, PowerUpStatID.MaxShieldValue, 5f));
             var table = itemManifest.itemRarityTable;
             table.levelTierChances = new List<ItemRarityTable.LevelTierChance>
             {
@@ -180,17 +183,19 @@ namespace GameStart
         /// time in seconds and its range; its player prefab (an Addressable keyed by its name),
         /// mounted model and board model.
         /// </summary>
-        private T Weapon<T>(ItemID id, string name, int width, int height, int price, ItemTag tag, float damage, float attackTime, float range) where T : ItemPlayerBase
+        private T Weapon<T>(ItemID id, string name, ItemRarity tier, int width, int height, int price, ItemTag tag, float damage, float attackTime, float range) where T : ItemPlayerBase
         {
-            var weapon = Item<InventoryWeaponData>(id, name, width, height, price);
+            var weapon = Item<InventoryWeaponData>(id, name, tier, width, height, price);
+            // Two of a kind combine into the next tier, through the item's upgrade entry.
+            weapon.isUpgradeable = true;
             weapon.tags.Add(tag);
-            foreach (var tier in new[] { ItemRarity.Common, ItemRarity.Rare, ItemRarity.Epic })
+            // Half as much damage again a tier up; the range stat counts tenths of a unit.
+            foreach (var rarity in new[] { ItemRarity.Common, ItemRarity.Rare, ItemRarity.Epic })
             {
-                float scale = 1f + (int)tier * 0.5f;
-                weapon.damage.Add(new TieredDamage { tier = tier, baseDamage = damage * scale });
-                weapon.attackSpeed.Add(new TieredValue { tier = tier, value = attackTime });
-                weapon.range.Add(new TieredValue { tier = tier, value = range * 10f });
-                weapon.critModifier.Add(new TieredValue { tier = tier, value = 1.5f });
+                weapon.damage.Add(new TieredDamage { tier = rarity, baseDamage = damage * (1f + (int)rarity * 0.5f) });
+                weapon.attackSpeed.Add(new TieredValue { tier = rarity, value = attackTime });
+                weapon.range.Add(new TieredValue { tier = rarity, value = range * 10f });
+                weapon.critModifier.Add(new TieredValue { tier = rarity, value = 1.5f });
             }
             var player = GameScenes.Prefab<T>(name + " Player");
             player.Set("protoPrefab", Mesh(name + " Model", null, true)).Set("castingEntityPrefab", Prefab(name + " Cast"));
@@ -204,18 +209,23 @@ namespace GameStart
         }
 
         /// <summary>A power-up item raising a stat by value.</summary>
-        private static InventoryItemData PowerUp(ItemID id, string name, int width, int height, int price, PowerUpStatID stat, float value)
+        private static InventoryItemData PowerUp(ItemID id, string name, ItemRarity tier, int width, int height, int price, PowerUpStatID stat, float value)
         {
-            var item = Item<InventoryItemData>(id, name, width, height, price);
+            var item = Item<InventoryItemData>(id, name, tier, width, height, price);
             item.powerups.Add(new Powerup { powerupStatID = stat, value = value });
             return item;
         }
 
-        /// <summary>An item of width x height cells at its price, with its board model (a mesh under its model).</summary>
-        private static T Item<T>(ItemID id, string name, int width, int height, int price) where T : InventoryItemData
+        /// <summary>
+        /// An item of width x height cells at its price, sold at its tier, with its board model (a
+        /// mesh under its model).
+        /// </summary>
+        private static T Item<T>(ItemID id, string name, ItemRarity tier, int width, int height, int price) where T : InventoryItemData
         {
             var item = Named(New<T>(), name);
             item.Set("itemID", id).Set("price", price);
+            item.tierSetting.fixedTierItem = true;
+            item.tierSetting.fixedTier = tier;
             item.itemName = name;
             item.width = width;
             item.height = height;

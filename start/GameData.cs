@@ -212,8 +212,8 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The hero prefab: its body (a collider and a rigidbody), its movement, the item mounting points on its back, the weapon
-        /// anchors around it (one layer of anchors) and its dash trail, no model.
+        /// The hero prefab: its body (a collider and a rigidbody), its movement, its flash when hurt, the item mounting points on its back, the weapon
+        /// anchors around it (one layer of four) and its dash trail, no model.
         /// </summary>
         private static GameObject HeroPrefab()
         {
@@ -224,13 +224,21 @@ namespace GameStart
             body.size = new Vector3(1f, 2f, 1f);
             GameScenes.AddTo<Rigidbody>(hero.gameObject).useGravity = false;
             GameScenes.AddTo<HeroMovement>(hero.gameObject);
+            GameScenes.AddTo<HeroFlash>(hero.gameObject);
             GameScenes.AddTo<PointContainer>(hero.gameObject);
             GameScenes.AddTo<MountingManager>(hero.gameObject);
+            // The weapons' anchors: four points around the hero at shoulder height, and as many for held weapons.
+            var points = new[] { new Vector3(-1f, 1f, 0f), new Vector3(1f, 1f, 0f), new Vector3(0f, 1f, -1f), new Vector3(0f, 1f, 1f) };
             var anchorProfile = New<AnchorProfile>();
-            anchorProfile.layers.Add(new AnchorProfile.AnchorLayer());
+            anchorProfile.layers.Add(new AnchorProfile.AnchorLayer { curve = new VectorStream3 { stream = points } });
+            var anchors = GameScenes.Add<Transform>("Anchors", hero);
+            for (int i = 0; i < points.Length; i++)
+            {
+                GameScenes.Add<Transform>("point_" + i, anchors).localPosition = points[i];
+            }
             GameScenes.AddTo<AnchoringManager>(hero.gameObject)
                 .Set("anchorProfile", anchorProfile)
-                .Set("containerTransform", GameScenes.Add<Transform>("Anchors", hero))
+                .Set("containerTransform", anchors)
                 .Set("persistentContainerTransform", GameScenes.Add<Transform>("Persistent Anchors", hero));
             var dashTrail = GameScenes.Add<TrailsFX.TrailEffect>("Dash Trail", hero);
             dashTrail.target = hero.transform;

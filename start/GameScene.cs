@@ -115,7 +115,7 @@ namespace GameStart
             Add<EntityPropProvider>("EntityPropProvider").Set("entityPropManifest", data.entityPropManifest);
             Add<UIGetInputRewired>("UIGetInputRewired");
             Add<CursorManager>("CursorManager");
-            Add<InventoryDragDropManager>("InventoryDragDropManager");
+            Add<InventoryDragDropManager3D>("InventoryDragDropManager");
             var itemRollService = Add<ItemRollService>("ItemRollService")
                 .Set("inventoryItemManifest", data.itemManifest)
                 .Set("tagManifest", data.tagManifest)
@@ -151,7 +151,8 @@ namespace GameStart
             var highlighter = Add<InventoryHighlighter>("Inventory Highlighter")
                 .Set("targetInventory", grid)
                 .Set("highlightPrefab", GameData.Mesh("Highlight", null, true))
-                .Set("highlightCellPrefab", GameData.Mesh("Highlight Cell", null, true));
+                .Set("highlightCellPrefab", GameData.Mesh("Highlight Cell", null, true))
+                .Set("renderMaterial", GameData.Material()).Set("renderMesh", new Mesh());
             var ghosting = Add<PlacementGhosting>("Placement Ghosting")
                 .Set("targetInventory", grid)
                 .Set("ghostingPrefab", GameData.Prefab("Ghost"));

@@ -14,7 +14,7 @@ namespace NORDEVEX
     /// rolling critical hits, showing damage numbers while showDamageNumber is on, and reporting
     /// each frame's hits to the hero (statistics, life steal, procs, shake). The same attacks
     /// break breakable props and chests (BreakablePropManager). It also runs the map's traps
-    /// (TrapComponent), which strike through TrapManager.
+    /// (TrapComponent), which strike through TrapManager, and the units that reach the hero hit it.
     /// </summary>
     public class CastingSystem : SystemBase
     {
@@ -44,6 +44,7 @@ namespace NORDEVEX
             UpdateAbilities(deltaTime, hasHero, hero);
             UpdateCharges(deltaTime, hasHero, hero);
             UpdateEnemyProjectiles(deltaTime, hasHero, hero);
+            UpdateUnitHits(hasHero, hero);
             UpdateAttacks(deltaTime);
         }
 
@@ -455,6 +456,41 @@ namespace NORDEVEX
             }
 
             entities.Dispose();
+        }
+
+        /// <summary>
+        /// Units that reach the hero hit it: each living unit within its hit distance of the hero
+        /// (on the ground), its hitTimer run out and not charging (a charge hits on its own), lands
+        /// its damage. The hero takes the frame's hardest hit; its grace period spares it the next
+        /// ones for a while.
+        /// </summary>
+        private void UpdateUnitHits(bool hasHero, float3 hero)
+        {
+            if (!hasHero)
+            {
+                return;
+            }
+
+            float hardest = 0f;
+            var entities = EntityManager.CreateEntityQuery(typeof(UnitMoveComponent), typeof(UnitStatComponent), typeof(Translation)).ToEntityArray(Allocator.Temp);
+            foreach (var entity in entities)
+            {
+                var move = EntityManager.GetComponentData<UnitMoveComponent>(entity);
+                if (move.die || move.charging || move.hitDistance <= 0f || move.hitTimer > 0f)
+                {
+                    continue;
+                }
+
+                Vector3 toHero = (Vector3)(hero - EntityManager.GetComponentData<Translation>(entity).Value);
+                toHero.y = 0f;
+                if (toHero.magnitude <= move.hitDistance)
+                {
+                    hardest = Mathf.Max(hardest, EntityManager.GetComponentData<UnitStatComponent>(entity).damage);
+                }
+            }
+
+            entities.Dispose();
+            DamageHero(hardest);
         }
 
         /// <summary>

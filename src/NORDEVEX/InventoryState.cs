@@ -4,7 +4,9 @@ namespace NORDEVEX
     /// State of the inventory screen's state machine: Inactive (0, closed), Active (open, items
     /// can be moved and bought), BeginLevelUp (choosing cells to unlock; the grid is locked) and
     /// Combine (choosing the item to combine into). The other names the screens read stand for
-    /// one of these four.
+    /// one of these four, but CombinationWeapon: the weapon combination screen, during which the
+    /// board's highlight stays put, is not the Combine state, where the highlight picks the item
+    /// to combine into.
     /// </summary>
     public enum InventoryState
     {
@@ -12,6 +14,7 @@ namespace NORDEVEX
         Active,
         BeginLevelUp,
         Combine,
+        CombinationWeapon,
 
         NULL = Inactive,
         Battle = Inactive,
@@ -29,7 +32,6 @@ namespace NORDEVEX
         GROUND_CHEST = BeginLevelUp,
         CombineWeapon = Combine,
         Combination = Combine,
-        CombinationWeapon = Combine,
         Customize = Combine,
         UpgradeMode = Combine,
         FusionMachine = Combine

@@ -9,8 +9,9 @@ namespace NORDEVEX
 {
     /// <summary>
     /// Cleans the world up: counts lifetimes down and removes what ran out, removes dead units
-    /// (collecting their experience, kill counts and drops), expires status effects, keeps status
-    /// VFX on their hosts and removes them with them, and fades out markers.
+    /// (collecting their experience, kill counts and drops) and, once the floor is over (the stage
+    /// clearing), the living units left on it, expires status effects, keeps status VFX on their
+    /// hosts and removes them with them, and fades out markers.
     /// </summary>
     public class UCCleanSystem : SystemBase
     {
@@ -205,10 +206,12 @@ namespace NORDEVEX
         /// Ends summons whose lifetime ran out, marks units without health dead, and removes dead
         /// units that are not kept alive (dropping their gold and meta currency), then reports the
         /// deaths: experience and kill statistics to the hero, counts to the spawner, kills with a
-        /// status to the impact spawner.
+        /// status to the impact spawner. While the stage is clearing, the living units not kept
+        /// alive leave the floor with it, giving nothing.
         /// </summary>
         private void UpdateUnits(float deltaTime)
         {
+            bool clearing = TAGameManager.Instance != null && TAGameManager.Instance.IsStageClearing;
             var deaths = new NativeList<EnemyDeathData>(Allocator.Temp);
             var killTrack = new NativeList<EnemyKilledData>(Allocator.Temp);
             var killsByInstance = new NativeParallelHashMap<int, int>(0, Allocator.Temp);
@@ -221,6 +224,12 @@ namespace NORDEVEX
                 var move = EntityManager.GetComponentData<UnitMoveComponent>(entity);
                 bool hasStat = EntityManager.HasComponent<UnitStatComponent>(entity);
                 var stat = hasStat ? EntityManager.GetComponentData<UnitStatComponent>(entity) : default;
+
+                if (clearing && !move.die && !move.keepAlive)
+                {
+                    DestroyWithStatusVfx(entity);
+                    continue;
+                }
 
                 if (!move.die && move.hasLifetime)
                 {
