@@ -42,8 +42,8 @@ namespace GameStart
         }
 
         /// <summary>The items locked in the armory.</summary>
-        public const ItemID Anvil = (ItemID)201;
-        public const ItemID Lantern = (ItemID)202;
+        public const ItemID Anvil = (ItemID)301;
+        public const ItemID Lantern = (ItemID)302;
 
         /// <summary>
         /// Two items locked in the armory, bought with materials: a dear one (100 and 1 of the

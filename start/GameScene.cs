@@ -116,7 +116,7 @@ namespace GameStart
             Add<UIGetInputRewired>("UIGetInputRewired");
             Add<ControllerMapManager>("ControllerMapManager");
             Add<CursorManager>("CursorManager");
-            Add<InventoryDragDropManager>("InventoryDragDropManager");
+            Add<InventoryDragDropManager3D>("InventoryDragDropManager");
             var itemRollService = Add<ItemRollService>("ItemRollService")
                 .Set("inventoryItemManifest", data.itemManifest)
                 .Set("tagManifest", data.tagManifest)
@@ -152,7 +152,8 @@ namespace GameStart
             var highlighter = Add<InventoryHighlighter>("Inventory Highlighter")
                 .Set("targetInventory", grid)
                 .Set("highlightPrefab", GameData.Mesh("Highlight", null, true))
-                .Set("highlightCellPrefab", GameData.Mesh("Highlight Cell", null, true));
+                .Set("highlightCellPrefab", GameData.Mesh("Highlight Cell", null, true))
+                .Set("renderMaterial", GameData.Material()).Set("renderMesh", new Mesh());
             var ghosting = Add<PlacementGhosting>("Placement Ghosting")
                 .Set("targetInventory", grid)
                 .Set("ghostingPrefab", GameData.Prefab("Ghost"));
@@ -217,7 +218,7 @@ namespace GameStart
             inventoryScreen
                 .Set("itemRollService", itemRollService)
                 .Set("characterInventoryGrid", grid)
-                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen).Set("item3DPrefab", ShopItemPrefab()))
+                .Set("shopPresenter", Add<UIShopPresenter>("Shop Presenter", inventoryScreen).Set("item3DPrefab", ShopItemPrefab(data)))
                 .Set("inventoryItemManifest", data.itemManifest)
                 .Set("btnNextLevel", AddTo<CustomHighlight>(Add<Button>("Next Level Button", inventoryScreen).gameObject).GetComponent<Button>())
                 .Set("btnRoll", UberButton("Roll Button", inventoryScreen))
@@ -315,6 +316,7 @@ namespace GameStart
             Add<CompletedAchievementManager>("CompletedAchievementManager")
                 .Set("completedAchievementPrefab", AchievementPopupPrefab())
                 .Set("_rootTransform", Add<RectTransform>("Achievement Root", canvas));
+            Floors(data, canvas);
         }
 
         /// <summary>
@@ -357,12 +359,14 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A shop offer on its spot: its model container, price label and 3D buy button.
+        /// A shop offer on its spot: its model container, hover effect in its tier's colour, price label
+        /// and 3D buy button.
         /// </summary>
-        private static UIShopItem3D ShopItemPrefab()
+        private static UIShopItem3D ShopItemPrefab(GameData data)
         {
             var offer = Prefab<UIShopItem3D>("Shop Item");
             offer.Set("itemContainer", Add<Transform>("Container", offer))
+                .Set("vfxPrefab", Prefab<ParticleSystem>("Offer VFX").gameObject).Set("colorScheme", data.tierColors)
                 .Set("animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
             var price = Add<TextMeshPro>("Price", offer);
             return offer.Set("textItemPrice", price).Set("buyButton", Add<ButtonBuy>("Buy", offer).Set("textPrice", price));

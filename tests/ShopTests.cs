@@ -316,6 +316,8 @@ namespace Game.Tests
         internal static UIInventoryManagementScreen OpenShop(GameData data, Action additions = null, Action<TAGameManager> beforeRun = null)
         {
             UIInventoryManagementScreen screen = null;
+            // More floors than a test plays, so that each floor's end is a stage clear.
+            data.gameConfig.standardFloorCount = 20;
             EngineLoop.Load(() =>
             {
                 GameScene.Build(data);
