@@ -381,7 +381,9 @@ namespace Game.Tests
                 timingProfile = new TimingProfile { anticipateSpeed = 0.1f, disappearSpeed = 0.1f },
                 anchorData = new FinalBossSwordAttack4AnchorData { anchorPosition = new VectorStream3 { stream = new[] { new Vector3(-1f, 0f, 1f), new Vector3(0f, 0f, 1f), new Vector3(1f, 0f, 1f) } }, scaleXZ = Vector2.one }
             };
-            EnterBossFloor(19, FinalBoss(config, new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()), new ActionNode(new FinalBoss_SwordWeapon_Attack4())));
+            // Without a speed of its own, only the skill turns and moves it.
+            EnterBossFloor(19, FinalBoss(config, new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()), new ActionNode(new FinalBoss_SwordWeapon_Attack4())),
+                data => data.enemyManifest.list.ForEach(enemy => enemy.speed = 0f));
             var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
             Step(); // it comes facing the hero, who then steps aside
             CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>().SetPositionCharacter(new Vector3(0f, 0f, 16f));

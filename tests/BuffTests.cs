@@ -154,7 +154,7 @@ namespace Game.Tests
             Assert.Equal(new[] { StatusEffectID.Burn }, Statuses(enemy));
             Step(10); // past half a second
             Assert.Empty(Statuses(enemy));
-            Assert.Equal(99f, Entities.GetComponentData<UnitStatComponent>(enemy).health);
+            Assert.Equal(97f, Entities.GetComponentData<UnitStatComponent>(enemy).health); // the hit's 1 and one burn tick of 2
         }
 
         [Theory]

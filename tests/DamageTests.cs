@@ -75,10 +75,11 @@ namespace Game.Tests
             data.critModifier.Add(new TieredValue { tier = ItemRarity.Common, value = 1.5f });
             data.lifeSteal.Add(new TieredValue { tier = ItemRarity.Common, value = lifeSteal });
             data.range.Add(new TieredValue { tier = ItemRarity.Common, value = 30f });
+            var enemy = Enemy(character.HeroPosition + new Vector3(2f, 0f, 0f), 100f, 0);
+            Step(); // the enemy is among the targets when the sword first looks
             Place(character, data, 0, 0);
             character.SynchronizeWeapons();
 
-            var enemy = Enemy(character.HeroPosition + new Vector3(2f, 0f, 0f), 100f, 0);
             Step(30); // one thrust: the next waits for the sword's 1 second attack time
             return enemy;
         }
@@ -113,20 +114,27 @@ namespace Game.Tests
             Assert.Equal(16f, character.Health);
         }
 
-        [Fact]
-        public void RangedWeaponShootsOnlyOnceAnEnemyComesWithinItsRange()
+        /// <summary>A bow of 10 damage, held by the hero on no anchor, shooting arrows that carry its hit.</summary>
+        internal static InventoryWeaponData Bow()
         {
             var player = EngineLoop.Prefab("BowPlayer");
             var bow = player.AddComponent<StandardRangedWeapon>();
             Set(bow, "protoPrefab", EngineLoop.Prefab("BowModel"));
             Set(bow, "projectilePrefab", EngineLoop.Prefab("Arrow"));
             Set(bow, "castingEntityPrefab", EngineLoop.Prefab("ArrowCast"));
-            Set(bow, "attachToPlayer", false); // held by the hero, on no anchor
+            Set(bow, "attachToPlayer", false);
             EngineLoop.RegisterAsset("BowPlayer", player);
             var data = Item<InventoryWeaponData>();
             data.playerPrefabRef = new UnityEngine.AddressableAssets.AssetReference("BowPlayer");
             data.mountedPrefab = Mounted("MountedBow");
             data.damage.Add(new TieredDamage { tier = ItemRarity.Common, baseDamage = 10f });
+            return data;
+        }
+
+        [Fact]
+        public void RangedWeaponShootsOnlyOnceAnEnemyComesWithinItsRangeLookingAgainAfterItsFindingDelay()
+        {
+            var data = Bow();
             var character = LoadScene(Hero(null), Scaling(), Config(0f));
             Place(character, data, 0, 0);
             character.SynchronizeWeapons();
@@ -138,7 +146,9 @@ namespace Game.Tests
             Assert.Equal(100f, entities.GetComponentData<UnitStatComponent>(enemy).health);
 
             entities.SetComponentData(enemy, new Translation { Value = character.HeroPosition + new Vector3(0f, 0f, 1.5f) });
-            Step(30);
+            Step(20); // the bow found no one at first, and with one weapon looks again a second later
+            Assert.Equal(100f, entities.GetComponentData<UnitStatComponent>(enemy).health);
+            Step(40);
             Assert.Equal(90f, entities.GetComponentData<UnitStatComponent>(enemy).health);
         }
 

@@ -10,7 +10,7 @@ namespace NORDEVEX
 {
     /// <summary>
     /// Animates the entities: plays each unit's frame animation (AnimatorComponent over its
-    /// AnimationDataComponent), runs scale pulses (ScaleUpDownComponent) and pushes
+    /// AnimationDataComponent, at its level speed), runs scale pulses (ScaleUpDownComponent) and pushes
     /// (AddForceComponent, on the body's velocity).
     /// </summary>
     public class AnimatorSystem : SystemBase
@@ -74,6 +74,13 @@ namespace NORDEVEX
                         {
                             speed = master;
                         }
+                    }
+
+                    // A unit the level speeds up moves its frames as much faster as it walks.
+                    float levelSpeed = EntityManager.GetComponentData<UnitMoveComponent>(entity).levelSpeedMod;
+                    if (levelSpeed > 0f)
+                    {
+                        speed *= levelSpeed;
                     }
 
                     float frameRate = data != null && data.frameRate > 0f ? data.frameRate : 30f;

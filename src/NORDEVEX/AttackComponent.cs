@@ -26,6 +26,11 @@ namespace NORDEVEX
         public float radius;
         public bool alwayPassthrough;
         public int passthroughCount;
+        /// <summary>
+        /// Change of the damage for each enemy the attack has passed through, as a share: -0.5
+        /// halves it each time.
+        /// </summary>
+        public float pierceDamageReduce;
         /// <summary>Set when the attack was spawned by code rather than by a weapon.</summary>
         public bool manually;
         /// <summary>When set, a hit for 0 damage is not a hit.</summary>

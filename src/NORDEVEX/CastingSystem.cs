@@ -473,7 +473,9 @@ namespace NORDEVEX
         /// <summary>
         /// Deals each attack to the targetable enemies within its radius (horizontally): once per
         /// enemy, or every MultiHitInterval seconds for multihit. A hit may be critical (damage
-        /// times critModifier, with critChance); damage lowers health (a unit at 0 dies), a proc
+        /// times critModifier, with critChance), and after each enemy the attack passed through its
+        /// damage changes by pierceDamageReduce; damage lowers health (a unit at 0 dies), an
+        /// attack with force pushes the enemy away from forceOrigin (its knockback), a proc
         /// may add its status and report the hit back as a ProcPoint, life may be stolen
         /// (lifeStealChance), an impact is played. A non-passthrough attack is spent (hits no
         /// more; its owner or lifetime removes it) once it has hit more than passthroughCount
@@ -609,6 +611,11 @@ namespace NORDEVEX
             {
                 bool critical = attack.critChance > 0f && UnityEngine.Random.Range(0f, 1f) <= attack.critChance;
                 float damage = critical ? attack.damage * attack.critModifier : attack.damage;
+                if (attack.pierceDamageReduce != 0f && attack.hitCount > 0)
+                {
+                    damage *= (float)System.Math.Pow(Mathf.Max(0f, 1f + attack.pierceDamageReduce), attack.hitCount);
+                }
+
                 stat.health -= damage;
                 EntityManager.SetComponentData(enemy, stat);
                 if (stat.health <= 0f)
@@ -630,6 +637,14 @@ namespace NORDEVEX
                 {
                     DamageNumberManager.Instance.SpawnDamage(damage, position);
                 }
+            }
+
+            Vector3 push = (position - (Vector3)attack.forceOrigin).ToPinnedY();
+            if (attack.force > 0f && push.magnitude > 0.0001f)
+            {
+                move.knockbackForce = attack.force;
+                move.knockbackDirection = push.normalized;
+                EntityManager.SetComponentData(enemy, move);
             }
 
             var proc = attack.procData;

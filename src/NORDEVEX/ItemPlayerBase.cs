@@ -25,10 +25,14 @@ namespace NORDEVEX
         private IWeaponStatProvider _weaponStats;
         private IProximityProvider _proximity;
         private float _lastActivationTime = float.NegativeInfinity;
+        private float _nextTargetFindingTime = float.NegativeInfinity;
         private readonly List<Object> _destroyLater = new List<Object>();
 
         public InstancedItem InstancedItem => _instancedItem;
         public bool IsShutdown => _isShutdown;
+
+        /// <summary>The live stats of the player's weapons.</summary>
+        protected IWeaponStatProvider WeaponStats => _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
 
         /// <summary>
         /// True while the player is running and its cooldown since the last activation is over.
@@ -61,24 +65,28 @@ namespace NORDEVEX
 
         /// <summary>
         /// The weapon's per-frame drive: when it is ready and an enemy is within its range, it is
-        /// activated (its cooldown starts) and the nearest such enemy is given. False otherwise.
+        /// activated (its cooldown starts) and the nearest such enemy is given. False otherwise;
+        /// a weapon that found no enemy looks again after its target finding delay.
         /// </summary>
         protected bool TryActivateOnNearestTarget(out CachedTarget target)
         {
             target = default;
-            if (!IsReady || !(_instancedItem.ItemData is InventoryWeaponData weaponData))
+            if (!IsReady || Time.time < _nextTargetFindingTime || !(_instancedItem.ItemData is InventoryWeaponData weaponData))
             {
                 return false;
             }
 
-            _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
             _proximity ??= CoreLifetimeScope.SharedContainer.Resolve<IProximityProvider>();
-            var range = _weaponStats.GetWeaponRange(weaponData, _instancedItem.Rarity, _instancedItem);
+            var range = WeaponStats.GetWeaponRange(weaponData, _instancedItem.Rarity, _instancedItem);
             var targets = _proximity.NearestPriorityCachedTargets(0, 0f, range, 1, Allocator.Temp);
             bool found = targets.Length > 0 && Activate();
             if (found)
             {
                 target = targets[0];
+            }
+            else if (targets.Length == 0)
+            {
+                _nextTargetFindingTime = Time.time + WeaponStats.GetWeaponTargetFindingDelay(weaponData, _instancedItem.Rarity);
             }
 
             targets.Dispose();
@@ -162,7 +170,10 @@ namespace NORDEVEX
         /// <summary>
         /// Puts this item's hit on the casting entity's attack (kept as the prefab authored it
         /// otherwise): the item, and for a weapon its live damage with the hero's general damage
-        /// stat, its critical hit chance and modifier and its life steal chance.
+        /// stat, its critical hit chance and modifier, its life steal chance, its radius grown by
+        /// its area of effect (a share: 0.2 is a fifth wider), the enemies it passes through more
+        /// by its piercing shots, with their damage change, and its knockback pushing away from
+        /// the wielder.
         /// </summary>
         protected void SetWeaponHit(Entity castingEntity)
         {
@@ -179,12 +190,18 @@ namespace NORDEVEX
             attack.itemInstanceID = _instancedItem.InstanceID;
             if (_instancedItem.ItemData is InventoryWeaponData weaponData)
             {
-                _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
+                var stats = WeaponStats;
                 var rarity = _instancedItem.Rarity;
-                attack.damage = _weaponStats.GetAppliedDamage(_weaponStats.GetWeaponDamage(weaponData, rarity, _instancedItem));
-                attack.critChance = _weaponStats.GetWeaponCritChance(weaponData, rarity, _instancedItem);
-                attack.critModifier = _weaponStats.GetWeaponCritModifier(weaponData, rarity, _instancedItem);
-                attack.lifeStealChance = _weaponStats.GetWeaponLifeStealChance(weaponData, rarity, _instancedItem);
+                attack.damage = stats.GetAppliedDamage(stats.GetWeaponDamage(weaponData, rarity, _instancedItem));
+                attack.critChance = stats.GetWeaponCritChance(weaponData, rarity, _instancedItem);
+                attack.critModifier = stats.GetWeaponCritModifier(weaponData, rarity, _instancedItem);
+                attack.lifeStealChance = stats.GetWeaponLifeStealChance(weaponData, rarity, _instancedItem);
+                // A radius of 0 reads as 1 where the attack is cast.
+                attack.radius = (attack.radius > 0f ? attack.radius : 1f) * (1f + stats.GetWeaponAreaOfEffect(weaponData, rarity, _instancedItem));
+                attack.passthroughCount += Mathf.RoundToInt(GetItemStat(ItemStatID.PiercingShots));
+                attack.pierceDamageReduce = stats.GetWeaponPierceDamageReduce(_instancedItem);
+                attack.force = stats.GetWeaponKnockback(weaponData, rarity);
+                attack.forceOrigin = transform.position;
             }
 
             entityManager.AddComponentData(castingEntity, attack);
@@ -201,24 +218,7 @@ namespace NORDEVEX
         /// </summary>
         public virtual float ChanceDropMoreGoldWhenKill()
         {
-            if (_instancedItem == null)
-            {
-                return 0f;
-            }
-
-            _instancedItem.GetIntrinsicStat(ItemStatID.IncreasedGold, out var chance);
-            if (_instancedItem.PowerUps != null)
-            {
-                foreach (var powerUp in _instancedItem.PowerUps)
-                {
-                    if (powerUp.itemStatID == ItemStatID.IncreasedGold)
-                    {
-                        chance += powerUp.value;
-                    }
-                }
-            }
-
-            return chance;
+            return _instancedItem == null ? 0f : GetItemStat(ItemStatID.IncreasedGold);
         }
 
         /// <summary>
@@ -231,8 +231,24 @@ namespace NORDEVEX
                 return 0f;
             }
 
-            _weaponStats ??= CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
-            return _weaponStats.GetWeaponAttackSpeed(weaponData, _instancedItem.Rarity, _instancedItem);
+            return WeaponStats.GetWeaponAttackSpeed(weaponData, _instancedItem.Rarity, _instancedItem);
+        }
+
+        /// <summary>
+        /// The item's own value of the stat at its tier plus its power-ups of that stat.
+        /// </summary>
+        private float GetItemStat(ItemStatID itemStatID)
+        {
+            _instancedItem.GetIntrinsicStat(itemStatID, out var value);
+            foreach (var powerUp in _instancedItem.PowerUps)
+            {
+                if (powerUp.itemStatID == itemStatID)
+                {
+                    value += powerUp.value;
+                }
+            }
+
+            return value;
         }
     }
 }

@@ -68,7 +68,6 @@ namespace NORDEVEX
         [SerializeField] private GameObject castingEntityPrefab;
         [SerializeField] private float projectileSpeed = 20f;
         [SerializeField] private float projectileLifetime = 2f;
-        [SerializeField] private int shotsPerAttack = 1;
         /// <summary>Angle between the shots of one volley, in degrees.</summary>
         [SerializeField] private float spreadAngle = 10f;
         [SerializeField] private int burstCount = 3;
@@ -89,6 +88,7 @@ namespace NORDEVEX
         private LiveAimTarget? _aimLiveTarget;
         private bool _burstMode;
         private int _shotCount;
+        private int _volleyShots = 1;
         private IImpactSpawner _impactSpawner;
         private Entity _castingPrefabEntity = Entity.Null;
         private readonly List<GameObject> _projectiles = new List<GameObject>();
@@ -413,12 +413,19 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// The number of projectiles this attack fires (burstCount volleys in burst mode);
-        /// totalShots is the number this weapon has fired so far, these included.
+        /// The number of projectiles this attack fires: a volley of the weapon's projectile count
+        /// (at least one), burstCount volleys in burst mode; totalShots is the number this weapon
+        /// has fired so far, these included.
         /// </summary>
         protected int GetShotsPerAttack(out int totalShots)
         {
-            int shots = Mathf.Max(1, shotsPerAttack);
+            _volleyShots = 1;
+            if (_instancedItem != null && _instancedItem.ItemData is InventoryWeaponData weaponData)
+            {
+                _volleyShots = Mathf.Max(1, Mathf.RoundToInt(WeaponStats.GetWeaponProjectiles(weaponData, _instancedItem.Rarity, _instancedItem)));
+            }
+
+            int shots = _volleyShots;
             if (_burstMode)
             {
                 shots *= Mathf.Max(1, burstCount);
@@ -450,7 +457,7 @@ namespace NORDEVEX
                 return;
             }
 
-            int perVolley = _burstMode ? Mathf.Max(1, shotsPerAttack) : Mathf.Max(1, shotCount);
+            int perVolley = _burstMode ? _volleyShots : Mathf.Max(1, shotCount);
             int volley = shotIndex / perVolley;
             int indexInVolley = shotIndex % perVolley;
 

@@ -3,8 +3,9 @@ using Unity.Entities;
 namespace NORDEVEX
 {
     /// <summary>
-    /// One status effect on an entity (a buffer element). duration counts down in the
-    /// UCCleanSystem, which removes the effect, and its vfxEntity, when it runs out.
+    /// One status effect on an entity (a buffer element), acting through the StatusEffectSystem.
+    /// duration counts down in the UCCleanSystem, which removes the effect, and its vfxEntity, when
+    /// it runs out.
     /// </summary>
     public struct StatusEffectComponent : IBufferElementData
     {
@@ -13,5 +14,7 @@ namespace NORDEVEX
         public float duration;
         public float value;
         public Entity vfxEntity;
+        /// <summary>Seconds to the effect's next damage tick; 0 ticks at once.</summary>
+        public float tickTimer;
     }
 }
