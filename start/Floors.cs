@@ -13,8 +13,9 @@ namespace GameStart
 {
     /// <summary>
     /// The run's parts of the "Game" scene: what puts the starting weapon on the hero's board, the
-    /// shop's gamepad movement, the HUD's gold, level-up points, floor timer and danger overlay,
-    /// and the damage numbers over enemies and the hero.
+    /// inventory's gamepad parts (the shop's movement, the drag on the board, the context menu),
+    /// the level-up's texts, the floor's props, the HUD's gold, level-up points, floor timer and
+    /// danger overlay, and the damage numbers over enemies and the hero.
     /// </summary>
     public static partial class GameScene
     {
@@ -32,6 +33,19 @@ namespace GameStart
                 .Set("managedInventoryGrids", new System.Collections.Generic.List<InventoryGrid> { Object.FindObjectOfType<SuperInventoryGrid>(true) });
             Add<InventoryContextMenuMovement>("Inventory Context Menu Movement");
             Object.FindObjectOfType<PlacementGhosting>().Set("ghostingSuccess", GameData.Material()).Set("ghostingFailure", GameData.Material());
+
+            // The level-up's texts, and its finish feedback closing it once played.
+            var levelUpController = Object.FindObjectOfType<InventoryLevelUpController>(true);
+            levelUpController.Set("txtLevelUpTitle", Add<TextMeshProUGUI>("Level Up Title", levelUpController))
+                .Set("txtLevelUpInfo", Add<TextMeshProUGUI>("Level Up Info", levelUpController));
+            System.Array.Find(Object.FindObjectsOfType<MMF_Player>(true), feedback => feedback.name == "Finish Level Up Feedback")
+                .Events.OnComplete.AddPersistentListener(levelUpController.CleanUpAndFinish);
+
+            // The floor's props: the crate scattered, what broken props leave under their loot ray,
+            // the chest's collider and the marker where it falls.
+            Object.FindObjectOfType<SpawnPropManager>().Set("_data", data.floorProps);
+            Object.FindObjectOfType<BreakablePropManager>().Set("_breakPropManifest", data.breakPieces).Set("lootRayPrefab", GameData.Prefab("Loot Ray"));
+            Object.FindObjectOfType<ChestSpawner>().Set("chestColliderPrefab", GameData.Prefab("Chest Collider")).Set("chestIndicatorPrefab", GameData.Prefab("Chest Marker"));
 
             // The HUD: gold and level-up points beside the bars, the floor's time left, and the
             // danger overlay on the run's volume.

@@ -22,12 +22,26 @@ namespace GameStart
         /// <summary>Seconds a floor lasts.</summary>
         public const float FloorDuration = 20f;
 
+        /// <summary>The props scattered over a floor: a crate.</summary>
+        public SpawnPropData floorProps;
+
+        /// <summary>What props break into: nothing, they are gone.</summary>
+        public BreakPropManifest breakPieces;
+
         private void RegisterRun()
         {
             gameConfig.standardFloorCount = 2;
             RegisterEnemies();
             RegisterFloors();
+            RegisterFloorProps();
             RegisterItems();
+            // The labels of an item's context menu, in English.
+            var labels = new I2.Loc.LanguageSourceData { languages = { "English" } };
+            foreach (var (button, label) in new[] { ("Use", "Use"), ("Upgrade", "Upgrade"), ("Sell", "Sell"), ("MoveToTemporary", "Move aside"), ("Cancel", "Cancel") })
+            {
+                labels.terms.Add(new I2.Loc.TermData { Term = I2TermsUtility.GetTermButtonContextMenu(button), Languages = new[] { label } });
+            }
+            I2.Loc.LocalizationManager.AddSource(labels);
             // Each point of armor takes a tenth off a hit, up to a quarter.
             statScaling.armorValueMapping = new VectorStream { stream = new[] { 0f, 0.1f, 0.2f, 0.25f } };
             experienceTable = New<ExperienceTable>();
@@ -75,7 +89,7 @@ namespace GameStart
             var pieces = New<MapPiecesData>();
             pieces.mapName = "Floor";
             pieces.setChanceData.Add(new DataSetChance { setID = 0, chance = 1 });
-            pieces.mapPiecesData.Add(Piece(PieceID.Floor, new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 }));
+            pieces.mapPiecesData.Add(Piece(PieceID.Floor, new PiecePrefabData { prefab = Prefab("Floor Tile"), chance = 1 }, TrapTile()));
             pieces.mapPiecesData.Add(Piece(PieceID.Elevator, new PiecePrefabData { prefab = ElevatorPrefab(), chance = 1 }));
             var map = New<MapData>();
             map.mainMapData = pieces;
@@ -85,7 +99,12 @@ namespace GameStart
                 var level = Named(New<LevelData>(), "Level " + floor);
                 level.level = floor;
                 level.levelDuration = FloorDuration;
-                level.chestData = new ChestConfig { animationCurve = new AnimationCurve() };
+                // One chest falls between the second and the fourth second.
+                level.chestData = new ChestConfig
+                {
+                    numbersChest = new Vector2Int(1, 2), timeStartSpawnChest = 2f, durationSpawnChest = 2f,
+                    animationCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f))
+                };
                 level.mapData = new MapConfig
                 {
                     mapData = map, roomSize = new Vector2Int(16, 16), offsetPosition = new Vector3(-8f, 0f, -8f),
@@ -96,11 +115,61 @@ namespace GameStart
                 levels.Add(level);
             }
             levelManifest = New<LevelDataManifest>().Set("levelDatas", levels);
+            levelManifest.maxNumberChestInScene = 1;
         }
 
-        private static PieceData Piece(PieceID id, PiecePrefabData prefab)
+        /// <summary>
+        /// A spike trap's floor tile, one in each corner of the room: its entity is a trap of the
+        /// trap manifest's spikes, in the tile's middle.
+        /// </summary>
+        private static PiecePrefabData TrapTile()
         {
-            var set = new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData> { GameScenes.Deserialized(prefab) } };
+            var tile = GameScenes.Prefab<TrapAuthoring>("Spike Trap Tile").Set("trapID", TrapID.Spikes);
+            return new PiecePrefabData
+            {
+                prefab = tile.gameObject, chance = 1, size = Vector3Int.one, instanEntityAndObj = true,
+                offsetPosition = new Vector3(2f, 0f, 2f), placePositions = new List<PlacePosition> { PlacePosition.Corner }
+            };
+        }
+
+        /// <summary>
+        /// What stands on a floor beside its enemies: a crate (5 health) by the room's first corner,
+        /// what a broken prop leaves (its drop, as the start's drop rule rolls it, under a loot ray),
+        /// the chest's health (4 at the first floor, 6 at the second) and the spikes' strikes (2 to
+        /// the enemies in their tile, 1 to the hero within a unit and a half; half a second on, a
+        /// second and a half off).
+        /// </summary>
+        private void RegisterFloorProps()
+        {
+            var crate = GameScenes.Prefab<BreakablePropAuthoring>("Crate").Set("breakPropID", EntityPropID.BreakableBarrel).Set("hp", 5f);
+            var crates = new PropData
+            {
+                name = "Crates", spawnPattern = SpawnPattern.Perlin, limitNumber = new Vector2Int(1, 2),
+                noiseSetting = new NoiseSetting { tableSize = 16, scale = 1f, threshold = 0f },
+                propPrefabsData = new List<PropData.PropPrefabData> { new PropData.PropPrefabData { propPrefab = crate.gameObject, chance = 1, radius = 1f, instantiateEntity = true } }
+            };
+            floorProps = New<SpawnPropData>();
+            floorProps.spawnData.Add(crates);
+            breakPieces = New<BreakPropManifest>();
+            entityPropManifest.breakableEntityTypes.Add(new BreakablePropID { type = BreakableEntityType.ItemPickUp, propID = EntityPropID.Gold01 });
+            gameConfig.chestHealthConfig = new Vector2(2f, 2f);
+            var spikes = trapManifest.trapList[0];
+            spikes.playerAttackPrefab = Prefab("Spikes Hitting The Hero");
+            spikes.damageToEnemy = new Vector2(0f, 2f);
+            spikes.damageToHero = new Vector2(0f, 1f);
+            spikes.areaOfEnemyDamage = new Vector3(4f, 1f, 4f);
+            spikes.radiusOfHeroDamage = 1.5f;
+            spikes.actionTime = 0.5f;
+            spikes.cooldown = 1.5f;
+        }
+
+        private static PieceData Piece(PieceID id, params PiecePrefabData[] prefabs)
+        {
+            var set = new PiecePrefabDataSet { piecesPrefabData = new List<PiecePrefabData>() };
+            foreach (var prefab in prefabs)
+            {
+                set.piecesPrefabData.Add(GameScenes.Deserialized(prefab));
+            }
             return GameScenes.Deserialized(new PieceData { pieceID = id, prefabsDataSet = new List<PiecePrefabDataSet> { set } });
         }
 

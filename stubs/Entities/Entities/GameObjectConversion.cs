@@ -22,7 +22,8 @@ namespace Unity.Entities
         /// <summary>
         /// Makes a new entity prefab (left out of queries; its instances are not) from <paramref name="root"/>: the transform's
         /// Translation, Rotation, LocalToWorld (and NonUniformScale when scaled), the body data of a PhysicsBodyAuthoring, and a
-        /// PhysicsCollider when the hierarchy has a collider. Children are not made into entities.
+        /// PhysicsCollider when the hierarchy has a collider, and what each authoring component of the root
+        /// (IConvertGameObjectToEntity) adds. Children are not made into entities.
         /// </summary>
         public static Entity ConvertGameObjectHierarchy(GameObject root, GameObjectConversionSettings settings)
         {
@@ -48,6 +49,10 @@ namespace Unity.Entities
             if (root.GetComponentInChildren<UnityEngine.Collider>(true) != null)
             {
                 entityManager.AddComponentData(entity, new PhysicsCollider());
+            }
+            foreach (var authoring in root.GetComponents<IConvertGameObjectToEntity>())
+            {
+                authoring.Convert(entity, entityManager, new GameObjectConversionSystem());
             }
             return entity;
         }
