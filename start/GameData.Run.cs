@@ -9,7 +9,8 @@ namespace GameStart
     /// The run's data in its plainest form: the floor count, the two floors (a room of floor tiles
     /// with the elevator, a crate and a spike trap, waves of two enemies, a short time), the two
     /// enemies, the shop's items (a sword, a bow, a ring and an amulet, in two tiers) with the
-    /// rarity table it rolls from, what armor takes off a hit, and the experience table.
+    /// rarity table it rolls from, what armor takes off a hit, how big the hero may grow, and the
+    /// experience table.
     /// </summary>
     public partial class GameData
     {
@@ -42,8 +43,10 @@ namespace GameStart
                 labels.terms.Add(new I2.Loc.TermData { Term = I2TermsUtility.GetTermButtonContextMenu(button), Languages = new[] { label } });
             }
             I2.Loc.LocalizationManager.AddSource(labels);
-            // Each point of armor takes a tenth off a hit, up to a quarter.
+            // Each point of armor takes a tenth off a hit, up to a quarter; the hero grows at most twice
+            // as big.
             statScaling.armorValueMapping = new VectorStream { stream = new[] { 0f, 0.1f, 0.2f, 0.25f } };
+            statScaling.heroScaleBiggerLimit = 2f;
             experienceTable = New<ExperienceTable>();
             experienceTable.expToLevelUpTable = new List<ExperienceTable.LevelUpInfo>
             {
