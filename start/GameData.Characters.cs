@@ -41,6 +41,9 @@ namespace GameStart
             second.aspects.Add(Aspect(Named(New<CharacterData>(), "Hero Three"), (CharacterID)3, 15f, 2f, Dagger, Spear));
             characterManifest.archetypes.Add(second);
             characterManifest.preunlockedCharacters.AddRange(characterManifest.list);
+            // The hero keeps its size, its body the one that walks into the slots' triggers (size
+            // bonuses may make it up to twice as big).
+            statScaling.heroScaleBiggerLimit = 2f;
 
             difficultyManifest = Resources.Load<DifficultyManifest>("Manifests/DifficultyManifest");
             hardDifficulty = Named(New<DifficultyModifierData>(), "Hard");

@@ -223,32 +223,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDifficultyChosenOnTheStartingScreenIsTheRunsAndIsSavedWithTheCharactersStart()
-        {
-            LoadStartingScreen(StartingItem<InventoryWeaponData>(ItemID.Test), StartingItem<InventoryItemData>(ItemID.ItemNil));
-            DataManager.Instance.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = Hard });
-            CharacterData confirmed = null;
-            _selection.OnConfirmed += character => confirmed = character;
-            OpenStartingOptions();
-            Assert.Equal("Normal", ShownDifficulty);
-
-            OpenDifficultyPanel();
-            Assert.True(_panel.gameObject.activeSelf);
-            Hover(Button(Hard));
-            Assert.Equal("Hard", ShownDifficulty);
-            Button(Hard).Button.onClick.Invoke();
-            Step(60);
-            Assert.False(_panel.gameObject.activeSelf);
-            Confirm();
-
-            Assert.Same(_hero, confirmed);
-            Assert.Same(_difficulties[1], DataManager.Instance.SelectedDifficultyModifier);
-            Assert.Same(_difficulties[1], TAGameManager.Instance.CurrentDifficultyModifier);
-            Assert.True(DataManager.Instance.TryGetStarterSelectionData(CharacterID.Yurij, out var start));
-            Assert.Equal((ItemID.Test, ItemID.ItemNil, Hard), (start.weaponID, start.itemID, start.difficultyID));
-        }
-
-        [Fact]
         public void TheChosenStartingWeaponItemAndDifficultyAreTheRunsOnceItStarts()
         {
             var levels = FloorGenerationTests.Manifest(FloorGenerationTests.Map(false));

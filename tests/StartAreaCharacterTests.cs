@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameStart;
 using NORDEVEX;
@@ -39,6 +40,27 @@ namespace Game.Tests
             var grid = Object.FindObjectOfType<SuperInventoryGrid>();
             Assert.Equal(new[] { GameData.Dagger }, grid.AllPlacedItems().Select(item => item.ItemData.ItemID));
             Assert.Contains(Object.FindObjectsOfType<ItemPlayerBase>(), weapon => weapon.name.StartsWith("Dagger Player"));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TheDifficultyChosenOnTheStartingSelectionIsTheGamesShownOnTheHudAndSaved()
+        {
+            Play(EnterStartArea);
+            // A character has reached the second difficulty, which opens it.
+            DataManager.Instance.SaveDifficulty(new DifficultyCharacterData { characterID = CharacterID.Yurij, maxDifficulty = GameData.Hard });
+
+            // The second archetype has one class: its Select opens the starting selection. The
+            // difficulty row (above the confirm button) opens the difficulties; the second one is chosen.
+            string chosen = Play(Right + "press Select 60\n" + Up + Right + "screen\npress Select 30\n" + Down + "press Select 60\nscreen\n");
+
+            Assert.Contains("Title: [UI_DIFFICULTY_DATA_1_NAME]", chosen);
+            var hard = Resources.Load<DifficultyManifest>("Manifests/DifficultyManifest").levels[0].difficulties[1];
+            Assert.Same(hard, DataManager.Instance.SelectedDifficultyModifier);
+            Assert.Same(hard, TAGameManager.Instance.CurrentDifficultyModifier);
+            Assert.EndsWith("Text: [1]\nhero: position (3, 0, 0) health 15/15\n", chosen);
+            var saved = ES3.Load("characterStaterSelection", new List<StarterSelectionData>()).Single();
+            Assert.Equal(((CharacterID)3, GameData.Dagger, GameData.Hard), (saved.characterID, saved.weaponID, saved.difficultyID));
             Assert.Empty(Errors);
         }
     }
