@@ -29,9 +29,10 @@ namespace Game.Tests
             Assert.Contains("Text: [CHARACTER_YURIJ_CLASS]", Play(Left + "press Select 60\nscreen\n"));
             Assert.Equal("Name: [CHARACTER_1_NAME]\n", Play("press Back 60\nscreen\n"));
 
-            // Its second class; the weapon row (above the difficulty row) opens the weapons, the
-            // second one is chosen, then the confirm button below the rows.
-            string chosen = Play("press Select 60\n" + Down + "press Select 60\n" + Up + Up + Right + "screen\npress Select 30\n" + Down + Down + "press Select 60\nscreen\n");
+            // The class menu again and its second class; the weapon row (above the difficulty row)
+            // opens the weapons, the second one is chosen, then the confirm button below the rows.
+            Assert.Contains("Text: [CHARACTER_YURIJ_CLASS]", Play("press Select 60\nscreen\n"));
+            string chosen = Play(Down + "press Select 60\n" + Up + Up + Right + "screen\npress Select 30\n" + Down + Down + "press Select 60\nscreen\n");
 
             Assert.Contains("Weapon Name: [ITEM_NAME_111]", chosen);
             Assert.Contains("hero: position (-3, 0, 0) health 12/12", chosen);

@@ -169,7 +169,8 @@ namespace NORDEVEX.UI
         /// <summary>
         /// Fades the menu out and deactivates it. When isCallbackCallBefore is true, callback runs
         /// once as soon as the tween position reaches timeLine seconds (so 0 fires on the first
-        /// update); otherwise it runs after deactivation.
+        /// update); otherwise it runs after deactivation. Alpha goes back to 1 once the menu is
+        /// inactive, so it shows again when next activated.
         /// </summary>
         public void HideAnimated(Action callback, bool isCallbackCallBefore = false, float timeLine = 0f)
         {
@@ -192,6 +193,7 @@ namespace NORDEVEX.UI
                 () =>
                 {
                     gameObject.SetActive(false);
+                    canvasGroup.alpha = 1f;
                 });
             }
             else 
@@ -200,6 +202,7 @@ namespace NORDEVEX.UI
                 () =>
                 {
                     gameObject.SetActive(false);
+                    canvasGroup.alpha = 1f;
                     callback?.Invoke();
                 });
             }
