@@ -52,8 +52,8 @@ namespace GameStart
             hardDifficulty.enemyHealthModifier = 0.5f;
             difficultyManifest.levels[0].difficulties.Add(hardDifficulty);
 
-            passiveManifest.list.Add(Upgrade(PassiveID.AttachSellIncrease, (10, 5f), (20, 10f)));
-            passiveManifest.list.Add(Upgrade(PassiveID.MoreInventorySpace, (30, 1f)));
+            passiveManifest.list.Add(Upgrade(PassiveID.AttachSellIncrease, (100, 5f), (200, 10f)));
+            passiveManifest.list.Add(Upgrade(PassiveID.MoreInventorySpace, (50, 1f)));
         }
 
         /// <summary>
