@@ -22,24 +22,16 @@ namespace Game.Tests
         private static StateID State => GameStateMachine.Instance.CurrentStateID;
 
         /// <summary>
-        /// From the main menu to the start area, where the hero is chosen as the character selection
-        /// does, and through the tower gate into the first floor.
+        /// From the main menu's Start: the first archetype's first class with its first weapon
+        /// confirmed, the walk up to the tower gate and into the tower's first floor.
         /// </summary>
-        private void EnterRun()
-        {
-            Play("wait 300\nuse joystick\npress Select 120\n");
-            DataManager.Instance.SelectedCharacter = TAGameManager.Instance.CurrentCharacterData;
-            TAGameManager.Instance.ReloadCharacter(true);
-            MMGameEvent.Trigger("EnterGate");
-            Play("wait 120\n");
-        }
+        private const string EnterRun = "wait 300\nuse joystick\npress Select 60\npress Select 60\npress Select 60\npress Select 60\n"
+            + "hold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
 
         [Fact]
         public void PauseShowsTheHerosStatsAndItsButtonsResumeOpenTheSettingsRestartTheRunAndLeaveForTheMainMenu()
         {
-            EnterRun();
-
-            string paused = Play("press Pause\\ Game 40\nscreen\n");
+            string paused = Play(EnterRun + "press Pause\\ Game 40\nscreen\n");
             Assert.Equal(StateID.PAUSE, State);
             Assert.Equal(0f, Time.timeScale);
             Assert.Contains("Value: 10 / 10", paused);
@@ -76,7 +68,7 @@ namespace Game.Tests
         [Fact]
         public void DeathShowsTheRunsStatisticsAndItsGridRecordsTheRunAndItsButtonLeadsBackToTheStartArea()
         {
-            EnterRun();
+            Play(EnterRun);
             LevelManager.Instance.CurrentLevel = 3;
 
             CharacterManager.Instance.AddDamage(1000f);
@@ -104,7 +96,7 @@ namespace Game.Tests
         [Fact]
         public void FinalVictoryShowsTheVictoryScreenRecordsTheRunSavesTheCurrencyAndItsButtonLeadsToTheMainMenu()
         {
-            EnterRun();
+            Play(EnterRun);
             LevelManager.Instance.CurrentLevel = TAGameManager.Instance.GameConfig.standardFloorCount - 1;
 
             TAGameManager.Instance.ProceedToVictory();
@@ -125,7 +117,7 @@ namespace Game.Tests
         [Fact]
         public void WhatARunEarnedAndTheSettingsAreThereAgainAtTheNextStart()
         {
-            EnterRun();
+            Play(EnterRun);
             // The brightness a step up in the pause screen's settings; then back to the main menu.
             Play("press Pause\\ Game 40\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down
                 + "hold Left\\ Horizontal 1 1\nwait 20\npress Back 40\n" + Up + "press Select 60\n");
