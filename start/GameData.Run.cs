@@ -7,8 +7,8 @@ namespace GameStart
 {
     /// <summary>
     /// The run's data in its plainest form: the floor count, the two floors (a room of floor tiles
-    /// with the elevator, a crate and a spike trap, waves of two enemies, a short time), the two
-    /// enemies, the shop's items (a sword, a bow, a ring and an amulet, in two tiers) with the
+    /// with the elevator, spike traps, a chest and a crate, waves of two enemies, a short time),
+    /// the two enemies, the shop's items (a sword, a bow, a ring and an amulet, in two tiers) with the
     /// rarity table it rolls from, what armor takes off a hit, how big the hero may grow, and the
     /// experience table.
     /// </summary>
@@ -57,17 +57,18 @@ namespace GameStart
         }
 
         /// <summary>
-        /// Two enemies, each prefab an Addressable keyed by its id's name: a quick one that hits
-        /// when it reaches the hero, and a slower, tougher one.
+        /// Two enemies, each prefab an Addressable keyed by its id's name: a quick one (6 health, 1
+        /// damage, 3 experience, 4 gold) and a slower, tougher one (12 health, 2 damage, 5
+        /// experience, 6 gold); each hits the hero once within 1.2 units of it.
         /// </summary>
         private void RegisterEnemies()
         {
             enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
-            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 6f, 1f, 2.5f, 3));
-            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 12f, 2f, 1.5f, 5));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 6f, 1f, 2.5f, 3, 4));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 12f, 2f, 1.5f, 5, 6));
         }
 
-        private static EnemyData Enemy(EnemyID id, string name, float health, float damage, float speed, int experience)
+        private static EnemyData Enemy(EnemyID id, string name, float health, float damage, float speed, int experience, int gold)
         {
             var enemy = Named(New<EnemyData>(), name);
             enemy.enemyID = id;
@@ -77,15 +78,17 @@ namespace GameStart
             enemy.speed = speed;
             enemy.hitDistance = 1.2f;
             enemy.exp = new EnemyData.ExpRange { minExp = experience, maxExp = experience };
-            enemy.gold = new EnemyData.GoldDrop { chance = 1f, range = new EnemyData.IntRange { min = 2, max = 2 } };
+            enemy.gold = new EnemyData.GoldDrop { chance = 1f, range = new EnemyData.IntRange { min = gold, max = gold } };
             EngineLoop.RegisterAsset(id.ToString(), Prefab(name));
             return enemy;
         }
 
         /// <summary>
-        /// The two floors: a 16 by 16 room of floor tiles around the elevator, with a crate and a
-        /// spike trap among the tiles; a wave of the quick enemy, then one of both; FloorDuration
-        /// seconds each.
+        /// The two floors: a 16 by 16 room of floor tiles around the elevator, spike traps in its
+        /// corners; two of the quick enemy over the first 4 seconds (three on the second floor),
+        /// then from the sixth second two more and a tough one over 6 seconds, at the room's edge;
+        /// at the fifteenth second three tough ones away from the hero, who are still coming when
+        /// the floor's FloorDuration seconds are up.
         /// </summary>
         private void RegisterFloors()
         {
@@ -113,8 +116,9 @@ namespace GameStart
                     mapData = map, roomSize = new Vector2Int(16, 16), offsetPosition = new Vector3(-8f, 0f, -8f),
                     tileSize = 4, numbersHeight = 1, numbersDeep = 1, jitterClampHeroPos = Vector2.one
                 };
-                level.waves.Add(Wave(0f, (EnemyID.Succubus_Melee, 3 + floor, 6f)));
-                level.waves.Add(Wave(6f, (EnemyID.Succubus_Melee, 3, 6f), (EnemyID.Succubus_Range, 2 + floor, 6f)));
+                level.waves.Add(Wave(0f, SpawnLocationMode.MapEdge, (EnemyID.Succubus_Melee, 2 + floor, 4f)));
+                level.waves.Add(Wave(6f, SpawnLocationMode.MapEdge, (EnemyID.Succubus_Melee, 2, 6f), (EnemyID.Succubus_Range, 1, 6f)));
+                level.waves.Add(Wave(15f, SpawnLocationMode.MapScatter, (EnemyID.Succubus_Range, 3, 1f)));
                 levels.Add(level);
             }
             levelManifest = New<LevelDataManifest>().Set("levelDatas", levels);
@@ -177,10 +181,10 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A wave from its start time: each enemy's count, spawned evenly at the room's edge over
-        /// the seconds given.
+        /// A wave from its start time: each enemy's count, spawned evenly over the seconds given,
+        /// at the room's edge or (scattered) away from the hero.
         /// </summary>
-        private static WaveConfig Wave(float start, params (EnemyID enemy, int count, float seconds)[] enemies)
+        private static WaveConfig Wave(float start, SpawnLocationMode place, params (EnemyID enemy, int count, float seconds)[] enemies)
         {
             var wave = new WaveConfig { timeStart = start };
             foreach (var (enemy, count, seconds) in enemies)
@@ -188,7 +192,7 @@ namespace GameStart
                 wave.enemyConfigs.Add(GameScenes.Deserialized(new EnemyConfig
                 {
                     enemyID = enemy, maxNumbers = count, spawnDuration = seconds,
-                    enemySpawnMode = SpawnMode.EvenlySpread, locationSpawnMode = SpawnLocationMode.MapEdge
+                    enemySpawnMode = SpawnMode.EvenlySpread, locationSpawnMode = place
                 }));
             }
             return wave;
@@ -212,23 +216,24 @@ namespace GameStart
 
         /// <summary>
         /// The shop's items: a sword and a bow (one weapon tag), a ring and an amulet (power-ups),
-        /// each one or two cells, the sword and ring of the first tier, the bow and amulet of the
-        /// second; the rarity table gives the second tier one roll in four; rerolls cost 2 gold and
-        /// 1 more each time, and a shop shows the power-ups (three if there were).
+        /// each one or two cells, the sword (8 gold) and ring (6) of the first tier, the bow (20)
+        /// and amulet (24) of the second; the rarity table gives the second tier one roll in four;
+        /// rerolls cost 2 gold and 1 more each time, and a shop shows the power-ups (three if there
+        /// were).
         /// </summary>
         private void RegisterItems()
         {
             var blade = New<ItemTag>();
             blade._id = "Weapon";
-            var sword = Weapon<StandardMeleeWeapon>(Sword, "Sword", ItemRarity.Common, 1, 2, 10, blade, 8f, 1f, 2.5f);
+            var sword = Weapon<StandardMeleeWeapon>(Sword, "Sword", ItemRarity.Common, 1, 2, 8, blade, 8f, 0.8f, 2.5f);
             sword.Set("attackPattern", AttackPattern.Thrust).Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
             {
                 tween = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f }
             });
-            var bow = Weapon<StandardRangedWeapon>(Bow, "Bow", ItemRarity.Rare, 2, 1, 12, blade, 5f, 1.5f, 6f);
+            var bow = Weapon<StandardRangedWeapon>(Bow, "Bow", ItemRarity.Rare, 2, 1, 10, blade, 5f, 1.5f, 6f);
             bow.Set("projectilePrefab", Prefab("Arrow"));
-            itemManifest.items.Add(PowerUp(Ring, "Ring", ItemRarity.Common, 1, 1, 8, PowerUpStatID.Armor, 2f));
-            itemManifest.items.Add(PowerUp(Amulet, "Amulet", ItemRarity.Rare, 1, 2, 14, PowerUpStatID.MaxShieldValue, 5f));
+            itemManifest.items.Add(PowerUp(Ring, "Ring", ItemRarity.Common, 1, 1, 6, PowerUpStatID.Armor, 2f));
+            itemManifest.items.Add(PowerUp(Amulet, "Amulet", ItemRarity.Rare, 1, 2, 12, PowerUpStatID.MaxShieldValue, 5f));
             var table = itemManifest.itemRarityTable;
             table.levelTierChances = new List<ItemRarityTable.LevelTierChance>
             {
