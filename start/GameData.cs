@@ -63,6 +63,7 @@ namespace GameStart
             difficulties.levels.Add(new DifficultyManifest.DifficultyLevel { difficulties = { data.difficulty } });
             data.RegisterProps();
             data.RegisterCharacter();
+            data.RegisterCharacters();
 
             data.trapManifest = New<TrapDataManifest>();
             data.trapManifest.trapList.Add(new TrapDataManifest.TrapData { trapID = TrapID.Spikes, enemyAttackPrefab = Prefab("Spikes") });
@@ -195,8 +196,6 @@ namespace GameStart
             character.characterName = "Hero";
             character.characterPrefab = new AssetReference("Hero");
             character.startingInventoryMask = New<ScriptableMask>();
-            character.startingInventoryMask.mask = new bool[3, 3] { { true, true, true }, { true, true, true }, { true, true, true } };
-            character.startingWeaponsSelection.Add(Sword);
             characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
             characterManifest.list.Add(character);
             var archetype = New<CharacterArchetypeData>();
