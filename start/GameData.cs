@@ -200,7 +200,6 @@ namespace GameStart
             character.characterName = "Hero";
             character.characterPrefab = new AssetReference("Hero");
             character.startingInventoryMask = New<ScriptableMask>();
-            character.startingInventoryMask.mask = new bool[3, 3] { { true, true, true }, { true, true, true }, { true, true, true } };
             characterManifest = Asset<CharacterDataManifest>("Manifests/CharacterDataManifest");
             characterManifest.list.Add(character);
             var archetype = New<CharacterArchetypeData>();
