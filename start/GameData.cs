@@ -65,6 +65,7 @@ namespace GameStart
             data.RegisterEnemy();
             data.RegisterLevel();
             data.RegisterCharacter();
+            data.RegisterCharacters();
             data.RegisterStations(conditions);
 
             data.trapManifest = New<TrapDataManifest>();
