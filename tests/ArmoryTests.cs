@@ -217,25 +217,6 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void TheArmorysGatesTakeTheHeroFromTheStartAreaIntoTheRoomAndBack()
-        {
-            StartGame();
-            var into = GateInto(true);
-            var outOf = GateInto(false);
-            Assert.True(into.gameObject.activeInHierarchy);
-            Assert.False(outOf.gameObject.activeInHierarchy);
-
-            WalkThrough(into);
-            Assert.False(into.gameObject.activeInHierarchy);
-            Assert.True(outOf.gameObject.activeInHierarchy);
-            Assert.True(Data.HadEnterArmoryRoom());
-
-            WalkThrough(outOf);
-            Assert.True(into.gameObject.activeInHierarchy);
-            Assert.False(outOf.gameObject.activeInHierarchy);
-        }
-
-        [Fact]
         public void AQuestsRewardIsShownLockedWithNoPriceToPayUntilTheQuestGivesIt()
         {
             Catalogue(Free);

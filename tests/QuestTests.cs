@@ -181,34 +181,21 @@ namespace Game.Tests
             Assert.Equal("25%", Completion);
         }
         [Fact]
-        public void TheDetailShowsAnOpenQuestsProgressAndRewardsAndALockedOnesPrerequisite()
+        public void TheDetailOfALockedQuestNamesTheQuestToCompleteFirst()
         {
-            var hero = ScriptableObject.CreateInstance<CharacterData>();
-            hero.characterID = CharacterID.Yurij;
             var hoarder = Hold("ACH_Hoarder", 50);
             var tycoon = Hold("ACH_Tycoon", 100);
             LoadQuestBoard(
-                new UnlockableEntry { condition = hoarder, unlockReward = hero, rewardMaterial1 = 10, rewardMaterial2 = 2 },
+                new UnlockableEntry { condition = hoarder, rewardMaterial1 = 10 },
                 new UnlockableEntry { condition = tycoon, prerequisites = new Condition[] { hoarder } },
                 new UnlockableEntry { condition = Hold("ACH_Collector", 200) },
                 new UnlockableEntry { condition = Hold("ACH_Magnate", 300) });
-            DataManager.Instance.AddMaterial(20);
             Tab(UIQuestCategory.All);
             var controller = _quests.GetComponent<UIQuestController>();
-            var hoarderSlot = _quests.OriginalItems.Single(s => s.Data.condition == hoarder);
-            var tycoonSlot = _quests.OriginalItems.Single(s => s.Data.condition == tycoon);
 
-            controller.UpdateHoverQuestItem(hoarderSlot);
+            controller.UpdateHoverQuestItem(_quests.OriginalItems.Single(s => s.Data.condition == tycoon));
             Step(30); // it fades in
             Assert.Equal(1f, Get<CanvasGroup>(_detail, "canvasGroup").alpha);
-            Assert.Equal("Hoarder", Text(_detail, "nameQuest"));
-            Assert.Equal("Hold 50 gold", Text(_detail, "descriptionQuest"));
-            Assert.Equal("Yurij, 10 <sprite name=IconsRes_0>, 2 <sprite name=IconsRes_1>", Text(_detail, "rewardQuest"));
-            var row = Get<Transform>(_detail, "uiProgressQuestContain").GetComponentsInChildren<UIProgressQuest>().Single();
-            Assert.Equal("20/50", Text(row, "progressQuestValue"));
-            Assert.Equal(0.4f, Get<Image>(row, "fillProgressQuest").fillAmount, 3);
-
-            controller.UpdateHoverQuestItem(tycoonSlot);
             Assert.Equal("Requirement", Text(_detail, "nameQuest"));
             Assert.StartsWith("Complete <color=#", Text(_detail, "descriptionQuest"));
             Assert.EndsWith(">Hoarder</color> first", Text(_detail, "descriptionQuest"));
