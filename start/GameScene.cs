@@ -432,7 +432,7 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The start area's map: its stations.
+        /// The start area's map: the character select and the stations.
         /// </summary>
         private static Transform StartArea(GameData data)
         {
