@@ -114,7 +114,6 @@ namespace GameStart
             Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
             Add<EntityPropProvider>("EntityPropProvider").Set("entityPropManifest", data.entityPropManifest);
             Add<UIGetInputRewired>("UIGetInputRewired");
-            Add<ControllerMapManager>("ControllerMapManager");
             Add<CursorManager>("CursorManager");
             Add<InventoryDragDropManager3D>("InventoryDragDropManager");
             var itemRollService = Add<ItemRollService>("ItemRollService")
@@ -432,13 +431,12 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The start area's map: its stations.
+        /// The start area's map: the character select and the stations.
         /// </summary>
         private static Transform StartArea(GameData data)
         {
             var area = Prefab<Transform>("Start Area");
-            Stations(area);
-            CharacterSelect(area, data);
+            Stations(area, CharacterSelect(area, data));
             return area;
         }
 

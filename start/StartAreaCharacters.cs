@@ -23,14 +23,15 @@ namespace GameStart
         private static readonly Vector3[] SlotPositions = { new Vector3(-3f, 0f, 0f), new Vector3(3f, 0f, 0f) };
 
         /// <summary>
-        /// The scene's parts of the selection: what puts the starting weapon on the hero's board
-        /// (the action prompt's icon reads the scene's controller map).
+        /// The scene's parts of the selection: what puts the starting weapon on the hero's board,
+        /// and the controller map that the action prompt's icon reads.
         /// </summary>
         private static void CharacterSelectScene(GameData data)
         {
             Add<InventoryGridHelper>("InventoryGridHelper")
                 .Set("inventoryGrid", Object.FindObjectOfType<SuperInventoryGrid>(true))
                 .Set("inventoryItemManifest", data.itemManifest);
+            Add<ControllerMapManager>("ControllerMapManager").Set("controllerMaps", new List<ControllerMap>());
         }
 
         /// <summary>
@@ -58,7 +59,6 @@ namespace GameStart
                 left = i > 0 ? slots[i - 1] : null,
                 right = i < slots.Count - 1 ? slots[i + 1] : null
             }).ToList();
-            BareStations(area, select);
             return select.Set("cameraLookatTransform", Add<Transform>("Camera Look At", area))
                 .Set("characterSlotDatas", navigation)
                 .Set("characterClassMenu", classMenu)
@@ -93,20 +93,6 @@ namespace GameStart
                 .Set("spotLightPrefab", spotlight)
                 .Set("lightHeight", 4f)
                 .Set("lockMaterial", GameData.Material());
-        }
-
-        /// <summary>
-        /// The objects of the other stations that the controller is handed, bare and inactive:
-        /// the monolith, the statue seal, the statue and the quest screen.
-        /// </summary>
-        private static void BareStations(Transform area, CharacterSelectController select)
-        {
-            var stations = Add<Transform>("Stations", area);
-            stations.gameObject.SetActive(false);
-            select.Set("monolithController", Add<MonolithController>("Monolith", stations))
-                .Set("statueSealController", Add<StatueSealController>("Statue Seal", stations))
-                .Set("statueController", Add<StatueController>("Statue", stations))
-                .Set("uiQuest", Add<UIQuest>("Quests", stations));
         }
 
         /// <summary>
