@@ -85,7 +85,7 @@ namespace GameStart
             var levelManager = Add<LevelManager>("LevelManager");
             var startArea = Add<StartAreaManager>("StartAreaManager")
                 .Set("armoryRoomPrefab", ArmoryRoom().gameObject)
-                .Set("mapPrefab", StartArea().gameObject);
+                .Set("mapPrefab", StartArea(data).gameObject);
             Add<SoundManager>("SoundManager").Set("soundCollection", GameData.New<SoundCollection>()).gameObject.AddComponent<AudioSource>();
             // The music: one blank track for the main menu, the start area and the runs.
             var music = Add<MusicManager>("MusicManager").Set("musics", new List<AudioClip>());
@@ -202,7 +202,7 @@ namespace GameStart
             var canvas = Add<Canvas>("Canvas");
             var inventoryScreen = Add<UIInventoryManagementScreen>("UI Inventory Management Screen", canvas);
             AddTo<CanvasGroup>(inventoryScreen.gameObject);
-            var itemInfo = ItemInfo(canvas, data);
+            var itemInfo = ItemInfo<UIItemInfo>(canvas, data);
             // The hero's stats: a row of name and value per stat, white, flashing red on a change.
             var statRow = Prefab<StatValue>("Stat Value");
             statRow.Set("textName", Add<TextMeshProUGUI>("Name", AddTo<RectTransform>(statRow.gameObject)))
@@ -257,6 +257,7 @@ namespace GameStart
                 .Set("showItemUnlockedButton", Add<Button>("Show Unlocked Button", canvas))
                 .Set("buttonBack", Add<Button>("Back Button", canvas));
             Armory(armoryScreen, canvas);
+            ArmoryPad(armoryScreen, armoryGrid);
             var levelVictory = Add<UILevelVictory>("UI Level Victory", canvas);
             var victory = Add<DOTweenAnimation>("Victory", levelVictory);
             levelVictory.Set("tfVictory", victory.transform).Set("tweenAppearAnimation", victory);
@@ -286,6 +287,7 @@ namespace GameStart
             });
             AddTo<DPSTracker>(characterManager.gameObject).Set("itemManifest", data.itemManifest);
             AddTo<LifeStealTracker>(characterManager.gameObject);
+            CharacterSelectScene(data);
 
             Add<TAGameManager>("TAGameManager")
                 .Set("selectedDifficulty", data.difficulty)
@@ -324,9 +326,9 @@ namespace GameStart
         /// parts, and the context menu with its button prefab (a highlight, background, icon and
         /// localised label).
         /// </summary>
-        private static UIItemInfo ItemInfo(Component canvas, GameData data)
+        private static T ItemInfo<T>(Component canvas, GameData data, string name = "UI Item Info") where T : UIItemInfo
         {
-            var info = Add<UIItemInfo>("UI Item Info", Add<RectTransform>("Tooltip", canvas));
+            var info = Add<T>(name, Add<RectTransform>("Tooltip", canvas));
             var bonusPanel = Add<UIInforBounsPanel>("Bonus Panel", info);
             bonusPanel.Set("canvasGroup", AddTo<CanvasGroup>(bonusPanel.gameObject));
             var content = Add<RectTransform>("Content", info);
@@ -430,12 +432,12 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The start area's map: the gate into the armory room.
+        /// The start area's map: the character select and the stations.
         /// </summary>
-        private static Transform StartArea()
+        private static Transform StartArea(GameData data)
         {
             var area = Prefab<Transform>("Start Area");
-            Gate("Armory Gate", area, true);
+            Stations(area, CharacterSelect(area, data));
             return area;
         }
 
@@ -447,7 +449,7 @@ namespace GameStart
         {
             var room = Prefab<ViewArmoryController>("Armory Room");
             var prompt = Add<UITextArmoryRoomV2>("Table Prompt", Add<Canvas>("Room Canvas", room));
-            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt)).Set("currentIcon", Add<Image>("Icon", prompt));
             room.Set("shopItemPosition", Add<Transform>("Shop Item Position", room))
                 .Set("chest", GameData.Mesh("Chest", room))
                 .Set("chestVFX", Add<Transform>("Chest VFX", room).gameObject)
@@ -459,6 +461,7 @@ namespace GameStart
                 .Set("startCamPos", Add<Transform>("Camera Start", room))
                 .Set("heroPos", Add<Transform>("Hero At Table", room));
             Gate("Armory Exit Gate", room, false);
+            ArmoryRoomStations(room);
             return room;
         }
 
@@ -469,7 +472,7 @@ namespace GameStart
         {
             var gate = Add<ArmoryRoomController>(name, parent);
             var prompt = Add<UITextArmoryRoom>("Gate Prompt", Add<Canvas>("Gate Canvas", gate));
-            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt));
+            prompt.Set("currentCanvasGroup", AddTo<CanvasGroup>(prompt.gameObject)).Set("text", Add<TextMeshProUGUI>("Text", prompt)).Set("currentIcon", Add<Image>("Icon", prompt));
             gate.Set("entranceArmoryRoom", prompt).Set("meshFilter", GameData.Mesh("Frame", gate).GetComponent<MeshFilter>()).Set("controlEnterRoom", into);
         }
 
