@@ -64,5 +64,30 @@ namespace Game.Tests
             Assert.Equal(((CharacterID)3, GameData.Dagger, GameData.Hard), (saved.characterID, saved.weaponID, saved.difficultyID));
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void AnUpgradeBoughtAtTheStatuesTableTakesItsPriceAndRaisesItsLevelAndIsRefusedWhenTheMaterialIsShort()
+        {
+            Play(EnterStartArea);
+            // Materials earned in earlier runs: the quest to hold 200 is met (it pays 50) and the
+            // statue's seal breaks once a hero is chosen.
+            DataManager.Instance.AddMaterial(200);
+
+            // The second archetype's hero, six units left of the statue, walks to it; EnterGate opens
+            // its upgrade table, Down points at the first upgrade (100, then 200), Select buys it.
+            string table = Play(Right + "press Select 60\npress Select 60\nwait 120\nhold Left\\ Horizontal 1 72\nwait 30\npress EnterGate 60\n"
+                + Down + "press Select 30\nscreen\n");
+            Assert.Contains("Price: 200", table);
+            Assert.Contains("Material 1: 150", table);
+            Assert.Equal(150, DataManager.Instance.GlobalGameData.material1);
+            Assert.Equal(1, DataManager.Instance.GetCurrentUpgradeLevel(PassiveID.AttachSellIncrease));
+
+            // The second level's 200 is more than the 150 left: Select buys nothing. Back closes the table.
+            string refused = Play("press Select 30\nscreen\npress Back 60\nscreen\n");
+            Assert.Equal(150, DataManager.Instance.GlobalGameData.material1);
+            Assert.Equal(1, DataManager.Instance.GetCurrentUpgradeLevel(PassiveID.AttachSellIncrease));
+            Assert.EndsWith("Text: [UI_STARTING_AREA_STATUE]\nhero: position (9, 0, 0) health 15/15\n", refused);
+            Assert.Empty(Errors);
+        }
     }
 }

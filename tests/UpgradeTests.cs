@@ -142,30 +142,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnUpgradeIsRefusedWhileMaterial1IsShortOfItsPrice()
-        {
-            var screen = LoadUpgradeScreen(0f, Passive(PassiveID.ItemTier, 10, 20));
-            Data.AddMaterial(25, 0);
-            var row = screen.ItemList.Single();
-
-            Click(screen, row);
-            Assert.Equal(15, Data.GlobalGameData.material1);
-            Assert.False(UpgradeButton(row).interactable);
-
-            // Select with the controller goes past the button; the data manager still refuses.
-            row.PerformUpgrade();
-            Assert.Equal(15, Data.GlobalGameData.material1);
-            Assert.Equal(1, Data.GetCurrentUpgradeLevel(PassiveID.ItemTier));
-            Assert.Equal(1, PipsOn(row));
-
-            Data.AddMaterial(5, 0);
-            Assert.True(UpgradeButton(row).interactable);
-            Click(screen, row);
-            Assert.Equal(0, Data.GlobalGameData.material1);
-            Assert.Equal(2, Data.GetCurrentUpgradeLevel(PassiveID.ItemTier));
-        }
-
-        [Fact]
         public void RefundGivesBackWhatEveryLevelCostAndChargesMaterial2()
         {
             var screen = LoadUpgradeScreen(3f, Passive(PassiveID.AttachSellIncrease, 10, 20), Passive(PassiveID.BabushkaClownDoll, 5));
