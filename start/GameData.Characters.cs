@@ -78,7 +78,7 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A one-cell melee weapon with its damage, attack time in seconds and range; its icon,
+        /// A one-cell melee weapon that thrusts, with its damage, attack time in seconds and range; its icon,
         /// board model, mounted model and player prefab (an Addressable keyed by its name).
         /// </summary>
         private void StarterWeapon(ItemID id, string name, float damage, float attackTime, float range)
@@ -98,7 +98,7 @@ namespace GameStart
             weapon.mountedPrefab = mounted.gameObject;
             var player = GameScenes.Prefab<StandardMeleeWeapon>(name + " Player");
             player.Set("protoPrefab", Mesh(name + " Blade", null, true)).Set("castingEntityPrefab", Prefab(name + " Cast"))
-                .Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
+                .Set("attackPattern", AttackPattern.Thrust).Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
                 {
                     tween = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f }
                 });

@@ -8,17 +8,18 @@ namespace GameStart
     /// <summary>
     /// The run's data in its plainest form: the floor count, the two floors (a room of floor tiles
     /// with the elevator, spike traps, a chest and a crate, waves of two enemies, a short time),
-    /// the two enemies, the shop's items (a sword, a bow, a ring and an amulet, in two tiers) with the
+    /// the two enemies, the shop's items (a sword, an axe, a bow, a ring and an amulet, in two tiers) with the
     /// rarity table it rolls from, what armor takes off a hit, how big the hero may grow, and the
     /// experience table.
     /// </summary>
     public partial class GameData
     {
-        /// <summary>The items' ids: the sword is the one a character starts with.</summary>
+        /// <summary>The shop's items' ids.</summary>
         public const ItemID Sword = (ItemID)101;
         public const ItemID Bow = (ItemID)102;
-        public const ItemID Ring = (ItemID)201;
-        public const ItemID Amulet = (ItemID)202;
+        public const ItemID Ring = (ItemID)103;
+        public const ItemID Amulet = (ItemID)104;
+        public const ItemID Axe = (ItemID)105;
 
         /// <summary>Seconds a floor lasts.</summary>
         public const float FloorDuration = 20f;
@@ -36,12 +37,15 @@ namespace GameStart
             RegisterFloors();
             RegisterFloorProps();
             RegisterItems();
-            // The labels of an item's context menu, in English.
+            // The labels of an item's context menu and the inventory's own, in English.
             var labels = new I2.Loc.LanguageSourceData { languages = { "English" } };
             foreach (var (button, label) in new[] { ("Use", "Use"), ("Upgrade", "Upgrade"), ("Sell", "Sell"), ("MoveToTemporary", "Move aside"), ("Cancel", "Cancel") })
             {
                 labels.terms.Add(new I2.Loc.TermData { Term = I2TermsUtility.GetTermButtonContextMenu(button), Languages = new[] { label } });
             }
+            // The inventory's reroll buttons and its level-up line ({0}: the cells left to open).
+            labels.terms.Add(new I2.Loc.TermData { Term = "UI_Inventory_Button_Reroll", Languages = new[] { "Reroll" } });
+            labels.terms.Add(new I2.Loc.TermData { Term = "UI_Inventory_LevelUp_Description", Languages = new[] { "Open {0} cell" } });
             I2.Loc.LocalizationManager.AddSource(labels);
             // Each point of armor takes a tenth off a hit, up to a quarter; the hero grows at most twice
             // as big.
@@ -50,22 +54,22 @@ namespace GameStart
             experienceTable = New<ExperienceTable>();
             experienceTable.expToLevelUpTable = new List<ExperienceTable.LevelUpInfo>
             {
-                new ExperienceTable.LevelUpInfo { requiredExp = 10, inventoryPoints = 1 },
-                new ExperienceTable.LevelUpInfo { requiredExp = 30, inventoryPoints = 1 },
-                new ExperienceTable.LevelUpInfo { requiredExp = 60, inventoryPoints = 2 }
+                new ExperienceTable.LevelUpInfo { requiredExp = 6, inventoryPoints = 1 },
+                new ExperienceTable.LevelUpInfo { requiredExp = 25, inventoryPoints = 1 },
+                new ExperienceTable.LevelUpInfo { requiredExp = 50, inventoryPoints = 2 }
             };
         }
 
         /// <summary>
-        /// Two enemies, each prefab an Addressable keyed by its id's name: a quick one (6 health, 1
-        /// damage, 3 experience, 4 gold) and a slower, tougher one (12 health, 2 damage, 5
-        /// experience, 6 gold); each hits the hero once within 1.2 units of it.
+        /// Two enemies, each prefab an Addressable keyed by its id's name: a quick one (4 health, 3
+        /// experience, 8 gold) and a slower, tougher one (8 health, 5 experience, 10 gold); each
+        /// hits the hero for 1 within a unit of it.
         /// </summary>
         private void RegisterEnemies()
         {
             enemyManifest = Asset<EnemyManifest>("Manifests/EnemyDataManifest");
-            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 6f, 1f, 2.5f, 3, 4));
-            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 12f, 2f, 1.5f, 5, 6));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Melee, "Succubus Melee", 4f, 1f, 2f, 3, 8));
+            enemyManifest.list.Add(Enemy(EnemyID.Succubus_Range, "Succubus Range", 8f, 1f, 1.5f, 5, 10));
         }
 
         private static EnemyData Enemy(EnemyID id, string name, float health, float damage, float speed, int experience, int gold)
@@ -76,7 +80,7 @@ namespace GameStart
             enemy.maxHealth = health;
             enemy.damage = damage;
             enemy.speed = speed;
-            enemy.hitDistance = 1.2f;
+            enemy.hitDistance = 1f;
             enemy.exp = new EnemyData.ExpRange { minExp = experience, maxExp = experience };
             enemy.gold = new EnemyData.GoldDrop { chance = 1f, range = new EnemyData.IntRange { min = gold, max = gold } };
             EngineLoop.RegisterAsset(id.ToString(), Prefab(name));
@@ -86,7 +90,7 @@ namespace GameStart
         /// <summary>
         /// The two floors: a 16 by 16 room of floor tiles around the elevator, spike traps in its
         /// corners; two of the quick enemy over the first 4 seconds (three on the second floor),
-        /// then from the sixth second two more and a tough one over 6 seconds, at the room's edge;
+        /// then from the sixth second one more and a tough one over 6 seconds, at the room's edge;
         /// at the fifteenth second three tough ones away from the hero, who are still coming when
         /// the floor's FloorDuration seconds are up.
         /// </summary>
@@ -117,7 +121,7 @@ namespace GameStart
                     tileSize = 4, numbersHeight = 1, numbersDeep = 1, jitterClampHeroPos = Vector2.one
                 };
                 level.waves.Add(Wave(0f, SpawnLocationMode.MapEdge, (EnemyID.Succubus_Melee, 2 + floor, 4f)));
-                level.waves.Add(Wave(6f, SpawnLocationMode.MapEdge, (EnemyID.Succubus_Melee, 2, 6f), (EnemyID.Succubus_Range, 1, 6f)));
+                level.waves.Add(Wave(6f, SpawnLocationMode.MapEdge, (EnemyID.Succubus_Melee, 1, 6f), (EnemyID.Succubus_Range, 1, 6f)));
                 level.waves.Add(Wave(15f, SpawnLocationMode.MapScatter, (EnemyID.Succubus_Range, 3, 1f)));
                 levels.Add(level);
             }
@@ -215,31 +219,28 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The shop's items: a sword and a bow (one weapon tag), a ring and an amulet (power-ups),
-        /// each one or two cells, the sword (8 gold) and ring (6) of the first tier, the bow (20)
-        /// and amulet (24) of the second; the rarity table gives the second tier one roll in four;
-        /// rerolls cost 2 gold and 1 more each time, and a shop shows the power-ups (three if there
-        /// were).
+        /// The shop's items: a sword, an axe and a bow (one weapon tag), a ring and an amulet
+        /// (power-ups), each one or two cells, the sword (6 gold), axe (7) and ring (6) of the first
+        /// tier, the bow (20) and amulet (40) of the second; the rarity table gives the second tier
+        /// one roll in four; rerolls cost 1 gold and 1 more each time; a shop rolls two weapons
+        /// (so that with one locked another is left to roll) and the power-ups (three if there were).
         /// </summary>
         private void RegisterItems()
         {
             var blade = New<ItemTag>();
             blade._id = "Weapon";
-            var sword = Weapon<StandardMeleeWeapon>(Sword, "Sword", ItemRarity.Common, 1, 2, 8, blade, 8f, 0.8f, 2.5f);
-            sword.Set("attackPattern", AttackPattern.Thrust).Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
-            {
-                tween = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f }
-            });
+            Thrusting(Weapon<StandardMeleeWeapon>(Sword, "Sword", ItemRarity.Common, 1, 2, 6, blade, 8f, 0.8f, 2.5f));
+            Thrusting(Weapon<StandardMeleeWeapon>(Axe, "Axe", ItemRarity.Common, 1, 2, 7, blade, 10f, 1.2f, 2f));
             var bow = Weapon<StandardRangedWeapon>(Bow, "Bow", ItemRarity.Rare, 2, 1, 10, blade, 5f, 1.5f, 6f);
             bow.Set("projectilePrefab", Prefab("Arrow"));
             itemManifest.items.Add(PowerUp(Ring, "Ring", ItemRarity.Common, 1, 1, 6, PowerUpStatID.Armor, 2f));
-            itemManifest.items.Add(PowerUp(Amulet, "Amulet", ItemRarity.Rare, 1, 2, 12, PowerUpStatID.MaxShieldValue, 5f));
+            itemManifest.items.Add(PowerUp(Amulet, "Amulet", ItemRarity.Rare, 1, 2, 20, PowerUpStatID.MaxShieldValue, 5f));
             var table = itemManifest.itemRarityTable;
             table.levelTierChances = new List<ItemRarityTable.LevelTierChance>
             {
                 new ItemRarityTable.LevelTierChance { level = 0, tierWeights = new List<float> { 75f, 25f, 0f, 0f } }
             };
-            table.baseRollCost = 2;
+            table.baseRollCost = 1;
             table.rollCostPerLevel = 1;
             table.rollCostPerReroll = 1;
             table.itemCountRanges = new List<ItemRarityTable.ItemCountRange> { new ItemRarityTable.ItemCountRange { itemMin = 3, itemMax = 3 } };
@@ -285,6 +286,15 @@ namespace GameStart
             return player;
         }
 
+        /// <summary>A melee weapon that thrusts at its target, quickly.</summary>
+        private static void Thrusting(StandardMeleeWeapon player)
+        {
+            player.Set("attackPattern", AttackPattern.Thrust).Set("timingProfile", new StandardMeleeWeapon.ThrustTiming
+            {
+                tween = new TimingProfile { appearSpeed = 0.05f, anticipateSpeed = 0.05f, attackSpeed = 0.1f, disappearSpeed = 0.05f }
+            });
+        }
+
         /// <summary>A power-up item raising a stat by value.</summary>
         private static InventoryItemData PowerUp(ItemID id, string name, ItemRarity tier, int width, int height, int price, PowerUpStatID stat, float value)
         {
@@ -295,7 +305,7 @@ namespace GameStart
 
         /// <summary>
         /// An item of width x height cells at its price, sold at its tier, with its board model (a
-        /// mesh under its model).
+        /// mesh under its model, the origin the board turns and combines).
         /// </summary>
         private static T Item<T>(ItemID id, string name, ItemRarity tier, int width, int height, int price) where T : InventoryItemData
         {
@@ -307,7 +317,9 @@ namespace GameStart
             item.width = width;
             item.height = height;
             var model = GameScenes.Prefab<GridItemController>(name);
-            Mesh("Mesh", GameScenes.Add<Transform>("Model", model));
+            var origin = GameScenes.Add<Transform>("Model", model);
+            Mesh("Mesh", origin);
+            model.Set("originTransform", origin);
             item.gridPrefab = model.gameObject;
             return item;
         }

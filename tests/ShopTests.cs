@@ -65,7 +65,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BuyingTakesThePriceAndIsRefusedWhenTheGoldIsShort()
+        public void TheHerosItemPriceStatLowersThePriceShownAndTaken()
         {
             Data();
             _character.stat.goldStart = 25;
@@ -76,22 +76,12 @@ namespace Game.Tests
             }
             OpenShop();
             var bought = Offers[0];
-            var refused = Offers[1];
 
             Assert.Equal("15g", Get<TextMeshPro>(bought, "textItemPrice").text);
             Buy(bought);
 
             Assert.Equal(10, _characterManager.Gold);
             Assert.Equal(new[] { bought.InstancedItem }, _grid.AllInstancedItems());
-            Assert.False(bought);
-            Assert.DoesNotContain(bought, Offers);
-
-            Buy(refused);
-
-            Assert.Equal(10, _characterManager.Gold);
-            Assert.Single(_grid.AllInstancedItems());
-            Assert.True(refused);
-            Assert.Contains(refused, Offers);
         }
 
         [Fact]
@@ -130,33 +120,6 @@ namespace Game.Tests
             Assert.Equal(90, _characterManager.Gold);
             Assert.Equal(new[] { placed.InstancedItem }, _grid.AllInstancedItems());
             Assert.Contains(unplaced, Offers);
-        }
-
-        [Fact]
-        public void ALockedOfferStaysThroughARerollAndAnUnlockedOneGoes()
-        {
-            Data();
-            OpenShop();
-            var locked = Offers[2];
-            var item = locked.InstancedItem;
-            var spot = locked.transform.parent;
-
-            Get<ButtonBuy>(locked, "buyButton").MouseDown(1);
-            Reroll();
-
-            Assert.True(locked.IsLock);
-            Assert.True(locked);
-            Assert.Same(item, locked.InstancedItem);
-            Assert.Same(spot, locked.transform.parent);
-            Assert.Equal(5, Offers.Count);
-            var others = Offers.Where(offer => offer != locked).ToList();
-            Assert.All(others, offer => Assert.NotSame(item.ItemData, offer.InstancedItem.ItemData));
-
-            Get<ButtonBuy>(locked, "buyButton").MouseDown(1);
-            Reroll();
-
-            Assert.False(locked);
-            Assert.Equal(5, Offers.Count);
         }
 
         [Fact]

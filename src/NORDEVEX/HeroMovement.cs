@@ -189,10 +189,20 @@ namespace NORDEVEX
             return sequence;
         }
 
+        /// <summary>
+        /// The stick moves the hero in normal play only: not while the inventory between floors,
+        /// a cleared stage or a pause has the game.
+        /// </summary>
         private bool CanMove()
         {
             var input = UIGetInputRewired.Instance;
             if (input == null || input.StopInput)
+            {
+                return false;
+            }
+
+            var states = NORDEVEX.FSM.GameStateMachine.Instance;
+            if (states != null && states.CurrentStateID != NORDEVEX.FSM.StateID.NORMAL)
             {
                 return false;
             }
