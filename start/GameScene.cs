@@ -436,13 +436,12 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The start area's map: its stations.
+        /// The start area's map: the character select and the stations.
         /// </summary>
         private static Transform StartArea(GameData data)
         {
             var area = Prefab<Transform>("Start Area");
-            CharacterSelect(area, data);
-            Stations(area);
+            Stations(area, CharacterSelect(area, data));
             return area;
         }
 

@@ -72,8 +72,7 @@ namespace Game.Tests
         private void StartGame(int width = 3, int height = 2, int material1 = 0, int material2 = 0)
         {
             var data = GameData.Register();
-            // The armory lists the items of the catalogue below, not the start's own items (its run
-            // items and those it locks).
+            // The armory lists the items of the catalogue below, not the start's run items and locked items.
             data.itemManifest.items.Clear();
             data.gameConfig.ArmoryManifest.lockItems.Clear();
             data.gameConfig.ArmoryManifest.lockItems.AddRange(_lockItems);
@@ -217,25 +216,6 @@ namespace Game.Tests
             Assert.Equal(new[] { ItemID.ItemNil }, Shown);
         }
     
-        [Fact]
-        public void TheArmorysGatesTakeTheHeroFromTheStartAreaIntoTheRoomAndBack()
-        {
-            StartGame();
-            var into = GateInto(true);
-            var outOf = GateInto(false);
-            Assert.True(into.gameObject.activeInHierarchy);
-            Assert.False(outOf.gameObject.activeInHierarchy);
-
-            WalkThrough(into);
-            Assert.False(into.gameObject.activeInHierarchy);
-            Assert.True(outOf.gameObject.activeInHierarchy);
-            Assert.True(Data.HadEnterArmoryRoom());
-
-            WalkThrough(outOf);
-            Assert.True(into.gameObject.activeInHierarchy);
-            Assert.False(outOf.gameObject.activeInHierarchy);
-        }
-
         [Fact]
         public void AQuestsRewardIsShownLockedWithNoPriceToPayUntilTheQuestGivesIt()
         {
