@@ -3,7 +3,9 @@ using System.Linq;
 using System.Reflection;
 using MoreMountains.Tools;
 using NORDEVEX;
+using NORDEVEX.Collector;
 using NORDEVEX.FSM;
+using Unity.Entities;
 using UnityEngine;
 using Xunit;
 
@@ -22,11 +24,39 @@ namespace Game.Tests
         private static StateID State => GameStateMachine.Instance.CurrentStateID;
 
         /// <summary>
-        /// From the main menu's Start: the first archetype's first class with its first weapon
-        /// confirmed, the walk up to the tower gate and into the tower's first floor.
+        /// From the main menu's Start: the second archetype (its one class, 15 health and 2 armor,
+        /// with a dagger) confirmed, then 6 units left and 12 up into the tower gate, whose entrance
+        /// is taken: the run's first floor.
         /// </summary>
-        private const string EnterRun = "wait 300\nuse joystick\npress Select 60\npress Select 60\npress Select 60\npress Select 60\n"
-            + "hold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
+        private const string EnterRun = "wait 300\nuse joystick\npress Select 60\nhold Left\\ Horizontal 1 3\nwait 20\npress Select 60\npress Select 60\n"
+            + "hold Left\\ Horizontal -1 72\nhold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
+
+        /// <summary>The enemies' rolls start from one seed, so that a run plays the same each time.</summary>
+        public RunEndTests()
+        {
+            Random.InitState(1);
+        }
+
+        /// <summary>
+        /// A floor played to its end, the hero standing where it came in and its weapon fighting;
+        /// then between floors, Select takes a level-up's cell (each point), the stick puts the
+        /// highlight on the board, Switch Right goes to the next floor's button and Select goes on.
+        /// </summary>
+        private const string NextFloor = "wait 1400\npress Select 60\npress Select 60\nhold Left\\ Horizontal 1 1\nwait 10\npress Switch\\ Right 10\npress Select 120\n";
+
+        /// <summary>
+        /// What the final boss does as it dies (it comes with the boss floors, later): it drops the
+        /// meta currency the config gives it by the hero, and the floor ends in its death.
+        /// </summary>
+        private static void FinalBossDies()
+        {
+            var drops = World.DefaultGameObjectInjectionWorld.GetExistingSystem<UCCleanSystem>();
+            for (int i = 0; i < TAGameManager.Instance.GameConfig.numberMetaCurrencyFinalBossDrop.x; i++)
+            {
+                drops.SpawnCurrencyDropDirect(CharacterManager.Instance.HeroPosition + new Vector3(2f, 0f, 0f), i + 2);
+            }
+            MMGameEvent.Trigger("FinalBossDie");
+        }
 
         [Fact]
         public void PauseShowsTheHerosStatsAndItsButtonsResumeOpenTheSettingsRestartTheRunAndLeaveForTheMainMenu()
@@ -34,7 +64,8 @@ namespace Game.Tests
             string paused = Play(EnterRun + "press Pause\\ Game 40\nscreen\n");
             Assert.Equal(StateID.PAUSE, State);
             Assert.Equal(0f, Time.timeScale);
-            Assert.Contains("Value: 10 / 10", paused);
+            Assert.Contains("Value: 15 / 15", paused);
+            Assert.Contains("Value: 2", paused);
             Assert.Contains("Label: Resume\nLabel: Settings\nLabel: Restart\nLabel: Main Menu", paused.Replace("\r", ""));
 
             // The settings open over it; Back closes them and the pause screen is back.
@@ -66,24 +97,32 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DeathShowsTheRunsStatisticsAndItsGridRecordsTheRunAndItsButtonLeadsBackToTheStartArea()
+        public void DeathOnTheLastFloorShowsTheRunsStatisticsAndItsGridRecordsTheRunAndItsButtonLeadsBackToTheStartArea()
         {
-            Play(EnterRun);
-            LevelManager.Instance.CurrentLevel = 3;
-
-            CharacterManager.Instance.AddDamage(1000f);
-            string over = Play("wait 120\nscreen\n");
+            // The hero stands where it comes in, floor after floor, until the last one's enemies kill it.
+            Play(EnterRun + NextFloor + NextFloor + NextFloor);
+            for (int i = 0; i < 20 && State != StateID.DEAD; i++)
+            {
+                Play("wait 60\n");
+            }
+            string over = Play("wait 120\nscreen\n").Replace("\r", "");
 
             Assert.Equal(StateID.DEAD, State);
-            Assert.Contains("Name: [STATISTICS_NAME_STAGE]\nValue: 4", over.Replace("\r", ""));
-            Assert.Contains("Name: [STATISTICS_NAME_ENEMYDEFEATED]\nValue: 0", over.Replace("\r", ""));
-            Assert.Contains("Label: Retry\nLabel: Start Area\nLabel: Main Menu", over.Replace("\r", ""));
+            Assert.Equal(0f, CharacterManager.Instance.Health);
+            Assert.Contains("Name: [STATISTICS_NAME_STAGE]\nValue: 4", over);
+            Assert.Contains($"Name: [STATISTICS_NAME_ENEMYDEFEATED]\nValue: {CharacterManager.Instance.DPSTracker.KillCount}", over);
+            Assert.Contains($"Name: [STATISTICS_NAME_GOLDEARNED]\nValue: {CharacterManager.Instance.DPSTracker.GoldEarned}", over);
+            Assert.True(CharacterManager.Instance.DPSTracker.KillCount > 0);
+            Assert.Contains("Label: Retry\nLabel: Start Area\nLabel: Main Menu", over);
             var run = Assert.Single(Runs);
             Assert.False(run.Win);
             Assert.Equal(4, run.Floor);
-            Assert.Equal("Hero", run.Character);
+            Assert.Equal("Hero Three", run.Character);
+            // The hero's board shown again: its open cells and its dagger.
+            var board = CharacterManager.Instance.InventoryGrid.GetComponent<NORDEVEX.UI.InventoryGrid>();
             var grid = Assert.Single(Object.FindObjectsOfType<InventoryGridUIGameOver>());
-            Assert.NotEmpty(grid.Grid.AllCellsWhere(cell => !cell.IsLocked));
+            Assert.Equal(board.Grid.AllCellsWhere(cell => !cell.IsLocked).Count(), grid.Grid.AllCellsWhere(cell => !cell.IsLocked).Count());
+            Assert.Equal(new[] { "Dagger" }, grid.PlacedItems.Select(item => item.ItemData.name));
 
             string area = Play(Down + "press Select 60\nscreen\n");
             Assert.Equal(MasterGameState.StartArea, TAGameManager.Instance.CurrentMasterGameState);
@@ -94,22 +133,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FinalVictoryShowsTheVictoryScreenRecordsTheRunSavesTheCurrencyAndItsButtonLeadsToTheMainMenu()
+        public void BeatingTheFinalBossShowsTheVictoryScreenRecordsTheRunAndSavesTheCurrencyAndItsButtonLeadsToTheMainMenu()
         {
-            Play(EnterRun);
-            LevelManager.Instance.CurrentLevel = TAGameManager.Instance.GameConfig.standardFloorCount - 1;
+            Play(EnterRun + NextFloor + NextFloor + NextFloor);
+            Assert.Equal(3, LevelManager.Instance.CurrentLevel);
 
-            TAGameManager.Instance.ProceedToVictory();
-            string victory = Play("wait 100\nscreen\npress Pause\\ Game 10\n");
+            FinalBossDies();
+            string victory = Play("wait 120\nscreen\npress Pause\\ Game 10\n");
 
             Assert.Equal(StateID.VICTORY, State);
             Assert.Contains("Label: Start Area\nLabel: Main Menu", victory.Replace("\r", ""));
             var run = Assert.Single(Runs);
             Assert.True(run.Win);
+            Assert.Equal(4, run.Floor);
+            // The boss's 200 and the 50 of the quest they won (hold 200), saved.
+            Assert.Equal(250, ES3.Load<GlobalGameData>("gameData", null).material1);
 
             string menu = Play(Up + "press Select 60\nscreen\n");
             Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
-            Assert.Contains("Label: Options", menu);
             Assert.DoesNotContain("Label: Start Area", menu);
             Assert.Empty(Errors);
         }
@@ -117,18 +158,28 @@ namespace Game.Tests
         [Fact]
         public void WhatARunEarnedAndTheSettingsAreThereAgainAtTheNextStart()
         {
-            Play(EnterRun);
-            // The brightness a step up in the pause screen's settings; then back to the main menu.
-            Play("press Pause\\ Game 40\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down
-                + "hold Left\\ Horizontal 1 1\nwait 20\npress Back 40\n" + Up + "press Select 60\n");
-            Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
-            int runs = DataManager.Instance.GetTotalNumberRun();
+            // On the last floor, the brightness a step up in the pause screen's settings, then the
+            // boss beaten and the victory screen's way back to the start area.
+            Play(EnterRun + NextFloor + NextFloor + NextFloor + "press Pause\\ Game 40\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down
+                + "hold Left\\ Horizontal 1 1\nwait 20\npress Back 40\npress Back 30\n");
+            FinalBossDies();
+            Play("wait 120\npress Select 60\n");
+            Assert.Equal(MasterGameState.StartArea, TAGameManager.Instance.CurrentMasterGameState);
 
             StartAnew();
-            string options = Play("wait 300\nuse joystick\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down + "screen\n");
+            string menu = Play("wait 300\nscreen\nuse joystick\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down + "screen\n");
+            // The start area, the first hero, the walk left to the monolith and its quest screen.
+            string[] quests = Play("press Back 40\n" + Up + "press Select 60\npress Select 60\npress Select 60\npress Select 60\n"
+                + "hold Left\\ Horizontal -1 60\nwait 30\npress EnterGate 60\nscreen\nhold Left\\ Horizontal 1 3\nwait 20\nscreen\n").Split("hero:");
 
-            Assert.Equal(runs, DataManager.Instance.GetTotalNumberRun());
-            Assert.Contains("Name: Brightness\nValue: 1%", options.Replace("\r", ""));
+            Assert.Contains("Name: Brightness\nValue: 1%", menu.Replace("\r", ""));
+            Assert.Contains("Material 1: 250", quests[0]);
+            Assert.Contains("Name: [HOARDER]", quests[0]);
+            Assert.Contains("Value: <color=green>[UI_QUEST_COMPLETE]</color>", quests[0]);
+            Assert.Contains("Name: [TYCOON]", quests[1]);
+            Assert.Contains("Value: 250/1000", quests[1]);
+            Assert.True(CollectorManager.Instance.ConditionProgress.Single(quest => quest.condition.name == "ACH_Hoarder").isUnlocked);
+            Assert.Equal(250, DataManager.Instance.GlobalGameData.material1);
             Assert.Empty(Errors);
         }
     }

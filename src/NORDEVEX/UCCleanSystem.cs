@@ -349,6 +349,19 @@ namespace NORDEVEX
                 }
             }
 
+            // The run's kill count, which its statistics show and the quests on kills count.
+            if (TAGameManager.Instance != null)
+            {
+                try
+                {
+                    TAGameManager.Instance.IncreaseKillCount(deaths.Length);
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+
             var spawner = Object.FindObjectOfType<AutoSpawnManager>();
             if (spawner != null)
             {
