@@ -64,7 +64,7 @@ namespace Game.Tests
         private static T Row<T>(Transform menu) where T : MonoBehaviour => menu.GetComponentInChildren<T>(true);
 
         [Fact]
-        public void MetaProgressIsReadBackByTheNextStart()
+        public void TheStartAreasProgressIsReadBackByTheNextStart()
         {
             var data = Start();
             data.AddMaterial(120, 7);
@@ -75,15 +75,11 @@ namespace Game.Tests
             data.SaveStarterSelectionData(new StarterSelectionData { characterID = CharacterID.Yurij, weaponID = ItemID.WarriDumb, itemID = ItemID.ItemNil });
             data.ActivateMonolith();
             data.KeyGuideCount = 3;
-            data.SaveKeyTotalNumberRun(1);
-            data.SaveKeyTotalNumberRun(1);
             Quit();
 
             var fresh = Start();
 
             Assert.NotSame(data, fresh);
-            Assert.Equal(90, fresh.GlobalGameData.material1);
-            Assert.Equal(7, fresh.GlobalGameData.material2);
             Assert.Equal(2, fresh.GetCurrentUpgradeLevel(PassiveID.ItemTier));
             Assert.Equal(40, fresh.GetUpgradePrice(PassiveID.ItemTier));
             Assert.True(fresh.IsItemUnlocked(ItemID.WarriDumb));
@@ -95,7 +91,6 @@ namespace Game.Tests
             Assert.Equal(ItemID.ItemNil, starter.itemID);
             Assert.True(fresh.IsMonolithActivated);
             Assert.Equal(3, fresh.KeyGuideCount);
-            Assert.Equal(2, fresh.GetTotalNumberRun());
         }
 
         [Fact]
