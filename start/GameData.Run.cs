@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using NORDEVEX;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -37,7 +38,7 @@ namespace GameStart
             RegisterFloors();
             RegisterFloorProps();
             RegisterItems();
-            // The labels of an item's context menu and the inventory's own, in English.
+            // The labels of an item's context menu, the inventory's own and the shop items' names, in English.
             var labels = new I2.Loc.LanguageSourceData { languages = { "English" } };
             foreach (var (button, label) in new[] { ("Use", "Use"), ("Upgrade", "Upgrade"), ("Sell", "Sell"), ("MoveToTemporary", "Move aside"), ("Cancel", "Cancel") })
             {
@@ -46,6 +47,11 @@ namespace GameStart
             // The inventory's reroll buttons and its level-up line ({0}: the cells left to open).
             labels.terms.Add(new I2.Loc.TermData { Term = "UI_Inventory_Button_Reroll", Languages = new[] { "Reroll" } });
             labels.terms.Add(new I2.Loc.TermData { Term = "UI_Inventory_LevelUp_Description", Languages = new[] { "Open {0} cell" } });
+            // The shop's items' names.
+            foreach (var item in itemManifest.items.Where(item => (int)item.ItemID >= (int)Sword && (int)item.ItemID <= (int)Axe))
+            {
+                labels.terms.Add(new I2.Loc.TermData { Term = item.GetTermItemName(), Languages = new[] { item.itemName } });
+            }
             I2.Loc.LocalizationManager.AddSource(labels);
             // Each point of armor takes a tenth off a hit, up to a quarter; the hero grows at most twice
             // as big.
