@@ -108,22 +108,18 @@ namespace Game.Tests
         /// <summary>One push of the left stick along an axis ("Horizontal" or "Vertical").</summary>
         private void Stick(string axis, int value) => Play($"hold Left\\ {axis} {value} 1\nwait 10\n");
 
-        /// <summary>Moves through the shop's offers with the stick until the named one is selected.</summary>
+        /// <summary>
+        /// Moves through the shop's offers with the stick until the named one is selected: left
+        /// goes round them all (right leaves for the board past the last slot).
+        /// </summary>
         private void SelectOffer(string name)
         {
-            for (int i = 0; i < 12 && Selected?.InstancedItem.ItemData.name != name; i++)
+            Assert.Equal(Region.Shop, Movement.CurrentRegion);
+            for (int i = 0; i < 6 && Selected?.InstancedItem.ItemData.name != name; i++)
             {
-                if (Movement.CurrentRegion == Region.Shop)
-                {
-                    Stick("Horizontal", 1);
-                }
-                else
-                {
-                    // Past the last offer the highlight is on the board, whose Switch Left goes back.
-                    Play("press Switch\\ Left 10\n");
-                }
+                Stick("Horizontal", -1);
             }
-            Assert.Equal(name, Selected?.InstancedItem.ItemData.name);
+            Assert.True(name == Selected?.InstancedItem.ItemData.name, $"{name} not selected among {string.Join(", ", OfferNames)}");
         }
 
         /// <summary>From the shop: Switch Left to its reroll button, Select, and up to the shop again.</summary>
