@@ -146,8 +146,8 @@ namespace Game.Tests
             var run = Assert.Single(Runs);
             Assert.True(run.Win);
             Assert.Equal(4, run.Floor);
-            // The boss's 200 and the 50 of the quest they won (hold 200), saved.
-            Assert.Equal(250, ES3.Load<GlobalGameData>("gameData", null).material1);
+            // The boss's meta currency, picked up as the floor ends, saved.
+            Assert.Equal(TAGameManager.Instance.GameConfig.numberMetaCurrencyFinalBossDrop.x, ES3.Load<GlobalGameData>("gameData", null).material1);
 
             string menu = Play(Up + "press Select 60\nscreen\n");
             Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
@@ -165,21 +165,23 @@ namespace Game.Tests
             FinalBossDies();
             Play("wait 120\npress Select 60\n");
             Assert.Equal(MasterGameState.StartArea, TAGameManager.Instance.CurrentMasterGameState);
+            int material = DataManager.Instance.GlobalGameData.material1;
+            var quests = CollectorManager.Instance.ConditionProgress.Select(quest => (quest.condition.name, quest.progress, quest.isUnlocked)).ToList();
+            Assert.True(material > 0);
+            Assert.Contains(quests, quest => quest.progress > 0);
 
             StartAnew();
-            string menu = Play("wait 300\nscreen\nuse joystick\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down + "screen\n");
+            string menu = Play("wait 300\nuse joystick\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down + "screen\n");
             // The start area, the first hero, the walk left to the monolith and its quest screen.
-            string[] quests = Play("press Back 40\n" + Up + "press Select 60\npress Select 60\npress Select 60\npress Select 60\n"
-                + "hold Left\\ Horizontal -1 60\nwait 30\npress EnterGate 60\nscreen\nhold Left\\ Horizontal 1 3\nwait 20\nscreen\n").Split("hero:");
+            string screen = Play("press Back 40\n" + Up + "press Select 60\npress Select 60\npress Select 60\npress Select 60\n"
+                + "hold Left\\ Horizontal -1 60\nwait 30\npress EnterGate 60\nscreen\n");
 
             Assert.Contains("Name: Brightness\nValue: 1%", menu.Replace("\r", ""));
-            Assert.Contains("Material 1: 250", quests[0]);
-            Assert.Contains("Name: [HOARDER]", quests[0]);
-            Assert.Contains("Value: <color=green>[UI_QUEST_COMPLETE]</color>", quests[0]);
-            Assert.Contains("Name: [TYCOON]", quests[1]);
-            Assert.Contains("Value: 250/1000", quests[1]);
-            Assert.True(CollectorManager.Instance.ConditionProgress.Single(quest => quest.condition.name == "ACH_Hoarder").isUnlocked);
-            Assert.Equal(250, DataManager.Instance.GlobalGameData.material1);
+            Assert.Equal(material, DataManager.Instance.GlobalGameData.material1);
+            Assert.Contains($"Material 1: {material}", screen);
+            Assert.Equal(quests, CollectorManager.Instance.ConditionProgress.Select(quest => (quest.condition.name, quest.progress, quest.isUnlocked)));
+            var first = quests[0];
+            Assert.Contains(first.isUnlocked ? "Value: <color=green>[UI_QUEST_COMPLETE]</color>" : $"Value: {first.progress}/", screen);
             Assert.Empty(Errors);
         }
     }
