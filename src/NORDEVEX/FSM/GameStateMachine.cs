@@ -109,19 +109,12 @@ namespace NORDEVEX.FSM
         /// <summary>
         /// Changes state when the transition is allowed; onComplete runs after the new state has
         /// been entered. Returns false (and changes nothing) when the transition is refused.
-        /// Play after the inventory is the next floor, which is loaded first: the machine passes
-        /// through LOADING (the hero's weapon players are cleared, to be synchronised with the
-        /// board, and the inventory's immunity ends as loading is left).
         /// </summary>
         public bool ChangeState(StateID next, Action onComplete = null)
         {
             if (!CanChangeState(next))
             {
                 return false;
-            }
-            if (_currentStateID == StateID.INVENTORY && next == StateID.NORMAL)
-            {
-                SwitchTo(StateID.LOADING);
             }
             SwitchTo(next);
             onComplete?.Invoke();
