@@ -31,18 +31,18 @@ namespace Game.Tests
         private const string EnterRun = "wait 300\nuse joystick\npress Select 60\nhold Left\\ Horizontal 1 3\nwait 20\npress Select 60\npress Select 60\n"
             + "hold Left\\ Horizontal -1 72\nhold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
 
-        /// <summary>The enemies' rolls start from one seed, so that a run plays the same each time.</summary>
-        public RunEndTests()
-        {
-            Random.InitState(1);
-        }
-
         /// <summary>
         /// A floor played to its end, the hero standing where it came in and its weapon fighting;
         /// then between floors, Select takes a level-up's cell (each point), the stick puts the
         /// highlight on the board, Switch Right goes to the next floor's button and Select goes on.
         /// </summary>
         private const string NextFloor = "wait 1400\npress Select 60\npress Select 60\nhold Left\\ Horizontal 1 1\nwait 10\npress Switch\\ Right 10\npress Select 120\n";
+
+        /// <summary>The enemies' rolls start from one seed, so that a run plays the same each time.</summary>
+        public RunEndTests()
+        {
+            Random.InitState(1);
+        }
 
         /// <summary>
         /// What the final boss does as it dies (it comes with the boss floors, later): it drops the
