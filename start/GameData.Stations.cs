@@ -16,15 +16,19 @@ namespace GameStart
         }
 
         /// <summary>
-        /// Two quests on the material held: Hoarder (200), whose reward of 50 materials also unlocks
-        /// the statue, and Tycoon (1000), open once Hoarder is done, which wins a character.
+        /// Two quests on the material held, each won with a class and materials (so both are on the
+        /// quest screen's Characters tab): Hoarder (200), which also unlocks the statue, and Tycoon
+        /// (1000), open once Hoarder is done.
         /// </summary>
         private void RegisterQuests(ConditionManifest manifest)
         {
             var hoarder = Quest("ACH_Hoarder", "Hoarder", 200);
             var tycoon = Quest("ACH_Tycoon", "Tycoon", 1000);
-            manifest.list.Add(new UnlockableEntry { condition = hoarder, rewardMaterial1 = 50 });
-            manifest.list.Add(new UnlockableEntry { condition = tycoon, unlockReward = character, rewardMaterial2 = 1, prerequisites = new[] { hoarder } });
+            manifest.list.Add(new UnlockableEntry { condition = hoarder, unlockReward = characterManifest.archetypes[0].aspects[1], rewardMaterial1 = 50 });
+            manifest.list.Add(new UnlockableEntry
+            {
+                condition = tycoon, unlockReward = characterManifest.archetypes[1].aspects[0], rewardMaterial2 = 1, prerequisites = new[] { hoarder }
+            });
             manifest.conditionUnlockStatue = hoarder;
         }
 

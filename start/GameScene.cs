@@ -437,8 +437,7 @@ namespace GameStart
         private static Transform StartArea(GameData data)
         {
             var area = Prefab<Transform>("Start Area");
-            Stations(area);
-            CharacterSelect(area, data);
+            Stations(area, CharacterSelect(area, data));
             return area;
         }
 

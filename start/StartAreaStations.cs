@@ -35,18 +35,24 @@ namespace GameStart
         private static readonly Vector3 ArmoryExitPosition = new Vector3(-9f, 0f, -13.75f);
 
         /// <summary>
-        /// The stations in the start area's map, and their screens on its canvas.
+        /// The stations in the start area's map, their screens on its canvas, and those the
+        /// character select is handed.
         /// </summary>
-        private static void Stations(Transform area)
+        private static void Stations(Transform area, CharacterSelectController select)
         {
             var canvas = Add<Canvas>("Start Area Canvas", area);
             var raycaster = AddTo<GraphicRaycaster>(canvas.gameObject);
-            Monolith(area, canvas);
-            Statue(area, raycaster);
+            var monolith = Monolith(area);
+            var statue = Statue(area, raycaster);
             Gate("Armory Gate", area, true);
             Trigger(area.GetComponentInChildren<ArmoryRoomController>(true), ArmoryGatePosition, new Vector3(4f, 2f, 1f));
-            ArmoryDoor(area, raycaster);
             TowerGate(area, canvas);
+            select.Set("monolithController", monolith)
+                .Set("uiQuest", Quests(canvas))
+                .Set("statueSealManager", statue)
+                .Set("statueSealController", statue.GetComponentInChildren<StatueSealController>(true))
+                .Set("statueController", statue.GetComponentInChildren<StatueController>(true))
+                .Set("armoryDoorManager", ArmoryDoor(area, raycaster));
         }
 
         /// <summary>
@@ -64,19 +70,18 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The monolith: its stone, whose shader runs until the quest screen is first opened, the
-        /// feedbacks of walking in and out, and the quest screen on the canvas.
+        /// The monolith: its stone, whose shader runs until the quest screen is first opened, and
+        /// the feedbacks of walking in and out.
         /// </summary>
-        private static void Monolith(Transform area, Canvas canvas)
+        private static MonolithController Monolith(Transform area)
         {
             var monolith = Trigger(Add<MonolithController>("Monolith", area), MonolithPosition, new Vector3(2f, 2f, 2f));
             var stone = GameData.Mesh("Stone", monolith);
             var shader = AddTo<ShaderController>(stone).Set("targetRenderer", stone.GetComponent<MeshRenderer>());
             shader.enabled = false;
-            monolith.Set("feedbackEnter", Add<MMFeedbacks>("Enter Feedback", monolith))
+            return monolith.Set("feedbackEnter", Add<MMFeedbacks>("Enter Feedback", monolith))
                 .Set("feedbackExit", Add<MMFeedbacks>("Exit Feedback", monolith))
                 .Set("shaderController", shader);
-            Quests(canvas);
         }
 
         /// <summary>
@@ -179,7 +184,7 @@ namespace GameStart
         /// breaks (its crack, the chain's, the ground's dissolve, the candles and the statue's
         /// light) while a camera looks on. Each of the two is a trigger the hero walks into.
         /// </summary>
-        private static void Statue(Transform area, GraphicRaycaster raycaster)
+        private static StatueSealManager Statue(Transform area, GraphicRaycaster raycaster)
         {
             var manager = Add<StatueSealManager>("Statue Seal Manager", area);
             manager.transform.localPosition = StatuePosition;
@@ -196,7 +201,7 @@ namespace GameStart
             Add<ParticleSystem>("Particles", light);
             var camera = Add<CinemachineVirtualCamera>("Statue Camera", manager);
             camera.enabled = false;
-            manager.Set("statueObject", statue.gameObject)
+            return manager.Set("statueObject", statue.gameObject)
                 .Set("statueSealObject", seal.gameObject)
                 .Set("statueSealBreakObject", sealBreak)
                 .Set("statueChainSealBreakObject", chainBreak)
@@ -228,7 +233,7 @@ namespace GameStart
         /// quarter turn) with its light beam and lamps while a camera looks on, the first time the
         /// armory calls after a run.
         /// </summary>
-        private static void ArmoryDoor(Transform area, GraphicRaycaster raycaster)
+        private static ArmoryDoorManager ArmoryDoor(Transform area, GraphicRaycaster raycaster)
         {
             var door = Add<ArmoryDoorManager>("Armory Door", area);
             door.transform.localPosition = ArmoryGatePosition + new Vector3(0f, 0f, 0.5f);
@@ -238,7 +243,7 @@ namespace GameStart
             camera.enabled = false;
             var beam = Add<VLB.VolumetricLightBeamSD>("Door Beam", door);
             beam.gameObject.SetActive(false);
-            door.Set("doorLeft", GameData.Mesh("Door Left", door).transform)
+            return door.Set("doorLeft", GameData.Mesh("Door Left", door).transform)
                 .Set("doorRight", GameData.Mesh("Door Right", door).transform)
                 .Set("vFXDoor", new List<GameObject> { lamps.gameObject })
                 .Set("doorLeftDefaultTransform", new float3x3 { c0 = new float3(-1f, 0f, 0f), c1 = float3.zero, c2 = new float3(1f, 1f, 1f) })
