@@ -12,8 +12,7 @@ using static GameStart.GameScenes;
 namespace GameStart
 {
     /// <summary>
-    /// The run's parts of the "Game" scene: what puts the starting weapon on the hero's board, the
-    /// inventory's gamepad parts (the shop's movement, the drag on the board, the context menu),
+    /// The run's parts of the "Game" scene: the inventory's gamepad parts (the shop's movement, the drag on the board, the context menu),
     /// the level-up's texts, the floor's props, the HUD's gold, level-up points, floor timer and
     /// danger overlay, and the damage numbers over enemies and the hero.
     /// </summary>
@@ -21,9 +20,6 @@ namespace GameStart
     {
         private static void Floors(GameData data, Component canvas)
         {
-            Add<InventoryGridHelper>("InventoryGridHelper")
-                .Set("inventoryGrid", Object.FindObjectOfType<SuperInventoryGrid>(true))
-                .Set("inventoryItemManifest", data.itemManifest);
             AddTo<ShopMovement>(Object.FindObjectOfType<UIShopPresenter>(true).gameObject);
             // The camera looks down on the floor and the board, where the run's camera angle has it
             // (the virtual cameras move nothing); the gamepad drags items on the hero's board, and
