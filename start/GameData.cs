@@ -97,6 +97,7 @@ namespace GameStart
                 CameraAngle("Default", new Vector3(50f, 0f, 0f), new Vector3(0f, 12f, -10f)), CameraAngle("Top", new Vector3(70f, 0f, 0f), new Vector3(0f, 16f, -6f))
             };
             data.RegisterRun();
+            data.RegisterBosses();
             return data;
         }
 
@@ -221,6 +222,8 @@ namespace GameStart
         private static GameObject HeroPrefab()
         {
             var hero = GameScenes.Prefab<Hero>("Hero");
+            // On the hero's layer, which the final boss's weapons hurt.
+            hero.gameObject.layer = LayerMask.NameToLayer("Hero");
             // Its body, which walks into the start area's trigger areas.
             var body = GameScenes.AddTo<BoxCollider>(hero.gameObject);
             body.center = new Vector3(0f, 1f, 0f);

@@ -511,12 +511,13 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A boss's health bar: a slider.
+        /// A boss's health bar: a slider with its label.
         /// </summary>
         private static GameObject BossHealthBarPrefab()
         {
             var bar = EngineLoop.Prefab("Boss Health Bar");
-            Add<Slider>("Slider", AddTo<RectTransform>(bar));
+            var slider = Add<Slider>("Slider", AddTo<RectTransform>(bar));
+            Add<TextMeshProUGUI>("Label", slider).text = "Boss";
             return bar;
         }
 

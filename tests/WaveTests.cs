@@ -11,8 +11,8 @@ namespace Game.Tests
     {
         private const EnemyID Light = EnemyID.Succubus_Melee;
         private const EnemyID Heavy = EnemyID.Succubus_Range;
-        /// <summary>An enemy that only scripted events bring.</summary>
-        private const EnemyID Scripted = (EnemyID)2;
+        /// <summary>An enemy that only scripted events bring (of an id past the enum's).</summary>
+        private const EnemyID Scripted = (EnemyID)4;
 
         private readonly LevelDataManifest _levels = ScriptableObject.CreateInstance<LevelDataManifest>();
         private readonly DifficultyModifierData _normal = Difficulty();
@@ -100,8 +100,8 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(false, "0 2 x100 Instantly MapScatter over 59 dmg0 hp0.2 spd0.1", 75, 30)]
-        [InlineData(true, "0 2 x100 Instantly AroundHero over 59 dmg0 hp0.2 spd0.1", 150, 60)]
+        [InlineData(false, "0 4 x100 Instantly MapScatter over 59 dmg0 hp0.2 spd0.1", 75, 30)]
+        [InlineData(true, "0 4 x100 Instantly AroundHero over 59 dmg0 hp0.2 spd0.1", 150, 60)]
         public void AScriptedEventDrawsItsPowerFirstUnlessAStapleAlreadyBringsItsEnemy(bool stapleBringsIt, string scriptedWave, int lights, int heavies)
         {
             var scripted = Difficulty();

@@ -1229,7 +1229,8 @@ namespace NORDEVEX
         }
         void ProceedToLevel(int level, bool transition)
         {
-            
+            // The floor loads in the loading state, whose end ends the hero's immunity of the inventory.
+            gameStateMachine.ChangeState(NORDEVEX.FSM.StateID.LOADING);
             // Level loading waits for the state change to normal, so the new floor starts in a
             // state that allows movement.
             gameStateMachine.ChangeState(gameStateMachine.stateNormal, () =>
