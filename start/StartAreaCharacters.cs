@@ -23,14 +23,15 @@ namespace GameStart
         private static readonly Vector3[] SlotPositions = { new Vector3(-3f, 0f, 0f), new Vector3(3f, 0f, 0f) };
 
         /// <summary>
-        /// The scene's parts of the selection: what puts the starting weapon on the hero's board
-        /// (the action prompt's icon reads the scene's controller map).
+        /// The scene's parts of the selection: what puts the starting weapon on the hero's board,
+        /// and the controller map that the action prompt's icon reads.
         /// </summary>
         private static void CharacterSelectScene(GameData data)
         {
             Add<InventoryGridHelper>("InventoryGridHelper")
                 .Set("inventoryGrid", Object.FindObjectOfType<SuperInventoryGrid>(true))
                 .Set("inventoryItemManifest", data.itemManifest);
+            Add<ControllerMapManager>("ControllerMapManager").Set("controllerMaps", new List<ControllerMap>());
         }
 
         /// <summary>
