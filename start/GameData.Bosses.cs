@@ -3,6 +3,7 @@ using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;
 using NodeCanvas.Tasks.Actions;
 using NORDEVEX;
+using NORDEVEX.Collector;
 using NORDEVEX.VisualScripting;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -14,32 +15,45 @@ namespace GameStart
     /// The run's bosses: the floor before the last brings the floor boss (BossLevel10Controller),
     /// the last floor the final boss (FinalBossController); each floor has the boss alone and no
     /// time limit, so it ends when the boss is beaten. Both are weak enough for the starting
-    /// weapon, and each hits for 1. The final boss drops three meta currency.
+    /// weapon (12 health), and each hit of theirs takes half a point. The final boss drops three
+    /// meta currency, and beating it wins the Conqueror quest.
     /// </summary>
     public partial class GameData
     {
         private void RegisterBosses()
         {
             int last = gameConfig.standardFloorCount - 1;
-            var floorBoss = Boss(EnemyID.Boss_Level10, "Boss Level 10", 12f, 1f, FloorBossController());
+            var floorBoss = Boss(EnemyID.Boss_Level10, "Boss Level 10", 0.5f, FloorBossController());
             floorBoss.animationData = FloorBossAnimation();
             BossFloor(last - 1, EnemyID.Boss_Level10);
             // Its touch is harmless: it hurts with its skills.
-            Boss(EnemyID.Final_Boss, "Final Boss", 12f, 0f, FinalBossController());
+            Boss(EnemyID.Final_Boss, "Final Boss", 0f, FinalBossController());
             BossFloor(last, EnemyID.Final_Boss);
             gameConfig.numberMetaCurrencyFinalBossDrop = new Vector2Int(3, 3);
+            RegisterConqueror();
+        }
+
+        /// <summary>The quest a run's victory wins: Conqueror, the final boss beaten, rewarded with 10 materials.</summary>
+        private static void RegisterConqueror()
+        {
+            var conqueror = Named(New<Condition>(), "ACH_Conqueror");
+            conqueror.eventType = CollectorEventType.FinalBossDrop;
+            conqueror.parameters.targetValue = 1;
+            conqueror.achievementName = "Conqueror";
+            conqueror.description = "Beat the final boss";
+            Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN").list.Add(new UnlockableEntry { condition = conqueror, rewardMaterial1 = 10 });
         }
 
         /// <summary>
-        /// A boss of the given health hitting for 1 (by touch within 2 units, and with its skills),
-        /// slow, giving 10 experience and 20 gold; its controller prefab an Addressable keyed by
-        /// its name.
+        /// A boss of 12 health, hurting the hero by touch (within a unit and a half) and with its
+        /// strikes by the damage given, with its projectiles and swords by half a point; slow,
+        /// giving 10 experience and 20 gold; its controller prefab an Addressable keyed by its name.
         /// </summary>
-        private EnemyData Boss(EnemyID id, string name, float health, float touch, GameObject controller)
+        private EnemyData Boss(EnemyID id, string name, float touch, GameObject controller)
         {
-            var boss = Enemy(id, name, health, touch, 2f, 10, 20);
+            var boss = Enemy(id, name, 12f, touch, 2f, 10, 20);
             boss.isBoss = true;
-            boss.damageProjectile = 1f;
+            boss.damageProjectile = 0.5f;
             boss.hitDistance = 1.5f;
             EngineLoop.RegisterAsset(controller.name, controller);
             boss.controllerObjectRef = new AssetReference(controller.name);
@@ -83,10 +97,11 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The floor boss's controller: its data (within 3 units it swings, then charges for a
-        /// second and fires two volleys of six, a second's rest after each) and its behaviour tree:
-        /// once ready and its data on the blackboard, it closes in and swings at the side the hero
-        /// is on, charges at it, and turns firing its volley at it.
+        /// The floor boss's controller: its data (within 3 units it swings, then charges for three
+        /// quarters of a second and fires a volley of four, a second's rest after each) and its
+        /// behaviour tree: once ready and its data on the blackboard, it closes in and swings at the
+        /// side the hero is on, charges at it, and turns firing its volley at it, each skill while
+        /// it is still ready.
         /// </summary>
         private static GameObject FloorBossController()
         {
@@ -144,8 +159,8 @@ namespace GameStart
             var controller = BossController<BossLevel10Controller>("Boss Level 10 Controller", new ConditionNode(new IsBossReady()), new ConditionNode(setData),
                 new ConditionNode(new CheckHeroInRange { rangeMin = Shared<float>("attackMeleeRangedMin"), rangeMax = Shared<float>("attackMeleeRangedMax") }),
                 new ActionNode(melee), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackMelee") }),
-                new ActionNode(charge), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackCharge") }),
-                new ActionNode(ranged), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackRanged") }));
+                new ConditionNode(new IsBossReady()), new ActionNode(charge), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackCharge") }),
+                new ConditionNode(new IsBossReady()), new ActionNode(ranged), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackRanged") }));
             controller.Set("bossData_SO", data);
             return controller.gameObject;
         }
@@ -157,8 +172,8 @@ namespace GameStart
         /// <summary>
         /// The final boss's controller: the boss model flying down in a second and floating, its
         /// landing marker, and its one data: two swords and a bow on its back, the four sword
-        /// skills (in the order of its behaviour tree: the sword wave, the sword rain, the gyrate,
-        /// the charge), its sounds (blank).
+        /// skills (in the order of its behaviour tree, each while it is still ready: the sword
+        /// wave, the sword rain, the gyrate, the charge), its sounds (blank).
         /// </summary>
         private GameObject FinalBossController()
         {
@@ -208,8 +223,9 @@ namespace GameStart
             {
                 attackSet = AttackSet.SetFirst,
                 behaviourTree = Tree(new ConditionNode(new IsBossReady()), new ConditionNode(new SetFinalBossData()),
-                    new ActionNode(new FinalBoss_SwordWeapon_Attack2()), new ActionNode(new FinalBoss_SwordWeapon_Attack1()),
-                    new ActionNode(new FinalBoss_SwordWeapon_Attack3()), new ActionNode(new FinalBoss_SwordWeapon_Attack4())),
+                    new ActionNode(new FinalBoss_SwordWeapon_Attack2()), new ConditionNode(new IsBossReady()), new ActionNode(new FinalBoss_SwordWeapon_Attack1()),
+                    new ConditionNode(new IsBossReady()), new ActionNode(new FinalBoss_SwordWeapon_Attack3()),
+                    new ConditionNode(new IsBossReady()), new ActionNode(new FinalBoss_SwordWeapon_Attack4())),
                 weaponData = new List<FinalBossWeaponData>
                 {
                     new FinalBossWeaponData { weaponData = BossSword(), numberWeapon = 2 },

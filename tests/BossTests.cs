@@ -6,12 +6,10 @@ using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;
 using NORDEVEX;
 using NORDEVEX.Collector;
-using NORDEVEX.FSM;
 using Unity.Entities;
 using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.CharacterStatTests;
 using Sequence = NodeCanvas.Composites.Sequence;
@@ -149,63 +147,6 @@ namespace Game.Tests
             Set(boss, "bossFlyDownDuration", 0.5f);
             Set(boss, "bossFloating", new BossFloating { floatingAnimationCurve = new AnimationCurve(), scaleTime = 1f });
             return controller;
-        }
-
-        [Fact]
-        public void FloorTenBossComesWithItsFloorsWaveShowsItsHealthAndItsDeathClearsTheStage()
-        {
-            var dead = UnlockTests.Total("Boss Slayer", CollectorEventType.FinalBossDead, 1);
-            EnterBossFloor(9, FloorBoss(), data => Conditions().list.Add(new UnlockableEntry { condition = dead }));
-            var boss = UnityEngine.Object.FindObjectOfType<BossLevel10Controller>();
-            var bar = boss.SliderProgressBar.transform.parent;
-            int finalVictories = 0;
-            TAGameManager.Instance.OnFinalVictory += () => finalVictories++;
-            Assert.Same(UnityEngine.Object.FindObjectOfType<Canvas>().transform, bar.parent);
-            Step();
-            Assert.Equal(1f, boss.SliderProgressBar.value);
-
-            Hit(boss.BossPosition, 75f);
-            Assert.Equal(0.25f, boss.SliderProgressBar.value);
-            Assert.Equal(9, LevelManager.Instance.CurrentLevel);
-
-            var entity = boss.BossEntity;
-            Hit(boss.BossPosition, 25f);
-            Step(3);
-
-            Assert.Equal(StateID.STAGECLEAR, GameStateMachine.Instance.CurrentStateID);
-            Assert.Equal(0, finalVictories);
-            Assert.True(boss == null && bar == null);
-            Assert.False(Entities.Exists(entity));
-            Assert.DoesNotContain(Unlocks.LockedConditions, c => c.Condition == dead);
-        }
-
-        [Fact]
-        public void FinalBossComesOnTheLastFloorAndItsDeathWinsTheRun()
-        {
-            var drop = UnlockTests.Total("Final Drop", CollectorEventType.FinalBossDrop, 1);
-            EnterBossFloor(19, FinalBoss(SkillConfig()), data =>
-            {
-                data.gameConfig.numberMetaCurrencyFinalBossDrop = new Vector2Int(2, 2);
-                Conditions().list.Add(new UnlockableEntry { condition = drop });
-            });
-            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
-            int finalVictories = 0;
-            TAGameManager.Instance.OnFinalVictory += () => finalVictories++;
-            Step(40); // it flies down
-            Assert.True(boss.SliderProgressBar.gameObject.activeSelf);
-            Assert.Equal(1f, boss.SliderProgressBar.value);
-
-            Hit(boss.BossPosition, 75f);
-            Assert.Equal(0.25f, boss.SliderProgressBar.value);
-
-            Hit(boss.BossPosition, 25f);
-            Step();
-            Assert.Equal(2, MetaCurrencyDrops());
-            Assert.DoesNotContain(Unlocks.LockedConditions, c => c.Condition == drop);
-            Assert.Equal(1, finalVictories);
-            Step(80); // the pick-ups are pulled in for at most 1.2 seconds
-            Assert.Equal(StateID.VICTORY, GameStateMachine.Instance.CurrentStateID);
-            Assert.True(boss == null);
         }
 
         [Fact]
@@ -463,12 +404,6 @@ namespace Game.Tests
 
         /// <summary>The models of the swords on the boss's mounting points.</summary>
         private static Transform[] Mounted() => UnityEngine.Object.FindObjectsOfType<MountedItem>(true).Select(m => m.ItemTransform).ToArray();
-
-        private static int MetaCurrencyDrops()
-        {
-            var query = Entities.CreateEntityQuery(typeof(AttractorComponent));
-            return query.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray().Count(e => Entities.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.MetaCurrency);
-        }
 
         /// <summary>A skill config with every time and distance 0, for the test to fill.</summary>
         private static FinalBoss_SwordWeapon_SkillConfig SkillConfig() => ScriptableObject.CreateInstance<FinalBoss_SwordWeapon_SkillConfig>();

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using NORDEVEX.FSM;
+using Unity.Entities;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>A run's last floors played with typed lines: the floor boss, the final boss and the victory.</summary>
+    public class BossRunTests : TypedStartTest
+    {
+        /// <summary>
+        /// From the main menu's Start: the second archetype's slot (right of the first), whose one
+        /// class opens its starting selection, confirmed (15 health, 2 armor, the dagger); the walk
+        /// left and up to the tower gate, and its entrance.
+        /// </summary>
+        private const string EnterRun = "wait 300\nuse joystick\npress Select 60\nhold Left\\ Horizontal 1 3\nwait 20\npress Select 60\npress Select 60\n"
+            + "hold Left\\ Horizontal -1 72\nhold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
+
+        /// <summary>
+        /// Between floors: the level-up's cell taken, the stick onto the board, Switch Right to the
+        /// next floor's button and Select.
+        /// </summary>
+        private const string NextFloor = "wait 60\npress Select 60\nhold Left\\ Horizontal 1 1\nwait 10\npress Switch\\ Right 10\npress Select 10\n";
+
+        private static StateID State => GameStateMachine.Instance.CurrentStateID;
+        private static CharacterManager Hero => CharacterManager.Instance;
+        private static EntityManager Entities => World.DefaultGameObjectInjectionWorld.EntityManager;
+
+        /// <summary>The runs the run-record server's stand-in was sent.</summary>
+        private static IReadOnlyList<RunData> Runs => (IReadOnlyList<RunData>)typeof(BackendService)
+            .GetProperty("SentRuns", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        /// <summary>Half seconds of play while the condition holds, at most the count given; watch sees each.</summary>
+        private void PlayWhile(Func<bool> condition, int halfSeconds, Action watch = null)
+        {
+            for (int i = 0; i < halfSeconds && condition(); i++)
+            {
+                Play("wait 30\n");
+                watch?.Invoke();
+            }
+        }
+
+        /// <summary>Plays on until a boss of type T has come; returns it.</summary>
+        private T AwaitBoss<T>() where T : BossControllerBase
+        {
+            PlayWhile(() => Object.FindObjectOfType<T>() == null, 20);
+            return Object.FindObjectOfType<T>();
+        }
+
+        [Fact]
+        public void TheFloorsLeadToTheFloorBossAndTheFinalBossWhoseDefeatWinsTheRunRecordedWithItsCurrencyAndQuestSaved()
+        {
+            // The first two floors, the hero standing at the elevator while its dagger strikes.
+            Play(EnterRun);
+            for (int floor = 0; floor < 2; floor++)
+            {
+                PlayWhile(() => State != StateID.NORMAL, 10);
+                PlayWhile(() => State != StateID.INVENTORY, 60);
+                Assert.Equal(StateID.INVENTORY, State);
+                Play(NextFloor);
+            }
+
+            // The third floor: the floor boss alone, its health bar shown; its swing, charge and
+            // volley hurt the hero, and the dagger beats it, which clears the stage.
+            var floorBoss = AwaitBoss<BossLevel10Controller>();
+            Assert.Equal(2, LevelManager.Instance.CurrentLevel);
+            Assert.Contains("Label: Boss", Play("wait 10\nscreen\n"));
+            float health = Hero.Health;
+            bool volley = false;
+            PlayWhile(() => State == StateID.NORMAL, 80,
+                () => volley |= Entities.CreateEntityQuery(typeof(EnemyProjectileComponent)).CalculateEntityCount() > 0);
+            Assert.True(floorBoss == null);
+            Assert.True(volley);
+            Assert.True(Hero.Health < health, $"the hero kept {health} health");
+            PlayWhile(() => State != StateID.INVENTORY, 20);
+            Play(NextFloor);
+
+            // The last floor: the final boss flies down, its health bar shows; its sword skills hurt
+            // the hero (its touch is harmless), and the dagger beats it.
+            var finalBoss = AwaitBoss<FinalBossController>();
+            Assert.Equal(3, LevelManager.Instance.CurrentLevel);
+            PlayWhile(() => !finalBoss.IsReady, 10);
+            Assert.Contains("Label: Boss", Play("screen\n"));
+            health = Hero.Health;
+            bool swords = false;
+            PlayWhile(() => State == StateID.NORMAL, 80,
+                () => swords |= Object.FindObjectsOfType<FinalBossCheckWeaponCollider>().Length > 0);
+            Assert.True(swords);
+            Assert.True(Hero.Health < health, $"the hero kept {health} health");
+
+            // Its three meta currency are picked up and the victory screen shows; the run is
+            // recorded as won on the fourth floor, the currency and the Conqueror quest's 10 saved.
+            string victory = Play("wait 60\nscreen\n");
+            Assert.Equal(StateID.VICTORY, State);
+            Assert.Contains("Label: Start Area\nLabel: Main Menu", victory.Replace("\r", ""));
+            var run = Assert.Single(Runs);
+            Assert.True(run.Win);
+            Assert.Equal(4, run.Floor);
+            Assert.Equal(3, Hero.MetaCurrencyInRun);
+            Assert.Equal(13, ES3.Load("gameData", new GlobalGameData()).material1);
+            Assert.Contains(ES3.Load("unlockProgress", new List<SerializedCondition>()), quest => quest.conditionName == "ACH_Conqueror" && quest.unlocked);
+            Assert.Empty(Errors);
+        }
+    }
+}
