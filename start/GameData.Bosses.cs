@@ -46,12 +46,12 @@ namespace GameStart
 
         /// <summary>
         /// A boss of 12 health, hurting the hero by touch (within a unit and a half) and with its
-        /// strikes by the damage given, with its projectiles and swords by half a point; slow,
-        /// giving 10 experience and 20 gold; its controller prefab an Addressable keyed by its name.
+        /// strikes by the damage given, with its projectiles and swords by half a point; walking
+        /// 3 units a second, giving 10 experience and 20 gold; its controller prefab an Addressable keyed by its name.
         /// </summary>
         private EnemyData Boss(EnemyID id, string name, float touch, GameObject controller)
         {
-            var boss = Enemy(id, name, 12f, touch, 2f, 10, 20);
+            var boss = Enemy(id, name, 12f, touch, 3f, 10, 20);
             boss.isBoss = true;
             boss.damageProjectile = 0.5f;
             boss.hitDistance = 1.5f;
@@ -74,7 +74,7 @@ namespace GameStart
 
         /// <summary>
         /// The floor boss's frames at 30 a second: idle; a swing to each side (its strike at the
-        /// eighth frame); the charge's start, its second-long rush and its end; the volley.
+        /// eighth frame); the charge's start, its second-long rush and its end; the second-long volley.
         /// </summary>
         private static FrameAnimationData FloorBossAnimation()
         {
@@ -88,7 +88,7 @@ namespace GameStart
                 (AnimStateID.CHARGE_START, 10, false, AnimStateID.CHARGE_LOOP),
                 (AnimStateID.CHARGE_LOOP, 30, false, AnimStateID.ATTACK1),
                 (AnimStateID.ATTACK1, 10, false, AnimStateID.IDLE),
-                (AnimStateID.Boss_ATTACK1, 60, false, AnimStateID.IDLE)
+                (AnimStateID.Boss_ATTACK1, 30, false, AnimStateID.IDLE)
             })
             {
                 animation.animationStates.Add(new FrameAnimationData.AnimationStateData { stateID = state, frameEnd = frames, loop = loop, nextState = next });
@@ -97,11 +97,11 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The floor boss's controller: its data (within 3 units it swings, then charges for three
-        /// quarters of a second and fires a volley of four, a second's rest after each) and its
-        /// behaviour tree: once ready and its data on the blackboard, it closes in and swings at the
-        /// side the hero is on, charges at it, and turns firing its volley at it, each skill while
-        /// it is still ready.
+        /// The floor boss's controller: its data (a volley of four, within 3 units a swing, a charge
+        /// of three quarters of a second, a second's rest after each) and its behaviour tree: once
+        /// ready and its data on the blackboard, it turns firing its volley at the hero, then,
+        /// the hero within reach (else it fires again), swings at the side the hero is on and, still
+        /// ready, charges at it.
         /// </summary>
         private static GameObject FloorBossController()
         {
@@ -157,10 +157,10 @@ namespace GameStart
                 attackAnimStateID = new BBParameter<AnimStateID>(AnimStateID.Boss_ATTACK1)
             };
             var controller = BossController<BossLevel10Controller>("Boss Level 10 Controller", new ConditionNode(new IsBossReady()), new ConditionNode(setData),
+                new ActionNode(ranged), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackRanged") }),
                 new ConditionNode(new CheckHeroInRange { rangeMin = Shared<float>("attackMeleeRangedMin"), rangeMax = Shared<float>("attackMeleeRangedMax") }),
                 new ActionNode(melee), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackMelee") }),
-                new ConditionNode(new IsBossReady()), new ActionNode(charge), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackCharge") }),
-                new ConditionNode(new IsBossReady()), new ActionNode(ranged), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackRanged") }));
+                new ConditionNode(new IsBossReady()), new ActionNode(charge), new ActionNode(new Wait { waitTime = Shared<float>("timeWaitAfterAttackCharge") }));
             controller.Set("bossData_SO", data);
             return controller.gameObject;
         }
@@ -194,11 +194,15 @@ namespace GameStart
             };
             config.attack2Data = new FinalBossSwordAttack2Data
             {
-                numberAttack = 1, maxDistanceBlendWeapon = 8f,
+                numberAttack = 1, maxDistanceBlendWeapon = 8f, swordWaveSetup = new SwordWaveSetup { duration = 1f, speed = 8f },
                 swordData = new FinalBossSwordAttack2Setup
                 {
                     slashCurve = new VectorStream3(), slashLookAtCurve = new VectorStream3(),
-                    slashTimingProfile = new TimingProfile { anticipateSpeed = 0.2f, attackSpeed = 0.2f, disappearSpeed = 0.1f }
+                    // The slash follows its curve, on which the sword wave's trigger lies.
+                    slashTimingProfile = new TimingProfile
+                    {
+                        anticipateSpeed = 0.2f, attackMode = TimingProfile.TimingMode.Curve, attackCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)), attackSpeed = 0.2f, disappearSpeed = 0.1f
+                    }
                 }
             };
             config.attack3Data = new FinalBossSwordAttack3Data
@@ -290,21 +294,21 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The boss's sword: its player (its blade a body with a trigger edge that hurts the hero,
-        /// its slash sending a sword wave that does too) and the model mounted on the boss.
+        /// The boss's sword: its player (its blade a body, falling when the boss dies, whose edge
+        /// hurts the hero; half-way through a slash it sends a sword wave that does too) and the
+        /// model mounted on the boss.
         /// </summary>
         private static InventoryWeaponData BossSword()
         {
-            var blade = Mesh("Boss Blade", null, true);
+            var blade = Prefab("Boss Blade");
             GameScenes.AddTo<BoxCollider>(blade).isTrigger = true;
             GameScenes.AddTo<Rigidbody>(blade).useGravity = false;
-            var edge = Mesh("Edge", blade.transform);
-            Body(edge, new Vector3(0.3f, 0.3f, 2f));
+            Body(Mesh("Edge", blade.transform), new Vector3(0.3f, 0.3f, 2f));
             var wave = Mesh("Boss Sword Wave", null, true);
             Body(wave, new Vector3(2f, 1f, 0.5f));
             var player = GameScenes.Prefab<FinalBossSwordWeapon>("Boss Sword Player");
-            player.Set("protoPrefab", blade);
-            GameScenes.AddTo<FinalBossSwordWaveProjectileTriggerWeaponBehavior>(player.gameObject).Set("projectilePrefab", wave).Set("speed", 8f);
+            player.Set("protoPrefab", blade).Set("triggers", new List<AttackTrigger> { new AttackTrigger { triggerNormalizedValue = 0.5f } });
+            GameScenes.AddTo<FinalBossSwordWaveProjectileTriggerWeaponBehavior>(player.gameObject).Set("projectilePrefab", wave);
             return BossWeapon("Boss Sword", player);
         }
 

@@ -46,6 +46,15 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The enemy projectiles in flight (a strike stands where it hits).</summary>
+        private static int Flying()
+        {
+            var projectiles = Entities.CreateEntityQuery(typeof(EnemyProjectileComponent)).ToEntityArray(Unity.Collections.Allocator.Temp);
+            int flying = projectiles.ToArray().Count(p => !Entities.GetComponentData<EnemyProjectileComponent>(p).velocity.Equals(default));
+            projectiles.Dispose();
+            return flying;
+        }
+
         /// <summary>Plays on until a boss of type T has come; returns it.</summary>
         private T AwaitBoss<T>() where T : BossControllerBase
         {
@@ -66,23 +75,22 @@ namespace Game.Tests
                 Play(NextFloor);
             }
 
-            // The third floor: the floor boss alone, its health bar shown; its swing, charge and
-            // volley hurt the hero, and the dagger beats it, which clears the stage.
+            // The third floor: the floor boss alone, its health bar shown; its volley flies, its
+            // skills hurt the hero, and the dagger beats it, which clears the stage.
             var floorBoss = AwaitBoss<BossLevel10Controller>();
             Assert.Equal(2, LevelManager.Instance.CurrentLevel);
             Assert.Contains("Label: Boss", Play("wait 10\nscreen\n"));
             float health = Hero.Health;
             bool volley = false;
-            PlayWhile(() => State == StateID.NORMAL, 80,
-                () => volley |= Entities.CreateEntityQuery(typeof(EnemyProjectileComponent)).CalculateEntityCount() > 0);
+            PlayWhile(() => State == StateID.NORMAL, 80, () => volley |= Flying() > 0);
             Assert.True(floorBoss == null);
             Assert.True(volley);
             Assert.True(Hero.Health < health, $"the hero kept {health} health");
             PlayWhile(() => State != StateID.INVENTORY, 20);
             Play(NextFloor);
 
-            // The last floor: the final boss flies down, its health bar shows; its sword skills hurt
-            // the hero (its touch is harmless), and the dagger beats it.
+            // The last floor: the final boss flies down, its health bar shows; its swords hurt the
+            // hero (its touch is harmless), and the dagger beats it.
             var finalBoss = AwaitBoss<FinalBossController>();
             Assert.Equal(3, LevelManager.Instance.CurrentLevel);
             PlayWhile(() => !finalBoss.IsReady, 10);
