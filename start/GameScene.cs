@@ -114,6 +114,7 @@ namespace GameStart
             Add<BonusPowerUpRuntimeManager>("BonusPowerUpRuntimeManager");
             Add<EntityPropProvider>("EntityPropProvider").Set("entityPropManifest", data.entityPropManifest);
             Add<UIGetInputRewired>("UIGetInputRewired");
+            Add<ControllerMapManager>("ControllerMapManager");
             Add<CursorManager>("CursorManager");
             Add<InventoryDragDropManager3D>("InventoryDragDropManager");
             var itemRollService = Add<ItemRollService>("ItemRollService")
@@ -510,12 +511,13 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A boss's health bar: a slider.
+        /// A boss's health bar: a slider with its label.
         /// </summary>
         private static GameObject BossHealthBarPrefab()
         {
             var bar = EngineLoop.Prefab("Boss Health Bar");
-            Add<Slider>("Slider", AddTo<RectTransform>(bar));
+            var slider = Add<Slider>("Slider", AddTo<RectTransform>(bar));
+            Add<TextMeshProUGUI>("Label", slider).text = "Boss";
             return bar;
         }
 
