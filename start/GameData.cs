@@ -56,8 +56,6 @@ namespace GameStart
             // A run that ends is sent to the run-record server's client, loaded from its prefab.
             data.gameConfig.isUsingBackendService = true;
             EngineLoop.RegisterAsset("BackendService", GameScenes.Prefab<BackendService>("BackendService").gameObject);
-            // The final boss drops three meta currency.
-            data.gameConfig.numberMetaCurrencyFinalBossDrop = new Vector2Int(3, 3);
             RegisterLanguages();
             data.itemManifest = Asset<InventoryItemManifest>("Manifests/InventoryItemManifest");
             data.passiveManifest = Asset<PassiveDataManifest>("Manifests/PassiveDataManifest");

@@ -14,37 +14,8 @@ namespace Game.Tests
     /// <summary>A run's last floors played with typed lines: the floor boss, the final boss and the victory.</summary>
     public class BossRunTests : TypedStartTest
     {
-        /// <summary>
-        /// From the main menu's Start: the second archetype's slot (right of the first), whose one
-        /// class opens its starting selection, confirmed (15 health, 2 armor, the dagger); the walk
-        /// left and up to the tower gate, and its entrance.
-        /// </summary>
-        private const string EnterRun = "wait 300\nuse joystick\npress Select 60\nhold Left\\ Horizontal 1 3\nwait 20\npress Select 60\npress Select 60\n"
-            + "hold Left\\ Horizontal -1 72\nhold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
-
-        /// <summary>
-        /// Between floors: the level-up's cell taken, the stick onto the board, Switch Right to the
-        /// next floor's button and Select.
-        /// </summary>
-        private const string NextFloor = "wait 60\npress Select 60\nhold Left\\ Horizontal 1 1\nwait 10\npress Switch\\ Right 10\npress Select 10\n";
-
-        private static StateID State => GameStateMachine.Instance.CurrentStateID;
         private static CharacterManager Hero => CharacterManager.Instance;
         private static EntityManager Entities => World.DefaultGameObjectInjectionWorld.EntityManager;
-
-        /// <summary>The runs the run-record server's stand-in was sent.</summary>
-        private static IReadOnlyList<RunData> Runs => (IReadOnlyList<RunData>)typeof(BackendService)
-            .GetProperty("SentRuns", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        /// <summary>Half seconds of play while the condition holds, at most the count given; watch sees each.</summary>
-        private void PlayWhile(Func<bool> condition, int halfSeconds, Action watch = null)
-        {
-            for (int i = 0; i < halfSeconds && condition(); i++)
-            {
-                Play("wait 30\n");
-                watch?.Invoke();
-            }
-        }
 
         /// <summary>The enemy projectiles in flight (a strike stands where it hits).</summary>
         private static int Flying()
@@ -113,6 +84,10 @@ namespace Game.Tests
             Assert.Equal(3, Hero.MetaCurrencyInRun);
             Assert.Equal(13, ES3.Load("gameData", new GlobalGameData()).material1);
             Assert.Contains(ES3.Load("unlockProgress", new List<SerializedCondition>()), quest => quest.conditionName == "ACH_Conqueror" && quest.unlocked);
+
+            // Its Main Menu button leads there.
+            Play("hold Left\\ Vertical 1 1\nwait 20\npress Select 60\n");
+            Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
             Assert.Empty(Errors);
         }
     }

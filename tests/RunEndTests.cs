@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using MoreMountains.Tools;
 using NORDEVEX;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
-using Unity.Entities;
 using UnityEngine;
 using Xunit;
 
@@ -16,47 +13,6 @@ namespace Game.Tests
     {
         private const string Down = "hold Left\\ Vertical -1 1\nwait 20\n";
         private const string Up = "hold Left\\ Vertical 1 1\nwait 20\n";
-
-        /// <summary>The runs the run-record server's stand-in was sent.</summary>
-        private static IReadOnlyList<RunData> Runs => (IReadOnlyList<RunData>)typeof(BackendService)
-            .GetProperty("SentRuns", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        private static StateID State => GameStateMachine.Instance.CurrentStateID;
-
-        /// <summary>
-        /// From the main menu's Start: the second archetype (its one class, 15 health and 2 armor,
-        /// with a dagger) confirmed, then 6 units left and 12 up into the tower gate, whose entrance
-        /// is taken: the run's first floor.
-        /// </summary>
-        private const string EnterRun = "wait 300\nuse joystick\npress Select 60\nhold Left\\ Horizontal 1 3\nwait 20\npress Select 60\npress Select 60\n"
-            + "hold Left\\ Horizontal -1 72\nhold Left\\ Vertical 1 144\nwait 30\npress EnterGate 200\n";
-
-        /// <summary>
-        /// A floor played to its end, the hero standing where it came in and its weapon fighting;
-        /// then between floors, Select takes a level-up's cell (each point), the stick puts the
-        /// highlight on the board, Switch Right goes to the next floor's button and Select goes on.
-        /// </summary>
-        private const string NextFloor = "wait 1400\npress Select 60\npress Select 60\nhold Left\\ Horizontal 1 1\nwait 10\npress Switch\\ Right 10\npress Select 120\n";
-
-        /// <summary>The enemies' rolls start from one seed, so that a run plays the same each time.</summary>
-        public RunEndTests()
-        {
-            Random.InitState(1);
-        }
-
-        /// <summary>
-        /// What the final boss does as it dies (it comes with the boss floors, later): it drops the
-        /// meta currency the config gives it by the hero, and the floor ends in its death.
-        /// </summary>
-        private static void FinalBossDies()
-        {
-            var drops = World.DefaultGameObjectInjectionWorld.GetExistingSystem<UCCleanSystem>();
-            for (int i = 0; i < TAGameManager.Instance.GameConfig.numberMetaCurrencyFinalBossDrop.x; i++)
-            {
-                drops.SpawnCurrencyDropDirect(CharacterManager.Instance.HeroPosition + new Vector3(2f, 0f, 0f), i + 2);
-            }
-            MMGameEvent.Trigger("FinalBossDie");
-        }
 
         [Fact]
         public void PauseShowsTheHerosStatsAndItsButtonsResumeOpenTheSettingsRestartTheRunAndLeaveForTheMainMenu()
@@ -99,12 +55,22 @@ namespace Game.Tests
         [Fact]
         public void DeathOnTheLastFloorShowsTheRunsStatisticsAndItsGridRecordsTheRunAndItsButtonLeadsBackToTheStartArea()
         {
-            // The hero stands where it comes in, floor after floor, until the last one's enemies kill it.
-            Play(EnterRun + NextFloor + NextFloor + NextFloor);
-            for (int i = 0; i < 20 && State != StateID.DEAD; i++)
+            // The hero stands where it comes in while its dagger wins the first three floors; before
+            // the last, the dagger is sold from its menu (the highlight moved onto it, the menu's
+            // entry two up from Cancel), and the unarmed hero stands on the spike trap in the room's
+            // corner, two units left and down, under the final boss's skills until it dies.
+            Play(EnterRun);
+            PlayWhile(() => LevelManager.Instance.CurrentLevel < 2 || State != StateID.INVENTORY, 200, () =>
             {
-                Play("wait 60\n");
-            }
+                if (State == StateID.INVENTORY && LevelManager.Instance.CurrentLevel < 2)
+                {
+                    Play(NextFloor);
+                }
+            });
+            Play("wait 60\npress Select 60\nhold Left\\ Horizontal 1 1\nwait 10\nhold Left\\ Horizontal 1 1\nwait 10\n" + Up
+                + "press Open\\ Menu\\ Context 10\n" + Up + Up + "press Select 10\n" + NextFloor);
+            Play("wait 90\nhold Left\\ Horizontal -1 24\nhold Left\\ Vertical -1 24\n");
+            PlayWhile(() => State != StateID.DEAD, 120);
             string over = Play("wait 120\nscreen\n").Replace("\r", "");
 
             Assert.Equal(StateID.DEAD, State);
@@ -118,11 +84,11 @@ namespace Game.Tests
             Assert.False(run.Win);
             Assert.Equal(4, run.Floor);
             Assert.Equal("Hero Three", run.Character);
-            // The hero's board shown again: its open cells and its dagger.
+            // The hero's board shown again: its open cells, and no item since the dagger was sold.
             var board = CharacterManager.Instance.InventoryGrid.GetComponent<NORDEVEX.UI.InventoryGrid>();
             var grid = Assert.Single(Object.FindObjectsOfType<InventoryGridUIGameOver>());
             Assert.Equal(board.Grid.AllCellsWhere(cell => !cell.IsLocked).Count(), grid.Grid.AllCellsWhere(cell => !cell.IsLocked).Count());
-            Assert.Equal(new[] { "Dagger" }, grid.PlacedItems.Select(item => item.ItemData.name));
+            Assert.Empty(grid.PlacedItems);
 
             string area = Play(Down + "press Select 60\nscreen\n");
             Assert.Equal(MasterGameState.StartArea, TAGameManager.Instance.CurrentMasterGameState);
@@ -133,36 +99,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BeatingTheFinalBossShowsTheVictoryScreenRecordsTheRunAndSavesTheCurrencyAndItsButtonLeadsToTheMainMenu()
-        {
-            Play(EnterRun + NextFloor + NextFloor + NextFloor);
-            Assert.Equal(3, LevelManager.Instance.CurrentLevel);
-
-            FinalBossDies();
-            string victory = Play("wait 120\nscreen\npress Pause\\ Game 10\n");
-
-            Assert.Equal(StateID.VICTORY, State);
-            Assert.Contains("Label: Start Area\nLabel: Main Menu", victory.Replace("\r", ""));
-            var run = Assert.Single(Runs);
-            Assert.True(run.Win);
-            Assert.Equal(4, run.Floor);
-            // The boss's meta currency, picked up as the floor ends, saved.
-            Assert.Equal(TAGameManager.Instance.GameConfig.numberMetaCurrencyFinalBossDrop.x, ES3.Load<GlobalGameData>("gameData", null).material1);
-
-            string menu = Play(Up + "press Select 60\nscreen\n");
-            Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
-            Assert.DoesNotContain("Label: Start Area", menu);
-            Assert.Empty(Errors);
-        }
-
-        [Fact]
         public void WhatARunEarnedAndTheSettingsAreThereAgainAtTheNextStart()
         {
-            // On the last floor, the brightness a step up in the pause screen's settings, then the
-            // boss beaten and the victory screen's way back to the start area.
-            Play(EnterRun + NextFloor + NextFloor + NextFloor + "press Pause\\ Game 40\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down
+            // On the first floor, the brightness a step up in the pause screen's settings; then the
+            // run won and the victory screen's way back to the start area.
+            Play(EnterRun + "press Pause\\ Game 40\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down
                 + "hold Left\\ Horizontal 1 1\nwait 20\npress Back 40\npress Back 30\n");
-            FinalBossDies();
+            PlayWhile(() => State != StateID.VICTORY, 400, () =>
+            {
+                if (State == StateID.INVENTORY)
+                {
+                    Play(NextFloor);
+                }
+            });
             Play("wait 120\npress Select 60\n");
             Assert.Equal(MasterGameState.StartArea, TAGameManager.Instance.CurrentMasterGameState);
             int material = DataManager.Instance.GlobalGameData.material1;

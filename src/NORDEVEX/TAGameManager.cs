@@ -1235,6 +1235,8 @@ namespace NORDEVEX
             // state that allows movement.
             gameStateMachine.ChangeState(gameStateMachine.stateNormal, () =>
             {
+                // A boss beaten on an earlier floor doesn't end this one.
+                _isFinalBossDie = false;
                 levelManager.LoadLevel(level);
                 SetVirtualCameraDamping(0, 0, 0);
                 UpdateTargetTransform(targetTransform);
