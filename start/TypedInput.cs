@@ -13,7 +13,7 @@ namespace GameStart
     /// <summary>
     /// The device's part of a launch: typed commands, one a line, fed to the game between frames
     /// through the input stand-in, and the screen printed on demand.
-    /// press ACTION [FRAMES], hold AXIS VALUE FRAMES, wait FRAMES, use joystick|keyboard, screen;
+    /// press ACTION [FRAMES], hold AXIS VALUE FRAMES, wait FRAMES, use joystick|keyboard, click NAME, screen;
     /// a line starting with # is a comment. A name may hold spaces, plain or escaped ("Left\ Vertical").
     /// </summary>
     public class TypedInput
@@ -104,6 +104,8 @@ namespace GameStart
                     }
                     Player.controllers.UseController(words[0] == "joystick" ? ControllerType.Joystick : ControllerType.Keyboard);
                     return true;
+                case "click":
+                    return words.Length > 0 && Click(Name(words, 0));
                 case "screen":
                     if (words.Length != 0)
                     {
@@ -114,6 +116,28 @@ namespace GameStart
                 default:
                     return false;
             }
+        }
+
+        /// <summary>
+        /// The mouse's left click on the active object of that name, as the event system hands it on:
+        /// its pointer-click handlers are called. False when no active object has the name.
+        /// </summary>
+        private bool Click(string name)
+        {
+            var target = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name);
+            if (target == null)
+            {
+                return false;
+            }
+            var data = new UnityEngine.EventSystems.PointerEventData { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            foreach (var handler in target.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
+            {
+                if (!(handler is Behaviour behaviour) || behaviour.isActiveAndEnabled)
+                {
+                    handler.OnPointerClick(data);
+                }
+            }
+            return true;
         }
 
         /// <summary>

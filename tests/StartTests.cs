@@ -5,7 +5,6 @@ using NORDEVEX;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using Rewired;
-using TMPro;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -56,6 +55,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATypedClickOnTheCreditsButtonShowsTheManifestsRoleAndMemberAndBackHidesThem()
+        {
+            string credits = Play("wait 300\nuse joystick\nclick Credits\\ Button\nwait 60\nscreen\n");
+            string back = Play("press Back 60\nscreen\n");
+
+            // The start's language source has no terms: the role's heading reads as a missing term.
+            Assert.Contains("Credits Heading(Clone): [PROGRAMMING]", credits);
+            Assert.Contains("Credits Name(Clone): NORDEVEX", credits);
+            Assert.DoesNotContain("Credits", back);
+            Assert.Contains("Label: Start", back);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void TheStartBootsTheGameToTheMainMenuWithNothingThrown()
         {
             Boot();
@@ -69,7 +82,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheMenuOpensEachSettingsTabAndTheCreditsClosesThemAndQuitsWithNothingLogged()
+        public void TheMenuOpensEachSettingsTabAndQuitsWithNothingLogged()
         {
             Boot();
             var menu = Object.FindObjectOfType<UIMainMenuScreen>();
@@ -95,15 +108,6 @@ namespace Game.Tests
             settings.transform.Find("Back Button").GetComponent<Button>().onClick.Invoke();
             Step(30);
             Assert.False(settings.IsShown());
-
-            menu.transform.Find("Credits Button").GetComponent<Button>().onClick.Invoke();
-            Step(30);
-            var credits = Object.FindObjectOfType<ScrollRect>();
-            Assert.Equal("Credits Panel", credits?.name);
-            // The start's language source has no terms: the role's heading reads as a missing term.
-            Assert.Equal(new[] { "[PROGRAMMING]", "NORDEVEX" }, credits.GetComponentsInChildren<TextMeshProUGUI>().Select(text => text.text));
-            Press("Back", 30);
-            Assert.False(credits.gameObject.activeSelf);
 
             MenuButton(UIMainScreenButtonType.Exit).onClick.Invoke();
             Assert.True(EngineLoop.QuitRequested);
