@@ -24,7 +24,7 @@ namespace GameStart
 
         /// <summary>
         /// Gives the existing character its class and stats, adds the first archetype's second
-        /// class and the second archetype with its one class (all open from the start), the
+        /// class (opened by the first quest) and the second archetype with its one class, the
         /// starting weapons, the second difficulty and the upgrades.
         /// </summary>
         private void RegisterCharacters()
@@ -41,6 +41,8 @@ namespace GameStart
             second.aspects.Add(Aspect(Named(New<CharacterData>(), "Hero Three"), (CharacterID)3, 15f, 2f, Dagger, Spear));
             characterManifest.archetypes.Add(second);
             characterManifest.preunlockedCharacters.AddRange(characterManifest.list);
+            // The first archetype's second class is the Hoarder quest's reward, closed until it is met.
+            characterManifest.preunlockedCharacters.Remove(first.aspects[1]);
             // The hero keeps its size, its body the one that walks into the slots' triggers (size
             // bonuses may make it up to twice as big).
             statScaling.heroScaleBiggerLimit = 2f;
@@ -79,7 +81,7 @@ namespace GameStart
 
         /// <summary>
         /// A one-cell melee weapon that thrusts, with its damage, attack time in seconds and range; its icon,
-        /// board model, mounted model and player prefab (an Addressable keyed by its name).
+        /// board model (a mesh under its model, as the shop's items have it), mounted model and player prefab (an Addressable keyed by its name).
         /// </summary>
         private void StarterWeapon(ItemID id, string name, float damage, float attackTime, float range)
         {
@@ -91,7 +93,9 @@ namespace GameStart
             weapon.range.Add(new TieredValue { tier = ItemRarity.Common, value = range * 10f });
             weapon.critModifier.Add(new TieredValue { tier = ItemRarity.Common, value = 1.5f });
             var model = GameScenes.Prefab<GridItemController>(name);
-            model.Set("originTransform", Mesh("Model", model).transform);
+            var origin = GameScenes.Add<Transform>("Model", model);
+            Mesh("Mesh", origin);
+            model.Set("originTransform", origin);
             weapon.gridPrefab = model.gameObject;
             var mounted = GameScenes.Prefab<MountedItem>("Mounted " + name);
             mounted.Set("itemTransform", Mesh("Model", mounted).transform);

@@ -181,7 +181,7 @@ namespace GameStart
                 .Set("_temporaryPositionPrefab", GameData.Prefab("Temporary Position"))
                 .Set("placedItemPrefab", placedItem.gameObject)
                 .Set("cell3dPrefab", cell.gameObject)
-                .Set("_itemPrefab", TemporaryItemPrefab());
+                .Set("_itemPrefab", TemporaryItemPrefab(data));
             Add<InventoryTemporaryMovement>("Inventory Temporary Movement");
 
             // The armory's 3D shop grid: three by two cells of one unit.
@@ -373,12 +373,13 @@ namespace GameStart
         }
 
         /// <summary>
-        /// An item waiting in a spare slot: its model container and its float.
+        /// An item waiting in a spare slot: its model container, hover effect in its tier's colour and float.
         /// </summary>
-        private static UIInventoryTemporaryItem TemporaryItemPrefab()
+        private static UIInventoryTemporaryItem TemporaryItemPrefab(GameData data)
         {
             var item = Prefab<UIInventoryTemporaryItem>("Temporary Item");
             return item.Set("itemContainer", Add<Transform>("Container", item))
+                .Set("vfxPrefab", Prefab<ParticleSystem>("Temporary VFX").gameObject).Set("colorScheme", data.tierColors)
                 .Set("animationItemDynamic", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
         }
 
@@ -393,8 +394,8 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The armory screen's parts: the unlock button with its two prices, the tooltip with its
-        /// requirement panel, the pages, the locked/unlocked lists, the unlocked count, the item's
+        /// The armory screen's parts: the unlock button with its two prices, the tooltip (under the
+        /// screen, which hides it as it closes) with its requirement panel, the pages, the locked/unlocked lists, the unlocked count, the item's
         /// preview and its flight into the chest.
         /// </summary>
         private static void Armory(UIArmoryRoomManagementScreen screen, Component canvas)
@@ -403,7 +404,7 @@ namespace GameStart
             round.Set("button", Add<Button>("Button", screen))
                 .Set("metaCurrency1", Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 1", round)))
                 .Set("metaCurrency2", Add<TextMeshProUGUI>("Amount", Add<Image>("Currency 2", round)));
-            var info = Add<UIArmoryItemInfo>("UI Armory Item Info", Add<RectTransform>("Armory Tooltip", canvas));
+            var info = Add<UIArmoryItemInfo>("UI Armory Item Info", Add<RectTransform>("Armory Tooltip", screen));
             var bonus = Add<UIInforBounsPanel>("Bonus Panel", info);
             bonus.Set("canvasGroup", AddTo<CanvasGroup>(bonus.gameObject));
             info.Set("contentTransform", Add<RectTransform>("Content", info))
@@ -414,6 +415,8 @@ namespace GameStart
                 .Set("customTooltip", Add<RectTransform>("Custom", info))
                 .Set("requirementUnlock", Add<RectTransform>("Requirement", info))
                 .Set("requirementUnlockDiv", Add<RectTransform>("Requirement Div", info).gameObject);
+            // Hidden until an item is pointed at: the screen hides it as it opens, before its Start.
+            info.GetComponent<CanvasGroup>().interactable = false;
             var page = Add<UIPage>("Page", screen);
             page.Set("btnLeft", Add<Button>("Left", page)).Set("btnRight", Add<Button>("Right", page))
                 .Set("maxNumberPage", Add<TextMeshProUGUI>("Pages", page)).Set("currentNumberPage", Add<TextMeshProUGUI>("Current", page));

@@ -114,6 +114,7 @@ namespace Game.Tests
                 Set(characterObject.AddComponent<DPSTracker>(), "itemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
                 characterObject.AddComponent<LifeStealTracker>();
                 character = characterObject.AddComponent<CharacterManager>();
+                Set(gameManager, "characterManager", character);
                 Set(character, "characterDataManifest", ScriptableObject.CreateInstance<CharacterDataManifest>());
                 Set(character, "inventoryItemManifest", ScriptableObject.CreateInstance<InventoryItemManifest>());
                 Set(character, "tagManifest", ScriptableObject.CreateInstance<TagManifest>());

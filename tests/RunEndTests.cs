@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using GameStart;
 using NORDEVEX;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
@@ -121,11 +122,14 @@ namespace Game.Tests
 
             StartAnew();
             string menu = Play("wait 300\nuse joystick\n" + Down + "press Select 30\n" + Down + Down + Down + Down + Down + "screen\n");
-            // The start area, the first hero, the walk left to the monolith and its quest screen.
-            string screen = Play("press Back 40\n" + Up + "press Select 60\npress Select 60\npress Select 60\npress Select 60\n"
+            // The start area, the first hero on the difficulty that the won run opened (up from
+            // Confirm to the difficulty row, right, Select), the walk left to the monolith and its quest screen.
+            string screen = Play("press Back 40\n" + Up + "press Select 60\npress Select 60\npress Select 60\n" + Up
+                + "hold Left\\ Horizontal 1 3\nwait 20\npress Select 30\n" + Down + "press Select 60\n"
                 + "hold Left\\ Horizontal -1 60\nwait 30\npress EnterGate 60\nscreen\n");
 
             Assert.Contains("Name: Brightness\nValue: 1%", menu.Replace("\r", ""));
+            Assert.Equal(GameData.Hard, TAGameManager.Instance.CurrentDifficultyModifier.difficultyID);
             Assert.Equal(material, DataManager.Instance.GlobalGameData.material1);
             Assert.Contains($"Material 1: {material}", screen);
             Assert.Equal(quests, CollectorManager.Instance.ConditionProgress.Select(quest => (quest.condition.name, quest.progress, quest.isUnlocked)));

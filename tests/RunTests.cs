@@ -256,9 +256,27 @@ namespace Game.Tests
             Assert.Single(Placed(weapon));
             Assert.Equal(ItemRarity.Rare, Placed(weapon)[0].InstancedItem.Rarity);
 
+            // The starting dagger moved aside from its menu: off the board, into a waiting slot;
+            // down past the board's last row to it, Drag, the stick onto its old cell and Confirm
+            // bring it back.
+            var daggerCell = Placed("Dagger").Single().GridOrigin;
+            MoveTo(daggerCell);
+            Menu("Move aside");
+            Assert.Empty(Placed("Dagger"));
+            var waiting = CoreLifetimeScope.SharedContainer.Resolve<IInventoryTemporary>();
+            Assert.True(waiting.HaveTemporaryWeapon);
+            for (int i = 0; i < 6 && Movement.CurrentRegion != Region.Temporary; i++)
+            {
+                Stick("Vertical", -1);
+            }
+            Play("press Drag 10\n");
+            MoveTo(daggerCell, () => Get<Vector2Int>(Object.FindObjectOfType<InventoryDragDropManager3D>(), "_controllerCurrentGridOrigin"));
+            Play("press Confirm 10\n");
+            Assert.Equal(daggerCell, Placed("Dagger").Single().GridOrigin);
+            Assert.False(waiting.HaveTemporaryWeapon);
+
             // The starting dagger sold from its menu: gone from the board, its price paid.
-            var dagger = Placed("Dagger").Single();
-            MoveTo(dagger.GridOrigin);
+            MoveTo(daggerCell);
             gold = Hero.Gold;
             Menu("Sell");
             Assert.Empty(Placed("Dagger"));

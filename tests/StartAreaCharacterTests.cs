@@ -24,14 +24,21 @@ namespace Game.Tests
         [Fact]
         public void TheSlotsClassAndStartingWeaponChosenWithTheGamepadGiveTheHeroOfThatCharacter()
         {
-            // The second archetype's slot, then the first's: its class menu, and Back to the slots.
+            // The second archetype's slot, then the first's: its class menu, whose second class, the
+            // first quest's reward, is sealed on a new data folder and can't be taken; Back to the slots.
             Assert.Equal("Name: [CHARACTER_2_NAME]\n", Play(EnterStartArea + Right + "screen\n"));
-            Assert.Contains("Text: [CHARACTER_YURIJ_CLASS]", Play(Left + "press Select 60\nscreen\n"));
+            string sealedClass = Play(Left + "press Select 60\n" + Down + "press Select 60\nscreen\n");
+            Assert.Contains("Text: [CHARACTER_BASE_CLASS]\nText: ???", sealedClass);
+            Assert.DoesNotContain("hero:", sealedClass);
             Assert.Equal("Name: [CHARACTER_1_NAME]\n", Play("press Back 60\nscreen\n"));
 
-            // The class menu again and its second class; the weapon row (above the difficulty row)
-            // opens the weapons, the second one is chosen, then the confirm button below the rows.
-            Assert.Contains("Text: [CHARACTER_YURIJ_CLASS]", Play("press Select 60\nscreen\n"));
+            // Started anew from a save that holds the quest's 200 materials: the class shows and is taken;
+            // the weapon row (above the difficulty row) opens the weapons, the second one is chosen,
+            // then the confirm button below the rows.
+            StartAnew();
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "SaveFile.es3"),
+                "{\"gameData\":{\"value\":{\"material1\":200,\"material2\":0}}}");
+            Assert.Contains("Text: [CHARACTER_YURIJ_CLASS]", Play(EnterStartArea + "press Select 60\nscreen\n"));
             string chosen = Play(Down + "press Select 60\n" + Up + Up + Right + "screen\npress Select 30\n" + Down + Down + "press Select 60\nscreen\n");
 
             Assert.Contains("Weapon Name: [ITEM_NAME_111]", chosen);

@@ -72,6 +72,8 @@ namespace Game.Tests
             Assert.True(DataManager.Instance.IsItemUnlocked(GameData.Lantern));
             Assert.Equal(10, DataManager.Instance.GlobalGameData.material1);
             Assert.Contains("Material 1: 10", back);
+            // The armory's tooltip closed with its screen.
+            Assert.DoesNotContain("[LANTERN]", back);
             Assert.Null(Object.FindObjectOfType<ViewArmoryController>());
             Assert.NotNull(Object.FindObjectOfType<TowerGateController>());
             Assert.Empty(Errors);

@@ -345,6 +345,12 @@ namespace NORDEVEX
                     break;
                 case NORDEVEX.FSM.StateID.VICTORY:
                     RecordRunData(victory:true);
+                    // The difficulty beaten: the character's next one to beat is one past it.
+                    DataManager.Instance.SaveDifficulty(new DifficultyCharacterData
+                    {
+                        characterID = CurrentCharacterData.characterID,
+                        maxDifficulty = CurrentDifficultyModifier.difficultyID + 1
+                    });
                     // The victory screen and its buttons back; nothing showed it at the final victory.
                     uiLevelVictory.Show();
                     break;

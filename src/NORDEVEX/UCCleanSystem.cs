@@ -330,7 +330,7 @@ namespace NORDEVEX
             }
         }
 
-        /// <summary>Each receiver is told on its own, so one that fails does not keep the others from hearing.</summary>
+        /// <summary>Tells the hero, the run, the spawner and the impact drops of the frame's deaths.</summary>
         private static void ReportDeaths(NativeList<EnemyDeathData> deaths, NativeParallelHashMap<int, int> killsByInstance,
             NativeList<EnemyKilledData> killTrack, NativeParallelHashMap<int, int> killCountWithStatus,
             NativeParallelMultiHashMap<int, EnemyKilledData> killsWithStatus)
@@ -338,53 +338,25 @@ namespace NORDEVEX
             var character = CharacterManager.Instance;
             if (character != null)
             {
-                try
-                {
-                    character.AddExperienceBatch(deaths);
-                    character.UpdateKillStatistic(killsByInstance, killTrack, killCountWithStatus);
-                }
-                catch (System.Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                character.AddExperienceBatch(deaths);
+                character.UpdateKillStatistic(killsByInstance, killTrack, killCountWithStatus);
             }
 
             // The run's kill count, which its statistics show and the quests on kills count.
             if (TAGameManager.Instance != null)
             {
-                try
-                {
-                    TAGameManager.Instance.IncreaseKillCount(deaths.Length);
-                }
-                catch (System.Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                TAGameManager.Instance.IncreaseKillCount(deaths.Length);
             }
 
             var spawner = Object.FindObjectOfType<AutoSpawnManager>();
             if (spawner != null)
             {
-                try
-                {
-                    spawner.UpdateCounting(deaths);
-                }
-                catch (System.Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                spawner.UpdateCounting(deaths);
             }
 
             if (ImpactManager.Instance != null)
             {
-                try
-                {
-                    ImpactManager.Instance.SpawnItemByKillWithStatusData(killsWithStatus);
-                }
-                catch (System.Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                ImpactManager.Instance.SpawnItemByKillWithStatusData(killsWithStatus);
             }
         }
 
