@@ -81,7 +81,7 @@ namespace GameStart
 
         /// <summary>
         /// A one-cell melee weapon that thrusts, with its damage, attack time in seconds and range; its icon,
-        /// board model (a mesh under its model, as the shop's items have it), mounted model and player prefab (an Addressable keyed by its name).
+        /// board model (shaped as the shop's items'), mounted model and player prefab (an Addressable keyed by its name).
         /// </summary>
         private void StarterWeapon(ItemID id, string name, float damage, float attackTime, float range)
         {
@@ -92,11 +92,7 @@ namespace GameStart
             weapon.attackSpeed.Add(new TieredValue { tier = ItemRarity.Common, value = attackTime });
             weapon.range.Add(new TieredValue { tier = ItemRarity.Common, value = range * 10f });
             weapon.critModifier.Add(new TieredValue { tier = ItemRarity.Common, value = 1.5f });
-            var model = GameScenes.Prefab<GridItemController>(name);
-            var origin = GameScenes.Add<Transform>("Model", model);
-            Mesh("Mesh", origin);
-            model.Set("originTransform", origin);
-            weapon.gridPrefab = model.gameObject;
+            weapon.gridPrefab = BoardModel(name);
             var mounted = GameScenes.Prefab<MountedItem>("Mounted " + name);
             mounted.Set("itemTransform", Mesh("Model", mounted).transform);
             weapon.mountedPrefab = mounted.gameObject;

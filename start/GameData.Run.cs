@@ -323,12 +323,17 @@ namespace GameStart
             item.itemName = name;
             item.width = width;
             item.height = height;
+            item.gridPrefab = BoardModel(name);
+            return item;
+        }
+
+        /// <summary>An item's board model: a mesh under its model, the origin the board turns and combines.</summary>
+        private static GameObject BoardModel(string name)
+        {
             var model = GameScenes.Prefab<GridItemController>(name);
             var origin = GameScenes.Add<Transform>("Model", model);
             Mesh("Mesh", origin);
-            model.Set("originTransform", origin);
-            item.gridPrefab = model.gameObject;
-            return item;
+            return model.Set("originTransform", origin).gameObject;
         }
     }
 }

@@ -395,8 +395,8 @@ namespace GameStart
 
         /// <summary>
         /// The armory screen's parts: the unlock button with its two prices, the tooltip (under the
-        /// screen, which hides it as it closes) with its requirement panel, the pages, the locked/unlocked lists, the unlocked count, the item's
-        /// preview and its flight into the chest.
+        /// screen, which hides it as it closes) with its requirement panel, the pages, the
+        /// locked/unlocked lists, the unlocked count, the item's preview and its flight into the chest.
         /// </summary>
         private static void Armory(UIArmoryRoomManagementScreen screen, Component canvas)
         {
