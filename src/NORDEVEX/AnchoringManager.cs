@@ -294,7 +294,10 @@ namespace NORDEVEX
 
     private void UpdateRingController()
     {
-      _ringController.transform.position = transform.position;
+      if (_ringController)
+      {
+        _ringController.transform.position = transform.position;
+      }
     }
 
     private void UpdateAimTarget()
@@ -445,11 +448,11 @@ namespace NORDEVEX
         }
       }
       
-      // With no spot on any layer the anchor still moves, to Vector3.zero in world space, and is
-      // put on layer 0.
+      // With no spot on any layer the anchor stays where it is and keeps its layer.
       if (!hasPosition)
       {
         Debug.LogError("Cannot find Anchor Layer");
+        return;
       }
       
       anchorInfo.transform.position = newPosition;
