@@ -90,7 +90,7 @@ namespace NORDEVEX
             _armoryRoomTooltipManager.MouseEnter = true;
             // The cell's local x and z, cast to int, are its grid column and row; a cell at (3.0,
             // 0, 2.0) maps to (3, 2).
-            Vector2Int gridPosition = new Vector2Int((int)transform.localPosition.x, (int)transform.localPosition.z);
+            Vector2Int gridPosition = new Vector2Int(_gridSlot.X, _gridSlot.Y);
             // Null when the cell is empty or its item is not an ArmoryPlaceItem; the highlight
             // still updates in that case.
             ArmoryPlaceItem item = _armoryShopGrid.FirstItemAtPosition(gridPosition) as ArmoryPlaceItem;
@@ -153,7 +153,7 @@ namespace NORDEVEX
                 return;
             }
 
-            Vector2Int gridPosition = new Vector2Int((int)transform.localPosition.x, (int)transform.localPosition.z);
+            Vector2Int gridPosition = new Vector2Int(_gridSlot.X, _gridSlot.Y);
             EmitEventUpdateHighlightCell(gridPosition);
             if (_armoryRoomTooltipManager.LockTooltip)
             {
@@ -173,6 +173,11 @@ namespace NORDEVEX
                 _armoryRoomTooltipManager.CurrentItemData = item;
             }
 
+            if (_armoryRoomTooltipManager.ArmoryGridItemController == null)
+            {
+                return;
+            }
+
             if (_armoryRoomTooltipManager.CurrentItemData.HitTestGridPosition(gridPosition))
             {
                 _armoryRoomTooltipManager.ArmoryGridItemController.ShowTooltipDelayShow();
@@ -186,7 +191,7 @@ namespace NORDEVEX
         private void OnMouseDown()
         {
             _armoryRoomTooltipManager.LockTooltip = true;
-            Vector2Int gridPosition = new Vector2Int((int)transform.localPosition.x, (int)transform.localPosition.z);
+            Vector2Int gridPosition = new Vector2Int(_gridSlot.X, _gridSlot.Y);
             ArmoryPlaceItem item = _armoryShopGrid.FirstItemAtPosition(gridPosition) as ArmoryPlaceItem;
 
             if (item != null)
