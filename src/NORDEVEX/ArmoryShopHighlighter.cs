@@ -239,6 +239,9 @@ namespace NORDEVEX
         /// </summary>
         public void UpdateHighlight(UI.GridPlacedItem placedItem)
         {
+            if (_lockHighlight)
+                return;
+
             if (placedItem != null && placedItem == _highlightPlacedItem && _highlightPosition == placedItem.GridOrigin)
                 return;
 
@@ -681,7 +684,7 @@ namespace NORDEVEX
 
             // The padded mask came from GetTemporary. Only the trimmed copies in
             // targetOutputTextures outlive this call.
-            outputShapeMaskRT.Release();
+            RenderTexture.ReleaseTemporary(outputShapeMaskRT);
         }
 
         private void RenderBlurTexture(RenderTexture customRenderTexture, Vector2Int actualTextureSize, OutputTextures targetOutputTextures)

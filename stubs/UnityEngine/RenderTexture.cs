@@ -28,6 +28,11 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
             => new RenderTexture(width, height, depthBuffer, format);
 
+        /// <summary>Gives back a texture from GetTemporary: the stand-in keeps no pool of them.</summary>
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+        }
+
         /// <summary>Frees the texture's memory on the graphics card: there is none.</summary>
         public void Release()
         {
