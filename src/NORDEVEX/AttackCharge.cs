@@ -123,8 +123,7 @@ namespace NORDEVEX
             AnimatorComponent animatorComponent = entityManager.GetComponentData<AnimatorComponent>(bossController.BossEntity);
 
             // timeout setting
-            if (timeCountAfterExecute >= maxTimeBehaviour && animatorComponent.currentState == AnimStateID.ATTACK1
-                                                          && !startCountAfterStartCharge)
+            if (timeCountAfterExecute >= maxTimeBehaviour && !startCountAfterStartCharge)
             {
                 EndAction(true);
                 return;
@@ -185,6 +184,7 @@ namespace NORDEVEX
             {
                 animatorComponent.triggerState = AnimStateID.Boss_ATTACK1;
                 animatorComponent.isTriggering = true;
+                entityManager.SetComponentData(bossController.BossEntity, animatorComponent);
             }
 
             entityManager.SetComponentData(bossController.BossEntity, abilityComponentOrigin);
