@@ -176,6 +176,11 @@ namespace NORDEVEX
         
         private void OnDestroy()
         {
+            if (_gameStateProvider != null)
+            {
+                _gameStateProvider.OnRunStart -= HandleOnRunStart;
+            }
+
             foreach (LevelGenInfo levelGenInfo in _generatedData)
             {
                 Destroy(levelGenInfo.levelData);
