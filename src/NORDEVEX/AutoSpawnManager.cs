@@ -869,9 +869,9 @@ namespace NORDEVEX
                 var rotation = (Quaternion)summonCommand.rotation;
                 var isRotationLock = summonCommand.isRotationLock;
                 // Packs the summon's stats: x is unused downstream, y is speed, and z is health.
-                // The health term already includes the per-level and normal-enemy difficulty
-                // scaling; that value then enters the health formula again in SpawnEnemy.
-                var statsModifier = new Unity.Mathematics.float3(summonCommand.value.x, summonCommand.value.z, (summonCommand.value.w + GlobalHealthModifier(false)) * EnemyHealthModifier(false, false));
+                // The per-level and difficulty health scaling is applied to the health term in
+                // SpawnEnemy.
+                var statsModifier = new Unity.Mathematics.float3(summonCommand.value.x, summonCommand.value.z, summonCommand.value.w);
 
                 // Summons raise the victory target, so the level is not won until they are killed
                 // too.
