@@ -48,7 +48,7 @@ namespace NORDEVEX
                             bool needsRemoval = false;
                             // An entry is dropped when its item has no resolver left, or when the
                             // collection no longer holds that item.
-                            if (!_dynamicResolverRunTime.ContainsKey(dynamicResolverType.instancedItem))
+                            if (dynamicResolverType.instancedItem == null || !_dynamicResolverRunTime.ContainsKey(dynamicResolverType.instancedItem))
                             {
                                 needsRemoval = true;
                             }
