@@ -113,7 +113,10 @@ namespace NORDEVEX
         /// </summary>
         protected virtual void ShutDown()
         {
-            autoSpawnManager.eventVictory -= HandleOnVictory;
+            if (autoSpawnManager)
+            {
+                autoSpawnManager.eventVictory -= HandleOnVictory;
+            }
             GameStateMachine.Instance.onStateEnter -= OnStateEnter;
             
             Destroy(sliderProgressBar.transform.parent.gameObject);

@@ -796,7 +796,10 @@ namespace NORDEVEX
             }
             
             // Unsubscribe before destroying to avoid callbacks into a destroyed object.
-            autoSpawnManager.eventVictory -= HandleOnVictory;
+            if (autoSpawnManager)
+            {
+                autoSpawnManager.eventVictory -= HandleOnVictory;
+            }
             GameStateMachine.Instance.onStateEnter -= OnStateEnter;
             onShutDown?.Invoke();
             
