@@ -2489,9 +2489,9 @@ namespace NORDEVEX
       }
 
       health -= incomingDamage;
-      // This counts hits taken, not damage. Even a hit fully absorbed by the shield pool is
-      // counted.
-      _takeDamaged++;
+      // This adds the health lost on this hit. A hit fully absorbed by the shield pool adds
+      // nothing.
+      _takeDamaged += incomingDamage;
 
       if (health < 0f)
       {
@@ -3057,7 +3057,7 @@ namespace NORDEVEX
 
       if (_characterData.extraStartingItems.Count > 0)
       {
-        itemIds.AddRange(_characterData.startingItems
+        itemIds.AddRange(_characterData.extraStartingItems
             .Select(x => (x, ItemRarity.NORMAL)).ToList());
       }
 

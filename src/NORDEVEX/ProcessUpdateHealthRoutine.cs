@@ -46,7 +46,7 @@ namespace NORDEVEX
                 {
                     float result = health - intBounsHealth;
                     statProvider.Health = Mathf.Min(result, maxHealth);
-                    statProvider.TakeDamagedOnFloor += 1;
+                    statProvider.TakeDamagedOnFloor += intBounsHealth;
                     // Keeps the fractional remainder for the next tick.
                     bounsHealth -= intBounsHealth;
                 }
