@@ -162,11 +162,11 @@ namespace NORDEVEX
             _hud = FindObjectOfType<UIHUD>();
             _cursorManager = CoreLifetimeScope.SharedContainer.Resolve<ICursorManager>();
             _conditionManifest = Resources.Load<ConditionManifest>("Manifests/ConditionManifest_MAIN");
-            // The list is filled before Initialize, so it still holds every serialized slot,
-            // including any that Initialize deactivates.
+            // The list is filled after Initialize and holds only the slots that Initialize keeps.
             _currentAvailableSlots.Clear();
-            _currentAvailableSlots.AddRange(characterSlotDatas);
             Initialize();
+            _currentAvailableSlots.AddRange(characterSlotDatas.Where(x =>
+                IsArchetypeUnlocked(x.slotData.ArchetypeData) || x.slotData.ArchetypeData.aspects.Count > 1));
 
             _characterInfo = Instantiate(characterInfoPrefab, _rectTransform);
             
@@ -850,11 +850,10 @@ namespace NORDEVEX
             }
 
 
-            // Keyboard or gamepad navigation of archetypes. It is skipped when there is only one
-            // slot.
+            // Keyboard or gamepad navigation of archetypes. Navigation is skipped when there is
+            // only one slot.
             if (GameStateMachine.Instance.IsState((StateID)GameStateID.LEVEL_COMPLETE)) return;
             if (_stateMachine.CurrentState != States.SelectArchetype) return;
-            if (_currentAvailableSlots.Count <= 1) return;
             if (UIGetInputRewired.Instance.GetButtonDown("Select"))
             {
                 Debug.Log("Select confirm! " + SelectedIndex);
@@ -862,6 +861,7 @@ namespace NORDEVEX
             }
             else
             {
+                if (_currentAvailableSlots.Count <= 1) return;
                 var navigationVector = Utilities.GetNavigationVector();
                 // Holding a direction repeats focus changes every inputDelay seconds (0.15 by
                 // default). The timer only counts down on frames that don't move.
