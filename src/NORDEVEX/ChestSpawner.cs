@@ -362,7 +362,7 @@ namespace NORDEVEX
         {
             foreach (var p in listRandomPositionInRoom)
             {
-                if (Vector3.Distance(p, position) <= radius)
+                if (Vector3.Distance(new Vector3(p.x, position.y, p.z), position) <= radius)
                 {
                     return true;
                 }
