@@ -91,6 +91,8 @@ namespace NORDEVEX
 
         private void OnDestroy()
         {
+            _levelSpawner.eventLoadLevel -= Reset;
+            _gameStateProvider.OnRunEnd -= ResetRun;
             masks.Clear();
         }
 
