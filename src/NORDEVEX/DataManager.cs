@@ -363,9 +363,9 @@ namespace NORDEVEX
             List<ItemID> data = new List<ItemID>();
             foreach (var itemName in _unlockItems)
             {
-                // Unlike the overload without a tag, this throws on a stored name that no longer
+                // Like the overload without a tag, this skips a stored name that no longer
                 // matches an ItemID member.
-                var itemId = Enum.Parse<ItemID>(itemName);
+                if (!Enum.TryParse(itemName, out ItemID itemId)) continue;
                 if (_inventoryItemManifest.items.FindAll(item => item.HasTag(itemTag) && item.ItemID == itemId).Count > 0)
                 {
                     data.Add(itemId);
