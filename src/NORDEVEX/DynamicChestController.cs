@@ -172,6 +172,7 @@ namespace NORDEVEX
             transform.DOMove(dest, scaleDuration).SetEase(scaleEase);
 
             _contentOriginalBounds = GetOriginalBounds();
+            _contentOriginalBounds.center += new Vector3(shiftX, 0, shiftZ);
             _currentBounds.center = CurrentBoundCenter;
         }
         
