@@ -103,18 +103,19 @@ namespace NORDEVEX
         private float FindMatchingKillValue(int numberKill)
         {
             float valueToConvert = 0f;
-            int remainStack = numberKill;
+            int remainStack = _tableDataSelector.Count > 0 ? Math.Max(0, numberKill - _tableDataSelector[0].min) : 0;
             for (int i = 0; i < _tableDataSelector.Count; i++)
             {
                 if (remainStack == 0)
                     break;
 
                 var selector = _tableDataSelector[i];
-                // The amount subtracted is the band's upper bound, not its width.
-                int nextStack = remainStack - selector.max;
+                // The amount subtracted is the band's width.
+                int width = selector.max == int.MaxValue ? int.MaxValue : selector.max - selector.min + 1;
+                int nextStack = remainStack - width;
                 if (nextStack >= 0)
                 {
-                    valueToConvert += (value * selector.max) / selector.value;
+                    valueToConvert += (value * width) / selector.value;
                 }
                 else
                 {
@@ -131,23 +132,22 @@ namespace NORDEVEX
 
         /// <summary>
         /// Returns the kills-per-step value of the last table row whose minimum the count reaches.
-        /// tableData and the band list are indexed together, so this assumes both have the same
-        /// order.
+        /// Rows are read straight from tableData, ordered by minimum as OnEnable orders the bands.
         /// </summary>
         private float FindMatchingKillData(int numberKill)
         {
             float valueToConvert = 0f;
             int remainStack = numberKill;
-            for (int i = 0; i < tableData.Count; i++)
+            var orderedTableData = tableData.OrderBy(x => x.minNumberKill).ToList();
+            for (int i = 0; i < orderedTableData.Count; i++)
             {
                 if (remainStack == 0)
                     break;
 
-                var _data = tableData[i];
-                var selector = _tableDataSelector[i];
+                var _data = orderedTableData[i];
                 if (remainStack - _data.minNumberKill >= 0)
                 {
-                    valueToConvert = selector.value;
+                    valueToConvert = _data.numberEnemy;
                 }
             }
             return valueToConvert;
