@@ -84,7 +84,7 @@ namespace NORDEVEX
                     float newStaticValue = Mathf.RoundToInt( 1/ value);
 
                     effectValue = $"<color=#{RGUtility.ColorToHex(valueColor)}>{(newValue > 0 ? "+" : "")}{(powerupState == StatDisplayMode.Percentage ? newValue * 100f : newValue)}</color>";
-                    staticValue = $"<color=#{RGUtility.ColorToHex(tooltipStyleManifest.colorTextStatValue)}>{(IsUsingSecondaryStatID ? secondaryValue : newStaticValue)}{Powerup.GetSuffix(secondaryStatID, false)}</color>";
+                    staticValue = $"<color=#{RGUtility.ColorToHex(tooltipStyleManifest.colorTextStatValue)}>{newStaticValue}{Powerup.GetSuffix(secondaryStatID, false)}</color>";
                 }
 
                 desc = desc.Replace("{0}", effectValue + Powerup.GetSuffix(powerupStatID, isDamageBase) + " " + powerupPrimaryName);
