@@ -354,7 +354,7 @@ namespace NORDEVEX
         /// </summary>
         private bool CheckTierValidForLevel(EnemyData enemyData, int targetLevel)
         {
-            var floorSelector = _stapleWaveTemplate.enemyFloorSelectors.Find(x => x.enemyID == enemyData.enemyID);
+            var floorSelector = _stapleWaveTemplate?.enemyFloorSelectors.Find(x => x.enemyID == enemyData.enemyID);
             if (floorSelector != null)
             {
                 if (targetLevel < floorSelector.floorMin || targetLevel > floorSelector.floorMax)
