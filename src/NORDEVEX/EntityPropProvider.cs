@@ -75,8 +75,8 @@ namespace NORDEVEX
                 return new ConvertedStatusIndicator {
                     statusID = x.statusID,
                     entityPrefab = ConvertEntity(x.indicatorPrefab),
-                    entityPrefabLowQuality = ConvertEntity(x.indicatorPrefabLowQuality),
-                    additionalEntityPrefab = ConvertEntity(x.indicatorPrefabAdditional)
+                    entityPrefabLowQuality = x.indicatorPrefabLowQuality != null ? ConvertEntity(x.indicatorPrefabLowQuality) : Entity.Null,
+                    additionalEntityPrefab = x.indicatorPrefabAdditional != null ? ConvertEntity(x.indicatorPrefabAdditional) : Entity.Null
                 };
             });
         }
