@@ -1041,8 +1041,7 @@ namespace NORDEVEX
             blender.ApplyWeight(1);
 
             _sequence = DOTween.Sequence();
-            // The sequence is captured locally so ShakeSword can add to this attack's sequence
-            // later.
+            // The sequence is captured locally as a reference to this attack's sequence.
             var sequence = _sequence;
 
             // Appear
@@ -1054,6 +1053,7 @@ namespace NORDEVEX
                     {
                         var tweenAnticipatePos = anticipatePos + (Origin - _followOrigin);
                         var tweenSourcePos = Vector3.Lerp(sourcePos + (Origin - _followOrigin), tweenAnticipatePos, t);
+                        _attackTransform.position = tweenSourcePos;
 
                         var dir = (position - tweenSourcePos).normalized;
                         _attackTransform.transform.rotation = Quaternion.LookRotation(dir, Vector3.up) * Quaternion.Euler(0,0,rotationWeaponAxisZ);
@@ -1083,12 +1083,11 @@ namespace NORDEVEX
                 var randomness = _bossController.GetSwordSkillConfig().attack1Data.randomness;
                 var fadeOut = _bossController.GetSwordSkillConfig().attack1Data.fadeOut;
 
-                // The shake is joined onto the captured local sequence rather than _sequence. This
-                // matters because _sequence may already have been set to null or replaced by the
-                // time the callback fires.
-                sequence.Join(_attackTransform.GetChild(0)
+                // The shake runs as its own tween, because a sequence that is already playing
+                // cannot take new tweens.
+                _attackTransform.GetChild(0)
                     .DOShakeRotation(shakeDuration, strength, vibrato, randomness, fadeOut, ShakeRandomnessMode.Full)
-                    .SetEase(_bossController.GetSwordSkillConfig().attack1Data.weaponShakeEase));
+                    .SetEase(_bossController.GetSwordSkillConfig().attack1Data.weaponShakeEase);
             }
             
             if (_levelLayoutProvider == null)
@@ -1185,6 +1184,7 @@ namespace NORDEVEX
                     TurnOffEntities(false, true);
                 }));
 
+            _scaleOrigin = _attackTransform.localScale;
             // Disappear
             if (profile.disappearType == TimingProfile.EffectType.ScaleDecrease || profile.disappearType == TimingProfile.EffectType.Both)
             {
@@ -1285,6 +1285,7 @@ namespace NORDEVEX
                     {
                         var tweenAnticipatePos = anticipatePos + (Origin - _followOrigin);
                         var tweenSourcePos = Vector3.Lerp(sourcePos + (Origin - _followOrigin), tweenAnticipatePos, t);
+                        _attackTransform.position = tweenSourcePos;
 
                         var dir = (position - tweenSourcePos).normalized;
                         _attackTransform.transform.rotation = Quaternion.LookRotation(dir, Vector3.up) * Quaternion.Euler(0,0,rotationWeaponAxisZ);
@@ -1328,6 +1329,7 @@ namespace NORDEVEX
             
             // Any sequence still stored in _sequence is overwritten here without being killed.
             _sequence = DOTween.Sequence();
+            _scaleOrigin = _attackTransform.localScale;
             // Disappear
             if (profile.disappearType == TimingProfile.EffectType.ScaleDecrease || profile.disappearType == TimingProfile.EffectType.Both)
             {
@@ -1538,9 +1540,9 @@ namespace NORDEVEX
 
                 if (_checkWeaponCollider != null)
                 {
-                    // At the end of the spin, damage stays scaled by skill3 and emission stays at
-                    // 1. Unlike the slash and charge, the base values are not restored here.
-                    _checkWeaponCollider.Damage = _damage * (1f + _bossController.GetSwordSkillConfig().skillDamageScaling.skill3);
+                    // At the end of the spin, damage returns to the base value and emission stays
+                    // at 1. Unlike the slash, the base emission is not restored here.
+                    _checkWeaponCollider.Damage = _damage;
                 }
                 
                 SetWeaponEmissionIntensity(1f);
