@@ -174,7 +174,8 @@ namespace NORDEVEX
 
 
             float distance = Vector3.Distance(indicatorObj.transform.position, _positionAttackObj.transform.position);
-            float duration = _bossController.GetSwordSkillConfig().attack1Data.durationThrust;
+            float duration = _bossController.GetSwordSkillConfig().attack1Data.delayTimeBeforeThrust +
+                             _bossController.GetSwordSkillConfig().attack1Data.durationThrust;
             var indicatorAttackData = new IndicatorAttackData()
             {
                 sword = swordObj,
@@ -577,8 +578,8 @@ namespace NORDEVEX
                 }
 
 
-                // The fill goes from 0 to 1 over targetTrackDuration, which is the thrust
-                // duration. The warning is therefore full when the sword lands.
+                // The fill goes from 0 to 1 over targetTrackDuration, which is the delay before
+                // the thrust plus the thrust duration. The warning is therefore full when the sword lands.
                 float scaleInd = data.timer / data.targetTrackDuration;
                 scaleValue = Mathf.Lerp(0.0f, 1.0f, scaleInd);
 
