@@ -183,6 +183,7 @@ namespace NORDEVEX
         
         protected override void OnStop()
         {
+            HandleStopCoroutine();
             // Once ECS is down, the speed and skill state are left as they are.
             if (!_bossController.IsEcsReady)
             {
