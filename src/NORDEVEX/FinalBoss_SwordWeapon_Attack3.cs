@@ -130,9 +130,9 @@ namespace NORDEVEX
                 float angleX = i % 2 == 0 ? Random.Range(5f, 60f) : 0;
                 Vector3 dir = Quaternion.Euler(angleX, angleStep * i, 0) * Vector3.forward;
                 
-                // Mathf.Cos takes radians, but angleX is in degrees, so the scale factor swings
-                // with the random value rather than shrinking steadily as the tilt grows.
-                float validRadius = _bossController.GetSwordSkillConfig().attack3Data.radiusAnchorBeforeGyrateWeapon * Mathf.Abs(Mathf.Cos(angleX));
+                // Mathf.Cos takes radians, so angleX is converted from degrees and the scale factor
+                // shrinks steadily as the tilt grows.
+                float validRadius = _bossController.GetSwordSkillConfig().attack3Data.radiusAnchorBeforeGyrateWeapon * Mathf.Abs(Mathf.Cos(angleX * Mathf.Deg2Rad));
                 // Budget for outward growth, so anchor radius plus growth stays within
                 // maxRadiusGyrateWeapon.
                 float maxRadius = _bossController.GetSwordSkillConfig().attack3Data.maxRadiusGyrateWeapon - validRadius;
@@ -174,6 +174,7 @@ namespace NORDEVEX
 
         protected override void OnStop()
         {
+            HandleStopCoroutine();
             _bossController.FinalBossSkillState = FinalBossSkillState.None;
             StopSfx();
             RemoveEvent();
