@@ -30,6 +30,9 @@ namespace NORDEVEX
         private GameObject _indicatorObj;
         private Material _cloneMaterial;
         private List<Coroutine> _coroutines;
+        private Sequence _indicatorSequence;
+        private Tween _rotateTween;
+        private Tween _chargeTween;
         /// <summary>
         /// Damage read once at init; every exit path writes this value back after the charge sets
         /// damage to zero.
@@ -77,8 +80,7 @@ namespace NORDEVEX
             SetupIndicator();
             RotateBoss();
             SetWeapon();
-            // Tracked so HandleStopCoroutine can stop it; the StartEndAction coroutine started on
-            // a wall hit is not added.
+            // Tracked so HandleStopCoroutine can stop it.
             var coroutine = StartCoroutine(StartCharge());
             _coroutines.Add(coroutine);
         }
@@ -140,6 +142,7 @@ namespace NORDEVEX
             _cloneMaterial.SetVector("_HybridScaleVector", scaleData);
 
             var sequence = DOTween.Sequence();
+            _indicatorSequence = sequence;
             // Fade-in runs in parallel with the first appended step, since Join on an empty
             // sequence starts at time zero.
             sequence.Join(DOTween.To(() => 0f, value =>
@@ -357,7 +360,7 @@ namespace NORDEVEX
         {
             var targetRotation = _bossController.BossRotation;
             // Turning stops at the same moment the indicator stops following.
-            DOTween.To(() => 0f, Rotation, 1,
+            _rotateTween = DOTween.To(() => 0f, Rotation, 1,
                 _bossController.GetSwordSkillConfig().timeAttackSkill.timeAttackSkill4.delayBeforeAttack 
                 - _bossController.GetSwordSkillConfig().attack4Data.offsetTimeGetTargetBeforeCharge);
             return;
@@ -420,7 +423,7 @@ namespace NORDEVEX
             var targetPos = startPos + direction * _bossController.GetSwordSkillConfig().attack4Data.chargeDistance;
             var holdX = false;
             float lastX = 0;
-            DOTween.To(() => 0f, OnMove, 1f,
+            _chargeTween = DOTween.To(() => 0f, OnMove, 1f,
                     _bossController.GetSwordSkillConfig().timeAttackSkill.timeAttackSkill4.durationAttack)
                 .SetEase(_bossController.GetSwordSkillConfig().attack4Data.chargeEase)
                 .OnComplete(() =>
@@ -455,6 +458,7 @@ namespace NORDEVEX
                 if (!holdX && IsTouchingWall())
                 {
                     holdX = true;
+                    _chargeTween?.Kill();
                     if (_bossController.IsEcsReady)
                     {
                         _bossController.SetCharge(false);
@@ -465,7 +469,7 @@ namespace NORDEVEX
 
                     _bossController.StopDash();
                     _bossController.StopTrails();
-                    StartCoroutine(StartEndAction());
+                    _coroutines.Add(StartCoroutine(StartEndAction()));
                 }
 
                 lastX = holdX ? lastX : x;
@@ -503,6 +507,11 @@ namespace NORDEVEX
         /// </summary>
         protected override void OnStop()
         {
+            HandleStopCoroutine();
+            _rotateTween?.Kill();
+            _chargeTween?.Kill();
+            _indicatorSequence?.Kill();
+
             if (_indicatorObj != null)
             {
                 Object.Destroy(_indicatorObj);
