@@ -27,7 +27,10 @@ namespace NORDEVEX
                 // "GLOBAL_" is picked; if none matches, prop stays null.
                 prop = lst.ToList().Find(x => x.name.StartsWith("GLOBAL_"));
             }
-            builder.RegisterInstance(prop).AsImplementedInterfaces();
+            if (prop != null)
+            {
+                builder.RegisterInstance(prop).AsImplementedInterfaces();
+            }
         }
     }
 
