@@ -288,10 +288,12 @@ namespace NORDEVEX
             }
 
 
-            // The position is cast straight to int, so cell coordinates match only when cell size
-            // is 1.
-            var gridPosition = new Vector2Int((int)this.transform.localPosition.x, (int)this.transform.localPosition.z);
-            EmitEventUpdateHighlightCell(gridPosition);
+            // The cell coordinates come from the slot, so they match for any cell size. A waiting
+            // slot's cell has no slot.
+            if (_gridSlot != null)
+            {
+                EmitEventUpdateHighlightCell(new Vector2Int(_gridSlot.X, _gridSlot.Y));
+            }
         }
 
         protected void EmitEventUpdateHighlightCell(Vector2Int gridPosition)
@@ -338,8 +340,10 @@ namespace NORDEVEX
             }
 
 
-            var gridPosition = new Vector2Int((int)this.transform.localPosition.x, (int)this.transform.localPosition.z);
-            EmitEventUpdateHighlightCell(gridPosition);
+            if (_gridSlot != null)
+            {
+                EmitEventUpdateHighlightCell(new Vector2Int(_gridSlot.X, _gridSlot.Y));
+            }
         }
     }
 }
