@@ -300,13 +300,13 @@ namespace NORDEVEX
 
             // Each unique or combination item is inserted at odd indices 1, 3, 5 and so on. With
             // two weapons W1 and W2 and special items S1 and S2, the order becomes W1, S1, W2, S2.
-            // If there are fewer weapons than this needs, Insert at an index past the end of the
-            // list throws.
+            // If there are fewer weapons than this needs, the remaining special items are added at
+            // the end of the list.
             var insertStatesList = specialWeaponInsertStates.ToList();
             var p = 1;
             foreach (var insertState in specialInsertStates)
             {
-                insertStatesList.Insert(p, insertState);
+                insertStatesList.Insert(Mathf.Min(p, insertStatesList.Count), insertState);
                 p += 2;
             }
             insertStatesList.AddRange(insertStatesOrdered);
