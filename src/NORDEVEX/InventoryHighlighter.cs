@@ -218,11 +218,10 @@ namespace NORDEVEX
 
         public void UpdateHighlight(GridPlacedItem placedItem)
         {
-            // If placedItem is null, it is dereferenced on the next line before the null check
-            // below.
+            // If placedItem is null, the cell marker is left where it is.
             if (placedItem != null && placedItem == _highlightPlacedItem && _highlightPosition == placedItem.GridOrigin)
                 return;
-            UpdateTransform(placedItem.GridOrigin);
+            if (placedItem != null) UpdateTransform(placedItem.GridOrigin);
 
             if (placedItem != null)
             {
@@ -692,6 +691,7 @@ namespace NORDEVEX
 
             var colourRT = RenderTexture.GetTemporary(actualTextureSize.x, actualTextureSize.y, 0,
                 RenderTextureFormat.ARGB32);
+            if (cmd == null) cmd = new CommandBuffer();
 
             cmd.Clear();
             cmd.SetRenderTarget(colourRT);
@@ -751,9 +751,8 @@ namespace NORDEVEX
             cmd.Clear();
             if (enableBlurRendering)
                 RenderBlurTexture(colourRT, actualSizeItems, targetOutputTextures);
-            // colourRT comes from GetTemporary, yet it is freed with Release rather than
-            // ReleaseTemporary.
-            colourRT.Release();
+            // colourRT comes from GetTemporary, so it is returned with ReleaseTemporary.
+            RenderTexture.ReleaseTemporary(colourRT);
         }
 
         public void CreateTexture(Vector2Int gridOrigin, List<GridPlaceItemData> itemData,
@@ -798,6 +797,7 @@ namespace NORDEVEX
             _highlightAdjacentObject.transform.localPosition -= new Vector3(Mathf.Abs(minGrigPosX), 0f, Mathf.Abs(minGrigPosY));
             var colourRT = RenderTexture.GetTemporary(actualTextureSize.x, actualTextureSize.y, 0,
                 RenderTextureFormat.ARGB32);
+            if (cmd == null) cmd = new CommandBuffer();
 
             cmd.Clear();
             cmd.SetRenderTarget(colourRT);
@@ -851,7 +851,7 @@ namespace NORDEVEX
             cmd.Clear();
             if (enableBlurRendering)
                 RenderBlurTexture(colourRT, actualSizeItems, targetOutputTextures);
-            colourRT.Release();
+            RenderTexture.ReleaseTemporary(colourRT);
         }
 
         private void RenderBlurTexture(RenderTexture customRenderTexture, Vector2Int actualTextureSize,
@@ -958,7 +958,7 @@ namespace NORDEVEX
         public void ActiveContextMenu(bool isActive)
         {
             // Temporary inventory tooltips can open the menu with no grid item highlighted. In
-            // that case _highlightPlacedItem is null, yet it is dereferenced in the active branch.
+            // that case _highlightPlacedItem is null.
             if (_highlightPlacedItem == null && !_inventoryTemporary.IsShowingTooltip) return;
             var inventoryTooltipManager = CoreLifetimeScope.SharedContainer.Resolve<IInventoryTooltipManager>();
             // The tooltip is unlocked first so it can be resolved and switched; it is locked again
@@ -969,7 +969,7 @@ namespace NORDEVEX
 
             if(isActive)
             {
-                _highlightPlacedItem.ShowTooltip(true);
+                if (_highlightPlacedItem != null) _highlightPlacedItem.ShowTooltip(true);
                 currentIndexTooltip.EnabledContextMenu();
                 // The highlight is locked so moving the cursor over the menu does not change or
                 // clear it.
