@@ -46,6 +46,7 @@ namespace NORDEVEX
         private ICursorManager cursorManager;
         private IInventoryTemporary _inventoryTemporary;
         private IInventoryTemporaryMovement _inventoryTemporaryMovement;
+        private IInventoryDragDropHandler _dragDropHandler;
 
         public bool IsMouse
         {
@@ -96,7 +97,8 @@ namespace NORDEVEX
         {
             // Resolved from the shared container in Start, so the services are null before the
             // first frame and Update must not run earlier.
-            CoreLifetimeScope.SharedContainer.Resolve<IInventoryDragDropHandler>().OnDragEnd += OnDragEnd;
+            _dragDropHandler = CoreLifetimeScope.SharedContainer.Resolve<IInventoryDragDropHandler>();
+            _dragDropHandler.OnDragEnd += OnDragEnd;
             uIInventoryManagementScreen.eventSetNullHightlightCellObject += SetNullHighlightCellObject;
             
             _inventoryManager = CoreLifetimeScope.SharedContainer.Resolve<IInventoryManager>();
@@ -104,6 +106,12 @@ namespace NORDEVEX
             cursorManager = CoreLifetimeScope.SharedContainer.Resolve<ICursorManager>();
             _inventoryTemporary = CoreLifetimeScope.SharedContainer.Resolve<IInventoryTemporary>();
             _inventoryTemporaryMovement = CoreLifetimeScope.SharedContainer.Resolve<IInventoryTemporaryMovement>();
+        }
+
+        private void OnDestroy()
+        {
+            if (_dragDropHandler != null)
+                _dragDropHandler.OnDragEnd -= OnDragEnd;
         }
 
         private void Update()
@@ -298,8 +306,7 @@ namespace NORDEVEX
                 {
                     var itemPositionList = item.ItemData.GetGridPositionList(item.GridOrigin, item.Direction);
                     // Keeps stepping along the same axis until the position leaves the item's
-                    // footprint, which may put it outside the grid without passing through
-                    // HandleException.
+                    // footprint; a position that ends outside the grid goes to HandleException.
                     while (itemPositionList.Contains(nextPos))
                     {
                         if (dirX != 0)
@@ -310,6 +317,10 @@ namespace NORDEVEX
                         {
                             nextPos += new Vector2Int(0, dirY);
                         }
+                    }
+                    if (nextPos.x < 0 || nextPos.x >= inventoryGrid.GridWidth || nextPos.y < 0 || nextPos.y >= inventoryGrid.GridHeight)
+                    {
+                        HandleException(ref nextPos);
                     }
                 }
             }
