@@ -144,6 +144,11 @@ namespace NORDEVEX
             };
             // With a delay, enablePlay stays false until the coroutine runs so Update does not
             // start the clip early.
+            if (_delayedRoutine != null)
+            {
+                StopCoroutine(_delayedRoutine);
+                _delayedRoutine = null;
+            }
             if (playDelay > 0f)
             {
                 enablePlay = false;
