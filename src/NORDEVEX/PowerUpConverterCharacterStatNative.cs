@@ -115,9 +115,9 @@ namespace NORDEVEX
             var suffixRoundTrip = I2TermsUtility.GetPowerup(powerupStatID.ToString());
             var secondaryStatModefier = Powerup.GetDisplayMode(powerupStatID);
 
-            // A value below 1 is shown as a bonus of 1 per value1 / value source points, rounded.
+            // A value between 0 and 1 is shown as a bonus of 1 per value1 / value source points, rounded.
             // For example, value 0.5 with secondaryValue 10 reads "+1 per 20".
-            var inPercent = this.value < 1;
+            var inPercent = this.value > 0 && this.value < 1;
 
             var itemname = TranslationUtil.GetTermTranslationSafe(suffixRoundTrip);
 
