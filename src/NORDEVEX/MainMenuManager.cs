@@ -122,10 +122,10 @@ namespace NORDEVEX
             // Intensity 0 is clear and 1 is fully covered; FadeIn covers the screen.
             _overlays.ForEach(o => o.intensity.Override(0));
 
-            DOTween.To(() => 0, value =>
+            DOTween.To(() => 0f, value =>
             {
                 _overlays.ForEach(o => o.intensity.Override(value));
-            }, 1, fadeDuration)
+            }, 1f, fadeDuration)
                 .SetEase(fadeEase)
                 .OnComplete(() =>
                 {
@@ -137,10 +137,10 @@ namespace NORDEVEX
         {
             _overlays.ForEach(o => o.intensity.Override(1));
 
-            DOTween.To(() => 1, value =>
+            DOTween.To(() => 1f, value =>
             {
                 _overlays.ForEach(o => o.intensity.Override(value));
-            }, 0, fadeDuration)
+            }, 0f, fadeDuration)
                 .SetEase(fadeEase)
                 .OnComplete(() =>
                 {

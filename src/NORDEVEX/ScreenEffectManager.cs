@@ -81,10 +81,10 @@ namespace NORDEVEX
             _transition.progress.Override(0);
             _transition.gradientTex.Override(config.texture);
 
-            DOTween.To(() => 0, value =>
+            DOTween.To(() => 0f, value =>
             {
                 _transition.progress.Override(value); // Gunakan nilai langsung, bukan durasi
-            }, 1, config.duration)
+            }, 1f, config.duration)
                 .SetEase(config.easing).OnComplete(() => 
                 {
                     callbackAction?.Invoke();
@@ -106,10 +106,10 @@ namespace NORDEVEX
             SCPE.Overlay targetOverlay = volumeIndex == 0 ? _overlay : _overlaySecond;
             targetOverlay.intensity.Override(0);
 
-            DOTween.To(() => 0, value =>
+            DOTween.To(() => 0f, value =>
             {
                 targetOverlay.intensity.Override(value);
-            }, 1, config.duration)
+            }, 1f, config.duration)
                 .SetEase(config.easing).OnComplete(() =>
                 {
                     callbackAction?.Invoke();
@@ -130,10 +130,10 @@ namespace NORDEVEX
             SCPE.Overlay targetOverlay = volumeIndex == 0 ? _overlay : _overlaySecond;
             targetOverlay.intensity.Override(1);
 
-            DOTween.To(() => 1, value =>
+            DOTween.To(() => 1f, value =>
             {
                 targetOverlay.intensity.Override(value);// Gunakan nilai langsung, bukan durasi
-            }, 0, config.duration)
+            }, 0f, config.duration)
                 .SetEase(config.easing).OnComplete(() => {
                     callbackAction?.Invoke();
                 });

@@ -53,10 +53,10 @@ namespace NORDEVEX.UI
             targetGraphic.enabled = true;
             
             // Animate progress from 0 to 1
-            DOTween.To(() => 0, value =>
+            DOTween.To(() => 0f, value =>
                     {
                         InstancedMaterial.SetFloat("_Progress", value);
-                    }, 1, transitionDuration)
+                    }, 1f, transitionDuration)
                 .SetEase(transitionEase)
                 .OnComplete(() =>
                 {
