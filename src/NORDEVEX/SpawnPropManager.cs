@@ -217,7 +217,7 @@ namespace NORDEVEX
                                 var copy =_entityPropProvider.ConvertEntity(prop.propPrefab);
 
                                 var getEntity = _entityManager.Instantiate(copy);
-                                var pos = transform.TransformPoint(spawnPos);
+                                var pos = worldPosition;
                                 _entityManager.SetComponentData(getEntity, new Translation {Value = pos});
                                 _entityManager.SetComponentData(getEntity, new Rotation {Value = rots});
                                 _entityManager.SetComponentData(getEntity, new LocalToWorld()
@@ -349,7 +349,7 @@ namespace NORDEVEX
             if (instantiateEntity == false)
             {
                 var spawnObject = Instantiate(prefab, parentTransform);
-                spawnObject.transform.position = spawnPos;
+                spawnObject.transform.localPosition = spawnPos;
                 spawnObject.transform.rotation = rots;
                 spawnObject.transform.name = spawnObject.name + " " + worldPosition;
             }
@@ -364,7 +364,7 @@ namespace NORDEVEX
                 _entityManager.SetComponentData(getEntity, new Rotation {Value = rots});
                 _entityManager.SetComponentData(getEntity, new LocalToWorld()
                 {
-                    Value = float4x4.TRS(spawnPos,
+                    Value = float4x4.TRS(worldPosition,
                         rots,
                         new float3(1, 1, 1))
                 });
@@ -429,7 +429,7 @@ namespace NORDEVEX
                     else
                     {
                         var pieceSpawn = Instantiate(piecesProp, parentTransform);
-                        pieceSpawn.transform.position = spawnPos + rots * piecesProp.transform.localPosition;
+                        pieceSpawn.transform.localPosition = spawnPos + rots * piecesProp.transform.localPosition;
                         pieceSpawn.transform.rotation = piecesProp.transform.rotation;
                         pieceSpawn.transform.name = pieceSpawn.name + " " + worldPosition;
                         
