@@ -214,6 +214,7 @@ namespace NORDEVEX
             _areaTransform.gameObject.SetActive(true);
             _armoryRoomTransform.gameObject.SetActive(false);
             SetLevelLayoutRect(levelLayout);
+            MMGameEvent.Trigger("CameraBackGroundDefault");
             _transitionManager.TransitionOut();
         }
 
