@@ -233,9 +233,15 @@ namespace NORDEVEX
             else
             {
                 // Without a virtual camera the sequence is skipped and the final unlocked state is
-                // applied at once. Input and the raycaster stay disabled here and the playing flag
-                // stays set.
+                // applied at once. Input, the raycaster and the playing flag are restored here.
                 UnlockStatueSeal();
+                _isPlayingSealBreak = false;
+                UIGetInputRewired.Instance.StopInput = false;
+                if (graphicRaycaster)
+                {
+                    graphicRaycaster.enabled = true;
+                    graphicRaycaster.gameObject.SetActive(true);
+                }
                 return;
             }
             
@@ -338,7 +344,7 @@ namespace NORDEVEX
                     shakeSetup.shakeRandomnessMode));
                 // Crack phase: the seal's flipbook frame goes from 1 to sealCrackedFrame over
                 // sealCrackedDuration, in step with the shake.
-                sequence.Join(DOTween.To(() => 0, (value) =>
+                sequence.Join(DOTween.To(() => 0f, (value) =>
                     {
                         if (_sealMaterialInstance != null)
                         {
@@ -346,11 +352,11 @@ namespace NORDEVEX
                             _sealMaterialInstance.SetFloat(DisplayFrame, preDisplayFrame);
                         }
                 
-                    }, 1,
+                    }, 1f,
                     sealCrackedDuration));
                 if (_chainSealMaterialInstance != null)
                 {
-                    sequence.Join(DOTween.To(() => 0, (value) =>
+                    sequence.Join(DOTween.To(() => 0f, (value) =>
                         {
                             if (_chainSealMaterialInstance != null)
                             {
@@ -358,7 +364,7 @@ namespace NORDEVEX
                                 _chainSealMaterialInstance.SetFloat(DisplayFrame, preDisplayFrame);
                             }
                 
-                        }, 1,
+                        }, 1f,
                         chainSealCrackDuration));
                 }
                 
@@ -390,7 +396,7 @@ namespace NORDEVEX
                     }
                 }));
                 
-                sequence.Join(DOTween.To(() => 0, (value) =>
+                sequence.Join(DOTween.To(() => 0f, (value) =>
                     {
                         if (_sealMaterialInstance != null)
                         {
@@ -398,23 +404,23 @@ namespace NORDEVEX
                             _sealMaterialInstance.SetFloat(StatueEmissionIntensity, preEmission);
                         }
                 
-                    }, 1,
+                    }, 1f,
                     sealDisableEmissionDuration));
                 
-                sequence.Join(DOTween.To(() => 0, (value) =>
+                sequence.Join(DOTween.To(() => 0f, (value) =>
                     {
                         if (_sealGroundMaterialInstance != null && sealGround != null)
                         {
                             _sealGroundMaterialInstance.SetFloat(StatueDissolveIntensity, value);
                         }
                 
-                    }, 1,
+                    }, 1f,
                     statueDissolveDuration));
                 
                 // Break frames continue right after the last crack frame. Example: with
                 // sealCrackedFrame 10 and sealBreakMaxFrame 30, frames go 11 to 30. Particles
                 // start once the frame reaches 11 + frameStartParticleVFX.
-                sequence.Join(DOTween.To(() => 0, (value) =>
+                sequence.Join(DOTween.To(() => 0f, (value) =>
                     {
                         if (_sealMaterialInstance != null)
                         {
@@ -429,12 +435,12 @@ namespace NORDEVEX
 
                         }
                 
-                    }, 1,
+                    }, 1f,
                     sealBreakDuration));
                 
                 if (_chainSealMaterialInstance != null)
                 {
-                    sequence.Join(DOTween.To(() => 0, (value) =>
+                    sequence.Join(DOTween.To(() => 0f, (value) =>
                         {
                             if (_chainSealMaterialInstance != null)
                             {
@@ -442,7 +448,7 @@ namespace NORDEVEX
                                 _chainSealMaterialInstance.SetFloat(DisplayFrame, preDisplayFrame);
                             }
                 
-                        }, 1,
+                        }, 1f,
                         chainSealBreakDuration));
                 }
                 
