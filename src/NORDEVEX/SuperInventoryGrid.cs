@@ -321,8 +321,11 @@ namespace NORDEVEX
 
             foreach (var relativePosition in item.GetGridPositionList())
             {
-                // Unlike PlaceItem, there is no null check on colorScheme here.
-                _grid[relativePosition].UpdateTierStyle(colorScheme.cellSchemes, item.InstancedItem.Rarity, true);
+                // As in PlaceItem, the tier style is applied only when a color scheme is assigned.
+                if (colorScheme != null)
+                {
+                    _grid[relativePosition].UpdateTierStyle(colorScheme.cellSchemes, item.InstancedItem.Rarity, true);
+                }
             }
 
             EmitWeaponWithTagEvent(item, true);
