@@ -24,6 +24,7 @@ namespace NORDEVEX
         /// entry.
         /// </summary>
         private Dictionary<int, Entity> entityMaps;
+        private Dictionary<int, Entity> heroEntityMaps = new Dictionary<int, Entity>();
         private BoxColliderDynamic boxColliderDynamic;
         void Awake()
         {
@@ -104,9 +105,13 @@ namespace NORDEVEX
                     // Hero Attack
                     var settings = GameObjectConversionSettings.FromWorld(World.DefaultGameObjectInjectionWorld, _blobAssetStore);
                     Entity entityPrefabHero;
-                    // Unlike the enemy prefab, the hero prefab is converted anew on every spawn
-                    // rather than cached in entityMaps.
-                    entityPrefabHero = GameObjectConversionUtility.ConvertGameObjectHierarchy(trapManifest.GetPlayerAttackPrefab(trapID), settings);
+                    // The hero prefab is converted on the first spawn and then cached in
+                    // heroEntityMaps.
+                    if (!heroEntityMaps.TryGetValue((int)trapID, out entityPrefabHero))
+                    {
+                        entityPrefabHero = GameObjectConversionUtility.ConvertGameObjectHierarchy(trapManifest.GetPlayerAttackPrefab(trapID), settings);
+                        heroEntityMaps.Add((int)trapID, entityPrefabHero);
+                    }
                     Entity entityHero = _entityManager.Instantiate(entityPrefabHero);
                     _entityManager.SetComponentData(entityHero, new Translation {Value = position});
                     _entityManager.SetComponentData(entityHero, new Rotation {Value = rot});
