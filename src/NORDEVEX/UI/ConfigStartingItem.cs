@@ -154,8 +154,8 @@ namespace NORDEVEX.UI
         }
 
         /// <summary>
-        /// Slider and input field update each other; each write fires the other's change event,
-        /// which re-applies the same value.
+        /// Slider and input field update each other; the slider's write fires the field's change event,
+        /// which re-applies the same value and sets the slider without notifying.
         /// </summary>
         private void OnSliderChanged(float value)
         {
@@ -213,7 +213,7 @@ namespace NORDEVEX.UI
                     break;
             }
             
-            _slider.value = result;
+            _slider.SetValueWithoutNotify(result);
         }
     }
 }
