@@ -590,8 +590,7 @@ namespace NORDEVEX.UI
             //       2. Localize File
             if (itemData.isConsumable)
             {
-                // Routines with a null routine are skipped here, but UseConsumable calls every
-                // entry, so a null routine there would throw.
+                // Routines with a null routine are skipped here, as they are in UseConsumable.
                 foreach (var kv in itemData.routines)
                 {
                     if (kv.routine != null)
@@ -729,7 +728,7 @@ namespace NORDEVEX.UI
         }
 
         /// <summary>
-        /// Every routine runs before the item is removed from the grid, and the consume count is
+        /// Every assigned routine runs before the item is removed from the grid, and the consume count is
         /// always incremented by exactly one.
         /// </summary>
         void UseConsumable()
@@ -737,7 +736,10 @@ namespace NORDEVEX.UI
             // execute consume commands
             foreach (var kv in itemData.routines)
             {
-                kv.routine.Do(kv.value);
+                if (kv.routine != null)
+                {
+                    kv.routine.Do(kv.value);
+                }
             }
 
             // Remove the item
