@@ -20,9 +20,11 @@ namespace NORDEVEX.UI
 		[SerializeField] private float tweenDuration = 0.2f;
 		[SerializeField] private Ease tweenEase = Ease.Linear;
 		private bool isSetup;
+		private MasterGameStateMachine _masterStateMachine;
 		private void Start()
 		{
-			CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().OnStateChange += HandleMasterGameStateDidChange;
+			_masterStateMachine = CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>();
+			_masterStateMachine.OnStateChange += HandleMasterGameStateDidChange;
 			DataManager.Instance.OnDifficultyUpdate += Show;
 			canvasGroup.alpha = 0f;
 		}
@@ -60,9 +62,9 @@ namespace NORDEVEX.UI
 		}
 		private void OnDestroy()
 		{
-			// Only the DataManager subscription is removed here; the state machine handler added
-			// in Start stays attached.
+			// Both subscriptions added in Start are removed here.
 			DataManager.Instance.OnDifficultyUpdate -= Show;
+			if (_masterStateMachine != null) _masterStateMachine.OnStateChange -= HandleMasterGameStateDidChange;
 		}
 	}
 }
