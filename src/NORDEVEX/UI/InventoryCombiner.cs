@@ -102,6 +102,7 @@ namespace NORDEVEX.UI
                 return false;
             }
 
+            GridPlacedItem combiningItem = _combiningItem;
             Transform combiningItemTransform = _combiningItem.OriginTransform;
             Transform anotherItemTransform = anotherItem.OriginTransform;
 
@@ -120,11 +121,12 @@ namespace NORDEVEX.UI
             // The held item is removed before the target is upgraded and refreshed, and
             // FinishCombine comes last so events fire after the grid is consistent.
             seq.AppendCallback(() => {
-                _combiningItem.InventoryGrid.RemoveItem(_combiningItem);
+                combiningItem.InventoryGrid.RemoveItem(combiningItem);
                 anotherItem.InstancedItem.UpTier();
                 anotherItem.InventoryGrid.RefreshPlacedItem(anotherItem);
                 anotherItem.InventoryGrid.InventoryHighlighter.ActiveHideTooltip(anotherItem);
-                FinishCombine();
+                if (_combiningItem == combiningItem)
+                    FinishCombine();
             });
 
             return true;
