@@ -319,6 +319,7 @@ namespace NORDEVEX.UI
             // entries. Items waiting in the old slots are therefore lost, not carried over to the
             // new layout.
             transform.ClearChildren(true);
+            _slotUIList.Clear();
             _temporaryPositionData.Clear();
             // A count of zero or less leaves no slots at all. HaveEmptyPosition is then false, and
             // GetTemporaryTransform returns null.
@@ -518,9 +519,10 @@ namespace NORDEVEX.UI
                     {
                         PositionShop3DData data = TemporaryPositionData[j];
                         // Footprint cells are only built under free slots. Old cells there are
-                        // destroyed first, but their views stay in _slotUIList.
+                        // destroyed first, and their views are dropped from _slotUIList.
                         if (data.item == null)
                         {
+                            RemoveSlotViews(data.transform);
                             data.transform.ClearChildren(true);
                             foreach (Vector2Int gridPos in gridPosList)
                             {
@@ -770,7 +772,7 @@ namespace NORDEVEX.UI
                             // The tween runs dissolve intensity from 0 to 1 over
                             // weaponDissolveDuration. Items with no matching material are neither
                             // dissolved nor removed here.
-                            DOTween.To(() => 0, value =>
+                            DOTween.To(() => 0f, value =>
                             {
                                 foreach (var mat in allMaterialInstance)
                                 {
@@ -783,7 +785,7 @@ namespace NORDEVEX.UI
                                     mat.EnableKeyword("_USEDISSOLVE");
                                     mat.SetFloat("_USEDISSOLVE", 1);
                                 }
-                            }, 1, weaponDissolveDuration).OnStart(() =>
+                            }, 1f, weaponDissolveDuration).OnStart(() =>
                             {
                                 SetObjectDissolveStatic(data.item);
                                 // On start, the item is sold at once and its children are
@@ -838,8 +840,8 @@ namespace NORDEVEX.UI
                 {
                     InventoryGrid inventoryGrid = _inventoryManager.CharacterInventoryGrid.GetComponent<InventoryGrid>();
                     // This value is always overwritten for one or two slots. For other counts,
-                    // result / NumberPosition is integer division and gives 0 for any valid index.
-                    var posX = inventoryGrid.GridWidth * (result / NumberPosition);
+                    // it is the slot's cell as laid out in CalculateSizeEachPosition.
+                    var posX = Mathf.FloorToInt((float)inventoryGrid.GridWidth / NumberPosition * (result + 0.5f));
                     var width = item.ItemData.width;
                     var height = item.ItemData.height;
                     var finalWidth = height >= width ? height : width;
@@ -882,6 +884,7 @@ namespace NORDEVEX.UI
                 {
                     if (data.item == null)
                     {
+                        RemoveSlotViews(data.transform);
                         data.transform.ClearChildren(true);
                     }
                 }
@@ -946,6 +949,13 @@ namespace NORDEVEX.UI
         private Transform GetTemporaryTransform()
         {
             return _temporaryPositionData.Where(data => data.item == null).Select(data => data.transform).FirstOrDefault();
+        }
+        private void RemoveSlotViews(Transform parent)
+        {
+            foreach (var gridView in parent.GetComponentsInChildren<GridSlotView3D>())
+            {
+                _slotUIList.Remove(gridView);
+            }
         }
         #region  Override Action
         public void HandleOnExpansion()
