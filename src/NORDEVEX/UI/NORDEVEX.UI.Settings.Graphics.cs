@@ -49,11 +49,14 @@ namespace NORDEVEX.UI
 			left.onClick.AddListener(Previous);
 			right.onClick.AddListener(Next);
 
-			// Only one handler is ever registered; it stays bound to the first instance that
-			// subscribed, because OnDisable never removes it.
-			if (OnChangeLanguage == null) {
-				OnChangeLanguage += SetValueDropdown;
-			}
+			// Removing first keeps one handler per instance however often it is enabled; the
+			// handler is never removed in OnDisable, only in OnDestroy.
+			OnChangeLanguage -= SetValueDropdown;
+			OnChangeLanguage += SetValueDropdown;
+		}
+
+		private void OnDestroy() {
+			OnChangeLanguage -= SetValueDropdown;
 		}
 
 		private void OnDisable() {

@@ -52,12 +52,15 @@ namespace NORDEVEX.UI
             left.onClick.AddListener(Previous);
             right.onClick.AddListener(Next);
 
-            // Only the first enabled instance subscribes, and the handler is never removed, so it
-            // stays bound to that instance.
-            if (OnChangeLanguage == null)
-            {
-                OnChangeLanguage += SetValueDropdown;
-            }
+            // Removing first keeps one handler per instance however often it is enabled; the
+            // handler is never removed in OnDisable, only in OnDestroy.
+            OnChangeLanguage -= SetValueDropdown;
+            OnChangeLanguage += SetValueDropdown;
+        }
+
+        private void OnDestroy()
+        {
+            OnChangeLanguage -= SetValueDropdown;
         }
 
         private void OnDisable()
