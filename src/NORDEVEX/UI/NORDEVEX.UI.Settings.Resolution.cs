@@ -105,7 +105,7 @@ namespace NORDEVEX.UI
 				}
 
 				//Set Max Resolution
-				var lastIndex = filteredResolution.Count - 2;
+				var lastIndex = filteredResolution.Count - 1;
 				var maxResRate = filteredResolution[lastIndex];
 				currentIndexResolution = lastIndex;
 
