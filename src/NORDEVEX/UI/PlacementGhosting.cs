@@ -39,6 +39,12 @@ namespace NORDEVEX.UI
             dragDropHandler.OnDragEnd += FinishDrag;
         }
 
+        private void OnDestroy()
+        {
+            dragDropHandler.OnDragStart -= SetupDrag;
+            dragDropHandler.OnDragEnd -= FinishDrag;
+        }
+
         public void SetupDrag(Vector3 mousePosition)
         {
             _ghostingPlacedItem = dragDropHandler.CurrentDragItem;
