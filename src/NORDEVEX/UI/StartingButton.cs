@@ -129,6 +129,8 @@ namespace NORDEVEX.UI
                 // Sua chung cho Random Loadout
                 if ((int)itemData.ItemID == 60001 || (int)itemData.ItemID == 60000)
                     icon.color = new Color(icon.color.r, icon.color.g, icon.color.b, randomDiceAlpha);
+                else
+                    icon.color = new Color(icon.color.r, icon.color.g, icon.color.b, 1f);
             }
         }
 
@@ -140,6 +142,7 @@ namespace NORDEVEX.UI
         {
             if (isNone)
             {
+                icon.gameObject.SetActive(true);
                 RectTransform rect = icon.GetComponent<RectTransform>();
                 if (rect)
                 {
