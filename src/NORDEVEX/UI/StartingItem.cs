@@ -58,6 +58,7 @@ namespace NORDEVEX.UI
                 return;
             }
 
+            image.gameObject.SetActive(true);
             var rectImage = image.GetComponent<RectTransform>();
             if (rectImage)
             {
@@ -133,7 +134,7 @@ namespace NORDEVEX.UI
             // offsets.
             if (_sequence != null)
             {
-                _sequence.Kill();
+                _sequence.Kill(true);
                 _sequence = null;
             }
             
