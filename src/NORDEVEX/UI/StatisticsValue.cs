@@ -28,12 +28,16 @@ namespace NORDEVEX.UI
 
 		public void SetValue(string _value)
 		{
-			// Difficulty swaps the font and adds offsetHeight to rectValue on every call, so two
-			// calls shift it by 2 × offsetHeight.
+			// Difficulty swaps the font and adds offsetHeight to rectValue once, so repeated
+			// calls keep it at a single offsetHeight.
 			if (type == StatisticsType.Difficulty)
             {
 				value.font = diffFont;
-				rectValue.anchoredPosition += new Vector2(0, offsetHeight);
+				if (!offsetApplied)
+				{
+					rectValue.anchoredPosition += new Vector2(0, offsetHeight);
+					offsetApplied = true;
+				}
 			}
 
 			this.value.text = _value;
@@ -83,6 +87,8 @@ namespace NORDEVEX.UI
 		private float offsetHeight;
 		
 		private StatisticsType type;
+
+		private bool offsetApplied;
 	}
 
 	public class UILine
