@@ -1,4 +1,4 @@
-// Stand-in for DOTween's shortcuts (DG.Tweening.ShortcutExtensions) on transforms, materials and lights that src calls.
+// Stand-in for DOTween's shortcuts (DG.Tweening.ShortcutExtensions) on transforms, materials, lights and components that src calls.
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
@@ -81,6 +81,11 @@ namespace DG.Tweening
 
         public static TweenerCore<float, float, FloatOptions> DOIntensity(this Light target, float endValue, float duration) =>
             Float(target, () => target.intensity, v => target.intensity = v, endValue, duration);
+
+        // ---- Component ----
+
+        /// <summary>Kills the tweens whose target is the component; with complete, they complete first.</summary>
+        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 
         // ---- shared by the shortcuts ----
 

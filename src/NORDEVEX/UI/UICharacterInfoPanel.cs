@@ -17,7 +17,7 @@ namespace NORDEVEX.UI;
 /// </summary>
 public class UICharacterInfoPanel : MonoBehaviour
 {
-    [SerializeField] private CanvasGroup canvasGroup;
+    [SerializeField] protected CanvasGroup canvasGroup;
     [SerializeField] protected Transform contentTransform;
 
     [SerializeField]
@@ -302,7 +302,7 @@ public class UICharacterInfoPanel : MonoBehaviour
                     var value = TranslationUtil.GetTermTranslationSafe(I2TermsUtility.GetCharacterPerk(perk.perkType.ToString()));
                     // The chance is stored as a fraction: 0.05 shows "+5%" because formatNumber
                     // adds the sign.
-                    AddPerkLine(value, $"{(perk.value * 100f).ToString("F0")}%", false, true, false, false, null);
+                    AddPerkLine(value, $"{(perk.value * 100f).ToString("F0")}%", perk.value > 0, true, false, false, null);
                 }
                 else if (perk.perkType == CharacterPerk.PerkType.ConvertStatToStat)
                 {
@@ -397,6 +397,8 @@ public class UICharacterInfoPanel : MonoBehaviour
             }
         }
 
+        canvasGroup.DOKill();
+        canvasGroup.alpha = 1;
         gameObject.SetActive(true);
     }
 

@@ -1,3 +1,4 @@
+using DG.Tweening;
 using System.Collections.Generic;
 using I2.Loc;
 using UnityEngine;
@@ -44,6 +45,8 @@ namespace NORDEVEX.UI
             {
                 string noModifierText = TranslationUtil.GetTermTranslationSafe($"UI_Difficulty_Data_NoModifiers");
                 AddLine(noModifierText);
+                canvasGroup.DOKill();
+                canvasGroup.alpha = 1;
                 gameObject.SetActive(true);
                 return;
             }
@@ -114,6 +117,8 @@ namespace NORDEVEX.UI
                 AddLine(finalBoss);
             }
             
+            canvasGroup.DOKill();
+            canvasGroup.alpha = 1;
             gameObject.SetActive(true);
         }
 
