@@ -75,6 +75,11 @@ namespace NORDEVEX.UI
         {
             if (_danger != null)
             {
+                if (_tween != null)
+                {
+                    _tween.Kill();
+                    _tween = null;
+                }
                 _danger.intensity.Override(0f);
                 _danger.size.Override(0f);
                 _fromRatio = 1f;
