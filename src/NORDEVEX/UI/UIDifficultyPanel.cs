@@ -146,7 +146,8 @@ namespace NORDEVEX.UI
 
                 if (_currentDiff != null)
                 {
-                    startHoverDifficultyButton = ListButtons.Find(x => x.difficultyID == _currentDiff.difficultyID);
+                    int startIndex = ListButtons.FindIndex(x => x.difficultyID == _currentDiff.difficultyID);
+                    startHoverDifficultyButton = startIndex >= 0 ? ListButtons[startIndex] : (DifficultyButton?)null;
                 }
                 
                 StartCoroutine(DelayShowDifficulties());
