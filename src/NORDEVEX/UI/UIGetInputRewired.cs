@@ -47,8 +47,8 @@ namespace NORDEVEX.UI
         public string GetHardwareTypeGuid()
         {
             // Any non-keyboard type reads the first joystick's GUID. A mouse or custom controller
-            // as the last active device still indexes Joysticks[0].
-            return LastActiveControllerType() == ControllerType.Keyboard ? ControllerType.Keyboard.ToString() : playerUI.controllers.Joysticks[0].hardwareTypeGuid.ToString();
+            // as the last active device still indexes Joysticks[0] when a joystick is connected.
+            return LastActiveControllerType() == ControllerType.Keyboard || playerUI.controllers.Joysticks.Count == 0 ? ControllerType.Keyboard.ToString() : playerUI.controllers.Joysticks[0].hardwareTypeGuid.ToString();
         }
 
         private void Start()
