@@ -287,6 +287,7 @@ namespace NORDEVEX.UI
 
         public void HideInfor()
         {
+            canvasGroup.DOKill();
             canvasGroup.alpha = 0;
             canvasGroup.interactable = false;
             _useAnimation = false;
