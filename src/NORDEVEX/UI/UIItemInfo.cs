@@ -168,9 +168,9 @@ namespace NORDEVEX.UI
         private Vector2 GetAnchoredPosition3D(GridPlacedItem placedItem, Vector2Int posShow)
         {
             var grid = placedItem.InventoryGrid;
-            // Offsets the cell index by one cell size on both x and z, which lands on the far
+            // Scales the next cell index by the cell size on both x and z, which lands on the far
             // corner of the cell in the item container's local space.
-            var worldPosition = new Vector3(posShow.x + grid.CellSize, 0, posShow.y + grid.CellSize);
+            var worldPosition = new Vector3((posShow.x + 1) * grid.CellSize, 0, (posShow.y + 1) * grid.CellSize);
             var worldSpace = grid.ItemContainerTransform.TransformPoint(worldPosition);
             var screenPosition = RectTransformUtility.WorldToScreenPoint(grid.ViewCamera, worldSpace);
             RectTransformUtility.ScreenPointToLocalPointInRectangle(GetComponentInParent<RectTransform>(), screenPosition, placedItem.InventoryGrid.CanvasCamera, out var localPosition);
@@ -179,7 +179,7 @@ namespace NORDEVEX.UI
 
         private Vector2 GetAnchoredPosition3D(InventoryGrid grid, Vector2Int posShow)
         {
-            var worldPosition = new Vector3(posShow.x + grid.CellSize, 0, posShow.y + grid.CellSize);
+            var worldPosition = new Vector3((posShow.x + 1) * grid.CellSize, 0, (posShow.y + 1) * grid.CellSize);
             var worldSpace = grid.ItemContainerTransform.TransformPoint(worldPosition);
             var screenPosition = RectTransformUtility.WorldToScreenPoint(grid.ViewCamera, worldSpace);
             RectTransformUtility.ScreenPointToLocalPointInRectangle(GetComponentInParent<RectTransform>(), screenPosition, grid.CanvasCamera, out var localPosition);
