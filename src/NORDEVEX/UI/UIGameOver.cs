@@ -82,9 +82,7 @@ namespace NORDEVEX.UI
 
         void OnDestroy()
         {
-            
-            // Only the run state machine handler is removed here. The master state machine
-            // subscription stays attached after destroy.
+            if (_initialized) _masterStateMachine.OnStateChange -= HandleMasterGameStateDidChange;
             if (_initialized && GameStateMachine.Instance != null)
             {
                 GameStateMachine.Instance.onStateEnter -= HandleStateEnter;

@@ -13,10 +13,11 @@ namespace NORDEVEX.UI {
         [SerializeField] private CanvasGroup canvasGroup;
         
         private bool forceHide;
+        private FSM.MasterGameStateMachine _masterStateMachine;
 
         void Start() {
-            CoreLifetimeScope.SharedContainer.Resolve<FSM.MasterGameStateMachine>().OnStateChange +=
-                HandleMasterGameStateDidChange;
+            _masterStateMachine = CoreLifetimeScope.SharedContainer.Resolve<FSM.MasterGameStateMachine>();
+            _masterStateMachine.OnStateChange += HandleMasterGameStateDidChange;
             DataManager.Instance.OnChangeMaterialValue += UpdateMaterials;
         }
 
@@ -87,6 +88,9 @@ namespace NORDEVEX.UI {
 
         void OnDestroy() {
             DataManager.Instance.OnChangeMaterialValue -= UpdateMaterials;
+            if (_masterStateMachine != null) {
+                _masterStateMachine.OnStateChange -= HandleMasterGameStateDidChange;
+            }
         }
     }
 }
