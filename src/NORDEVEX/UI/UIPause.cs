@@ -60,16 +60,22 @@ namespace NORDEVEX.UI {
             
             // After a character reload the panel is rebuilt only if it was built before, and
             // initialSetup is false so the gold handler is not added twice.
-            _characterStatProvider.eventCharacterLoaded += () => {
-                if (_isStatPanelInitialized) {
-                    CreateStatPanel(false, _characterStatProvider.CharacterStat, _characterStatProvider.CharacterData);
-                }
-            };
+            _characterStatProvider.eventCharacterLoaded += HandleCharacterLoaded;
+        }
+
+        private void HandleCharacterLoaded() {
+            if (_isStatPanelInitialized) {
+                CreateStatPanel(false, _characterStatProvider.CharacterStat, _characterStatProvider.CharacterData);
+            }
         }
 
         void OnDestroy() {
             if(_initialized && FSM.GameStateMachine.Instance != null) {
                 FSM.GameStateMachine.Instance.onStateEnter -= HandleStateEnter;
+            }
+            if(_initialized && _characterStatProvider != null) {
+                _characterStatProvider.eventCharacterLoaded -= HandleCharacterLoaded;
+                _characterStatProvider.eventCharacterGoldUpdated -= UpdateGoldBasedStat;
             }
         }
 
