@@ -168,11 +168,11 @@ namespace NORDEVEX.UI
             }
 
             // With a gamepad or keyboard, focus jumps to the first visible item after a tab
-            // change. items[0] throws if the filter leaves nothing.
+            // change, or to none if the filter leaves nothing.
             if (_cursorManager.GameControlState != ControlState.NotControl)
             {
                 _controller.CurrentID = 0;
-                _controller.UpdateHoverQuestItem(items[0]);
+                _controller.UpdateHoverQuestItem(items.Count > 0 ? items[0] : null);
             }
         }
 
@@ -257,9 +257,8 @@ namespace NORDEVEX.UI
 
         private void UpdateOverallCompletionProgressText(int unlockedCount, int lockedCount)
         {
-            // Floors, so 2 of 3 shows 66%. Zero quests divides by zero and gives a non-numeric
-            // float.
-            var percent = Mathf.FloorToInt(unlockedCount * 1f / lockedCount * 100);
+            // Floors, so 2 of 3 shows 66%. Zero quests shows 0%.
+            var percent = lockedCount > 0 ? Mathf.FloorToInt(unlockedCount * 1f / lockedCount * 100) : 0;
             completionScheduleValue.text = $"{percent}%";
         }
 
@@ -352,7 +351,7 @@ namespace NORDEVEX.UI
             if (_cursorManager.GameControlState != ControlState.NotControl)
             {
                 _controller.CurrentID = 0;
-                _controller.UpdateHoverQuestItem(items[0]);
+                _controller.UpdateHoverQuestItem(items.Count > 0 ? items[0] : null);
             }
 
             if (originalItems != null && originalItems.Count > 0)

@@ -114,7 +114,7 @@ namespace NORDEVEX.UI
             {
                 var lastIndex = _uiQuest.Items.Count - 1;
                 currentID = lastIndex;
-                UpdateHoverQuestItem(_uiQuest.Items[currentID]);
+                UpdateHoverQuestItem(currentID >= 0 ? _uiQuest.Items[currentID] : null);
 
                 // Focus only comes back to the grid after delayMove, so the same press doesn't
                 // also move within the grid.
@@ -142,7 +142,7 @@ namespace NORDEVEX.UI
             if (currentItem == null && axisVector != Vector2.zero)
             {
                 currentID = 0;
-                UpdateHoverQuestItem(_uiQuest.Items[0]);
+                UpdateHoverQuestItem(_uiQuest.Items.Count > 0 ? _uiQuest.Items[0] : null);
                 timeCount = delayMove;
                 return;
             }
