@@ -100,6 +100,7 @@ namespace NORDEVEX.UI
 
             // Reset first, since slots are refreshed on every show and a slot's state can change.
             glow.color = normalColor;
+            iconQuest.material = null;
 
             if (isUnlocked)
             {
