@@ -82,6 +82,8 @@ public class UIScalingDescription : MonoBehaviour
     {
         // Unlike FormatSection, a zero or negative value is still shown here; for example 0.35
         // shows as 35%.
+        txtDescriptions[sectionIndex].gameObject.SetActive(true);
+        imageContainerDescriptions[sectionIndex].gameObject.SetActive(true);
         txtDescriptions[sectionIndex].text = (scaleValue * 100).ToString("F0") + "%";
         SetPreferredWidth(txtDescriptions[sectionIndex]);
         int idx = scaleInfos.FindIndex(x => x.scaleID == additionalScaleID);
@@ -99,13 +101,14 @@ public class UIScalingDescription : MonoBehaviour
     {
         if (scaleValue > 0)
         {
+            txtDescriptions[sectionIndex].gameObject.SetActive(true);
+            imageContainerDescriptions[sectionIndex].gameObject.SetActive(true);
             txtDescriptions[sectionIndex].text = (scaleValue * 100).ToString("F0") + "%";
             SetPreferredWidth(txtDescriptions[sectionIndex]);
         }
         else
         {
-            // Sections are only hidden, never shown again, so a later call with a positive value
-            // leaves them inactive.
+            // Sections are hidden here; a later call with a positive value shows them again.
             txtDescriptions[sectionIndex].gameObject.SetActive(false);
             imageContainerDescriptions[sectionIndex].gameObject.SetActive(false);
         }
