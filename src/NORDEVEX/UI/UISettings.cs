@@ -43,9 +43,8 @@ public class UISettings : UIScreenBase
     {
         btnBack.onClick.AddListener(() =>
         {
-            // Uses the field directly, so the back button works only after HoverButtonBack has
-            // been read at least once.
-            _hoverButtonBack.OnFeedback(() =>
+            // Reads through the property, so the component is looked up on first use.
+            HoverButtonBack.OnFeedback(() =>
             {
                 TAGameManager.Instance.HideUISettings();
             });
