@@ -361,6 +361,7 @@ public class UISettingsController : MonoBehaviour, IUISettingsController
     {
         // Read before the isButtonBack check, so the index must stay valid; OnHoverButtonBack
         // keeps it on the last row for that reason.
+        if (itemsInTab.Count == 0) return;
         var controller = itemsInTab[nextSelectedItemIndex].ToggleController;
         
         if (controller == null) return;
