@@ -251,9 +251,9 @@ namespace NORDEVEX.UI
                     return;
                 }
 
-                // The window moves down one row, clamped to the last item, and startRow stays at
-                // zero or more.
-                endRow = endRow + 1 > listItem.Count - 1 ? listItem.Count - 1 : endRow + 1;
+                // The window moves down so index is the bottom row, clamped to the last item, and
+                // startRow stays at zero or more.
+                endRow = index > listItem.Count - 1 ? listItem.Count - 1 : index;
                 startRow = endRow - visibleRow + 1 < 0 ? 0 : endRow - visibleRow + 1;
             }
         }
