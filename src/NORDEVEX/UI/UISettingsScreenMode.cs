@@ -62,12 +62,15 @@ public class UISettingsScreenMode : MonoBehaviour, IUISettingsToggleController
         dropdown.onValueChanged.AddListener(SetScreenModeIndex);
         left.onClick.AddListener(Previous);
         right.onClick.AddListener(Next);
-        // The check keeps only one handler subscribed however often instances are enabled; the
-        // handler is never removed in OnDisable.
-        if (OnChangeLanguage == null)
-        {
-            OnChangeLanguage += SetValueDropdown;
-        }
+        // Removing first keeps one handler per instance however often it is enabled; the
+        // handler is never removed in OnDisable, only in OnDestroy.
+        OnChangeLanguage -= SetValueDropdown;
+        OnChangeLanguage += SetValueDropdown;
+    }
+
+    private void OnDestroy()
+    {
+        OnChangeLanguage -= SetValueDropdown;
     }
 
     private void OnDisable()
