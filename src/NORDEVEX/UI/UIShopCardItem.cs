@@ -386,7 +386,8 @@ public class UIShopCardItem : UIBehaviour
     public void PlayErrorFeedback()
     {
         // The shake moves the anchored position, so a failed purchase briefly offsets the card
-        // inside its layout.
+        // inside its layout. A running shake is completed first, so shakes never stack offsets.
+        rectTransform.DOKill(true);
         rectTransform.DOShakeAnchorPos(shakeDuration, shakeStrength, shakeVibrato);
     }
 }

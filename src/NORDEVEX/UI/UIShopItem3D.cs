@@ -148,6 +148,15 @@ namespace NORDEVEX.UI
             // already false.
             SetLock(false);
 
+            if (HaveBuyButton)
+            {
+                foreach (var oldToolTip in itemContainer.GetComponentsInChildren<UIItemToolTip3D>(true))
+                {
+                    buyButton.eventOnMouseHover -= oldToolTip.EventInternalShowTooltip;
+                    buyButton.eventOnMouseExit -= oldToolTip.InternalHideTooltip;
+                }
+            }
+
             RGUtility.ClearChildren(itemContainer.transform);
             GameObject newTooltipSpawnPoint;
             if (item.ItemData is InventoryWeaponData)
@@ -177,9 +186,10 @@ namespace NORDEVEX.UI
                         GameObject childObject = _item3DObj.transform.GetChild(x).gameObject;
                         // For a weapon grid prefab that is not a temp item, the prefab root is
                         // used instead of each child. The tooltip, mesh lookup and particles then
-                        // all work on the root on every pass of this loop.
+                        // all work on the root, in the first pass of this loop only.
                         if (item.ItemData.useGridPrefab && !_isTempItem)
                         {
+                            if (x > 0) break;
                             childObject = _item3DObj.transform.gameObject;
                         }
 
@@ -200,10 +210,9 @@ namespace NORDEVEX.UI
 
                         _toolTip3D.Setup(_instancedItem, this, isTempItem);
                         _toolTip3D.TooltipDelay = .25f;
-                        // AddEvent runs once per loop pass. For temp items with several children,
-                        // the same tooltip is subscribed again on each pass, and its handlers then
-                        // fire once per subscription.
-                        AddEvent();
+                        // AddEvent runs once per loop pass, except for temp items, whose shared
+                        // tooltip is subscribed only on the first pass.
+                        if (!isTempItem || x == 0) AddEvent();
 
                         // Only non-temp, non-grid weapons get a convex MeshCollider to receive
                         // mouse input. Grid prefabs are expected to carry their own collider.
@@ -357,8 +366,8 @@ namespace NORDEVEX.UI
                     }
 
                     // Starts the emission intensity at 0 so the hover glow tweens up from dark.
-                    // The call needs a material to exist by this point.
-                    if (_weaponItemMaterialInstance.HasFloat(EmissionIntensityID))
+                    // It is skipped while no material exists.
+                    if (_weaponItemMaterialInstance != null && _weaponItemMaterialInstance.HasFloat(EmissionIntensityID))
                     {
                         if (_weaponItemMaterialInstance.HasFloat(EmissionIntensityID)
                             && _weaponItemMaterialInstance.GetFloat(EmissionIntensityID) != 0)
@@ -381,7 +390,7 @@ namespace NORDEVEX.UI
 
                     _toolTip3D.Setup(_instancedItem, this, isTempItem);
                     _toolTip3D.TooltipDelay = .25f;
-                    AddEvent();
+                    if (!isTempItem || x == 0) AddEvent();
 
                     MeshFilter[] meshFilters = childObject.GetComponentsInChildren<MeshFilter>();
                     if (meshFilters.Length > 0)
@@ -1374,14 +1383,14 @@ namespace NORDEVEX.UI
         }
 
         /// <summary>
-        /// Kills any running shake without completing it, then starts a new one. Repeated failures
+        /// Completes any running shake so the item is back in place, then starts a new one. Repeated failures
         /// restart the shake instead of stacking.
         /// </summary>
         public void PlayErrorFeedback()
         {
             if (_sequence != null)
             {
-                _sequence.Kill(false);
+                _sequence.Kill(true);
                 _sequence = null;
             }
 
