@@ -123,9 +123,10 @@ namespace NORDEVEX.UI
             // Waiting to the end of the frame lets the layout rebuild with the new lines before
             // the tooltip becomes visible.
             yield return new WaitForEndOfFrame();
-            // Only an already hidden tooltip is made visible, so a repeated show does not reset
-            // its state.
-            if (!canvasGroup.interactable)
+            canvasGroup.DOKill();
+            // Only an already hidden or fading tooltip is made visible, so a repeated show does
+            // not reset its state.
+            if (!canvasGroup.interactable || canvasGroup.alpha < 1f)
             {
                 canvasGroup.interactable = true;
                 canvasGroup.alpha = 1f;
