@@ -95,6 +95,7 @@ namespace NORDEVEX.UI
         /// </summary>
         public void UpdateData(string titleName, List<ItemID> listItems, InventoryItemManifest itemManifest, ItemID _itemID, bool isItemPanel = false)
         {
+            StopHideTween();
             lockSelected = false;
             contentTransform.ClearChildren();
             _listButtons.Clear();
@@ -189,6 +190,7 @@ namespace NORDEVEX.UI
         {
             // The panel stays transparent until UpdateSizePanel has measured the laid-out content
             // a frame later.
+            StopHideTween();
             canvasGroup.alpha = 0;
             gameObject.SetActive(true);
             StartCoroutine(UpdateSizePanel());
@@ -220,6 +222,16 @@ namespace NORDEVEX.UI
             if (_tweenHide != null)
             {
                 _tweenHide.Kill();
+                canvasGroup.alpha = 1;
+            }
+        }
+
+        private void StopHideTween()
+        {
+            if (_tweenHide != null)
+            {
+                _tweenHide.Kill();
+                _tweenHide = null;
                 canvasGroup.alpha = 1;
             }
         }
