@@ -34,6 +34,19 @@ namespace NORDEVEX.UI
             TAGameManager.Instance.OnRunStart += Hide;
         }
 
+        void OnDestroy()
+        {
+            if (managerInstance != null)
+            {
+                managerInstance.eventCharacterMetaCurrencyUpdated -= UpdateUIMetaCurrency;
+            }
+
+            if (TAGameManager.Instance != null)
+            {
+                TAGameManager.Instance.OnRunStart -= Hide;
+            }
+        }
+
         void UpdateUIMetaCurrency(int countMetaCurrency)
         {
             // Runs only the first time currency is positive. Hide resets it at run start.
