@@ -102,7 +102,7 @@ namespace NORDEVEX
 
             if (_rotate)
             {
-                rectTransform.rotation *= Quaternion.Euler(0, 0, 90);
+                rectTransform.localRotation = Quaternion.Euler(0, 0, 90);
             }
         }
     }
