@@ -24,8 +24,8 @@ namespace NORDEVEX {
             UIVertex uiVertex = UIVertex.simpleVert;
             uiVertex.color = color;
             
-            // The corners run from the bottom-left, counter-clockwise, relative to the rect's
-            // local origin, not its pivot-adjusted corner.
+            // The corners run from the bottom-left, counter-clockwise, relative to each cell's
+            // bottom-left corner.
             Vector2 angle360 = new Vector2( 0, 0 );
             Vector2 angle90 = new Vector2( gridSizeX, 0 );
             Vector2 angle180 = new Vector2( gridSizeX, gridSizeY );
@@ -37,7 +37,7 @@ namespace NORDEVEX {
                 for ( int y = 0; y < gridPositionX; y++ ) {
 
                     // Offset the position.
-                    Vector2 offset = new Vector2( gridSizeX * x, gridSizeY * y );
+                    Vector2 offset = rectTransform.rect.min + new Vector2( gridSizeX * x, gridSizeY * y );
                     
                     
                     uiVertex.position = angle360 + offset;

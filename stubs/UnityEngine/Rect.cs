@@ -20,5 +20,8 @@ namespace UnityEngine
         public float height { get; }
 
         public Vector2 size => new Vector2(width, height);
+
+        /// <summary>The corner with the smallest x and y.</summary>
+        public Vector2 min => new Vector2(x, y);
     }
 }
