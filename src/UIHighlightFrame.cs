@@ -48,7 +48,11 @@ public class UIHighlightFrame : MonoBehaviour, IPointerMoveHandler, IPointerEnte
     public virtual void OnPointerExit(PointerEventData eventData)
     {
         // OnDeselect reads placedItem, which is first set by OnPointerMove, so an exit with no
-        // earlier move throws.
+        // earlier move has nothing to turn off.
+        if (placedItem == null)
+        {
+            return;
+        }
         OnDeselect(eventData);
     }
 
