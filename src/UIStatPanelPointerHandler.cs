@@ -16,7 +16,7 @@ IPointerEnterHandler, IPointerExitHandler
     }
     public void OnPointerEnter(PointerEventData eventData)
     {
-        _manager.Entered = true;
+        if (_manager != null) _manager.Entered = true;
     }
 
     /// <summary>
@@ -24,10 +24,10 @@ IPointerEnterHandler, IPointerExitHandler
     /// </summary>
     public void OnPointerExit(PointerEventData eventData)
     {
-        _manager.Entered = false;
+        if (_manager != null) _manager.Entered = false;
         // Start resolves this later than pointer events may arrive, so the guard covers an exit
         // that comes first.
-        if (_inventoryMovement == null) return;
+        if (_manager == null || _inventoryMovement == null) return;
         _inventoryMovement.CurrentRegion = Region.Default;
         _manager.OutStatPanel();
     }
