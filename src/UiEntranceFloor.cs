@@ -31,6 +31,7 @@ public class UiEntranceFloor : MonoBehaviour
 
     private bool isShowing = false;
     public bool IsShowing => isShowing;
+    private bool isHiding = false;
 
     public Tween _fadeTween;
 
@@ -56,8 +57,9 @@ public class UiEntranceFloor : MonoBehaviour
     }
 
     public void ShowAnimation() {
-        // Acts only when inactive, so repeated calls do not restart a running fade-in.
-        if (!this.gameObject.activeSelf) {
+        // Acts only when inactive or fading out, so repeated calls do not restart a running fade-in.
+        if (!this.gameObject.activeSelf || isHiding) {
+            isHiding = false;
 
             this.gameObject.SetActive(true);
             canvasGroup.alpha = 0f;
@@ -89,6 +91,7 @@ public class UiEntranceFloor : MonoBehaviour
 
             Tween tween = canvasGroup.DOFade(0f, durationTween).SetEase(easeTween);
             _fadeTween = tween;
+            isHiding = true;
             tween.OnUpdate( () => {
                     // The flag keeps the callback to a single call, since OnUpdate keeps firing
                     // every frame after the halfway point.
@@ -103,6 +106,7 @@ public class UiEntranceFloor : MonoBehaviour
                     // Showing is cleared only once the fade has fully finished.
                     this.gameObject.SetActive(false);
                     isShowing = false;
+                    isHiding = false;
                 });
         }
     }
