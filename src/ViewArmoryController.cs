@@ -327,6 +327,7 @@ public class ViewArmoryController : MonoBehaviour, MMEventListener<MMGameEvent>
         {
             SetPositionHero();
             OpenArmoryUI();
+            _viewModeManager.SwitchToArmoryMode(follower.transform);
             CameraStartView();
         }
     }
