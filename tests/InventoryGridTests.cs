@@ -255,6 +255,17 @@ namespace Game.Tests
             Assert.Equal(4, _grid.Grid.AllCellsWhere(c => c.HasPlacedItem).Count());
             Assert.All(_grid.Grid.AllCellsWhere(c => c.HasPlacedItem), cell => Assert.False(_grid.Grid[cell].IsLocked));
             Assert.Equal(ItemRarity.Rare, _grid.PlacedItems.Single(p => p.ItemData == ring).InstancedItem.Rarity);
+
+            // A unique item with no weapon to go before it is placed too.
+            var charm = ScriptableObject.CreateInstance<InventoryItemData>();
+            charm.width = 1;
+            charm.height = 1;
+            charm.isUnique = true;
+            charm.gridPrefab = ring.gridPrefab;
+            Set(charm, "itemID", ItemID.WarriDumb);
+            manifest.items.Add(charm);
+            Assert.True(helper.InsertItemsSmart(new List<(ItemID, ItemRarity)> { (ItemID.WarriDumb, ItemRarity.Common) }));
+            Assert.Contains(_grid.PlacedItems, p => p.ItemData == charm);
         }
 
         [Fact]
