@@ -361,6 +361,17 @@ namespace Game.Tests
             Assert.Single(_grid.PlacedItems);
             Assert.Equal(1, finished);
             Assert.Null(_combiner.CombiningItem);
+
+            // Cancelled while the two move together (Back or Next), the combine still ends once.
+            held = Place(sword, 1, 1, Dir.Down, ItemRarity.Rare);
+            _combiner.BeginCombine(held);
+            Assert.True(_combiner.Combine(target));
+            _combiner.CancelCombine();
+            Step(20);
+
+            Assert.Null(At(1, 1));
+            Assert.Equal(ItemRarity.Epic, target.InstancedItem.Rarity);
+            Assert.Equal(2, finished);
         }
 
         [Fact]
