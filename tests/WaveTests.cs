@@ -46,6 +46,10 @@ namespace Game.Tests
             Assert.Equal(new Vector2Int(16, 16), floor.mapData.roomSize);
             Assert.Equal(new Vector3(-8f, 0f, -8f), floor.mapData.offsetPosition);
             Assert.Empty(_levels.GetLevelData(0).waves);
+
+            // A difficulty with no staple template shares the power the same way.
+            _normal.stapleWaveTemplate = null;
+            Assert.Equal(Describe(floor), Describe(GenerateLevelData(0)));
         }
 
         [Fact]
