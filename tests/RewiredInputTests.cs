@@ -19,6 +19,10 @@ namespace Game.Tests
             Assert.Equal(ControllerType.Keyboard, input.LastActiveControllerType());
             Assert.Equal("Keyboard", input.GetHardwareTypeGuid());
             Assert.False(input.GetButtonDown("Select"));
+
+            // The mouse last used, with no pad attached, reads as the keyboard too.
+            input.PlayerUI.controllers.UseController(ControllerType.Mouse);
+            Assert.Equal("Keyboard", input.GetHardwareTypeGuid());
         }
 
         [Fact]
