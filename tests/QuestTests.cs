@@ -203,6 +203,13 @@ namespace Game.Tests
 
             controller.UpdateHoverQuestItem(null);
             Assert.Equal(0f, Get<CanvasGroup>(_detail, "canvasGroup").alpha);
+
+            // Left while it still fades in, it stays hidden.
+            controller.UpdateHoverQuestItem(_quests.OriginalItems.Single(s => s.Data.condition == tycoon));
+            Step(3);
+            controller.UpdateHoverQuestItem(null);
+            Step(30);
+            Assert.Equal(0f, Get<CanvasGroup>(_detail, "canvasGroup").alpha);
         }
 
         [Fact]
