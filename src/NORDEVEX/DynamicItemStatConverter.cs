@@ -29,8 +29,8 @@ namespace NORDEVEX
 		}
 		public override string GetDescription(PowerUpStatID powerUpStatID)
 		{
-			UITooltipStyleManifest uITooltipStyleManifest = Resources.Load<UITooltipStyleManifest>("Manifests/TooltipStyleManifest");
-			if (uITooltipStyleManifest == null)
+			UITooltipStyleManifest styleManifest = Resources.Load<UITooltipStyleManifest>("Manifests/TooltipStyleManifest");
+			if (styleManifest == null)
 			{
 				return "";
 			}
@@ -38,57 +38,57 @@ namespace NORDEVEX
 			// The damage-base term replaces the normal stat name when isDamageBase is set for flat
 			// damage or base value.
 			string key = (powerupStatID == PowerUpStatID.FlatDamage && this.isDamageBase) ? "PowerUpStat_DamageBase" : I2TermsUtility.GetPowerup(this.powerupStatID.ToString());
-			string key2 = (this.itemStatID == ItemStatID.BaseValue && this.isDamageBase) ? "PowerUpStat_DamageBase" : I2TermsUtility.GetItemStat(this.itemStatID, false);
-			bool flag = false;
+			string itemStatKey = (this.itemStatID == ItemStatID.BaseValue && this.isDamageBase) ? "PowerUpStat_DamageBase" : I2TermsUtility.GetItemStat(this.itemStatID, false);
+			bool isPerSecondaryPoint = false;
 			if (this.IsUsingSecondaryStatID)
 			{
-				string text2 = "PowerUp_Converter";
-				Color color = (this.value > 0f) ? uITooltipStyleManifest.colorTextStatBonus : uITooltipStyleManifest.colorPanelTextStatValueNegative;
+				string converterKey = "PowerUp_Converter";
+				Color color = (this.value > 0f) ? styleManifest.colorTextStatBonus : styleManifest.colorPanelTextStatValueNegative;
 				if (powerupStatID != PowerUpStatID.None)
 				{
-					text = TranslationUtil.GetTermTranslationSafe(text2);
+					text = TranslationUtil.GetTermTranslationSafe(converterKey);
 					StatDisplayMode displayMode = Powerup.GetDisplayMode(powerupStatID);
 					// Non-percent stats under 1 are shown as 1 point per N of the secondary stat.
-					flag = (Powerup.GetSuffix(powerupStatID, this.isDamageBase) != "%" && this.value < 1f);
-					string termTranslationSafe = TranslationUtil.GetTermTranslationSafe(key);
-					float num = this.value;
-					if (flag)
+					isPerSecondaryPoint = (Powerup.GetSuffix(powerupStatID, this.isDamageBase) != "%" && this.value < 1f);
+					string statName = TranslationUtil.GetTermTranslationSafe(key);
+					float shownValue = this.value;
+					if (isPerSecondaryPoint)
 					{
-						num = 1f;
+						shownValue = 1f;
 					}
-					string text3 = string.Format("<color=#{0}>{1}{2}{3}</color>", new object[]
+					string valueText = string.Format("<color=#{0}>{1}{2}{3}</color>", new object[]
 					{
 						RGUtility.ColorToHex(color),
 						(this.value > 0f) ? "+" : "",
-						(displayMode == StatDisplayMode.Percentage) ? (this.value * 100f) : num,
+						(displayMode == StatDisplayMode.Percentage) ? (this.value * 100f) : shownValue,
 						Powerup.GetSuffix(powerupStatID, this.isDamageBase)
 					});
-					text = text.Replace("{0}", text3 + " " + termTranslationSafe);
+					text = text.Replace("{0}", valueText + " " + statName);
 				}
 				else if (this.itemStatID != ItemStatID.None)
 				{
-					text = TranslationUtil.GetTermTranslationSafe(text2);
-					string termTranslationSafe2 = TranslationUtil.GetTermTranslationSafe(key2);
-					flag = (Powerup.GetSuffix(this.itemStatID, this.isDamageBase) != "%" && this.value < 1f);
-					float num2 = this.value;
-					if (flag)
+					text = TranslationUtil.GetTermTranslationSafe(converterKey);
+					string statName = TranslationUtil.GetTermTranslationSafe(itemStatKey);
+					isPerSecondaryPoint = (Powerup.GetSuffix(this.itemStatID, this.isDamageBase) != "%" && this.value < 1f);
+					float shownValue = this.value;
+					if (isPerSecondaryPoint)
 					{
-						num2 = 1f;
+						shownValue = 1f;
 					}
-					string text4 = string.Format("<color=#{0}>{1}{2}{3}</color>", new object[]
+					string valueText = string.Format("<color=#{0}>{1}{2}{3}</color>", new object[]
 					{
 						RGUtility.ColorToHex(color),
 						(this.value > 0f) ? "+" : "",
-						(Powerup.GetSuffix(this.itemStatID, this.isDamageBase) == "%" && this.value < 1f) ? (this.value * 100f) : num2,
+						(Powerup.GetSuffix(this.itemStatID, this.isDamageBase) == "%" && this.value < 1f) ? (this.value * 100f) : shownValue,
 						Powerup.GetSuffix(this.itemStatID, this.isDamageBase)
 					});
-					text = text.Replace("{0}", text4 + " " + termTranslationSafe2);
+					text = text.Replace("{0}", valueText + " " + statName);
 				}
-				string termTranslationSafe3 = TranslationUtil.GetTermTranslationSafe(I2TermsUtility.GetItemStat(this.secondaryStatID, false));
-				// With that flag, N = secondaryValue / value, rounded. E.g. value 0.2 and
+				string secondaryStatName = TranslationUtil.GetTermTranslationSafe(I2TermsUtility.GetItemStat(this.secondaryStatID, false));
+				// With isPerSecondaryPoint set, N = secondaryValue / value, rounded. E.g. value 0.2 and
 				// secondaryValue 1 reads 1 per 5.
-				string text5 = string.Format("<color=#{0}>{1}{2}</color>", RGUtility.ColorToHex(uITooltipStyleManifest.colorTextStatValue), flag ? Mathf.RoundToInt(this.secondaryValue / this.value).ToString() : this.secondaryValue.ToString(), Powerup.GetSuffix(this.secondaryStatID, false));
-				text = text.Replace("{1}", text5 + " " + termTranslationSafe3);
+				string secondaryValueText = string.Format("<color=#{0}>{1}{2}</color>", RGUtility.ColorToHex(styleManifest.colorTextStatValue), isPerSecondaryPoint ? Mathf.RoundToInt(this.secondaryValue / this.value).ToString() : this.secondaryValue.ToString(), Powerup.GetSuffix(this.secondaryStatID, false));
+				text = text.Replace("{1}", secondaryValueText + " " + secondaryStatName);
 				this.isTranslate = true;
 			}
 			// Without the ConvertPowerUp mode the description stays empty.
