@@ -54,8 +54,8 @@ namespace NORDEVEX
 		{
 			float maxHealth = statProvider.MaxHealth;
 			// Health fraction in 0..1. E.g. 50 of 200 health gives 0.25.
-			float num = Mathf.Clamp01(statProvider.Health / maxHealth);
-			float num2 = 0f;
+			float healthFraction = Mathf.Clamp01(statProvider.Health / maxHealth);
+			float bonus = 0f;
 			switch (this.healthCondition)
 			{
 			case HealthCondition.Default:
@@ -67,49 +67,49 @@ namespace NORDEVEX
 				};
 				// Only the Default case multiplies by value; GreaterOrEqual returns the solved
 				// stat unscaled.
-				num2 = this.value * statProvider.SolveDynamicPowerUp(this.dynamicStatID, dynamicPowerups);
+				bonus = this.value * statProvider.SolveDynamicPowerUp(this.dynamicStatID, dynamicPowerups);
 				break;
 			}
 			case HealthCondition.GreaterOrEqual:
 				// threshold is in percent, so 75 means 75% health or more.
-				if (num >= this.threshold / 100f)
+				if (healthFraction >= this.threshold / 100f)
 				{
-					DynamicPowerup dynamicPowerups2 = new DynamicPowerup
+					DynamicPowerup dynamicPowerups = new DynamicPowerup
 					{
 						secondaryStatID = this.secondaryStatID,
 						secondaryValue = this.secondaryValue
 					};
-					num2 = statProvider.SolveDynamicPowerUp(this.dynamicStatID, dynamicPowerups2);
+					bonus = statProvider.SolveDynamicPowerUp(this.dynamicStatID, dynamicPowerups);
 				}
 				break;
 			case HealthCondition.MaxHealth:
 				// Any other calculation method leaves the bonus at zero.
 				if (this.healthCalculationMethod == HealthCalculationMethod.CurrentHealthPercentage)
 				{
-					float num3 = this.healthPercentage / 100f;
+					float healthStep = this.healthPercentage / 100f;
 					// At full health the flat valueAtMaxHealth plus the solved stat, scaled by
 					// bonusMultiplyAtMaxHealth, replaces the linear formula.
-					if (num >= 1f)
+					if (healthFraction >= 1f)
 					{
-						DynamicPowerup dynamicPowerups3 = new DynamicPowerup
+						DynamicPowerup dynamicPowerups = new DynamicPowerup
 						{
 							secondaryStatID = this.secondaryStatID,
 							secondaryValue = this.secondaryValue
 						};
-						float num4 = this.valueAtMaxHealth + statProvider.SolveDynamicPowerUp(this.dynamicStatID, dynamicPowerups3);
-						num2 = num4 * this.bonusMultiplyAtMaxHealth;
+						float maxHealthBonus = this.valueAtMaxHealth + statProvider.SolveDynamicPowerUp(this.dynamicStatID, dynamicPowerups);
+						bonus = maxHealthBonus * this.bonusMultiplyAtMaxHealth;
 					}
 					else
 					{
 						// Below full health the bonus grows as value per healthPercentage of
 						// health. E.g. value 2, healthPercentage 10, health 0.5 gives 2 * 0.5 /
 						// 0.1 = 10; healthPercentage 0 divides by zero.
-						num2 = this.value * num / num3;
+						bonus = this.value * healthFraction / healthStep;
 					}
 				}
 				break;
 			}
-			return num2;
+			return bonus;
 		}
 		public override string GetDescription(PowerUpStatID powerUpStatID)
 		{
