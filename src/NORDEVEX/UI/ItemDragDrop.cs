@@ -78,15 +78,11 @@ namespace NORDEVEX.UI
 			this.canvasGroup.blocksRaycasts = true;
 			if (this.canDrag)
 			{
-				bool flag;
-				bool flag2;
-				NORDEVEX.InventoryDragDropManager.Instance.StoppedDragging(this.placedItem.InventoryGrid, this.placedItem, false, out flag, out flag2, true, false);
+				NORDEVEX.InventoryDragDropManager.Instance.StoppedDragging(this.placedItem.InventoryGrid, this.placedItem, false, out _, out _, true, false);
 			}
 			else
 			{
-				bool flag3;
-				bool flag4;
-				NORDEVEX.InventoryDragDropManager.Instance.StoppedDragging(this.placedItem.InventoryGrid, this.placedItem, true, out flag3, out flag4, true, false);
+				NORDEVEX.InventoryDragDropManager.Instance.StoppedDragging(this.placedItem.InventoryGrid, this.placedItem, true, out _, out _, true, false);
 			}
 			// The unlock runs on both paths, including when OnBeginDrag never locked.
 			var inventoryTooltip = CoreLifetimeScope.SharedContainer.Resolve<NORDEVEX.UI.IInventoryTooltipManager>();
