@@ -65,68 +65,68 @@ public class TranslationUtil {
         if (styleManifest == null || colorSchemeCollection == null) {
             return "";
         }
-        string termTranslationSafe = GetTermTranslationSafe(I2TermsUtility.GetPowerup(dynamicPowerUp.powerupStatID.ToString()));
-        string text = I2TermsUtility.GetItemPowerUpDynamic(dynamicPowerUp.dynamicStatID.ToString());
-        string termTranslationSafe2 = GetTermTranslationSafe(text);
+        string statName = GetTermTranslationSafe(I2TermsUtility.GetPowerup(dynamicPowerUp.powerupStatID.ToString()));
+        string termKey = I2TermsUtility.GetItemPowerUpDynamic(dynamicPowerUp.dynamicStatID.ToString());
+        string line = GetTermTranslationSafe(termKey);
         // Zero counts as negative, so a value of 0 gets the negative colour and no "+" sign.
         UnityEngine.Color color = (dynamicPowerUp.value <= 0f) ? styleManifest.colorPanelTextStatValueNegative : styleManifest.colorTextStatBonus;
         StatDisplayMode statDisplayMode = Powerup.GetDisplayMode(dynamicPowerUp.powerupStatID);
         // Both Invert and Percent display modes show "%". The raw value is not rescaled here.
-        string arg = (statDisplayMode == StatDisplayMode.Invert || statDisplayMode == StatDisplayMode.Percent)
+        string valueSuffix = (statDisplayMode == StatDisplayMode.Invert || statDisplayMode == StatDisplayMode.Percent)
             ? "%"
             : "";
-        termTranslationSafe2 = termTranslationSafe2.Replace("{0}", string.Format("<color=#{0}>{1}{2}{3}</color> {4}", new object[] {
+        line = line.Replace("{0}", string.Format("<color=#{0}>{1}{2}{3}</color> {4}", new object[] {
             RGUtility.ColorToHex(color),
             (dynamicPowerUp.value <= 0f) ? "" : "+",
             dynamicPowerUp.value,
-            arg,
-            termTranslationSafe
+            valueSuffix,
+            statName
         }));
         string result;
         // The converter uses its own term. {0} holds the primary stat and {1} holds the secondary
         // value, rounded to a whole number, with the secondary stat's suffix.
         if (dynamicPowerUp.dynamicStatID == DynamicStatID.Converter) {
-            text = GetTermTranslationSafe("PowerUp_Converter");
-            string termTranslationSafe3 = GetTermTranslationSafe(I2TermsUtility.GetPowerup(dynamicPowerUp.secondaryStatID.ToString()));
-            termTranslationSafe2 = text.Replace("{0}", string.Format("<color=#{0}>{1}{2}{3}</color> {4}", new object[] {
+            string converterTerm = GetTermTranslationSafe("PowerUp_Converter");
+            string secondaryStatName = GetTermTranslationSafe(I2TermsUtility.GetPowerup(dynamicPowerUp.secondaryStatID.ToString()));
+            line = converterTerm.Replace("{0}", string.Format("<color=#{0}>{1}{2}{3}</color> {4}", new object[] {
                 RGUtility.ColorToHex(color),
                 (dynamicPowerUp.value <= 0f) ? "" : "+",
                 dynamicPowerUp.value,
-                arg,
-                termTranslationSafe
-            })).Replace("{1}", dynamicPowerUp.secondaryValue.ToString("F0") + GetSuffix(dynamicPowerUp.secondaryStatID) + " " + termTranslationSafe3);
-            result = (termTranslationSafe2 ?? "");
+                valueSuffix,
+                statName
+            })).Replace("{1}", dynamicPowerUp.secondaryValue.ToString("F0") + GetSuffix(dynamicPowerUp.secondaryStatID) + " " + secondaryStatName);
+            result = (line ?? "");
         } else if (dynamicPowerUp.dynamicStatID == DynamicStatID.WeaponTagBonus) {
-            string termTranslationSafe4 = GetTermTranslationSafe(I2TermsUtility.GetItemTag(dynamicPowerUp.weaponCategory.Id, false));
-            termTranslationSafe2 = termTranslationSafe2.Replace("{1}", termTranslationSafe4);
-            result = (termTranslationSafe2 ?? "");
+            string tagName = GetTermTranslationSafe(I2TermsUtility.GetItemTag(dynamicPowerUp.weaponCategory.Id, false));
+            line = line.Replace("{1}", tagName);
+            result = (line ?? "");
         } else if (dynamicPowerUp.dynamicStatID == DynamicStatID.UpgradeRarityValue || dynamicPowerUp.dynamicStatID == DynamicStatID.UpgradeRaritySecondaryValue) {
             ItemRarity tier = dynamicPowerUp.rarityValue;
             // Inverted rarity reads the "_Invert" term instead and shows one tier lower. Tier_1 is
             // the floor, so it never goes below that.
             if (dynamicPowerUp.invertRarity) {
-                termTranslationSafe2 = GetTermTranslationSafe(text + "_Invert");
+                line = GetTermTranslationSafe(termKey + "_Invert");
                 if (tier != ItemRarity.Tier_1) {
                     tier -= 1;
                 }
             }
-            string text2 = GetTierText(tier);
+            string tierText = GetTierText(tier);
             // The tier text is coloured only when the scheme lists that tier. Otherwise it stays
             // plain.
             TierScheme.TierColor tierColor = colorSchemeCollection.textSchemes.colors.Find((TierScheme.TierColor x) => x.tier == tier);
             if (tierColor != null) {
-                text2 = "<color=#" + RGUtility.ColorToHex(tierColor.colorPrimary) + ">" + text2 + "</color>";
+                tierText = "<color=#" + RGUtility.ColorToHex(tierColor.colorPrimary) + ">" + tierText + "</color>";
             }
-            termTranslationSafe2 = termTranslationSafe2.Replace("{0}", string.Format("<color=#{0}>{1}{2}{3}</color> {4}", new object[] {
+            line = line.Replace("{0}", string.Format("<color=#{0}>{1}{2}{3}</color> {4}", new object[] {
                 RGUtility.ColorToHex(color),
                 (dynamicPowerUp.value <= 0f) ? "" : "+",
                 dynamicPowerUp.value,
-                arg,
-                termTranslationSafe
-            })).Replace("{1}", text2);
-            result = termTranslationSafe2;
+                valueSuffix,
+                statName
+            })).Replace("{1}", tierText);
+            result = line;
         } else {
-            result = termTranslationSafe2;
+            result = line;
         }
         return result;
     }
@@ -143,7 +143,7 @@ public class TranslationUtil {
         if (text.StartsWith("[") && itemData.hasDescription) {
             return itemData.description;
         }
-        ActualItemParameters emptyItemParameters = default(ActualItemParameters);
+        ActualItemParameters actualItemParameters = default(ActualItemParameters);
         // Actual secondary damage is looked up only when no provider was passed, an instance
         // exists and realValue is set. When the parameters stay default, Resolve shows base values
         // only.
@@ -160,7 +160,7 @@ public class TranslationUtil {
                     UnityEngine.Debug.Log("Can't resolve");
                 }
             }
-            emptyItemParameters = new ActualItemParameters {
+            actualItemParameters = new ActualItemParameters {
                 secondaryDamage = actualSecondaryDamage,
                 isNotNull = true
             };
@@ -174,10 +174,10 @@ public class TranslationUtil {
                 // Each key found is replaced in place, so a key that appears several times is
                 // replaced in every spot on the first pass. Later passes find nothing left to
                 // replace.
-                foreach (string k in GetKeyValue(text, type)) {
+                foreach (string key in GetKeyValue(text, type)) {
                     // With no instance to read from, values are resolved for Tier_1.
-                    string v = Resolve(type, k, itemData, (instancedItem != null) ? instancedItem.Rarity : ItemRarity.Tier_1, manifest, emptyItemParameters);
-                    text = text.Replace("{" + k + "}", v);
+                    string value = Resolve(type, key, itemData, (instancedItem != null) ? instancedItem.Rarity : ItemRarity.Tier_1, manifest, actualItemParameters);
+                    text = text.Replace("{" + key + "}", value);
                 }
             }
         }
@@ -185,15 +185,15 @@ public class TranslationUtil {
     }
 
     private static List<string> GetKeyValue(string text, TypeKeyDescription type) {
-        List<string> list = new List<string>();
-        foreach (string text2 in GetListKey(text)) {
-            string text3 = text2.TrimStart('{');
-            text3 = text3.TrimEnd('}');
-            if (text3.StartsWith(type.ToString())) {
-                list.Add(text3);
+        List<string> keys = new List<string>();
+        foreach (string rawKey in GetListKey(text)) {
+            string key = rawKey.TrimStart('{');
+            key = key.TrimEnd('}');
+            if (key.StartsWith(type.ToString())) {
+                keys.Add(key);
             }
         }
-        return list;
+        return keys;
     }
 
     /// <summary>
@@ -212,127 +212,126 @@ public class TranslationUtil {
         string result = "";
         // Keys take the form "TYPE@rule@index@flags...". For example, "RULE_PowerUp@1@0" reads
         // rule 1, power-up 0. Any further parts, such as "BaseDamage" or "NoPrefix", act as flags
-        // that array.Contains checks.
-        string[] array = key.Split("@", StringSplitOptions.None);
+        // that keyParts.Contains checks.
+        string[] keyParts = key.Split("@", StringSplitOptions.None);
         int index = 0;
         int itemPowerUpIndex = 0;
         try {
-            index = ((array.Length <= 1) ? 0 : int.Parse(array[1]));
-            itemPowerUpIndex = ((array.Length <= 2) ? 0 : int.Parse(array[2]));
+            index = ((keyParts.Length <= 1) ? 0 : int.Parse(keyParts[1]));
+            itemPowerUpIndex = ((keyParts.Length <= 2) ? 0 : int.Parse(keyParts[2]));
         } catch (Exception) {
             index = 0;
             itemPowerUpIndex = 0;
         }
         if (type == TypeKeyDescription.SECONDARY_AttackSpeed) {
-            float num;
-            if (itemData is InventoryWeaponData inventoryWeaponData && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData.secondaryStats, rarity, ItemStatID.AttackSpeed, out num)) {
-                result = num.ToString("F1") + "s";
+            float attackSpeed;
+            if (itemData is InventoryWeaponData attackSpeedWeapon && InventoryItemData.GetKeyedTieredValue(attackSpeedWeapon.secondaryStats, rarity, ItemStatID.AttackSpeed, out attackSpeed)) {
+                result = attackSpeed.ToString("F1") + "s";
             } else {
                 result = "??s";
             }
         } else if (type == TypeKeyDescription.SECONDARY_SecondaryDamage) {
-            if (itemData is InventoryWeaponData inventoryWeaponData2) {
-                TieredDamage tieredDamage = InventoryItemData.GetTieredDamage(inventoryWeaponData2.secondaryDamage, rarity, 0f);
-                float num2;
-                float num3;
+            if (itemData is InventoryWeaponData secondaryDamageWeapon) {
+                TieredDamage tieredDamage = InventoryItemData.GetTieredDamage(secondaryDamageWeapon.secondaryDamage, rarity, 0f);
+                float baseDamage;
+                float actualDamage;
                 // The "BaseDamage" flag skips the multiplier, so the raw tier base damage is
                 // shown.
-                if (InventoryItemData.GetKeyedTieredValue(inventoryWeaponData2.secondaryStats, rarity, ItemStatID.WeaponDamageMultiplier, out float multiplier) && !array.Contains("BaseDamage")) {
-                    num2 = tieredDamage.baseDamage * multiplier;
-                    num3 = actualItemParameters.secondaryDamage * multiplier;
+                if (InventoryItemData.GetKeyedTieredValue(secondaryDamageWeapon.secondaryStats, rarity, ItemStatID.WeaponDamageMultiplier, out float multiplier) && !keyParts.Contains("BaseDamage")) {
+                    baseDamage = tieredDamage.baseDamage * multiplier;
+                    actualDamage = actualItemParameters.secondaryDamage * multiplier;
                 } else {
-                    num2 = tieredDamage.baseDamage;
-                    num3 = actualItemParameters.secondaryDamage;
+                    baseDamage = tieredDamage.baseDamage;
+                    actualDamage = actualItemParameters.secondaryDamage;
                 }
                 // This is clamped at 0 so that a negative computed damage is never shown.
-                num3 = Math.Max(0f, num3);
+                actualDamage = Math.Max(0f, actualDamage);
                 // The "actual | base" pair is shown only when the rounded values differ and the
                 // parameters were really filled in. A default ActualItemParameters has isNotNull
                 // false, so a zero secondaryDamage never adds a pair.
-                bool flag = Math.Round(num2) != Math.Round(num3) && actualItemParameters.isNotNull;
+                bool showActual = Math.Round(baseDamage) != Math.Round(actualDamage) && actualItemParameters.isNotNull;
                 // A value equal to or below the base is shown in the negative colour, and only a
                 // strictly higher actual value gets the bonus colour.
-                UnityEngine.Color color = (Math.Round(num2) >= Math.Round(num3))
+                UnityEngine.Color color = (Math.Round(baseDamage) >= Math.Round(actualDamage))
                     ? manifest.colorPanelTextStatValueNegative
                     : manifest.colorTextStatBonus;
-                result = (flag ? string.Format("<color=#{0}>{1}</color> | ", RGUtility.ColorToHex(color), Math.Round(num3)) : "")
-                        + num2.ToString("F0");
+                result = (showActual ? string.Format("<color=#{0}>{1}</color> | ", RGUtility.ColorToHex(color), Math.Round(actualDamage)) : "")
+                        + baseDamage.ToString("F0");
             } else {
                 result = "??s";
             }
         } else if (type == TypeKeyDescription.SECONDARY_BonusAttackSpeed) {
-            if (itemData is InventoryWeaponData inventoryWeaponData3 && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData3.secondaryStats, rarity, ItemStatID.WeaponAttackSpeedBonus, out float num4)) {
-                result = (((num4 <= 0f) ? "" : "+") + num4.ToString("F0") + "%");
+            if (itemData is InventoryWeaponData bonusAttackSpeedWeapon && InventoryItemData.GetKeyedTieredValue(bonusAttackSpeedWeapon.secondaryStats, rarity, ItemStatID.WeaponAttackSpeedBonus, out float bonusAttackSpeed)) {
+                result = (((bonusAttackSpeed <= 0f) ? "" : "+") + bonusAttackSpeed.ToString("F0") + "%");
             } else {
                 result = "??s";
             }
         } else if (type == TypeKeyDescription.SECONDARY_BonusDamage) {
-            if (itemData is InventoryWeaponData inventoryWeaponData4 && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData4.secondaryStats, rarity, ItemStatID.WeaponDamageBonus, out float num5)) {
-                result = num5.ToString("F0");
+            if (itemData is InventoryWeaponData bonusDamageWeapon && InventoryItemData.GetKeyedTieredValue(bonusDamageWeapon.secondaryStats, rarity, ItemStatID.WeaponDamageBonus, out float bonusDamage)) {
+                result = bonusDamage.ToString("F0");
             } else {
                 result = "??s";
             }
         } else if (type == TypeKeyDescription.SECONDARY_ProcChance) {
-            if (itemData is InventoryWeaponData inventoryWeaponData5 && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData5.secondaryStats, rarity, ItemStatID.BurnChance, out float num6)) {
-                float num7 = num6 * 100f;
-                result = num7.ToString("F0") + "%";
+            if (itemData is InventoryWeaponData procChanceWeapon && InventoryItemData.GetKeyedTieredValue(procChanceWeapon.secondaryStats, rarity, ItemStatID.BurnChance, out float procChance)) {
+                float procChancePercent = procChance * 100f;
+                result = procChancePercent.ToString("F0") + "%";
             } else {
                 result = "??%";
             }
         } else if (type == TypeKeyDescription.SECONDARY_ProcDuration) {
-            if (itemData is InventoryWeaponData inventoryWeaponData6 && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData6.secondaryStats, rarity, ItemStatID.WeaponDamageMultiplier, out float num8)) {
-                result = num8.ToString("F0");
+            if (itemData is InventoryWeaponData procDurationWeapon && InventoryItemData.GetKeyedTieredValue(procDurationWeapon.secondaryStats, rarity, ItemStatID.WeaponDamageMultiplier, out float damageMultiplier)) {
+                result = damageMultiplier.ToString("F0");
             } else {
                 result = "??%";
             }
         } else if (type == TypeKeyDescription.SECONDARY_BounceChance) {
-            if (itemData is InventoryWeaponData inventoryWeaponData7 && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData7.secondaryStats, rarity, ItemStatID.BounceChance, out float num9)) {
-                float num10 = num9 * 100f;
-                result = num10.ToString("F0") + "%";
+            if (itemData is InventoryWeaponData bounceChanceWeapon && InventoryItemData.GetKeyedTieredValue(bounceChanceWeapon.secondaryStats, rarity, ItemStatID.BounceChance, out float bounceChance)) {
+                float bounceChancePercent = bounceChance * 100f;
+                result = bounceChancePercent.ToString("F0") + "%";
             } else {
                 result = "??%";
             }
         } else if (type == TypeKeyDescription.RULE_ItemPowerUp) {
             try {
-                float num11 = itemData.combinationData.rules[index].itemPowerUps[itemPowerUpIndex].value;
-                string arg = Powerup.GetDisplayMode(itemData.combinationData.rules[index].itemPowerUps[itemPowerUpIndex].itemStatID) == StatDisplayMode.Percent
+                float powerUpValue = itemData.combinationData.rules[index].itemPowerUps[itemPowerUpIndex].value;
+                string suffix = Powerup.GetDisplayMode(itemData.combinationData.rules[index].itemPowerUps[itemPowerUpIndex].itemStatID) == StatDisplayMode.Percent
                     ? "%"
                     : "";
-                if (array.Contains("BaseDamage")) {
-                    arg = "";
+                if (keyParts.Contains("BaseDamage")) {
+                    suffix = "";
                 }
                 // Values below 1 are read as fractions and shown as percents, so 0.25 gives "+25".
                 // A value of 1 or more is shown as it is, which means a fraction of exactly 1.0 is
                 // displayed as 1, not 100.
-                float v = (num11 < 1f) ? (num11 * 100f) : num11;
-                string arg2 = (v <= 0f) ? "" : "+";
-                if (array.Contains("NoPrefix")) {
-                    arg2 = "";
+                float shownValue = (powerUpValue < 1f) ? (powerUpValue * 100f) : powerUpValue;
+                string sign = (shownValue <= 0f) ? "" : "+";
+                if (keyParts.Contains("NoPrefix")) {
+                    sign = "";
                 }
-                result = string.Format("{0}{1}{2}", arg2, v, arg);
-            } catch (Exception arg3) {
-                UnityEngine.Debug.LogError("TranslationResolve Error " + arg3);
+                result = string.Format("{0}{1}{2}", sign, shownValue, suffix);
+            } catch (Exception exception) {
+                UnityEngine.Debug.LogError("TranslationResolve Error " + exception);
                 result = (itemData.description ?? "");
             }
         } else if (type == TypeKeyDescription.RULE_PowerUp) {
             try {
-                float num12 = itemData.combinationData.rules[index].powerUps[itemPowerUpIndex].value;
+                float powerUpValue = itemData.combinationData.rules[index].powerUps[itemPowerUpIndex].value;
                 PowerUpStatID powerupStatID = itemData.combinationData.rules[index].powerUps[itemPowerUpIndex].powerupStatID;
-                string str;
+                string suffix;
                 if (Powerup.GetDisplayMode(powerupStatID) == StatDisplayMode.Percent) {
-                    str = "%";
+                    suffix = "%";
                 }
                 else if (Powerup.GetDisplayMode(powerupStatID) == StatDisplayMode.Invert) {
-                    str = "%";
+                    suffix = "%";
                 }
                 else {
-                    str = "";
+                    suffix = "";
                 }
-                string arg4 = str;
-                float num13 = (num12 < 1f) ? (num12 * 100f) : num12;
-                result = string.Format("{0}{1}{2}", (num13 <= 0f) ? "" : "+", num13, arg4);
-            } catch (Exception arg5) {
-                UnityEngine.Debug.LogError("TranslationResolve Error " + arg5);
+                float shownValue = (powerUpValue < 1f) ? (powerUpValue * 100f) : powerUpValue;
+                result = string.Format("{0}{1}{2}", (shownValue <= 0f) ? "" : "+", shownValue, suffix);
+            } catch (Exception exception) {
+                UnityEngine.Debug.LogError("TranslationResolve Error " + exception);
                 result = (itemData.description ?? "");
             }
         } else if (type == TypeKeyDescription.STAT_DamageBonusPerKill) {
@@ -346,65 +345,62 @@ public class TranslationUtil {
             }
             result = "+1";
         } else if (type == TypeKeyDescription.ITEM_KillCountEnemy) {
-            if (!(itemData is InventoryWeaponData inventoryWeaponData9)) {
+            if (!(itemData is InventoryWeaponData enemyKillCountWeapon)) {
                 return "";
             }
             // The number of kills per +1 is the reciprocal of the bonus per kill. For example, 0.2
             // gives 5, and halves round away from zero.
-            string text = string.Format("{0}", (int)Math.Round((double)(1f / inventoryWeaponData9.damageBonusPerKill), 0, MidpointRounding.AwayFromZero));
-            result = text;
+            result = string.Format("{0}", (int)Math.Round((double)(1f / enemyKillCountWeapon.damageBonusPerKill), 0, MidpointRounding.AwayFromZero));
         } else if (type == TypeKeyDescription.ITEM_KillCountAttackSpeed) {
-            if (!(itemData is InventoryWeaponData inventoryWeaponData10)) {
+            if (!(itemData is InventoryWeaponData attackSpeedKillCountWeapon)) {
                 return "";
             }
-            string text = string.Format("{0}", (int)Math.Round((double)(1f / inventoryWeaponData10.attackSpeedBonusPerKill), 0, MidpointRounding.AwayFromZero));
-            result = text;
+            result = string.Format("{0}", (int)Math.Round((double)(1f / attackSpeedKillCountWeapon.attackSpeedBonusPerKill), 0, MidpointRounding.AwayFromZero));
         } else if (type == TypeKeyDescription.POWERUP_Piece) {
             StatDisplayMode displayMode = Powerup.GetDisplayMode(PowerUpStatID.Piece);
-            string arg8;
+            string suffix;
             if (displayMode == StatDisplayMode.Percent || displayMode == StatDisplayMode.Invert) {
-                arg8 = "%";
+                suffix = "%";
             } else {
-                arg8 = "";
+                suffix = "";
             }
-            string arg9 = arg8;
             // Find returns null when there is no Piece power-up.
             Powerup powerup = itemData.powerups.Find((Powerup pu) => pu.powerupStatID == PowerUpStatID.Piece);
             // Like the rule branches, values below 1 are shown as percents.
-            float num14 = (powerup.value < 1f) ? (powerup.value * 100f) : powerup.value;
-            result = string.Format("{0}{1}{2}", (num14 <= 0f) ? "" : "+", num14, arg9);
+            float shownValue = (powerup.value < 1f) ? (powerup.value * 100f) : powerup.value;
+            result = string.Format("{0}{1}{2}", (shownValue <= 0f) ? "" : "+", shownValue, suffix);
          } else if (type == TypeKeyDescription.ICON_MagicPower) {
-             if (itemData is InventoryWeaponData inventoryWeaponData11) {
-                 TieredDamage tieredDamage2 = InventoryItemData.GetTieredDamage(inventoryWeaponData11.secondaryDamage, rarity, 0f);
-                 string str2;
-                 if (!array.Contains("NoPrefix")) {
-                     float num7 = tieredDamage2.magicScale * 100f;
-                     str2 = num7.ToString() + "%";
+             if (itemData is InventoryWeaponData magicPowerWeapon) {
+                 TieredDamage tieredDamage = InventoryItemData.GetTieredDamage(magicPowerWeapon.secondaryDamage, rarity, 0f);
+                 string magicScaleText;
+                 if (!keyParts.Contains("NoPrefix")) {
+                     float magicScalePercent = tieredDamage.magicScale * 100f;
+                     magicScaleText = magicScalePercent.ToString() + "%";
                  }
                  else {
-                     str2 = "";
+                     magicScaleText = "";
                  }
-                 result = str2 + " <sprite name=ICON_MagicPower>";
+                 result = magicScaleText + " <sprite name=ICON_MagicPower>";
              } else {
                  result = "";
              }
          } else if (type == TypeKeyDescription.ICON_MeleePower) {
-             if (itemData is InventoryWeaponData inventoryWeaponData12) {
-                TieredDamage tieredDamage3 = InventoryItemData.GetTieredDamage(inventoryWeaponData12.secondaryDamage, rarity, 0f);
-                result = string.Format("{0}% <sprite name=ICON_MeleePower>", tieredDamage3.strengthScale * 100f);
+             if (itemData is InventoryWeaponData meleePowerWeapon) {
+                TieredDamage tieredDamage = InventoryItemData.GetTieredDamage(meleePowerWeapon.secondaryDamage, rarity, 0f);
+                result = string.Format("{0}% <sprite name=ICON_MeleePower>", tieredDamage.strengthScale * 100f);
             } else {
                 result = "";
             }
         } else if (type == TypeKeyDescription.ICON_ProjectilePower) {
-            if (itemData is InventoryWeaponData inventoryWeaponData13) {
-                TieredDamage tieredDamage4 = InventoryItemData.GetTieredDamage(inventoryWeaponData13.secondaryDamage, rarity, 0f);
-                result = string.Format("{0}% <sprite name=ICON_ProjectilePower>", tieredDamage4.dexterityScale * 100f);
+            if (itemData is InventoryWeaponData projectilePowerWeapon) {
+                TieredDamage tieredDamage = InventoryItemData.GetTieredDamage(projectilePowerWeapon.secondaryDamage, rarity, 0f);
+                result = string.Format("{0}% <sprite name=ICON_ProjectilePower>", tieredDamage.dexterityScale * 100f);
             } else {
                 result = "";
             }
         } else if (type == TypeKeyDescription.SECONDARY_ProcAmount) {
-            if (itemData is InventoryWeaponData inventoryWeaponData14 && InventoryItemData.GetKeyedTieredValue(inventoryWeaponData14.secondaryStats, rarity, ItemStatID.ProcCount, out float num15)) {
-                result = num15.ToString("F0");
+            if (itemData is InventoryWeaponData procAmountWeapon && InventoryItemData.GetKeyedTieredValue(procAmountWeapon.secondaryStats, rarity, ItemStatID.ProcCount, out float procCount)) {
+                result = procCount.ToString("F0");
             } else {
                 result = "??%";
             }
@@ -412,10 +408,10 @@ public class TranslationUtil {
             result = itemData.combinationData.rules[index].itemDynamicPowerUps[itemPowerUpIndex].GetDescription(PowerUpStatID.None);
         } else if (type == TypeKeyDescription.ELITE_Count) {
             // FindIndex returns -1 when there is no elite power-up, and "??" is shown then.
-            int num16 = itemData.powerups.FindIndex((Powerup x) => x.powerupStatID == PowerUpStatID.EliteSpawnChance);
-            if (num16 != -1) {
-                Powerup powerup2 = itemData.powerups[num16];
-                result = powerup2.value.ToString("F0");
+            int eliteIndex = itemData.powerups.FindIndex((Powerup x) => x.powerupStatID == PowerUpStatID.EliteSpawnChance);
+            if (eliteIndex != -1) {
+                Powerup elitePowerup = itemData.powerups[eliteIndex];
+                result = elitePowerup.value.ToString("F0");
             } else {
                 result = "??";
             }
@@ -423,58 +419,58 @@ public class TranslationUtil {
             result = "??";
             StringBuilder stringBuilder = new StringBuilder();
             if (itemData.contextItemPowerups != null && itemData.contextItemPowerups.Count > 0) {
-                ItemPowerUp itemPowerUp = itemData.contextItemPowerups.LastOrDefault<ItemPowerUp>();
+                ItemPowerUp lastPowerUp = itemData.contextItemPowerups.LastOrDefault<ItemPowerUp>();
                 // The list is built only when its last entry has a real stat. The last entry is
                 // matched by its string form, so it gets no trailing comma.
-                if (itemPowerUp.itemStatID != ItemStatID.None) {
-                    foreach (ItemPowerUp itemPowerUp2 in itemData.contextItemPowerups) {
-                        bool flag2 = itemPowerUp.ToString() == itemPowerUp2.ToString();
-                        string termTranslationSafe = GetTermTranslationSafe(I2TermsUtility.GetItemStat(itemPowerUp2.itemStatID, false));
+                if (lastPowerUp.itemStatID != ItemStatID.None) {
+                    foreach (ItemPowerUp contextPowerUp in itemData.contextItemPowerups) {
+                        bool isLast = lastPowerUp.ToString() == contextPowerUp.ToString();
+                        string statName = GetTermTranslationSafe(I2TermsUtility.GetItemStat(contextPowerUp.itemStatID, false));
                         stringBuilder.Append(string.Format("{0}{1} {2}{3}",
-                            itemPowerUp2.value,
-                            Powerup.GetSuffix(itemPowerUp2.itemStatID, false),
-                            termTranslationSafe, flag2 ? "" : ", "));
+                            contextPowerUp.value,
+                            Powerup.GetSuffix(contextPowerUp.itemStatID, false),
+                            statName, isLast ? "" : ", "));
                     }
                     result = stringBuilder.ToString();
                 }
             }
          } else if (type == TypeKeyDescription.CUSTOMDES_FireDamage_Percent) {
              result = "??";
-             InventoryWeaponData inventoryWeaponData15 = itemData as InventoryWeaponData;
-             if (inventoryWeaponData15 != null) {
+             InventoryWeaponData fireDamagePercentWeapon = itemData as InventoryWeaponData;
+             if (fireDamagePercentWeapon != null) {
                  // The out value is overwritten, and only a non-zero percent replaces "??".
-                 float customDesValue = InventoryItemData.GetCustomDesValue(inventoryWeaponData15.customDesDatas, 0f, CustomDesType.FireDamage, out var num3, false);
+                 float customDesValue = InventoryItemData.GetCustomDesValue(fireDamagePercentWeapon.customDesDatas, 0f, CustomDesType.FireDamage, out var percent, false);
                  if (customDesValue != 0f) {
-                    num3 = customDesValue * 100f;
-                    result = num3.ToString() + "%";
+                    percent = customDesValue * 100f;
+                    result = percent.ToString() + "%";
                  }
              }
          } else if (type == TypeKeyDescription.CUSTOMDES_IceDamage_Percent) {
              result = "??";
-             InventoryWeaponData inventoryWeaponData16 = itemData as InventoryWeaponData;
-             if (inventoryWeaponData16 != null) {
-                 float customDesValue2 = InventoryItemData.GetCustomDesValue(inventoryWeaponData16.customDesDatas, 0f, CustomDesType.IceDamage, out var num3, false);
-                 if (customDesValue2 != 0f) {
-                     num3 = customDesValue2 * 100f;
-                     result = num3.ToString() + "%";
+             InventoryWeaponData iceDamagePercentWeapon = itemData as InventoryWeaponData;
+             if (iceDamagePercentWeapon != null) {
+                 float customDesValue = InventoryItemData.GetCustomDesValue(iceDamagePercentWeapon.customDesDatas, 0f, CustomDesType.IceDamage, out var percent, false);
+                 if (customDesValue != 0f) {
+                     percent = customDesValue * 100f;
+                     result = percent.ToString() + "%";
                  }
              }
          } else if (type == TypeKeyDescription.CUSTOMDES_FireDamage) {
              result = "??";
-             if (itemData is InventoryWeaponData inventoryWeaponData17) {
-                 float customDesValue3 = InventoryItemData.GetCustomDesValue(inventoryWeaponData17.customDesDatas, 0f, CustomDesType.FireDamage, out float num19, true);
-                 TieredDamage tieredDamage5 = InventoryItemData.GetTieredDamage(inventoryWeaponData17.damage, rarity, 0f);
+             if (itemData is InventoryWeaponData fireDamageWeapon) {
+                 float fireDamageScale = InventoryItemData.GetCustomDesValue(fireDamageWeapon.customDesDatas, 0f, CustomDesType.FireDamage, out float duration, true);
+                 TieredDamage tieredDamage = InventoryItemData.GetTieredDamage(fireDamageWeapon.damage, rarity, 0f);
                  // Fire damage is the tier base damage scaled by the custom value, then rounded.
-                 if (customDesValue3 != 0f && tieredDamage5 != null) {
-                    result = Math.Round(tieredDamage5.baseDamage * customDesValue3).ToString();
+                 if (fireDamageScale != 0f && tieredDamage != null) {
+                    result = Math.Round(tieredDamage.baseDamage * fireDamageScale).ToString();
                  }
              }
          } else if (type == TypeKeyDescription.CUSTOMDES_FireDamage_Duration) {
              result = "??";
-             if (itemData is InventoryWeaponData inventoryWeaponData18) {
-                 InventoryItemData.GetCustomDesValue(inventoryWeaponData18.customDesDatas, 0f, CustomDesType.FireDamage, out float num20, true);
-                 if (num20 != 0f) {
-                     result = num20.ToString();
+             if (itemData is InventoryWeaponData fireDurationWeapon) {
+                 InventoryItemData.GetCustomDesValue(fireDurationWeapon.customDesDatas, 0f, CustomDesType.FireDamage, out float fireDuration, true);
+                 if (fireDuration != 0f) {
+                     result = fireDuration.ToString();
                  }
              }
          }
@@ -485,29 +481,29 @@ public class TranslationUtil {
     /// Collects every "{...}" substring, braces included, in the order the keys appear.
     /// </summary>
     private static List<string> GetListKey(string text) {
-        List<string> list = new List<string>();
+        List<string> keys = new List<string>();
         StringBuilder stringBuilder = new StringBuilder();
-        bool flag = false;
+        bool insideKey = false;
         // A "}" closes the key and starts a fresh buffer, so braces that are not balanced still
         // give keys. A "}" with no "{" before it yields the lone string "}".
         foreach (char c in text) {
             if (c == '{')
             {
-                flag = true;
+                insideKey = true;
             }
             else if (c == '}')
             {
-                flag = false;
+                insideKey = false;
                 stringBuilder.Append(c);
-                list.Add(stringBuilder.ToString());
+                keys.Add(stringBuilder.ToString());
                 stringBuilder = new StringBuilder();
             }
-            if (flag)
+            if (insideKey)
             {
                 stringBuilder.Append(c);
             }
         }
-        return list;
+        return keys;
     }
 
     public static string GetTierText(ItemRarity itemRarity) {
