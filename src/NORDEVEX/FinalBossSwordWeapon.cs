@@ -1041,8 +1041,6 @@ namespace NORDEVEX
             blender.ApplyWeight(1);
 
             _sequence = DOTween.Sequence();
-            // The sequence is captured locally as a reference to this attack's sequence.
-            var sequence = _sequence;
 
             // Appear
             _sequence.Append(blender.DoBlendWeight(1, 0, profile.appearSpeed).SetEase(profile.appearEase));
