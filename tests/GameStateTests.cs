@@ -51,6 +51,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheGameplayStartModeRunsTheDefaultHeroWithNoCharacterChosen()
+        {
+            var data = GameData.Register();
+            Set(data.gameConfig, "startMode", MasterGameState.InGame);
+            EngineLoop.Load(() => GameScene.Build(data));
+            Step(120);
+
+            Assert.Equal(MasterGameState.InGame, TAGameManager.Instance.CurrentMasterGameState);
+            Assert.NotNull(TAGameManager.Instance.Hero);
+            TAGameManager.Instance.GoToMainMenu();
+            Step(60);
+            Assert.Equal(MasterGameState.MenuStart, TAGameManager.Instance.CurrentMasterGameState);
+        }
+
+        [Fact]
         public void WinningAnEarlierFloorClearsTheStageThenOpensTheInventory()
         {
             LoadGame();

@@ -571,8 +571,7 @@ namespace NORDEVEX
             // Run-ready behaviours fire only on the first level (CurrentLevel 0), not on later
             // floors.
             if(levelManager.CurrentLevel != 0) return;
-            var character = DataManager.Instance.SelectedCharacter;
-            // Assumes a selected character; with none this throws.
+            var character = CurrentCharacterData;
             foreach (CharacterBehavior behavior in character.behaviors)
             {
                 behavior.OnRunReady(this, _unlockStatusProvider, characterManager, characterManager);
@@ -580,7 +579,7 @@ namespace NORDEVEX
         }
         void ExecuteCharacterRunEndBehaviours()
         {
-            var character = DataManager.Instance.SelectedCharacter;
+            var character = CurrentCharacterData;
             foreach (CharacterBehavior behavior in character.behaviors)
             {
                 behavior.OnRunEnd(this);
