@@ -82,8 +82,8 @@ public class ImpactManager : MonoBehaviour, IImpactSpawner
             _taskMasterSystem.AddUpdateCallback(() =>
             {
                 CheckDestroyAllPoisonCloud();
+                _poisonCloudData.Clear();
             });
-            _poisonCloudData.Clear();
             _positionSpawnPoisonCloud.Clear();
         };
         _levelSpawner.eventEndLevel += () =>
