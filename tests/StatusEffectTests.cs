@@ -44,6 +44,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APoisonCloudLeftOnAFloorIsEndedWhenTheNextFloorLoads()
+        {
+            var data = GameStart.GameData.Register();
+            Set(data.gameConfig, "startMode", NORDEVEX.FSM.MasterGameState.InGame);
+            data.statScaling.poisonCloudData = new PoisonCloudData
+            {
+                dynamicPowerUpResolver = ScriptableObject.CreateInstance<HeroStationaryConvertStatResolver>(), lifeTime = 30f
+            };
+            EngineLoop.Load(() => GameStart.GameScene.Build(data));
+            Step(120);
+            Object.FindObjectOfType<ImpactManager>().SpawnImpacts(new ImpactPoint { impactType = ImpactType.PoisonCloud, location = new Vector3(2f, 0f, 2f) });
+            Step(2);
+            var cloud = System.Linq.Enumerable.Single(Entities.CreateEntityQuery(typeof(LifeTimeComponent), typeof(AttackComponent)).ToEntityArray(Unity.Collections.Allocator.Temp),
+                entity => Entities.GetComponentData<AttackComponent>(entity).procData.statusEffectID == StatusEffectID.Poison);
+
+            Object.FindObjectOfType<LevelManager>().LoadLevel(1);
+            Step(2);
+            Assert.True(!Entities.Exists(cloud) || Entities.GetComponentData<LifeTimeComponent>(cloud).forceClean);
+        }
+
+        [Fact]
         public void ParalysisHoldsTheEnemyWhereItStandsForItsDuration()
         {
             var data = Walker();
