@@ -173,6 +173,22 @@ namespace Game.Tests
             Assert.Equal(90f, Entities.GetComponentData<UnitStatComponent>(entity).health);
         }
 
+        [Fact]
+        public void FinalBossRunsTheBehaviourTreeOfTheBossDataItPicks()
+        {
+            var controller = FinalBoss(SkillConfig());
+            var entries = Get<List<FinalBossData>>(controller.GetComponent<FinalBossController>(), "finalBossData");
+            var second = UnityEngine.Object.Instantiate(entries[0]);
+            second.attackSetData.behaviourTree = ScriptableObject.CreateInstance<BehaviourTree>();
+            entries.Add(second);
+            UnityEngine.Random.InitState(5);
+            EnterBossFloor(19, controller);
+
+            var boss = UnityEngine.Object.FindObjectOfType<FinalBossController>();
+            Assert.Equal(1, boss.IndexBossData);
+            Assert.Same(second.attackSetData.behaviourTree, boss.GetComponent<BehaviourTreeOwner>().behaviour);
+        }
+
         [Theory]
         [InlineData(DifficultyID.GrandMaster, 0.5f)]
         [InlineData((DifficultyID)3, 0.25f)] // no config of its own: the last one

@@ -259,7 +259,7 @@ namespace NORDEVEX
             _taskMasterSystem = World.DefaultGameObjectInjectionWorld.GetExistingSystem<TaskMasterSystem>();
             
             // Awake runs before SetUp picks an index, so unless useUniqueBossData is set this
-            // reads entry 0's behaviour tree.
+            // reads entry 0's behaviour tree; SetUp sets the picked entry's.
             var stateData = BossDataSO as FinalBossData;
             SetBehaviourTree(stateData.attackSetData.behaviourTree);
         }
@@ -290,6 +290,7 @@ namespace NORDEVEX
                 // can be picked. With an empty list the index stays -1 and the next line throws.
                 _indexBossData = UnityEngine.Random.Range(0, finalBossData.Count);
             }
+            SetBehaviourTree((BossDataSO as FinalBossData).attackSetData.behaviourTree);
             
             // Only the SetFirst attack set loads a sword skill config; for other sets
             // GetSwordSkillConfig returns null, so callers must handle null.
