@@ -100,10 +100,12 @@ namespace NORDEVEX {
 			if(clear) {
 				ClearSlots();
 			}
-			// Setting PointCount only regenerates points when the value changes, while the slots
-			// are rebuilt either way.
+			// Setting PointCount only regenerates points when the value changes. The slots are
+			// rebuilt then or after a clear; without either they keep their mounted items.
 			if(_pointContainer.PointCount != capacity) {
 				_pointContainer.PointCount = capacity;
+			} else if(!clear) {
+				return;
 			}
 			BuildMountingSlots();
 		}
