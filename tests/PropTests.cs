@@ -181,6 +181,32 @@ namespace Game.Tests
             Assert.NotEqual(first, Build(4));
         }
 
+        [Fact]
+        public void PhysicsPropsWaitWithoutABodyThenTheirSimulatedCopiesTakeTheirPlace()
+        {
+            var barrel = EngineLoop.Prefab("Barrel");
+            barrel.AddComponent<PhysicsBodyAuthoring>();
+            var barrels = new PropData
+            {
+                name = "Barrels", spawnPattern = SpawnPattern.Physics, limitNumber = new Vector2Int(3, 4),
+                propPrefabsData = new List<PropData.PropPrefabData> { new PropData.PropPrefabData { propPrefab = barrel, propType = PropType.Physics, instantiateEntity = true } }
+            };
+            var data = ScriptableObject.CreateInstance<SpawnPropData>();
+            data.spawnData.Add(barrels);
+            Load(() => Set(Object.FindObjectOfType<SpawnPropManager>(), "_data", data));
+            StartFloor();
+
+            var props = Get<List<Entity>>(Object.FindObjectOfType<SpawnPropManager>(), "_propsEntity");
+            var placed = props.ToList();
+            Assert.Equal(3, placed.Count);
+            Assert.All(placed, entity => Assert.False(Entities.HasComponent<Unity.Physics.PhysicsVelocity>(entity)));
+            var positions = placed.Select(Position).ToList();
+            Step(190); // after three seconds
+            Assert.All(placed, entity => Assert.False(Entities.Exists(entity)));
+            Assert.Equal(positions, props.Skip(3).Select(Position));
+            Assert.All(props.Skip(3), entity => Assert.True(Entities.HasComponent<Unity.Physics.PhysicsVelocity>(entity)));
+        }
+
         /// <summary>A floor lamp: the controller, its light (intensity 2) and its glowing model.</summary>
         private static GameObject Lamp(LightImportance importance)
         {

@@ -368,7 +368,7 @@ namespace NORDEVEX
                         rots,
                         new float3(1, 1, 1))
                 });
-                _entityManager.RemoveComponent<Unity.Physics.Authoring.PhysicsBodyAuthoring>(getEntity);
+                _entityManager.RemoveComponent<Unity.Physics.PhysicsVelocity>(getEntity);
                 _propsEntity.Add(getEntity);
                 
                 _propEntitiesPhysics.Add
@@ -414,7 +414,7 @@ namespace NORDEVEX
                                 pieceRots,
                                 new float3(1, 1, 1))
                         });
-                        _entityManager.RemoveComponent<Unity.Physics.Authoring.PhysicsBodyAuthoring>(getEntity);
+                        _entityManager.RemoveComponent<Unity.Physics.PhysicsVelocity>(getEntity);
                         _propsEntity.Add(getEntity);
                 
                         _propEntitiesPhysics.Add
