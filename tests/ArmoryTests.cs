@@ -338,5 +338,20 @@ namespace Game.Tests
             Step();
             Assert.Equal(new[] { ItemID.ItemNil, ItemID.UniqueWarriDumb, ItemID.TimeToTakeRest }, Shown);
         }
+
+        [Fact]
+        public void TheDoorCutsceneSwitchesOnTheShakersOfEveryLampAndStopsTheBeamTrackingItsChanges()
+        {
+            StartGame();
+            var door = Object.FindObjectOfType<ArmoryDoorManager>();
+            var lamps = Get<List<GameObject>>(door, "vFXDoor");
+            lamps.Add(new GameObject("Second Lamps"));
+            var shakers = lamps.Select(lamp => lamp.AddComponent<MoreMountains.Feedbacks.MMLightShaker>()).ToList();
+            door.PlayArmoryCutSceneSequence();
+            Step(120);
+
+            Assert.All(shakers, shaker => Assert.True(shaker.enabled));
+            Assert.False(Get<VLB.VolumetricLightBeamSD>(door, "lightVFXDoor").trackChangesDuringPlaytime);
+        }
     }
 }

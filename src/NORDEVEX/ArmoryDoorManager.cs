@@ -266,26 +266,25 @@ namespace NORDEVEX
                             }
 
                         }, 1f, doorOpenDuration)
-                    )
-                    .OnComplete(() =>
-                    {
-                        AutoShaker[] shakers = vfx.GetComponentsInChildren<AutoShaker>();
-                        if (shakers.Length > 0)
+                        .OnComplete(() =>
                         {
-                            foreach (AutoShaker shaker in shakers)
+                            AutoShaker[] shakers = vfx.GetComponentsInChildren<AutoShaker>();
+                            if (shakers.Length > 0)
                             {
-                                shaker.enabled = true;
+                                foreach (AutoShaker shaker in shakers)
+                                {
+                                    shaker.enabled = true;
+                                }
                             }
-                        }
-                        MMLightShaker[] shaker2s = vfx.GetComponentsInChildren<MMLightShaker>();
-                        if (shaker2s.Length > 0)
-                        {
-                            foreach (MMLightShaker shaker in shaker2s)
+                            MMLightShaker[] shaker2s = vfx.GetComponentsInChildren<MMLightShaker>();
+                            if (shaker2s.Length > 0)
                             {
-                                shaker.enabled = true;
+                                foreach (MMLightShaker shaker in shaker2s)
+                                {
+                                    shaker.enabled = true;
+                                }
                             }
-                        }
-                    });
+                        }));
                 }
             }
 
