@@ -340,6 +340,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATooltipPinnedWhileThePadHighlightsTheTableStaysPinnedUntilBackIsPressed()
+        {
+            Catalogue(ItemID.WarriDumb, Price(30));
+            StartGame();
+            OpenArmory();
+            // A pad button, then the stick, shows the pad's highlight on the table.
+            var player = Rewired.ReInput.players.GetPlayer(0);
+            player.controllers.UseController(Rewired.ControllerType.Joystick);
+            player.PressButton("Select");
+            Step();
+            player.SetAxis("Left Vertical", 1f);
+            Step();
+            player.SetAxis("Left Vertical", 0f);
+            Step(20);
+            var tooltip = VContainer.IObjectResolverExtensions.Resolve<IArmoryRoomTooltipManager>(CoreLifetimeScope.SharedContainer);
+
+            Click(ItemID.WarriDumb);
+            Assert.True(tooltip.LockTooltip);
+            player.PressButton("Back");
+            Step();
+            Assert.False(tooltip.LockTooltip);
+        }
+
+        [Fact]
         public void TheDoorCutsceneSwitchesOnTheShakersOfEveryLampAndStopsTheBeamTrackingItsChanges()
         {
             StartGame();

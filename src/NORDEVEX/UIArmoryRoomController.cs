@@ -169,7 +169,7 @@ namespace NORDEVEX
         private void HandleAxisController()
         {
             // Any movement attempt unpins a pinned tooltip.
-            if (_armoryRoomTooltipManager.LockTooltip)
+            if (_armoryRoomTooltipManager.LockTooltip && global::Utilities.GetNavigationVector() != Vector2Int.zero)
             {
                 _armoryRoomTooltipManager.LockTooltip = false;
                 _armoryRoomManagementScreen.ArmoryShopGrid.ArmoryShopHighlighter.UnPin();
