@@ -96,5 +96,27 @@ namespace Game.Tests
             Assert.EndsWith("Text: [UI_STARTING_AREA_STATUE]\nhero: position (9, 0, 0) health 15/15\n", refused);
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void EachTextureOfTheHighlightedClasssModificationsIsOnItsPreview()
+        {
+            Play(EnterStartArea);
+            var slot = Object.FindObjectsOfType<CharacterSelectSlot>().Single(s => s.transform.position.x < 0f);
+            var mods = new[] { "_BaseMap", "_EmissionMap" }.Select(property => new CharacterData.CharacterModification
+                { modMaterial = true, materialProperty = property, texture = new Texture2D(1, 1, TextureFormat.RGBA32, false) }).ToList();
+            slot.ArchetypeData.aspects[0].modifications.AddRange(mods);
+            var preview = Get<Transform>(slot, "_characterTransform");
+            GameData.Mesh("Body", preview);
+
+            // Select opens the class menu, its first class highlighted and its look put on the preview.
+            Play("press Select 60\n");
+            foreach (var renderer in preview.GetComponentsInChildren<Renderer>())
+            {
+                var block = Get<object>(Get<MaterialPropertyBlock>(renderer, "_block"), "_properties");
+                Assert.All(mods, mod => Assert.Same(mod.texture, block.GetType().GetMethod("GetTexture")
+                    .Invoke(block, new object[] { Shader.PropertyToID(mod.materialProperty) })));
+            }
+            Assert.Empty(Errors);
+        }
     }
 }

@@ -243,6 +243,9 @@ namespace NORDEVEX
             }
             else
             {
+                // SetPropertyBlock replaces a renderer's whole block, so one block gathers every
+                // mod's texture.
+                MaterialPropertyBlock mpb = new MaterialPropertyBlock();
                 foreach (var mod in characterData.modifications)
                 {
                     if (mod.modMaterial)
@@ -250,9 +253,6 @@ namespace NORDEVEX
                         MeshRenderer[] renderers = _characterTransform.GetComponentsInChildren<MeshRenderer>();
                         SkinnedMeshRenderer[] renderersSkinned =
                             _characterTransform.GetComponentsInChildren<SkinnedMeshRenderer>();
-                        // SetPropertyBlock replaces a renderer's whole block, so when several mods
-                        // set textures, only the last mod's block stays applied.
-                        MaterialPropertyBlock mpb = new MaterialPropertyBlock();
                         mpb.SetTexture(mod.materialProperty, mod.texture);
 
                         foreach (var renderer in renderers)
