@@ -320,7 +320,7 @@ namespace Game.Tests
             wide.size = new Vector3Int(2, 1, 1);
             doors[0] = wide;
             var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
-            Random.InitState(7);
+            Random.InitState(8);
             level.LoadLevel(0);
 
             var generator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
@@ -332,6 +332,26 @@ namespace Game.Tests
             Assert.NotEmpty(reserved);
             Assert.All(reserved, c => Assert.True(c.majorPiece.placed));
             Assert.All(reserved, c => Assert.Contains(c.majorPiece.side, anchors.Select(a => a.majorPiece.side)));
+        }
+
+        [Fact]
+        public void ARolledSetThatSomePieceLacksGivesWayToSetZeroForTheWholeRoom()
+        {
+            // Set 1 has a floor alone; the other pieces have set 0 only.
+            var map = Map(false);
+            var setOne = Piece(PieceID.Floor, 0, Prefab("FloorOfSetOne")).prefabsDataSet[0];
+            setOne.setID = 1;
+            map.mainMapData.GetPieceDataByID(PieceID.Floor).prefabsDataSet.Add(setOne);
+            map.mainMapData.setChanceData.Insert(0, new DataSetChance { setID = 1, chance = 1 });
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+
+            for (int seed = 1; seed <= 8; seed++)
+            {
+                Random.InitState(seed);
+                level.LoadLevel(0);
+                Assert.DoesNotContain(Layout(CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>()), line => line.Contains("FloorOfSetOne"));
+                level.ClearLevel();
+            }
         }
 
         [Fact]

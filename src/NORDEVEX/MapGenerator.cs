@@ -214,7 +214,8 @@ namespace NORDEVEX
             };
 
             // Init RoomData for Main map
-            int mainSetID = mainMapData.ContainSetData(GetRandomIDDataSet(uRandom, mainMapData)) ? GetRandomIDDataSet(uRandom, mainMapData) : 0;
+            int mainSetID = GetRandomIDDataSet(uRandom, mainMapData);
+            mainSetID     = mainMapData.ContainSetData(mainSetID) ? mainSetID : 0;
 
             Debug.Log("Main Map Data Set ID " + mainSetID);
             InitRoomPositionData(_mainMapObj, width, lenght, mapConfig.numbersHeight, mapConfig.numbersDeep);
@@ -380,7 +381,8 @@ namespace NORDEVEX
                     position              += environmentMapData.offsetPosition;
                     extraSideMapObj.transform.position = position;
 
-                    int extraSetID = extraPiecesData.ContainSetData(GetRandomIDDataSet(uRandom, extraPiecesData)) ? GetRandomIDDataSet(uRandom, extraPiecesData) : 0;
+                    int extraSetID = GetRandomIDDataSet(uRandom, extraPiecesData);
+                    extraSetID     = extraPiecesData.ContainSetData(extraSetID) ? extraSetID : 0;
                     InitRoomPositionData(extraSideMapObj, width, lenght, environmentMapData.numbersHeight, environmentMapData.numbersDeep);
                     GeneratePiecesPositionData(extraSideMapObj, extraPiecesData, extraSetID, width, lenght, environmentMapData.numbersDeep, environmentMapData.tileSize, uRandom);
                     RemoveKeyHaveNoData(extraSideMapObj);
