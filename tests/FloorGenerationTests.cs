@@ -335,6 +335,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFloorPieceThreeTilesWideRolledNearTheFarEdgeGivesWayToOneThatFits()
+        {
+            var map = Map(false);
+            var floors = map.mainMapData.GetPieceDataByID(PieceID.Floor).prefabsDataSet[0].piecesPrefabData;
+            var wide = Piece(PieceID.Floor, 0, Prefab("WideFloor")).prefabsDataSet[0].piecesPrefabData[0];
+            wide.size = new Vector3Int(3, 3, 1);
+            wide.chance = 1000;
+            floors.Add(wide);
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var generator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
+            var size = level.CurrentLevelData.mapData.roomSize / 4;
+            var placed = generator.RoomsDataDict[generator.MainMapObject].positionData.Where(c => c.Value.floorPiece.piecePrefab && c.Value.floorPiece.piecePrefab.name == "WideFloor").ToList();
+            Assert.NotEmpty(placed);
+            Assert.All(placed, c => Assert.True(c.Key.x + 3 <= size.x && c.Key.y + 3 <= size.y, $"{c.Key} in {size}"));
+        }
+
+        [Fact]
         public void ARolledSetThatSomePieceLacksGivesWayToSetZeroForTheWholeRoom()
         {
             // Set 1 has a floor alone; the other pieces have set 0 only.

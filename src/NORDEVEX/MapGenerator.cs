@@ -1604,9 +1604,9 @@ namespace NORDEVEX
                             for (int j = 0; j < pieceData.size.y; j++)
                             {
                                 Vector3 keyCheck = new Vector3(key.x + i, key.y + j, key.z);
-                                // The footprint check indexes positionData directly. Every cell
-                                // the footprint covers must exist in the grid.
-                                if (roomData.positionData[keyCheck].floorPiece.placed)
+                                // Cells outside the grid do not block the pick; the bounds
+                                // re-roll below replaces a piece that runs past the edge.
+                                if (roomData.positionData.ContainsKey(keyCheck) && roomData.positionData[keyCheck].floorPiece.placed)
                                 {
                                     checkCanPick = false;
                                     break;
