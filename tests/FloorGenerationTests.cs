@@ -355,6 +355,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFloorPieceThatWouldCoverTheElevatorGivesWayToOneThatLeavesItStanding()
+        {
+            // A two-tile floor piece heads the list, so the fallback of an overlapping roll takes it first.
+            var map = Map(false);
+            var floors = map.mainMapData.GetPieceDataByID(PieceID.Floor).prefabsDataSet[0].piecesPrefabData;
+            var wide = Piece(PieceID.Floor, 0, Prefab("WideFloor")).prefabsDataSet[0].piecesPrefabData[0];
+            wide.size = new Vector3Int(2, 2, 1);
+            wide.chance = 1000;
+            floors.Insert(0, wide);
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var generator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
+            Assert.True(generator.GetElevatorKey(out var exit));
+            Assert.NotNull(generator.GetInstancedPieceData(new PieceKey { key = exit.ToRounded(), piece = PieceID.Elevator }));
+        }
+
+        [Fact]
         public void ARolledSetThatSomePieceLacksGivesWayToSetZeroForTheWholeRoom()
         {
             // Set 1 has a floor alone; the other pieces have set 0 only.

@@ -1617,7 +1617,7 @@ namespace NORDEVEX
                         int check = 0;
                         // Re-rolls while the piece runs past the floor edge or overlaps. After 100
                         // tries, or at once when the footprint overlaps, it takes the first entry
-                        // in list order that fits the bounds.
+                        // in list order that fits the bounds and covers no placed floor.
                         while (key.x + pieceData.size.x > width || key.y + pieceData.size.y > lenght || !checkCanPick)
                         {
                             index = chanceTable.Roll(uRandom);
@@ -1635,7 +1635,18 @@ namespace NORDEVEX
                                         pieceData = piecesPrefabData[i];
                                         prefab     = pieceData.prefab;
                                         checkCanPick = true;
-                                        break;
+                                        for (int j = 0; j < pieceData.size.x; j++)
+                                        {
+                                            for (int k = 0; k < pieceData.size.y; k++)
+                                            {
+                                                checkCanPick &= !roomData.positionData[new Vector3(key.x + j, key.y + k, key.z)].floorPiece.placed;
+                                            }
+                                        }
+
+                                        if (checkCanPick)
+                                        {
+                                            break;
+                                        }
                                     }
                                 }
                                 
@@ -1643,9 +1654,10 @@ namespace NORDEVEX
                             }
                         }
 
-                        // The reserve marks every footprint cell, including the anchor. The anchor
-                        // is overwritten just below with the real prefab.
-                        for (int i = 0; i < pieceData.size.x; i++)
+                        // The reserve marks every footprint cell, including the anchor, of a piece
+                        // that can be picked. The anchor is overwritten just below with the real
+                        // prefab.
+                        for (int i = 0; checkCanPick && i < pieceData.size.x; i++)
                         {
                             for (int j = 0; j < pieceData.size.y; j++)
                             {
