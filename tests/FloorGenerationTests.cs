@@ -27,6 +27,7 @@ namespace Game.Tests
                 return layout;
             }
 
+            level.ClearLevel(); // before any floor was built: nothing to clear, and no throw
             var first = Build(7);
             Assert.Contains(first, line => line.Contains(" Door "));
             Assert.Equal(first, Build(7));

@@ -42,8 +42,8 @@ namespace NORDEVEX
 
         private Dictionary<GameObject, RoomData> _roomsDataDict = new Dictionary<GameObject, RoomData>();
         private readonly List<Material> _instancedMaterials = new List<Material>();
-        private List<GameObject> _colliderOutSide;
-        private List<Entity> _colliderOutSideEntity;
+        private List<GameObject> _colliderOutSide = new List<GameObject>();
+        private List<Entity> _colliderOutSideEntity = new List<Entity>();
         private readonly List<Entity> _propEntities = new List<Entity>();
         private GameObject _mainMapObj;
         private readonly List<RoomSizeData> _roomSizeData = new List<RoomSizeData>();
