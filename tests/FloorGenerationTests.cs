@@ -81,6 +81,21 @@ namespace Game.Tests
             Assert.NotNull(map.GetInstancedPieceData(new PieceKey { key = exit.ToRounded(), piece = PieceID.Elevator }));
         }
 
+        [Fact]
+        public void TheGraphicQualityMayChangeInARunBeforeAFloorIsBuiltAndAfterItIsCleared()
+        {
+            var level = LoadGameScene(Manifest(Map(false)), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms(),
+                () => Set(UnityEngine.Object.FindObjectOfType<MapGenerator>().gameObject.AddComponent<DeferredRenderMode>(), "mainLight", new GameObject("Sun").AddComponent<Light>()));
+            Step();
+            CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().ChangeState(MasterGameState.InGame);
+
+            TAGameManager.Instance.SetGraphicQuality(GraphicQuality.High, false);
+            Random.InitState(7);
+            level.LoadLevel(0);
+            level.ClearLevel();
+            TAGameManager.Instance.SetGraphicQuality(GraphicQuality.Low, false);
+        }
+
         /// <summary>The ground a room's floor tiles cover: world x from X0 to X1, z from Z0 to Z1.</summary>
         private record struct Area(float X0, float Z0, float X1, float Z1);
 

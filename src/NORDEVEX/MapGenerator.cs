@@ -2866,10 +2866,16 @@ namespace NORDEVEX
         /// <summary>
         /// Relies on the room dictionary keeping insertion order. Entry 0 is the main room, and
         /// entry i matches extraMapDatas[i - 1]. Removing and re-adding entries would break that
-        /// pairing.
+        /// pairing. With no rooms, before a map is generated or after ClearMap, there is nothing
+        /// to set.
         /// </summary>
         private void ConfigureLightAllMap(bool isDeferredRenderMode)
         {
+            if (_roomsDataDict.Count == 0)
+            {
+                return;
+            }
+
             var mainMapData = _mapConfig.mapData.mainMapData;
             ConfigureLightsForRoom(_roomsDataDict.ElementAt(0).Key, mainMapData, isDeferredRenderMode);
             
