@@ -390,6 +390,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MiddleDecorOfTheRandomRoomKindIsSpreadOverTheWholeRoom()
+        {
+            var map = Map(false);
+            var rocks = new PieceDecorPrefabData
+            {
+                decorPlacePosition = DecorPlacePosition.Middle,
+                decorGenerateType = DecorGenerateType.RandomRoom,
+                prefabs = new List<DecorPrefabChance> { new DecorPrefabChance { prefab = Prefab("Rock"), chance = 1 } },
+                pieceDecorData = new TransformData { size = Vector3Int.one },
+                number = new Vector2Int(20, 21)
+            };
+            map.mainMapData.mapPiecesData.Add(new PieceData
+            {
+                pieceID = PieceID.Decor,
+                decorPrefabsDataSet = new List<PieceDecorPrefabDataSet> { new PieceDecorPrefabDataSet { piecesDecorPrefabData = new List<PieceDecorPrefabData> { rocks } } }
+            });
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var room = level.CurrentLevelData.mapData.roomSize;
+            var placed = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>().MainMapObject.GetComponentsInChildren<Transform>()
+                .Where(t => t.name.EndsWith(" Decor Rock")).Select(t => t.localPosition).ToList();
+            Assert.Equal(20, placed.Count);
+            Assert.All(placed, p => Assert.True(p.x < room.x && p.z < room.y, $"{p} in {room}"));
+            Assert.Contains(placed, p => p.x > room.x / 2f);
+            Assert.Contains(placed, p => p.z > room.y / 2f);
+        }
+
+        [Fact]
         public void ARolledSetThatSomePieceLacksGivesWayToSetZeroForTheWholeRoom()
         {
             // Set 1 has a floor alone; the other pieces have set 0 only.

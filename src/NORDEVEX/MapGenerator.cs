@@ -2153,15 +2153,15 @@ namespace NORDEVEX
                         {
                             positionMiddle.Add(positionKey);
 
-                            // Each middle cell also adds a 4 by 4 block of points from its corner
-                            // to pathPositionCenter. Neighbouring blocks overlap, so the list
-                            // holds repeated points, and a repeated pick stacks decor at the same
-                            // point.
+                            // Each middle cell also adds a 4 by 4 block of points, a unit apart,
+                            // from its corner in local units (the key times tile size) to
+                            // pathPositionCenter. With tile size 4 the blocks meet without
+                            // overlapping.
                             for (int x = 0; x < 4; x++)
                             {
                                 for (int y = 0; y < 4; y++)
                                 {
-                                    Vector3 tempKey = new Vector3(positionKey.x + x, positionKey.y + y);
+                                    Vector3 tempKey = new Vector3(positionKey.x * tileSize + x, positionKey.y * tileSize + y);
                                     pathPositionCenter.Add(tempKey);
                                 }
                             }
