@@ -420,6 +420,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFloorPieceThatKeepsPropsOffItRegistersItsVolume()
+        {
+            var map = Map(false);
+            var floors = map.mainMapData.GetPieceDataByID(PieceID.Floor).prefabsDataSet[0].piecesPrefabData;
+            var kept = floors[0];
+            kept.size = Vector3Int.one;
+            kept.avoidInstanCorrupt = true;
+            floors[0] = kept;
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var avoided = Get<List<PositionHadPlacedProp>>(UnityEngine.Object.FindObjectOfType<SpawnPropManager>(), "_positionHadPlacedProps");
+            Assert.Contains(avoided, p => p.propName == "Floor");
+        }
+
+        [Fact]
         public void ARolledSetThatSomePieceLacksGivesWayToSetZeroForTheWholeRoom()
         {
             // Set 1 has a floor alone; the other pieces have set 0 only.

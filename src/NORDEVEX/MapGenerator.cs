@@ -2663,7 +2663,7 @@ namespace NORDEVEX
                     if (positionData.floorPiece.transformData.avoidInstanCorrupt)
                     {
                         Vector3 pos  = convertedKey + positionData.floorPiece.transformData.offsetPosition + mapTransform.position;
-                        Vector3 size = positionData.floorPiece.transformData.size;
+                        Vector3 size = positionData.floorPiece.size;
                         
                         for (int x = 0; x < size.x * _mapConfig.tileSize; x++)
                         {
