@@ -437,6 +437,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheFallbackFloorPieceThatDrawsFromAListOfPrefabsTakesOneOfThem()
+        {
+            // The first entry, taken by the fallback when a two-tile roll overlaps, draws from a list.
+            var map = Map(false);
+            var floors = map.mainMapData.GetPieceDataByID(PieceID.Floor).prefabsDataSet[0].piecesPrefabData;
+            var listed = floors[0];
+            listed.prefab = null;
+            listed.haveMorePrefabs = true;
+            listed.prefabs = new List<GameObject> { Prefab("ListedFloor") };
+            floors[0] = listed;
+            var wide = Piece(PieceID.Floor, 0, Prefab("WideFloor")).prefabsDataSet[0].piecesPrefabData[0];
+            wide.size = new Vector3Int(2, 2, 1);
+            wide.chance = 1000;
+            floors.Add(wide);
+            var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
+            Random.InitState(7);
+            level.LoadLevel(0);
+
+            var generator = CoreLifetimeScope.SharedContainer.Resolve<IMapGenerator>();
+            var cells = generator.RoomsDataDict[generator.MainMapObject].positionData.Values.Select(c => c.floorPiece).ToList();
+            Assert.Contains(cells, f => f.piecePrefab && f.piecePrefab.name == "ListedFloor");
+            Assert.DoesNotContain(cells, f => f.placed && !f.piecePrefab && f.size == Vector3Int.zero);
+        }
+
+        [Fact]
         public void ARolledSetThatSomePieceLacksGivesWayToSetZeroForTheWholeRoom()
         {
             // Set 1 has a floor alone; the other pieces have set 0 only.

@@ -1633,7 +1633,7 @@ namespace NORDEVEX
                                     if (key.x + piecesPrefabData[i].size.x <=width && key.y + piecesPrefabData[i].size.y <= lenght)
                                     {
                                         pieceData = piecesPrefabData[i];
-                                        prefab     = pieceData.prefab;
+                                        prefab     = pieceData.haveMorePrefabs ? pieceData.prefabs[Random.Range(0, pieceData.prefabs.Count)] : pieceData.prefab;
                                         checkCanPick = true;
                                         for (int j = 0; j < pieceData.size.x; j++)
                                         {
