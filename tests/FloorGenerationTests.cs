@@ -427,6 +427,7 @@ namespace Game.Tests
             var kept = floors[0];
             kept.size = Vector3Int.one;
             kept.avoidInstanCorrupt = true;
+            kept.avoidSpawnEnemy = true;
             floors[0] = kept;
             var level = LoadGameScene(Manifest(map), ScriptableObject.CreateInstance<DifficultyModifierData>(), null, Scores(), Rooms());
             Random.InitState(7);
@@ -434,6 +435,8 @@ namespace Game.Tests
 
             var avoided = Get<List<PositionHadPlacedProp>>(UnityEngine.Object.FindObjectOfType<SpawnPropManager>(), "_positionHadPlacedProps");
             Assert.Contains(avoided, p => p.propName == "Floor");
+            // Enemies spawn off it: a box of its tile across, one tile more than its height up.
+            Assert.Contains(UnityEngine.Object.FindObjectOfType<AutoSpawnManager>().PositionAvoidSpawnEnemy, p => p.size == new Vector3(4f, 8f, 4f));
         }
 
         [Fact]

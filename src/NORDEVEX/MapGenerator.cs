@@ -2614,8 +2614,8 @@ namespace NORDEVEX
 
                     if (positionData.floorPiece.transformData.enemyAvoid || positionData.floorPiece.transformData.avoidSpawnEnemy)
                     {
-                        Vector3 size = new Vector3(positionData.floorPiece.transformData.size.x * _mapConfig.tileSize, positionData.floorPiece.transformData.size.z * _mapConfig.tileSize + _mapConfig.tileSize,
-                            positionData.floorPiece.transformData.size.y * _mapConfig.tileSize);
+                        Vector3 size = new Vector3(positionData.floorPiece.size.x * _mapConfig.tileSize, positionData.floorPiece.size.z * _mapConfig.tileSize + _mapConfig.tileSize,
+                            positionData.floorPiece.size.y * _mapConfig.tileSize);
                         Vector3 position2 = new Vector3(tempPosition.x + size.x / 2, tempPosition.y, tempPosition.z + size.z / 2);
                         AddPropToAvoid(position2, size, Vector3.zero, positionData.floorPiece.transformData.blockShape, positionData.floorPiece.transformData.enemyAvoid, positionData.floorPiece.transformData.avoidSpawnEnemy);
                     }
